@@ -1,0 +1,10 @@
+namespace App.Devices
+{
+    /// <summary>
+    /// Zero means success; any nonzero value is a failure or a busy state.
+    /// </summary>
+    public enum ResponseCode : byte
+    {
+        Ok = 0, Error = 0x01, Busy = 0x02,
+    }
+}

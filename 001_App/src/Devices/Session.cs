@@ -1,0 +1,1259 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Runtime.InteropServices;
+using App.Devices;
+using App.Resources2;
+using App.Commands;
+using App.Monitoring;
+using App.Protocol;
+using App.Messages;
+using App.Settings;
+using App.Remote;
+using App.Hardware;
+namespace App.Devices
+{
+    /// <summary>
+    /// Supersede test used against the queue. It never returns a positive value: it gives 0 when
+    /// the second message makes the first redundant, and -1 otherwise, so it is not a sort order.
+    /// </summary>
+    public class MessageComparer : IComparer<Message<IPacketComparable>>
+    {
+        public int Compare(Message<IPacketComparable> first, Message<IPacketComparable> second)
+        {
+            int result = 0;
+            if(first.Source != second.Source)
+            {
+                result = -1;
+            }
+            else if(first.Sequence != second.Sequence)
+            {
+                result = -1;
+            }
+            else if(first.Kind != second.Kind)
+            {
+                result = -1;
+            }
+            else if(first.Count != second.Count)
+            {
+                result = -1;
+            }
+            else if((byte)first.Kind == 0)
+            {
+                for(int index = 0; index < (int)first.Count && result == 0; index++)
+                {
+                    // Each item of the first message must compare at or below the matching item of
+                    // the second. The loop stops at the first that does not.
+                    result = (first.Items[index].CompareTo(second.Items[index]) <= 0) ? 0 : -1;
+                }
+                // The first message must also not be newer than the second.
+                if(result == 0 && first.Timestamp > second.Timestamp)
+                {
+                    result = -1;
+                }
+            }
+            return result;
+        }
+    }
+    public class Message<T> : IComparable where T : IPacketComparable
+    {
+        ConnectionMode source;
+        ushort sequence;
+        FrameType kind;
+        List<T> items;
+        DateTime timestamp;
+        /// <summary>
+        /// Truncated to a byte, so lists longer than 255 items wrap.
+        /// </summary>
+        public Byte Count
+        {
+            get
+            {
+                return (byte)Items.Count;
+            }
+        }
+        public ConnectionMode Source
+        {
+            get
+            {
+                return source;
+            }
+            set
+            {
+                source = value;
+            }
+        }
+        public UInt16 Sequence
+        {
+            get
+            {
+                return sequence;
+            }
+            set
+            {
+                sequence = value;
+            }
+        }
+        public FrameType Kind
+        {
+            get
+            {
+                return kind;
+            }
+            set
+            {
+                kind = value;
+            }
+        }
+        public List<T> Items
+        {
+            get
+            {
+                return items;
+            }
+            set
+            {
+                items = value;
+            }
+        }
+        public DateTime Timestamp
+        {
+            get
+            {
+                return timestamp;
+            }
+            set
+            {
+                timestamp = value;
+            }
+        }
+        public Message()
+        {
+            items = new List<T>();
+            // Creation time is used by MessageComparer to prefer the newer of two equal kind-0
+            // messages.
+            timestamp = DateTime.Now;
+        }
+        public override String ToString()
+        {
+            String text;
+            try
+            {
+                text = StringTable.Ge() + this.Source.ToString() + StringTable.GF() +
+                this.Kind.ToString() + StringTable.Gf() + this.Sequence.ToString();
+                for(int index = 0; index < this.Count; index++)
+                {
+                    text += String.Format(StringTable.GG(), index.ToString(StringTable.GetString233()),
+                        this.Items[index].ToString());
+                }
+            }
+            catch(Exception ex)
+            {
+                // Formatting failures give the exception text instead of throwing.
+                text = ex.Message;
+            }
+            return text;
+        }
+        /// <summary>
+        /// Walks the items in step with other. The result is -1 as soon as an item compares lower,
+        /// and otherwise it is the number of items that compare higher. For example, the results
+        /// {0,1,1} score 2, and {1,-1} scores -1. Compare results other than -1, 0 and 1 are
+        /// ignored. A shorter other list throws and gives -1.
+        /// </summary>
+        public int CompareItems(List<T> other)
+        {
+            int result = 0;
+            try
+            {
+                for(int index = 0; index < this.Count && result >= 0; index++)
+                {
+                    T item = this.Items[index];
+                    switch(item.CompareTo(other[index]))
+                    {
+                        case -1:
+                        result = -1;
+                        break;
+                        case 1:
+                        result++;
+                        break;
+                    }
+                }
+            }
+            catch(Exception)
+            {
+                result = -1;
+            }
+            return result;
+        }
+        /// <summary>
+        /// Returns -1 on any header or count mismatch. For kind 0 it returns the CompareItems
+        /// score, so it can be positive. For other kinds it gives 0 only when no item differs, and
+        /// -1 otherwise.
+        /// </summary>
+        public int CompareTo(Object obj)
+        {
+            int result = 0;
+            // This cast runs before the try block, so a non-Message argument throws here rather
+            // than reaching the type check below.
+            Message<T> other = (Message<T>)obj;
+            try
+            {
+                if(!(obj is Message<T>))
+                {
+                    result = -1;
+                }
+                else if(this.Source != other.Source)
+                {
+                    result = -1;
+                }
+                else if(this.Sequence != other.Sequence)
+                {
+                    result = -1;
+                }
+                else if(this.Kind != other.Kind)
+                {
+                    result = -1;
+                }
+                else if(this.Count != other.Count)
+                {
+                    result = -1;
+                }
+                else if((byte)this.Kind == 0)
+                {
+                    result = this.CompareItems(other.items);
+                }
+                else if(this.CompareItems(other.items) != 0)
+                {
+                    result = -1;
+                }
+            }
+            catch(Exception)
+            {
+                result = -1;
+            }
+            return result;
+        }
+    }
+}
+namespace App.Usb
+{
+    /// <summary>
+    /// Session sends queued messages on a worker thread and decodes incoming frames for the
+    /// registered handler. Every frame, in either direction, carries a length, then the source
+    /// byte, the sequence ushort and the kind byte, and then the item body.
+    /// </summary>
+    public class Session : Connection
+    {
+        const byte DefaultFlag = 1;
+        bool running = false;
+        List<Message<IPacketComparable>> queue = null;
+        Thread worker;
+        ConnectionMode address = ConnectionMode.A;
+        MessageComparer comparer = null;
+        [Obsolete]
+        public delegate ErrorCode XHandler(Message<ItemRecord> message);
+        [Obsolete]
+        public XHandler OnX
+        {
+            set
+            {
+                // The first delegate setter wraps whatever handler is current in an adapter. Later
+                // setters reuse that adapter, so every delegate property lands on the same
+                // instance.
+                if(this.xa is HandlerAdapter == false)
+                {
+                    this.xa = new HandlerAdapter(this.xa);
+                }
+                ((HandlerAdapter)this.xa).OnX = value;
+            }
+        }
+        [Obsolete]
+        public delegate ErrorCode UpperXHandler(Message<ProgressTracker> message);
+        [Obsolete]
+        public UpperXHandler OnUpperX
+        {
+            set
+            {
+                if(this.xa is HandlerAdapter == false)
+                {
+                    this.xa = new HandlerAdapter(this.xa);
+                }
+                ((HandlerAdapter)this.xa).OnUpperX = value;
+            }
+        }
+        [Obsolete]
+        public delegate ErrorCode YHandler(Message<LogEntry> message);
+        [Obsolete]
+        public YHandler OnY
+        {
+            set
+            {
+                if(this.xa is HandlerAdapter == false)
+                {
+                    this.xa = new HandlerAdapter(this.xa);
+                }
+                ((HandlerAdapter)this.xa).OnY = value;
+            }
+        }
+        [Obsolete]
+        public delegate ErrorCode AxHandler(Message<PayloadAx> message);
+        [Obsolete]
+        public AxHandler OnAx
+        {
+            set
+            {
+                if(this.xa is HandlerAdapter == false)
+                {
+                    this.xa = new HandlerAdapter(this.xa);
+                }
+                ((HandlerAdapter)this.xa).OnAx = value;
+            }
+        }
+        [Obsolete]
+        public delegate ErrorCode LowerYHandler(Message<StateRecord> message);
+        [Obsolete]
+        public LowerYHandler OnLowerY
+        {
+            set
+            {
+                if(this.xa is HandlerAdapter == false)
+                {
+                    this.xa = new HandlerAdapter(this.xa);
+                }
+                ((HandlerAdapter)this.xa).OnLowerY = value;
+            }
+        }
+        [Obsolete]
+        public delegate ErrorCode ZHandler(Message<CollectorDevice> message);
+        [Obsolete]
+        public ZHandler OnZ
+        {
+            set
+            {
+                if(this.xa is HandlerAdapter == false)
+                {
+                    this.xa = new HandlerAdapter(this.xa);
+                }
+                ((HandlerAdapter)this.xa).OnZ = value;
+            }
+        }
+        [Obsolete]
+        public delegate ErrorCode LowerZHandler(Message<CommandRecord> message);
+        [Obsolete]
+        public LowerZHandler OnLowerZ
+        {
+            set
+            {
+                if(this.xa is HandlerAdapter == false)
+                {
+                    this.xa = new HandlerAdapter(this.xa);
+                }
+                ((HandlerAdapter)this.xa).OnLowerZ = value;
+            }
+        }
+        [Obsolete]
+        public delegate ErrorCode OhHandler(Message<SettingsRecord> message);
+        [Obsolete]
+        public OhHandler OnOh
+        {
+            set
+            {
+                if(this.xa is HandlerAdapter == false)
+                {
+                    this.xa = new HandlerAdapter(this.xa);
+                }
+                ((HandlerAdapter)this.xa).OnOh = value;
+            }
+        }
+        [Obsolete]
+        public delegate ErrorCode CHandler(Message<BatteryLevel> message);
+        [Obsolete]
+        public CHandler OnC
+        {
+            set
+            {
+                if(this.xa is HandlerAdapter == false)
+                {
+                    this.xa = new HandlerAdapter(this.xa);
+                }
+                ((HandlerAdapter)this.xa).OnC = value;
+            }
+        }
+        [Obsolete]
+        public delegate ErrorCode OiHandler(Message<DataHeader> message);
+        [Obsolete]
+        public OiHandler OnOi
+        {
+            set
+            {
+                if(this.xa is HandlerAdapter == false)
+                {
+                    this.xa = new HandlerAdapter(this.xa);
+                }
+                ((HandlerAdapter)this.xa).OnOi = value;
+            }
+        }
+        [Obsolete]
+        public delegate ErrorCode BHandler(Message<SettingsBlock> message);
+        [Obsolete]
+        public BHandler OnB
+        {
+            set
+            {
+                if(this.xa is HandlerAdapter == false)
+                {
+                    this.xa = new HandlerAdapter(this.xa);
+                }
+                ((HandlerAdapter)this.xa).OnB = value;
+            }
+        }
+        public ConnectionMode Address
+        {
+            get
+            {
+                return address;
+            }
+            set
+            {
+                address = value;
+            }
+        }
+        public PortSpeed Command
+        {
+            get
+            {
+                return (PortSpeed)this.j();
+            }
+            set
+            {
+                this.a((ushort)value);
+            }
+        }
+        public IRequestHandler Handler
+        {
+            get
+            {
+                return (IRequestHandler)this.n();
+            }
+            set
+            {
+                this.A((IConnectionHandler)value);
+            }
+        }
+        /// <summary>
+        /// A null handler is allowed. Frames then get ErrorCode.C until a handler is set.
+        /// </summary>
+        public Session(IRequestHandler handler) : base((IConnectionHandler)handler)
+        {
+            comparer = new MessageComparer();
+            // The sequence and flag are set before the queue exists. No worker runs until Start is
+            // called.
+            this.A((Sequence)2);
+            this.B(DefaultFlag);
+            queue = new List<Message<IPacketComparable>>();
+            address = ConnectionMode.A;
+        }
+        public Session() : this(null)
+        {
+        }
+        public bool SendCommand(PortSpeed command)
+        {
+            return this.C((ushort)command);
+        }
+        public void ApplyResult(ErrorCode result)
+        {
+            this.c((byte)(ushort)result);
+        }
+        public ErrorCode LastResult()
+        {
+            return (ErrorCode)this.w();
+        }
+        /// <summary>
+        /// Runs the current command. An exception from any branch makes this return false instead
+        /// of propagating.
+        /// </summary>
+        public override bool A()
+        {
+            bool success = true;
+            try
+            {
+                switch(this.Command)
+                {
+                    case PortSpeed.A:
+                    this.ReceiveMessages();
+                    break;
+                    case PortSpeed.a:
+                    this.Reconnect();
+                    break;
+                    default:
+                    base.A();
+                    break;
+                }
+            }
+            catch
+            {
+                success = false;
+            }
+            return success;
+        }
+        /// <summary>
+        /// Reads a count byte and then that many frames, handing each to its typed dispatcher. It
+        /// stops at the first frame whose result is nonzero and reports that result back before
+        /// q().
+        /// </summary>
+        void ReceiveMessages()
+        {
+            byte count = ((IRemoteSink)this).a();
+            ErrorCode result = ErrorCode.A;
+            for(int index = 0; index < count && (ushort)result == 0; index++)
+            {
+                ((IRemoteSink)this).Enabled();
+                ConnectionMode source = (ConnectionMode)((IRemoteSink)this).a();
+                ushort sequence = ((IRemoteSink)this).Enabled();
+                FrameType kind = (FrameType)((IRemoteSink)this).a();
+                switch(kind)
+                {
+                    case FrameType.A:
+                    result = this.DispatchProgress(source, sequence, kind);
+                    break;
+                    case FrameType.a:
+                    result = this.DispatchItem(source, sequence, kind);
+                    break;
+                    case FrameType.B:
+                    result = this.DispatchLog(source, sequence, kind);
+                    break;
+                    case FrameType.b:
+                    result = this.DispatchPayload(source, sequence, kind);
+                    break;
+                    case FrameType.C:
+                    result = this.DispatchState(source, sequence, kind);
+                    break;
+                    case FrameType.c:
+                    result = this.DispatchCollector(source, sequence, kind);
+                    break;
+                    case FrameType.D:
+                    result = this.DispatchCommandRecord(source, sequence, kind);
+                    break;
+                    case FrameType.d:
+                    result = this.DispatchSettings(source, sequence, kind);
+                    break;
+                    case FrameType.E:
+                    result = this.DispatchBattery(source, sequence, kind);
+                    break;
+                    case FrameType.e:
+                    result = this.DispatchHeader(source, sequence, kind);
+                    break;
+                    case FrameType.F:
+                    result = this.DispatchSettingsBlock(source, sequence, kind);
+                    break;
+                    default:
+                    // An unknown kind gives ErrorCode.B, which ends the loop. The frame's body is
+                    // not consumed.
+                    result = this.UnknownFrame();
+                    break;
+                }
+            }
+            this.ApplyResult(result);
+            this.q();
+        }
+        /// <summary>
+        /// With no handler, ErrorCode.C is returned and the frame body is not read. Exceptions from
+        /// the reader or the handler are not caught here and leave through A(), which returns
+        /// false.
+        /// </summary>
+        ErrorCode DispatchProgress(ConnectionMode source, UInt16 sequence, FrameType kind)
+        {
+            ErrorCode result;
+            if(this.Handler != null)
+            {
+                Message<ProgressTracker> message = new Message<ProgressTracker>();
+                message.Source = source;
+                message.Kind = kind;
+                message.Sequence = (UInt16)sequence;
+                ProgressTracker item = new ProgressTracker();
+                item.ReadFrom(this);
+                message.Items.Add(item);
+                result = this.Handler.Dispatch(this, message);
+            }
+            else
+            {
+                result = ErrorCode.C;
+            }
+            return result;
+        }
+        ErrorCode DispatchItem(ConnectionMode source, UInt16 sequence, FrameType kind)
+        {
+            ErrorCode result;
+            if(this.Handler != null)
+            {
+                Message<ItemRecord> message = new Message<ItemRecord>();
+                message.Source = source;
+                message.Kind = kind;
+                message.Sequence = (UInt16)sequence;
+                ItemRecord item = new ItemRecord();
+                item.ReadFrom(this);
+                message.Items.Add(item);
+                result = this.Handler.Dispatch(this, message);
+            }
+            else
+            {
+                result = ErrorCode.C;
+            }
+            return result;
+        }
+        ErrorCode DispatchLog(ConnectionMode source, UInt16 sequence, FrameType kind)
+        {
+            ErrorCode result;
+            if(this.Handler != null)
+            {
+                Message<LogEntry> message = new Message<LogEntry>();
+                message.Source = source;
+                message.Kind = kind;
+                message.Sequence = (UInt16)sequence;
+                LogEntry item = new LogEntry();
+                item.ReadFrom(this);
+                message.Items.Add(item);
+                result = this.Handler.Dispatch(this, message);
+            }
+            else
+            {
+                result = ErrorCode.C;
+            }
+            return result;
+        }
+        ErrorCode DispatchPayload(ConnectionMode source, UInt16 sequence, FrameType kind)
+        {
+            ErrorCode result;
+            if(this.Handler != null)
+            {
+                Message<PayloadAx> message = new Message<PayloadAx>();
+                message.Source = source;
+                message.Kind = kind;
+                message.Sequence = (UInt16)sequence;
+                PayloadAx item = new PayloadAx();
+                item.ReadFrom(this);
+                message.Items.Add(item);
+                result = this.Handler.Dispatch(this, message);
+            }
+            else
+            {
+                result = ErrorCode.C;
+            }
+            return result;
+        }
+        ErrorCode DispatchState(ConnectionMode source, UInt16 sequence, FrameType kind)
+        {
+            ErrorCode result;
+            if(this.Handler != null)
+            {
+                Message<StateRecord> message = new Message<StateRecord>();
+                message.Source = source;
+                message.Kind = kind;
+                message.Sequence = (UInt16)sequence;
+                StateRecord item = new StateRecord();
+                byte size = (byte)Marshal.SizeOf(typeof(DeviceSerial));
+                item.ReadFrom(this);
+                message.Items.Add(item);
+                result = this.Handler.Dispatch(this, message);
+            }
+            else
+            {
+                result = ErrorCode.C;
+            }
+            return result;
+        }
+        /// <summary>
+        /// Unlike the dispatchers above, this one turns any exception into ErrorCode.b.
+        /// </summary>
+        ErrorCode DispatchCollector(ConnectionMode source, UInt16 sequence, FrameType kind)
+        {
+            ErrorCode result;
+            try
+            {
+                if(this.Handler != null)
+                {
+                    Message<CollectorDevice> message = new Message<CollectorDevice>();
+                    message.Source = source;
+                    message.Kind = kind;
+                    message.Sequence = (UInt16)sequence;
+                    CollectorDevice item = new CollectorDevice();
+                    item.ReadFrom(this);
+                    message.Items.Add(item);
+                    result = this.Handler.Dispatch(this, message);
+                }
+                else
+                {
+                    result = ErrorCode.C;
+                }
+            }
+            catch(Exception)
+            {
+                result = ErrorCode.b;
+            }
+            return result;
+        }
+        ErrorCode DispatchCommandRecord(ConnectionMode source, UInt16 sequence, FrameType kind)
+        {
+            ErrorCode result;
+            try
+            {
+                if(this.Handler != null)
+                {
+                    Message<CommandRecord> message = new Message<CommandRecord>();
+                    message.Source = source;
+                    message.Kind = kind;
+                    message.Sequence = (UInt16)sequence;
+                    CommandRecord item = new CommandRecord();
+                    item.ReadFrom(this);
+                    message.Items.Add(item);
+                    result = this.Handler.Dispatch(this, message);
+                }
+                else
+                {
+                    result = ErrorCode.C;
+                }
+            }
+            catch(Exception)
+            {
+                result = ErrorCode.b;
+            }
+            return result;
+        }
+        ErrorCode DispatchSettings(ConnectionMode source, UInt16 sequence, FrameType kind)
+        {
+            ErrorCode result;
+            try
+            {
+                if(this.Handler != null)
+                {
+                    Message<SettingsRecord> message = new Message<SettingsRecord>();
+                    message.Source = source;
+                    message.Kind = kind;
+                    message.Sequence = (UInt16)sequence;
+                    SettingsRecord item = new SettingsRecord();
+                    item.ReadFrom(this);
+                    message.Items.Add(item);
+                    result = this.Handler.Dispatch(this, message);
+                }
+                else
+                {
+                    result = ErrorCode.C;
+                }
+            }
+            catch(Exception)
+            {
+                result = ErrorCode.b;
+            }
+            return result;
+        }
+        ErrorCode DispatchBattery(ConnectionMode source, UInt16 sequence, FrameType kind)
+        {
+            ErrorCode result;
+            try
+            {
+                if(this.Handler != null)
+                {
+                    Message<BatteryLevel> message = new Message<BatteryLevel>();
+                    message.Source = source;
+                    message.Kind = kind;
+                    message.Sequence = (UInt16)sequence;
+                    BatteryLevel item = new BatteryLevel();
+                    item.ReadFrom(this);
+                    message.Items.Add(item);
+                    result = this.Handler.Dispatch(this, message);
+                }
+                else
+                {
+                    result = ErrorCode.C;
+                }
+            }
+            catch(Exception)
+            {
+                result = ErrorCode.b;
+            }
+            return result;
+        }
+        ErrorCode DispatchHeader(ConnectionMode source, UInt16 sequence, FrameType kind)
+        {
+            ErrorCode result;
+            try
+            {
+                if(this.Handler != null)
+                {
+                    Message<DataHeader> message = new Message<DataHeader>();
+                    message.Source = source;
+                    message.Kind = kind;
+                    message.Sequence = (UInt16)sequence;
+                    DataHeader item = new DataHeader();
+                    byte size = (byte)Marshal.SizeOf(typeof(DataHeader));
+                    item.ReadFrom(this);
+                    message.Items.Add(item);
+                    result = this.Handler.Dispatch(this, message);
+                }
+                else
+                {
+                    result = ErrorCode.C;
+                }
+            }
+            catch(Exception)
+            {
+                result = ErrorCode.b;
+            }
+            return result;
+        }
+        ErrorCode DispatchSettingsBlock(ConnectionMode source, UInt16 sequence, FrameType kind)
+        {
+            ErrorCode result;
+            try
+            {
+                if(this.Handler != null)
+                {
+                    Message<SettingsBlock> message = new Message<SettingsBlock>();
+                    message.Source = source;
+                    message.Kind = kind;
+                    message.Sequence = (UInt16)sequence;
+                    SettingsBlock item = new SettingsBlock();
+                    item.ReadFrom(this);
+                    message.Items.Add(item);
+                    result = this.Handler.Dispatch(this, message);
+                }
+                else
+                {
+                    result = ErrorCode.C;
+                }
+            }
+            catch(Exception)
+            {
+                result = ErrorCode.b;
+            }
+            return result;
+        }
+        ErrorCode UnknownFrame()
+        {
+            return ErrorCode.B;
+        }
+        /// <summary>
+        /// Marks the link, reports a zero result, waits 1 second, and then starts a fresh worker
+        /// thread. The previous worker is not joined here.
+        /// </summary>
+        void Reconnect()
+        {
+            this.wy = true;
+            this.ApplyResult((ErrorCode)0);
+            this.q();
+            Thread.Sleep(1000);
+            this.Start();
+        }
+        /// <summary>
+        /// Wraps one item in a message stamped with the session's current Address and queues it.
+        /// </summary>
+        public bool Enqueue(IPacketComparable item, UInt16 sequence)
+        {
+            Message<IPacketComparable> message = new Message<IPacketComparable>();
+            message.Source = this.Address;
+            message.Sequence = (UInt16)sequence;
+            message.Items.Add(item);
+            return this.EnqueueMessage(message);
+        }
+        /// <summary>
+        /// Checks the message and appends it to the send queue. This returns false, instead of
+        /// throwing, for an empty item list, an item type with no frame kind, or items of mixed
+        /// types.
+        /// </summary>
+        public bool EnqueueMessage(Message<IPacketComparable> message)
+        {
+            bool success;
+            try
+            {
+                // The kind comes from the first item only. An empty list throws here, which makes
+                // the call return false.
+                message.Kind = GetFrameType(message.Items[0]);
+                if(message.Kind == FrameType.f)
+                {
+                    throw new Exception(StringTable.Gg());
+                }
+                // All items must share the first item's exact runtime type, because the whole
+                // message goes out under one kind.
+                for(int index = 1; index < message.Count; index++)
+                {
+                    if(message.Items[index - 1].GetType() != message.Items[index].GetType())
+                    {
+                        throw new Exception(StringTable.GH());
+                    }
+                }
+                // The worker removes items under this same lock.
+                lock(this.queue)
+                {
+                    this.queue.Add(message);
+                }
+                success = true;
+            }
+            catch(Exception)
+            {
+                success = false;
+            }
+            return success;
+        }
+        /// <summary>
+        /// Maps an item's runtime type to its frame kind. Types are tested in order with "is", so a
+        /// type that derives from two of these would take the first match. FrameType.f marks "no
+        /// match".
+        /// </summary>
+        FrameType GetFrameType(object item)
+        {
+            FrameType kind;
+            if(item is ProgressTracker)
+            {
+                kind = FrameType.A;
+            }
+            else if(item is ItemRecord)
+            {
+                kind = FrameType.a;
+            }
+            else if(item is LogEntry)
+            {
+                kind = FrameType.B;
+            }
+            else if(item is PayloadAx)
+            {
+                kind = FrameType.b;
+            }
+            else if(item is StateRecord)
+            {
+                kind = FrameType.C;
+            }
+            else if(item is CollectorDevice)
+            {
+                kind = FrameType.c;
+            }
+            else if(item is CommandRecord)
+            {
+                kind = FrameType.D;
+            }
+            else if(item is SettingsRecord)
+            {
+                kind = FrameType.d;
+            }
+            else if(item is BatteryLevel)
+            {
+                kind = FrameType.E;
+            }
+            else if(item is DataHeader)
+            {
+                kind = FrameType.e;
+            }
+            else if(item is SettingsBlock)
+            {
+                kind = FrameType.F;
+            }
+            else
+            {
+                kind = FrameType.f;
+            }
+            return kind;
+        }
+        /// <summary>
+        /// Writes every item as its own frame into the outgoing buffer, then sends the buffer with
+        /// command 502. The result is true only if the command goes through and the device answers
+        /// ErrorCode.A.
+        /// </summary>
+        bool Transmit(Message<IPacketComparable> message)
+        {
+            bool success = true;
+            try
+            {
+                uint start, end;
+                ushort lengthPlaceholder = 0;
+                this.o();
+                ((IRemoteSink)this).A((byte)message.Count);
+                for(int index = 0; index < message.Count; index++)
+                {
+                    ((IRemoteSink)this).A(lengthPlaceholder);
+                    // start is taken right after the 2-byte placeholder, so start - 2 is where the
+                    // placeholder sits. For example, if L() is 5 at this point, start is 15, the
+                    // placeholder is at 13, and a frame that ends at 27 gets a length of 12.
+                    start = 10U + this.L();
+                    ((IRemoteSink)this).A((byte)message.Source);
+                    ((IRemoteSink)this).A((UInt16)message.Sequence);
+                    ((IRemoteSink)this).A((byte)message.Kind);
+                    message.Items[index].WriteTo(this);
+                    // The same 10 is added to both start and end, so it cancels out of the length.
+                    // The length covers the header and body but not the length field itself.
+                    end = 10U + this.L();
+                    base.A((UInt16)(end - start), (start - 2));
+                }
+                if(this.SendCommand((PortSpeed)502))
+                {
+                    success = this.LastResult() == ErrorCode.A;
+                }
+                else
+                {
+                    success = false;
+                }
+            }
+            catch(Exception)
+            {
+                success = false;
+            }
+            return success;
+        }
+        public override bool a()
+        {
+            return true;
+        }
+        /// <summary>
+        /// Resets the outgoing buffer and sends command 501. The result is true only if the device
+        /// answers ErrorCode.A.
+        /// </summary>
+        public bool Synchronize()
+        {
+            this.o();
+            bool success;
+            if(this.SendCommand((PortSpeed)501))
+            {
+                success = (this.LastResult() == ErrorCode.A);
+            }
+            else
+            {
+                success = false;
+            }
+            return success;
+        }
+        /// <summary>
+        /// Worker loop. It keeps retrying one pending message until it is sent or dropped, then
+        /// pulls the next message from the queue. Any exception ends the thread without a report,
+        /// and running is left as it was.
+        /// </summary>
+        void Run()
+        {
+            Message<IPacketComparable> pending = null;
+            byte retries = 0;
+            byte idleCount = 0;
+            try
+            {
+                while(this.running)
+                {
+                    if(pending != null)
+                    {
+                        // A send counts as done only when both Transmit and the device's last
+                        // result report success.
+                        if(this.Transmit(pending) && (ushort)this.LastResult() == 0)
+                        {
+                            pending = null;
+                            retries = 0;
+                        }
+                        else
+                        {
+                            // A failed send re-reads connectivity, so losing the link stops the
+                            // loop after this pass.
+                            this.running = Connectivity.B();
+                            // This is a post-increment, so the comparison sees the count from
+                            // before this failure. retries is reset only after a success.
+                            if(retries++ > 3)
+                            {
+                                pending = null;
+                            }
+                        }
+                        // This short pause after every send attempt keeps retries from hammering
+                        // the device.
+                        Thread.Sleep(10);
+                    }
+                    if(pending == null)
+                    {
+                        pending = this.NextMessage();
+                    }
+                    if(pending == null)
+                    {
+                        Thread.Sleep(500);
+                        // Connectivity is checked on the first idle pass and then on every tenth
+                        // pass, which is about every 5 seconds at 500 ms per pass. idleCount is a
+                        // byte and wraps after 255, and 256 % 10 is 6, so the spacing shifts once
+                        // at the wrap.
+                        if(idleCount++ % 10 == 0 && !Connectivity.B())
+                        {
+                            // Throwing here leaves the loop through the outer catch and ends the
+                            // worker.
+                            throw new Exception(StringTable.Gh());
+                        }
+                    }
+                }
+            }
+            catch(Exception)
+            {
+            }
+        }
+        /// <summary>
+        /// Takes messages from the head of the queue. A message is dropped if any message still
+        /// queued compares at zero or above against it, so only the last of a run of superseding
+        /// messages is sent. This returns null when the queue runs empty or something throws.
+        /// </summary>
+        Message<IPacketComparable> NextMessage()
+        {
+            Message<IPacketComparable> message = null;
+            int index = 0;
+            try
+            {
+                // The queue count is read outside the lock, so Enqueue may add items while this
+                // loop runs.
+                while(queue.Count > 0)
+                {
+                    lock(queue)
+                    {
+                        message = queue[0];
+                        queue.RemoveAt(0);
+                    }
+                    // The check runs against every remaining entry, not just the first match, so a
+                    // single later duplicate is enough to discard the head.
+                    for(index = 0; index < queue.Count; index++)
+                    {
+                        if(queue[index].CompareTo(message) >= 0)
+                        {
+                            message = null;
+                        }
+                    }
+                    if(message != null)
+                    {
+                        break;
+                    }
+                }
+            }
+            catch(Exception)
+            {
+                message = null;
+            }
+            return message;
+        }
+        /// <summary>
+        /// Each call creates a new thread. The worker field keeps only the latest one.
+        /// </summary>
+        public bool Start()
+        {
+            this.running = true;
+            this.worker = new Thread(this.Run);
+            this.worker.Start();
+            return this.worker.IsAlive;
+        }
+        /// <summary>
+        /// Waits 1 second for the worker to see running = false and then aborts it. This needs
+        /// Start to have run first, or worker is null.
+        /// </summary>
+        public void Stop()
+        {
+            this.running = false;
+            if(!this.worker.Join(1000))
+            {
+                this.worker.Abort();
+            }
+        }
+        [Obsolete]
+        internal class HandlerAdapter : IRequestHandler
+        {
+            IConnectionHandler inner;
+            [Obsolete]
+            public XHandler OnX;
+            [Obsolete]
+            public UpperXHandler OnUpperX;
+            [Obsolete]
+            public YHandler OnY;
+            [Obsolete]
+            public AxHandler OnAx;
+            [Obsolete]
+            public LowerYHandler OnLowerY;
+            [Obsolete]
+            public ZHandler OnZ;
+            [Obsolete]
+            public LowerZHandler OnLowerZ;
+            [Obsolete]
+            public OhHandler OnOh;
+            [Obsolete]
+            public CHandler OnC;
+            [Obsolete]
+            public OiHandler OnOi;
+            [Obsolete]
+            public BHandler OnB;
+            public HandlerAdapter(IConnectionHandler handler)
+            {
+                inner = handler;
+            }
+            ErrorCode IRequestHandler.Dispatch(Object sender, Message<ItemRecord> message)
+            {
+                return OnX(message);
+            }
+            ErrorCode IRequestHandler.Dispatch(Object sender, Message<ProgressTracker> message)
+            {
+                return OnUpperX(message);
+            }
+            ErrorCode IRequestHandler.Dispatch(Object sender, Message<LogEntry> message)
+            {
+                return OnY(message);
+            }
+            ErrorCode IRequestHandler.Dispatch(Object sender, Message<PayloadAx> message)
+            {
+                return OnAx(message);
+            }
+            ErrorCode IRequestHandler.Dispatch(Object sender, Message<StateRecord> message)
+            {
+                return OnLowerY(message);
+            }
+            ErrorCode IRequestHandler.Dispatch(Object sender, Message<CollectorDevice> message)
+            {
+                return OnZ(message);
+            }
+            ErrorCode IRequestHandler.Dispatch(Object sender, Message<CommandRecord> message)
+            {
+                return OnLowerZ(message);
+            }
+            ErrorCode IRequestHandler.Dispatch(Object sender, Message<SettingsRecord> message)
+            {
+                return OnOh(message);
+            }
+            ErrorCode IRequestHandler.Dispatch(Object sender, Message<BatteryLevel> message)
+            {
+                return OnC(message);
+            }
+            ErrorCode IRequestHandler.Dispatch(Object sender, Message<DataHeader> message)
+            {
+                return OnOi(message);
+            }
+            ErrorCode IRequestHandler.Dispatch(Object sender, Message<SettingsBlock> message)
+            {
+                return OnB(message);
+            }
+            /// <summary>
+            /// A null inner handler means the callback is ignored.
+            /// </summary>
+            void IConnectionHandler.A(Object state)
+            {
+                if(inner != null)
+                {
+                    inner.A(state);
+                }
+            }
+            void IConnectionHandler.a(Object state)
+            {
+                if(inner != null)
+                {
+                    inner.a(state);
+                }
+            }
+        }
+        /// <summary>
+        /// The handler must implement one Dispatch overload per frame kind. The overload is chosen
+        /// at compile time from the message's item type.
+        /// </summary>
+        public interface IRequestHandler : IConnectionHandler
+        {
+            ErrorCode Dispatch(Object sender, Message<ItemRecord> message);
+            ErrorCode Dispatch(Object sender, Message<ProgressTracker> message);
+            ErrorCode Dispatch(Object sender, Message<LogEntry> message);
+            ErrorCode Dispatch(Object sender, Message<PayloadAx> message);
+            ErrorCode Dispatch(Object sender, Message<StateRecord> message);
+            ErrorCode Dispatch(Object sender, Message<CollectorDevice> message);
+            ErrorCode Dispatch(Object sender, Message<CommandRecord> message);
+            ErrorCode Dispatch(Object sender, Message<SettingsRecord> message);
+            ErrorCode Dispatch(Object sender, Message<BatteryLevel> message);
+            ErrorCode Dispatch(Object sender, Message<DataHeader> message);
+            ErrorCode Dispatch(Object sender, Message<SettingsBlock> message);
+        }
+    }
+}

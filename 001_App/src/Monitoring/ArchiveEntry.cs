@@ -1,0 +1,192 @@
+using App.Hardware;
+using App.Protocol;
+using App.Remote;
+using App.Resources2;
+using App.Settings;
+using App.Usb;
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace App.Monitoring
+{
+    public class ArchiveEntry : IPacketComparable, IComparable
+    {
+        private DataHeader header = default(DataHeader);
+
+        private string title;
+
+        private DateTime timestamp;
+
+        private string description;
+
+        private List<string> entries = new List<string>();
+
+        public void WriteTo(IRemoteSink sink)
+        {
+            this.header.A(sink);
+            sink.A(this.GetVersionTag());
+            sink.A(this.GetTitle());
+            sink.A(this.GetDescription());
+            sink.A(this.GetTimestamp());
+            sink.A((uint)this.GetEntryCount());
+            foreach (string entry in this.entries)
+            {
+                sink.A(entry);
+            }
+        }
+
+        public void ReadFrom(IRemoteSink source)
+        {
+            this.header.a(source);
+            if (this.GetHeader().A() != EvmevelModel.M8000)
+            {
+                throw new Exception(StringTable.Hl());
+            }
+            if (source.e() != this.GetVersionTag())
+            {
+                throw new Exception(StringTable.HM());
+            }
+            this.title = source.Name();
+            this.description = source.Name();
+            this.timestamp = source.d();
+            int count = (int)source.b();
+            this.entries.Clear();
+            for (int i = 0; i < count; i++)
+            {
+                this.entries.Add(source.Name());
+            }
+        }
+
+        public virtual bool TryReadFrom(Stream stream)
+        {
+            bool result = true;
+            try
+            {
+                FrameWriter writer = new FrameWriter(stream);
+                this.ReadFrom(writer);
+            }
+            catch
+            {
+                result = false;
+            }
+            return result;
+        }
+
+        public virtual bool TryLoadFile(string path)
+        {
+            bool result = true;
+            FileStream fileStream = null;
+            try
+            {
+                fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
+                this.TryReadFrom(fileStream);
+            }
+            catch
+            {
+                result = false;
+            }
+            if (fileStream != null)
+            {
+                fileStream.Close();
+            }
+            return result;
+        }
+
+        public static implicit operator ArchiveEntry(global::App.Protocol.M source)
+        {
+            ArchiveEntry result = null;
+            try
+            {
+                result = new ArchiveEntry();
+                DataHeader header = result.header;
+                header.A((EvmevelModel)260);
+                header.A((DeviceSerial)source.A());
+                result.header = header;
+                result.title = source.c();
+                result.description = source.C();
+                result.timestamp = source.B();
+                result.entries.AddRange(source.e());
+            }
+            catch (Exception)
+            {
+                result = null;
+            }
+            return result;
+        }
+
+        public virtual bool TryWriteTo(Stream stream)
+        {
+            bool result = true;
+            try
+            {
+                FrameWriter writer = new FrameWriter(stream);
+                this.WriteTo(writer);
+            }
+            catch
+            {
+                result = false;
+            }
+            return result;
+        }
+
+        public virtual bool TrySaveFile(string path)
+        {
+            bool result = true;
+            try
+            {
+                FileStream fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                fileStream.Seek(0L, SeekOrigin.End);
+                result = this.TryWriteTo(fileStream);
+                fileStream.Close();
+            }
+            catch
+            {
+                result = false;
+            }
+            return result;
+        }
+
+        int IComparable.CompareTo(object other)
+        {
+            return this.GetHashCode().CompareTo(other.GetHashCode());
+        }
+
+        public string GetTitle()
+        {
+            return this.title;
+        }
+
+        public DateTime GetTimestamp()
+        {
+            return this.timestamp;
+        }
+
+        public DataHeader GetHeader()
+        {
+            return this.header;
+        }
+
+        public string GetDescription()
+        {
+            return this.description;
+        }
+
+        public int GetEntryCount()
+        {
+            return this.entries.Count;
+        }
+
+        public List<string> GetEntries()
+        {
+            return this.entries;
+        }
+
+        public FirmwareVersion GetVersionTag()
+        {
+            return ArchiveEntry.versionTag;
+        }
+
+        private static readonly FirmwareVersion versionTag = new FirmwareVersion(1, 0, 0, 0);
+    }
+}

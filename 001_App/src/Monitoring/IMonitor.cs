@@ -1,0 +1,18 @@
+using System;
+
+using App.Usb;
+
+namespace App.Monitoring
+{
+    /// <summary>
+    /// A USB port that also exposes connection events, a receive handler and device info.
+    /// </summary>
+    public interface IMonitor : IUsbPort
+    {
+        EventRelay Connection { get; }
+        EventHandler Receive { get; set; }
+        IUsbDevice Info();
+        bool IsActive();
+        bool IsIdle();
+    }
+}

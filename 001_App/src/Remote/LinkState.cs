@@ -1,0 +1,11 @@
+namespace App.Remote
+{
+    /// <summary>
+    /// Link lifecycle states; 0xFF marks an unknown state.
+    /// </summary>
+    public enum LinkState : int
+    {
+        Disconnected = 0x00, Connecting = 0x01, Connected = 0x02, Disconnecting = 0x03,
+        Unknown = 0xFF
+    }
+}

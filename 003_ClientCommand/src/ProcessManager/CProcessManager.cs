@@ -1,0 +1,680 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+
+namespace ProcessManager
+{
+	/// <summary>
+	/// Watches the configured helper programs on a background thread, starts, checks and stops
+	/// them, and reports every step through OnSetStatus and OnSetLog. The check, start and stop
+	/// batches share LockToCheckProcess, so only one batch runs at a time.
+	/// </summary>
+	class CProcessManager
+	{
+        public delegate void OnSetStatusHandler(object sender,int ProcessCode, byte Status);
+        public delegate void OnSetLogHandler(object sender,int ProcessCode, byte LogCode);
+        public event OnSetStatusHandler OnSetStatus;
+        public event OnSetLogHandler OnSetLog;
+        private ApplicationConfig.CApplicationConfig ApplicationConfig;
+        private System.Threading.Thread ThreadProcess;
+        private ClientCommand.CClientCommand ClientCommand;
+        private List<ClientCommand.CClientCommand> ClientCommandList;
+        private System.IO.FileSystemWatcher WatcherProcessConfig;
+        public bool EnableVerifyConnections;
+        public int TimeToKeepVerityConnections;
+
+        public bool DoTerminate = false;
+        public bool IsRunning;
+        public bool ConfigUpdate;
+        private object LockToCheckProcess;
+        private DateTime ConfigLastChange;
+        public bool AsService;
+
+        protected void StartThread()
+        {
+            ClientCommandList = new List<ClientCommand.CClientCommand>();
+            // The loop polls flags that other threads set. It ends only when DoTerminate turns
+            // true, and only then is IsRunning cleared.
+            while (!DoTerminate && ThreadProcess.IsAlive)
+            {
+                // A positive TimeToKeepVerityConnections makes every pass verify. With zero, a
+                // pass verifies only after EnableVerifyConnections has been raised, and the flag
+                // is cleared once the pass is done.
+                if (EnableVerifyConnections
+                ||  TimeToKeepVerityConnections > 0)
+                {
+                    // A configuration change is applied here only when running as a service. The
+                    // programs are stopped before the new configuration is loaded, so each stop is
+                    // sent to the host and port from the old configuration.
+                    if (AsService)
+                    {
+                        if (ConfigUpdate)
+                        {
+                            // The flag is cleared before the stop and the reload. A change that
+                            // arrives while they run sets it again and gets picked up on a later
+                            // pass.
+                            ConfigUpdate = false;
+                            ProcessStopAllToRestart();
+                            DataModule.CDataModuleControl.LoadConfig();
+                            ApplicationConfig = DataModule.CDataModuleControl.GetApplicationConfig();
+                        }
+                    }
+                    VerifyConnections();
+                    EnableVerifyConnections = false;
+                }
+                // Zero gives a 100 ms idle poll. Any other value is used as the sleep in
+                // milliseconds, so 5000 means one verification every 5 seconds.
+                if (TimeToKeepVerityConnections == 0)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                else
+                {
+                    System.Threading.Thread.Sleep(TimeToKeepVerityConnections);
+                }
+            }
+            IsRunning = false;
+        }
+
+        public void Stop()
+        {
+            // DoTerminate is set before the thread is suspended. Once suspended, the loop cannot
+            // reach the end that clears IsRunning.
+            DoTerminate = true;
+            ThreadProcess.Suspend();
+        }
+
+        /// <summary>
+        /// Resets the flags and creates the lock before the thread starts, because
+        /// VerifyConnections enters LockToCheckProcess on that thread. A failure while reading the
+        /// configuration or setting up the watcher is shown in a message box, and the thread starts
+        /// anyway.
+        /// </summary>
+        public void Start()
+       {
+            ConfigUpdate = false;
+            EnableVerifyConnections = false;
+            DoTerminate = false;
+            IsRunning = true;
+            ClientCommand = new ClientCommand.CClientCommand();
+            LockToCheckProcess = new object();
+            try
+            {
+		        ApplicationConfig = DataModule.CDataModuleControl.GetApplicationConfig();
+                // The watcher exists only when StopAndStartProcessWhenConfigChanged is set.
+                // Without it, configuration edits are never picked up automatically.
+                if (DataModule.CDataModuleControl.GetApplicationConfig().Guardian.StopAndStartProcessWhenConfigChanged)
+                {
+                    try
+                    {
+                        WatcherProcessConfig = new System.IO.FileSystemWatcher();
+                        WatcherProcessConfig.Filter = "Config.XML";
+                        WatcherProcessConfig.Path = CustomFunction.CCustomFunction.PathCombine(true,CustomFunction.CCustomFunction.GetProgramDataPath(),"Config");
+                        WatcherProcessConfig.Changed += new System.IO.FileSystemEventHandler(ProcessConfigChanged);
+                        WatcherProcessConfig.EnableRaisingEvents = true;
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
+                    }
+                }
+	        }
+	        catch (Exception ex)
+	        {
+		        MessageBox.Show(ex.Message);
+	        }
+            
+            ThreadProcess = new System.Threading.Thread(StartThread);
+            ThreadProcess.Start();
+        }
+
+        /// <summary>
+        /// Returns true when the program was launched or a process with the same file name was
+        /// already running. The name is matched without the extension, so "C:\\App\\Scheduler.exe"
+        /// is matched by "Scheduler". A null path is logged as InvalidPath and reported as an
+        /// error. Any exception is swallowed and also ends up as NotStarted plus Error.
+        /// </summary>
+        public bool ProcessStart(int ProcessCode, string PathAndApplication,bool WaitTerminate)
+        {
+            bool ReturnValue = false;
+            string FilePath, FilenameWithoutExtension, Extension;
+            try
+            {
+                if (PathAndApplication != null)
+                {
+                    DoOnSetLog(ProcessCode, CProcessLogCode.Starting);
+                    FilenameWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(PathAndApplication);
+                    Extension = System.IO.Path.GetExtension(PathAndApplication);
+                    FilePath = System.IO.Path.GetDirectoryName(PathAndApplication);
+                    if (System.Diagnostics.Process.GetProcessesByName(FilenameWithoutExtension).Length <= 0)
+                    {
+                        System.Diagnostics.Process NewProcess = new System.Diagnostics.Process();
+                        NewProcess.EnableRaisingEvents = false;
+                        // The working directory is set to the program's folder and only the bare
+                        // file name is passed, so the program starts from its own folder.
+                        NewProcess.StartInfo.WorkingDirectory = FilePath;
+                        NewProcess.StartInfo.FileName = FilenameWithoutExtension + Extension;
+                        NewProcess.Start();
+                        // When waiting, DoEvents keeps the message pump running until the child
+                        // exits, polling every 100 ms.
+                        if (WaitTerminate)
+                        {
+                            while (!NewProcess.HasExited)
+                            {
+                                System.Windows.Forms.Application.DoEvents();
+                                System.Threading.Thread.Sleep(100);
+                            }
+                        }
+                        ReturnValue = true;
+                    }
+                    else
+                    {
+                        ReturnValue = true;
+                    }
+                }
+                else
+                {
+                    DoOnSetLog(ProcessCode, CProcessLogCode.InvalidPath);
+                }
+            }
+            catch
+            {
+            }
+            if (ReturnValue)
+            {
+                SetStatus(ProcessCode, GSProcessStatus.Started);
+                DoOnSetLog(ProcessCode, CProcessLogCode.Started);
+            }
+            else
+            {
+                DoOnSetLog(ProcessCode, CProcessLogCode.NotStarted);
+                SetStatus(ProcessCode, GSProcessStatus.Error);
+            }
+            return ReturnValue;
+        }
+
+        /// <summary>
+        /// Makes at most two rounds. Each round first checks whether the program answers, and when
+        /// it does not and AutoStart is set, launches it. The second round rechecks after that
+        /// launch. Inactive programs are skipped entirely.
+        /// </summary>
+        protected void CheckAndConnect(int ProcessCode, bool Active, string Host, int Port, bool AutoStart, string Path, string ProcessName, string ProcessID)
+        {
+            int i;        
+            if (Active)
+            {       
+                for (i = 0; i < 2; i++)
+                {
+                    if (Check(ProcessCode, Host, Port, ProcessName, ProcessID)) break;
+                    else if (AutoStart)
+                    {
+                        if (Active)
+                        {
+                            ProcessStart(ProcessCode, Path, false);
+                        }
+                    }
+                }
+            }
+        }
+
+        private void VerifyConnectionApplicationToInterface()
+        {
+            CheckAndConnect((int)GSProcessCode.Scheduler, ApplicationConfig.ProgramSchedule.Active, ApplicationConfig.ProgramSchedule.Host, ApplicationConfig.ProgramSchedule.ServerProcessPort, ApplicationConfig.ProgramSchedule.AutoStart, ApplicationConfig.ProgramSchedule.Path, "Scheduler", CGlobalVariable.ScheduleID);
+            CheckAndConnect((int)GSProcessCode.ReportGen, ApplicationConfig.CreateReport.Active, ApplicationConfig.CreateReport.Host, ApplicationConfig.CreateReport.ServerProcessPort, ApplicationConfig.CreateReport.AutoStart, ApplicationConfig.CreateReport.Path, "ReportGen", CGlobalVariable.ReportGenID);
+            CheckAndConnect((int)GSProcessCode.FileServer, ApplicationConfig.FileServer.Active, ApplicationConfig.FileServer.Host, ApplicationConfig.FileServer.ServerProcessPort, ApplicationConfig.FileServer.AutoStart, ApplicationConfig.FileServer.Path, "FileCatcher", CGlobalVariable.FileCatcherID);
+            CheckAndConnect((int)GSProcessCode.FileImport, ApplicationConfig.ImportDownload.Active, ApplicationConfig.ImportDownload.Host, ApplicationConfig.ImportDownload.ServerProcessPort, ApplicationConfig.ImportDownload.AutoStart, ApplicationConfig.ImportDownload.Path, "FileImport", CGlobalVariable.FileImportID);
+            CheckAndConnect((int)GSProcessCode.Deployer, ApplicationConfig.Deployer.Active, ApplicationConfig.Deployer.Host, ApplicationConfig.Deployer.ServerProcessPort, ApplicationConfig.Deployer.AutoStart, ApplicationConfig.Deployer.Path, "Deployer", CGlobalVariable.DeployID);
+            CheckAndConnect((int)GSProcessCode.TraxxerEngine, ApplicationConfig.RealTimePatrol.Active, ApplicationConfig.RealTimePatrol.Host, ApplicationConfig.RealTimePatrol.ServerProcessPort, ApplicationConfig.RealTimePatrol.AutoStart, ApplicationConfig.RealTimePatrol.Path, "TraxxerEngine", CGlobalVariable.TraxxerEngineID);
+            CheckAndConnect((int)GSProcessCode.Comm, ApplicationConfig.CommCenter.Active, ApplicationConfig.CommCenter.Host, ApplicationConfig.CommCenter.ServerProcessPort, ApplicationConfig.CommCenter.AutoStart, ApplicationConfig.CommCenter.Path, "Comm", CGlobalVariable.CommID);
+            CheckAndConnect((int)GSProcessCode.XMLTranslator, ApplicationConfig.ConvertDownloadUpload.Active, ApplicationConfig.ConvertDownloadUpload.Host, ApplicationConfig.ConvertDownloadUpload.ServerProcessPort, ApplicationConfig.ConvertDownloadUpload.AutoStart, ApplicationConfig.ConvertDownloadUpload.Path, "XMLTranslator", CGlobalVariable.ConvertDownloadUploadID);
+            CheckAndConnect((int)GSProcessCode.FileClient, ApplicationConfig.FileClient.Active, ApplicationConfig.FileClient.Host, ApplicationConfig.FileClient.ServerProcessPort, ApplicationConfig.FileClient.AutoStart, ApplicationConfig.FileClient.Path, "FilePitcher", CGlobalVariable.FilePitcherID);
+        }
+
+        /// <summary>
+        /// Leaves ClientCommand pointing at the cached connection for ProcessCode, or creates one
+        /// and adds it. The check after the loop tells a real match apart from the last item the
+        /// loop happened to visit. The shared field means callers must hold LockToCheckProcess.
+        /// </summary>
+        protected void SetClientCommand(int ProcessCode)
+        {
+            int i;
+            ClientCommand = null;
+            for (i = 0; i < ClientCommandList.Count; i++)
+            {
+                ClientCommand = (ClientCommand.CClientCommand)ClientCommandList[i];
+                if (ClientCommand.Id == ProcessCode)
+                {
+                    break;
+                }
+            }
+            if (ClientCommand == null || ClientCommand.Id!=ProcessCode)
+            {
+                ClientCommand = new ClientCommand.CClientCommand();
+                ClientCommand.Id = ProcessCode;
+                ClientCommandList.Add(ClientCommand);
+            }
+        }
+
+        protected void RemoveClientCommand(ClientCommand.CClientCommand ClientCommand)
+        {
+            ClientCommandList.Remove(ClientCommand);
+        }
+
+        /// <summary>
+        /// Tries to connect and ping up to Tries times, waiting 10 ms between failures. Every
+        /// failed attempt reports ErrorConnection, and the first success reports Connected and
+        /// stops. With Tries at 0 or less, nothing is attempted and the result is false.
+        /// </summary>
+        protected bool ProcessCheck(int ProcessCode,string Host, int Port,int Tries)
+        {
+            bool ReturnValue = false;
+            SetStatus(ProcessCode, GSProcessStatus.Check);
+            SetClientCommand(ProcessCode);
+            if (ClientCommand != null)
+            {
+                while (!ReturnValue && Tries > 0)
+                {
+                    if (ClientCommand.OpenIfNotOpned(Host, Port))
+                    {
+                        if (ClientCommand.SendPing())
+                        {
+                            ReturnValue = true;
+                        }
+                    }
+                    if (ReturnValue)
+                    {
+                        SetStatus(ProcessCode, GSProcessStatus.Connected);
+                    }
+                    else
+                    {
+                        System.Threading.Thread.Sleep(10);
+                        SetStatus(ProcessCode, GSProcessStatus.ErrorConnection);
+                    }
+                    Tries--;
+                }
+            }
+            return ReturnValue;
+        }
+
+        protected void SetStatus(int ProcessCode,byte ConnectionStatus)
+        {
+            DoOnSetStatus(ProcessCode, ConnectionStatus);
+        }
+
+        /// <summary>
+        /// Runs the database check first and then the program checks, all under the shared lock.
+        /// </summary>
+        private void VerifyConnections()
+        {
+            bool MyLock = false;
+            try
+            {
+                //Para evitar que vários eventos aconteçam ao mesmo tempo
+                System.Threading.Monitor.Enter(LockToCheckProcess, ref MyLock);
+                VerifyConnectionApplicationToDataBase();
+                VerifyConnectionApplicationToInterface();
+            }
+            finally
+            {
+                if (MyLock)
+                {
+                    System.Threading.Monitor.Exit(LockToCheckProcess);
+                }
+            }
+        }
+
+        private void VerifyConnectionApplicationToDataBase()
+        {
+            // When the connection is missing or not Open, one reopen is attempted. Any state after
+            // the attempt other than Open is reported as ErrorConnection.
+            if (DataModule.CDataModuleControl.GetConnection() != null && DataModule.CDataModuleControl.GetConnectionState() == System.Data.ConnectionState.Open)
+            {
+                DoOnSetStatus((int)GSProcessCode.DataBase, GSProcessStatus.Connected);
+            }
+            else 
+            { 
+                DoOnSetStatus((int)GSProcessCode.DataBase, GSProcessStatus.Check);
+                DataModule.CDataModuleControl.OpenDatabase();
+                switch (DataModule.CDataModuleControl.GetConnectionState())
+                {
+                    case System.Data.ConnectionState.Open:
+                        DoOnSetStatus((int)GSProcessCode.DataBase, GSProcessStatus.Connected);;
+                        break;
+                    default:
+                        DoOnSetStatus((int)GSProcessCode.DataBase, GSProcessStatus.ErrorConnection);
+                        break;
+                }
+            }
+
+        }
+
+        protected void DoOnSetStatus(int ProcessCode,byte Status)
+        {
+            if (OnSetStatus != null)
+            {
+                OnSetStatus(this,ProcessCode,Status);
+            }
+        }
+
+        protected void DoOnSetLog(int ProcessCode,byte LogCode)
+        {
+            if (OnSetLog != null)
+            {
+                OnSetLog(this,ProcessCode,LogCode);
+            }
+        }
+
+        /// <summary>
+        /// A named mutex that exists means the program is running. An access-denied error still
+        /// proves the mutex exists, so it also counts as running. The handle is closed at once so
+        /// this check does not keep the mutex alive.
+        /// </summary>
+        private bool CheckMutexExist(string ApplicationID)
+        {
+            bool result = false;
+            System.Threading.Mutex theMutex = null;
+            try
+            {
+                theMutex = System.Threading.Mutex.OpenExisting(ApplicationID);
+                if (theMutex != null)
+                {
+                    theMutex.Close();
+                    result = true;
+                }
+            }
+            catch (System.Threading.WaitHandleCannotBeOpenedException)
+            {
+                result = false;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                result = true;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// A program counts as found only when its mutex exists and it answers a single ping. With
+        /// no mutex, the result is Inactive with Error status, and no network attempt is made.
+        /// </summary>
+        public bool Check(int ProcessCode, string Host, int Port, string ProcessName, string ProcessID)
+        {
+            bool ReturnValue = false;
+            DoOnSetLog(ProcessCode, CProcessLogCode.StartingCheck);
+            SetStatus(ProcessCode, GSProcessStatus.Check);
+            if (CheckMutexExist(ProcessID))
+            {
+                DoOnSetLog(ProcessCode, CProcessLogCode.Active);
+                if (ProcessCheck(ProcessCode, Host, Port,1))
+                {
+                    DoOnSetLog(ProcessCode, CProcessLogCode.Found);
+                    ReturnValue = true;
+                }
+                else
+                {
+                    DoOnSetLog(ProcessCode, CProcessLogCode.NotFound);
+                    SetStatus(ProcessCode, GSProcessStatus.ErrorConnection);
+                }
+            }
+            else
+            {
+                DoOnSetLog(ProcessCode, CProcessLogCode.Inactive);
+                SetStatus(ProcessCode,  GSProcessStatus.Error);
+            }
+            return ReturnValue;
+        }
+
+        /// <summary>
+        /// Returns true when the program acknowledged the stop or was not running at all. The
+        /// cached connection is closed and dropped after any attempt that got connected, so the
+        /// next check opens a fresh one. Exceptions are swallowed and give false.
+        /// </summary>
+        public bool ProcessStop(int ProcessCode,string Host, int Port, string ProcessID)
+        {
+            bool ReturnValue = false;
+            DoOnSetLog(ProcessCode,CProcessLogCode.Finalizing);
+            SetStatus(ProcessCode,GSProcessStatus.Check);
+            try
+            {
+                SetClientCommand(ProcessCode);
+                if (CheckMutexExist(ProcessID))
+                {
+                    if (ClientCommand.OpenIfNotOpned(Host, Port))
+                    {
+                        if (ClientCommand.SendStop())
+                        {
+                            ReturnValue = true;
+                            DoOnSetLog(ProcessCode, CProcessLogCode.Terminated);
+                            SetStatus(ProcessCode, GSProcessStatus.Disconnected);
+                        }
+                        else
+                        {
+                            SetStatus(ProcessCode, GSProcessStatus.ErrorConnection);
+                            DoOnSetLog(ProcessCode, CProcessLogCode.ComunicationError);
+                        }
+                        ClientCommand.Close();
+                        RemoveClientCommand(ClientCommand);
+                    }
+                    else
+                    {
+                        SetStatus(ProcessCode, GSProcessStatus.ErrorConnection);
+                    }
+                }
+                else
+                {
+                    SetStatus(ProcessCode, GSProcessStatus.Disconnected);
+                    ReturnValue = true;
+                }
+            }
+            catch
+            {
+            }
+            return ReturnValue;
+        }
+
+        public void ProcessStopAll()
+        {
+            bool MyLock = false;
+            try
+            {
+                System.Threading.Monitor.Enter(LockToCheckProcess, ref MyLock);
+                ProcessStop((int)GSProcessCode.Scheduler, ApplicationConfig.ProgramSchedule.Host, ApplicationConfig.ProgramSchedule.ServerProcessPort, CGlobalVariable.ScheduleID);
+                ProcessStop((int)GSProcessCode.ReportGen, ApplicationConfig.CreateReport.Host, ApplicationConfig.CreateReport.ServerProcessPort, CGlobalVariable.ReportGenID);
+                ProcessStop((int)GSProcessCode.FileServer, ApplicationConfig.FileServer.Host, ApplicationConfig.FileServer.ServerProcessPort, CGlobalVariable.FileCatcherID);
+                ProcessStop((int)GSProcessCode.FileImport, ApplicationConfig.ImportDownload.Host, ApplicationConfig.ImportDownload.ServerProcessPort, CGlobalVariable.FileImportID);
+                ProcessStop((int)GSProcessCode.Deployer, ApplicationConfig.Deployer.Host, ApplicationConfig.Deployer.ServerProcessPort, CGlobalVariable.DeployID);
+                ProcessStop((int)GSProcessCode.TraxxerEngine, ApplicationConfig.RealTimePatrol.Host, ApplicationConfig.RealTimePatrol.ServerProcessPort, CGlobalVariable.TraxxerEngineID);
+                ProcessStop((int)GSProcessCode.Comm, ApplicationConfig.CommCenter.Host, ApplicationConfig.CommCenter.ServerProcessPort, CGlobalVariable.CommID);
+                ProcessStop((int)GSProcessCode.XMLTranslator, ApplicationConfig.ConvertDownloadUpload.Host, ApplicationConfig.ConvertDownloadUpload.ServerProcessPort, CGlobalVariable.ConvertDownloadUploadID);
+                ProcessStop((int)GSProcessCode.FileClient, ApplicationConfig.FileClient.Host, ApplicationConfig.FileClient.ServerProcessPort, CGlobalVariable.FilePitcherID);
+            }
+            finally
+            {
+                if (MyLock)
+                {
+                    System.Threading.Monitor.Exit(LockToCheckProcess);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Stops only the subset that is restarted when the configuration changes. FileServer,
+        /// Comm, XMLTranslator and FileClient keep running.
+        /// </summary>
+        public void ProcessStopAllToRestart()
+        {
+            bool MyLock = false;
+            try
+            {
+                //Para evitar que vários eventos aconteçam ao mesmo tempo
+                System.Threading.Monitor.Enter(LockToCheckProcess, ref MyLock);
+                ProcessStop((int)GSProcessCode.Scheduler, ApplicationConfig.ProgramSchedule.Host, ApplicationConfig.ProgramSchedule.ServerProcessPort, CGlobalVariable.ScheduleID);
+                ProcessStop((int)GSProcessCode.ReportGen, ApplicationConfig.CreateReport.Host, ApplicationConfig.CreateReport.ServerProcessPort, CGlobalVariable.ReportGenID);
+                ProcessStop((int)GSProcessCode.FileImport, ApplicationConfig.ImportDownload.Host, ApplicationConfig.ImportDownload.ServerProcessPort, CGlobalVariable.FileImportID);
+                ProcessStop((int)GSProcessCode.Deployer, ApplicationConfig.Deployer.Host, ApplicationConfig.Deployer.ServerProcessPort, CGlobalVariable.DeployID);
+                ProcessStop((int)GSProcessCode.TraxxerEngine, ApplicationConfig.RealTimePatrol.Host, ApplicationConfig.RealTimePatrol.ServerProcessPort, CGlobalVariable.TraxxerEngineID);
+            }
+            finally
+            {
+                if (MyLock)
+                {
+                    System.Threading.Monitor.Exit(LockToCheckProcess);
+                }
+            }
+        }
+
+        public void ProcessCheckAll()
+        {
+            bool MyLock = false;
+            try
+            {
+                //Para evitar que vários eventos aconteçam ao mesmo tempo
+                System.Threading.Monitor.Enter(LockToCheckProcess, ref MyLock);
+                Check((int)GSProcessCode.Scheduler, ApplicationConfig.ProgramSchedule.Host, ApplicationConfig.ProgramSchedule.ServerProcessPort, "Scheduler", CGlobalVariable.ScheduleID);
+                Check((int)GSProcessCode.ReportGen, ApplicationConfig.CreateReport.Host, ApplicationConfig.CreateReport.ServerProcessPort, "ReportGen", CGlobalVariable.ReportGenID);
+                Check((int)GSProcessCode.FileServer, ApplicationConfig.FileServer.Host, ApplicationConfig.FileServer.ServerProcessPort, "FileCatcher", CGlobalVariable.FileCatcherID);
+                Check((int)GSProcessCode.FileImport, ApplicationConfig.ImportDownload.Host, ApplicationConfig.ImportDownload.ServerProcessPort, "FileImport", CGlobalVariable.FileImportID);
+                Check((int)GSProcessCode.Deployer, ApplicationConfig.Deployer.Host, ApplicationConfig.Deployer.ServerProcessPort, "Deployer", CGlobalVariable.DeployID);
+                Check((int)GSProcessCode.TraxxerEngine, ApplicationConfig.RealTimePatrol.Host, ApplicationConfig.RealTimePatrol.ServerProcessPort, "TraxxerEngine", CGlobalVariable.TraxxerEngineID);
+                Check((int)GSProcessCode.Comm, ApplicationConfig.CommCenter.Host, ApplicationConfig.CommCenter.ServerProcessPort, "Comm", CGlobalVariable.CommID);
+                Check((int)GSProcessCode.XMLTranslator, ApplicationConfig.ConvertDownloadUpload.Host, ApplicationConfig.ConvertDownloadUpload.ServerProcessPort, "XMLTranslator", CGlobalVariable.ConvertDownloadUploadID);
+                Check((int)GSProcessCode.FileClient, ApplicationConfig.FileClient.Host, ApplicationConfig.FileClient.ServerProcessPort, "FilePitcher", CGlobalVariable.FilePitcherID);
+                VerifyConnectionApplicationToDataBase();
+            }
+            finally
+            {
+                if (MyLock)
+                {
+                    System.Threading.Monitor.Exit(LockToCheckProcess);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The launches run under the lock. ProcessCheckAll is called only after the lock is
+        /// released, because it enters the same lock itself.
+        /// </summary>
+        public void ProcessStartAll()
+        {
+            bool MyLock = false;
+            try
+            {
+                //Para evitar que vários eventos aconteçam ao mesmo tempo
+                System.Threading.Monitor.Enter(LockToCheckProcess, ref MyLock);
+                if (ApplicationConfig.ProgramSchedule.Active)
+                {
+                    ProcessStart((int)GSProcessCode.Scheduler, ApplicationConfig.ProgramSchedule.Path, false);
+                }
+                if (ApplicationConfig.CreateReport.Active)
+                {
+                    ProcessStart((int)GSProcessCode.ReportGen, ApplicationConfig.CreateReport.Path, false);
+                }
+                if (ApplicationConfig.FileServer.Active)
+                {
+                    ProcessStart((int)GSProcessCode.FileServer, ApplicationConfig.FileServer.Path, false);
+                }
+                if (ApplicationConfig.ImportDownload.Active)
+                {
+                    ProcessStart((int)GSProcessCode.FileImport, ApplicationConfig.ImportDownload.Path, false);
+                }
+                if (ApplicationConfig.Deployer.Active)
+                {
+                    ProcessStart((int)GSProcessCode.Deployer, ApplicationConfig.Deployer.Path, false);
+               }
+                if (ApplicationConfig.RealTimePatrol.Active)
+                {
+                    ProcessStart((int)GSProcessCode.TraxxerEngine, ApplicationConfig.RealTimePatrol.Path, false);
+               }
+                if (ApplicationConfig.CommCenter.Active)
+                {
+                    ProcessStart((int)GSProcessCode.Comm, ApplicationConfig.CommCenter.Path, false);
+                }
+                if (ApplicationConfig.ConvertDownloadUpload.Active)
+                {
+                    ProcessStart((int)GSProcessCode.XMLTranslator, ApplicationConfig.ConvertDownloadUpload.Path, false);
+                }
+                if (ApplicationConfig.FileClient.Active)
+                {
+                    ProcessStart((int)GSProcessCode.FileClient, ApplicationConfig.FileClient.Path, false);
+               }
+            }
+            finally
+            {
+                if (MyLock)
+                {
+                    System.Threading.Monitor.Exit(LockToCheckProcess);
+                }
+            }
+            ProcessCheckAll();
+        }
+
+        /// <summary>
+        /// True only when none of the five mutexes of the restart subset exists. The Comm and file
+        /// programs are not considered.
+        /// </summary>
+        protected bool CheckAllProcessIsStopedToRestart()
+        {
+            bool ReturnValue = false;
+            if (!CheckMutexExist(CGlobalVariable.ReportGenID)
+            && !CheckMutexExist(CGlobalVariable.FileImportID)
+            && !CheckMutexExist(CGlobalVariable.ScheduleID)
+            && !CheckMutexExist(CGlobalVariable.TraxxerEngineID)
+            && !CheckMutexExist(CGlobalVariable.DeployID))
+            {
+                ReturnValue = true;
+            }
+            return ReturnValue;
+        }
+
+        public void ReloadConfig()
+        {
+            ApplicationConfig = DataModule.CDataModuleControl.GetApplicationConfig();
+        }
+
+
+        /// <summary>
+        /// Runs on a watcher thread. ConfigUpdate is always raised for the service loop, but
+        /// reloading here happens at most once per 5 seconds, because one save usually fires
+        /// several Changed events. The 1 s sleep gives the writer time to finish before the file is
+        /// read.
+        /// </summary>
+        protected void ProcessConfigChanged(object sender, System.IO.FileSystemEventArgs e)
+        {
+            bool MyLock = false;
+            try
+            {
+                //Para evitar que vários eventos aconteçam ao mesmo tempo
+                System.Threading.Monitor.Enter(LockToCheckProcess, ref MyLock);
+                ConfigUpdate = true;
+                if (ConfigLastChange == DateTime.MinValue
+                ||  ConfigLastChange.AddSeconds(5) < DateTime.Now
+                )
+                {
+                    try
+                    {
+                        System.Threading.Thread.Sleep(1000);
+                        DataModule.CDataModuleControl.LoadConfig();
+                        ApplicationConfig = DataModule.CDataModuleControl.GetApplicationConfig();
+                        SetStatus((int)GSProcessCode.Guardian, GSProcessStatus.Reload);
+                    }
+                    finally
+                    {
+                        // The timestamp is set in finally, so a failed load still starts the
+                        // 5-second window.
+                        ConfigLastChange = DateTime.Now;
+                    }
+                }
+            }
+            finally
+            {
+                if (MyLock)
+                {
+                    System.Threading.Monitor.Exit(LockToCheckProcess);
+                }
+            }
+        }
+
+	}
+
+}
