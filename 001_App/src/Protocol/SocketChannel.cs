@@ -11,12 +11,12 @@ namespace App.Protocol
     public class SocketChannel
     {
         /// <summary>
-        /// Count of bytes stored by the last ReceiveExact call; as a ushort it wraps past 65535, so
+        /// Count of bytes stored by the last ReadData call; as a ushort it wraps past 65535, so
         /// a single read must stay below that size.
         /// </summary>
-        public ushort BytesReceived;
+        public ushort TotalBytesReceived;
         /// <summary>
-        /// Idle limit for ReceiveExact, converted to ticks at 10000 ticks per millisecond, so the
+        /// Idle limit for ReadData, converted to ticks at 10000 ticks per millisecond, so the
         /// default 20000 is 200,000,000 ticks.
         /// </summary>
         public long TimeoutMilliseconds;
@@ -27,7 +27,7 @@ namespace App.Protocol
             TimeoutMilliseconds = 20000;
         }
 
-        public Socket ActiveSocket
+        public Socket Socket
         {
             get { return this.socket; }
             set { this.socket = value; }
@@ -35,38 +35,38 @@ namespace App.Protocol
 
         /// <summary>
         /// Fills buffer from offset until count bytes have arrived, the idle deadline passes or the
-        /// peer disconnects; on return BytesReceived holds how many were stored, which can be fewer
+        /// peer disconnects; on return TotalBytesReceived holds how many were stored, which can be fewer
         /// than count.
         /// </summary>
-        public void ReceiveExact(ref byte[] buffer, int offset, int count)
+        public void ReadData(ref byte[] buffer, int offset, int count)
         {
             byte[] chunk = new byte[count];
-            this.BytesReceived = 0;
+            this.TotalBytesReceived = 0;
             // A 1 ms receive timeout keeps a Receive call from blocking past the polling loop's
             // own deadline checks.
-            this.ActiveSocket.ReceiveTimeout = 1;
+            this.Socket.ReceiveTimeout = 1;
             int index;
             int received;
             long deadline;
             deadline = DateTime.Now.Ticks + this.TimeoutMilliseconds * 10000;
-            // Each pass also peeks the socket through IsConnected, so a closed peer ends the loop
+            // Each pass also peeks the socket through Connected, so a closed peer ends the loop
             // before the deadline.
-            while (this.BytesReceived < count && deadline > DateTime.Now.Ticks && this.IsConnected())
+            while (this.TotalBytesReceived < count && deadline > DateTime.Now.Ticks && this.Connected())
             {
                 received = 0;
                 try
                 {
-                    if (this.ActiveSocket.Available > 0)
+                    if (this.Socket.Available > 0)
                     {
                         // Asks only for the bytes still missing, so data belonging to the next
                         // message stays queued in the socket.
-                        received = this.ActiveSocket.Receive(chunk, count - this.BytesReceived, SocketFlags.None);
+                        received = this.Socket.Receive(chunk, count - this.TotalBytesReceived, SocketFlags.None);
                         if (received > 0)
                         {
                             for (index = 0; index < received; index++)
                             {
-                                buffer[offset + this.BytesReceived] = chunk[index];
-                                this.BytesReceived++;
+                                buffer[offset + this.TotalBytesReceived] = chunk[index];
+                                this.TotalBytesReceived++;
                             }
                             // The deadline is idle time, not total time: any progress restarts the
                             // full window.
@@ -93,14 +93,14 @@ namespace App.Protocol
         /// Returns the requested length whether or not the send succeeded, because failures are
         /// swallowed.
         /// </summary>
-        public int SendBytes(byte[] data, int length)
+        public int SendData(byte[] data, int length)
         {
             try
             {
                 // Unread incoming bytes are thrown away first, so the next reply read does not
                 // start with stale data.
-                this.DiscardPending();
-                this.ActiveSocket.Send(data, length, SocketFlags.None);
+                this.Clear();
+                this.Socket.Send(data, length, SocketFlags.None);
             }
             catch
             {
@@ -111,19 +111,19 @@ namespace App.Protocol
         /// <summary>
         /// Reads and drops everything queued on the socket until one poll finds nothing available.
         /// </summary>
-        public void DiscardPending()
+        public void Clear()
         {
             int available = 0;
             byte idleRounds = 0;
             // With a limit of 1, the first empty poll ends the loop; any read resets the count.
             while (idleRounds < 1)
             {
-                available = this.ActiveSocket.Available;
+                available = this.Socket.Available;
                 if (available > 0)
                 {
-                    this.ActiveSocket.ReceiveTimeout = 1;
+                    this.Socket.ReceiveTimeout = 1;
                     byte[] discarded = new byte[available];
-                    this.ActiveSocket.Receive(discarded, available, SocketFlags.None);
+                    this.Socket.Receive(discarded, available, SocketFlags.None);
                     idleRounds = 0;
                 }
                 else
@@ -137,7 +137,7 @@ namespace App.Protocol
         /// Uses a one-byte non-blocking peek, which tests the link without consuming data; the
         /// caller's blocking mode is restored in finally.
         /// </summary>
-        public bool IsConnected()
+        public bool Connected()
         {
             bool connected = false;
             int size = 1;

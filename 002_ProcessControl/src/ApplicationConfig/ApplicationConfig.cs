@@ -1,7 +1,5 @@
 using System;
-using Structure;
 using System.IO;
-using Collector;
 
 namespace ApplicationConfig
 {
@@ -348,6 +346,7 @@ namespace ApplicationConfig
         public Boolean StopAndStartProcessWhenConfigChanged;
     }
 
+#if DUPLICATE_OF_CAPPLICATIONCONFIG // CConfigMap is built from 003's CApplicationConfig.cs
     [Serializable]
     public class CConfigMap
     {
@@ -359,4 +358,5 @@ namespace ApplicationConfig
         public Boolean EnableOverView;
         public Boolean EnableSelectType;
     }
+#endif
 }

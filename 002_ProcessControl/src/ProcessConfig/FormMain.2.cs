@@ -5,11 +5,7 @@ using System.Windows.Forms;
 using FrameWorkForm;
 using System.IO;
 using ApplicationConfig;
-using CommClientProcess;
-using CommCenterProcess;
-using DriverMapControl;
 using Globals;
-using DriverGuardusX_Download;
 using System.Diagnostics;
 
 namespace ProcessConfig

@@ -9,9 +9,6 @@ using FrameWorkForm;
 using FormComposite;
 using System.Text;
 using CustomFunction;
-using ReportCommand;
-using Config.My.Resources;
-using Config;
 #endregion
 
 namespace ProcessConfig
@@ -157,8 +154,8 @@ namespace ProcessConfig
             this.ApplicationConfig.CommCenter.Path = this.maskedTextBoxCommCenterPath.Text;
             this.ApplicationConfig.CommCenter.AutoStart = this.checkBoxCommCenterAutoStart.Checked;
             this.ApplicationConfig.CommCenter.Active = this.checkBoxCommCenterActive.Checked;
-            this.ApplicationConfig.CommCenter.SetEvmevelClock = this.checkBoxCommCenterSetEvmevelClock.Checked;
-            this.ApplicationConfig.CommCenter.ClearEvmevelData = this.checkBoxCommCenterClearEvmevelData.Checked;
+            this.ApplicationConfig.CommCenter.SetGuardusClock = this.checkBoxCommCenterSetGuardusClock.Checked;
+            this.ApplicationConfig.CommCenter.ClearGuardusData = this.checkBoxCommCenterClearGuardusData.Checked;
             this.ApplicationConfig.CommCenter.DownloadCollectorEnabled = this.checkBoxCommCenterDownloadCollectorEnabled.Checked;
             this.ApplicationConfig.CommCenter.DownloadNetEnabled = this.checkBoxCommCenterDownloadNetEnabled.Checked;
             this.ApplicationConfig.CommCenter.DownloadSerialEnabled = this.checkBoxCommCenterDownloadSerialEnabled.Checked;
@@ -181,8 +178,8 @@ namespace ProcessConfig
             this.ApplicationConfig.CommCenter.PathDownloadCopy = this.maskedTextBoxCommCenterPathDownloadCopy.Text;
             this.ApplicationConfig.CommCenter.MakeDownloadCopy = this.checkBoxCommCenterMakeDownloadCopy.Checked;
             this.ApplicationConfig.CommCenter.PathDump = this.maskedTextBoxCommCenterPathDump.Text;
-            this.ApplicationConfig.CommCenter.EnableHandshakeEvmevelT = this.checkBoxCommCenterEvmevelT.Checked;
-            this.ApplicationConfig.CommCenter.EnableHandshakeEvmevelG = this.checkBoxCommCenterEvmevelG.Checked;
+            this.ApplicationConfig.CommCenter.EnableHandshakeGuardusT = this.checkBoxCommCenterGuardusT.Checked;
+            this.ApplicationConfig.CommCenter.EnableHandshakeGuardusG = this.checkBoxCommCenterGuardusG.Checked;
             this.ApplicationConfig.CommCenter.EnableHandshakeThePipe = this.checkBoxCommCenterThePipe.Checked;
 
             // ConvertDownloadUpload

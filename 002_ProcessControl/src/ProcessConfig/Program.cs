@@ -3,8 +3,6 @@ using System.IO;
 using System.Windows.Forms;
 using Resource;
 using System.Threading;
-using Guardus;
-using Messages;
 using System.Globalization;
 
 namespace ProcessConfig

@@ -1,6 +1,6 @@
 using ClientSocket;
 using DataTransferProtocol;
-using ServerSocket;
+using CConnection = App.Protocol.SocketChannel;
 
 namespace ClientCommand
 {

@@ -3,7 +3,7 @@ using System.Threading;
 using CRC;
 using MakeBuffer;
 using ApplicationLog;
-using ServerSocket;
+using CConnection = App.Protocol.SocketChannel;
 
 namespace DataTransferProtocol
 {    
@@ -265,7 +265,7 @@ namespace DataTransferProtocol
                 }
                 // Once at least a full header arrived, a failed frame is answered with a response
                 // carrying the error status.
-                if (!Result &&  Connection.TotalBytesReceived >= 10)
+                if (!Result && TotalBytesReceived >= 10)
                 {
                     MakeHeader();
                     SendResponse();

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using Resource;
 using ApplicationLog;
 using CustomFunction;
-using ComboBoxList;
 
 namespace Function
 {

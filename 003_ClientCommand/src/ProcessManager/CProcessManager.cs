@@ -220,15 +220,15 @@ namespace ProcessManager
 
         private void VerifyConnectionApplicationToInterface()
         {
-            CheckAndConnect((int)GSProcessCode.Scheduler, ApplicationConfig.ProgramSchedule.Active, ApplicationConfig.ProgramSchedule.Host, ApplicationConfig.ProgramSchedule.ServerProcessPort, ApplicationConfig.ProgramSchedule.AutoStart, ApplicationConfig.ProgramSchedule.Path, "Scheduler", CGlobalVariable.ScheduleID);
-            CheckAndConnect((int)GSProcessCode.ReportGen, ApplicationConfig.CreateReport.Active, ApplicationConfig.CreateReport.Host, ApplicationConfig.CreateReport.ServerProcessPort, ApplicationConfig.CreateReport.AutoStart, ApplicationConfig.CreateReport.Path, "ReportGen", CGlobalVariable.ReportGenID);
-            CheckAndConnect((int)GSProcessCode.FileServer, ApplicationConfig.FileServer.Active, ApplicationConfig.FileServer.Host, ApplicationConfig.FileServer.ServerProcessPort, ApplicationConfig.FileServer.AutoStart, ApplicationConfig.FileServer.Path, "FileCatcher", CGlobalVariable.FileCatcherID);
-            CheckAndConnect((int)GSProcessCode.FileImport, ApplicationConfig.ImportDownload.Active, ApplicationConfig.ImportDownload.Host, ApplicationConfig.ImportDownload.ServerProcessPort, ApplicationConfig.ImportDownload.AutoStart, ApplicationConfig.ImportDownload.Path, "FileImport", CGlobalVariable.FileImportID);
-            CheckAndConnect((int)GSProcessCode.Deployer, ApplicationConfig.Deployer.Active, ApplicationConfig.Deployer.Host, ApplicationConfig.Deployer.ServerProcessPort, ApplicationConfig.Deployer.AutoStart, ApplicationConfig.Deployer.Path, "Deployer", CGlobalVariable.DeployID);
-            CheckAndConnect((int)GSProcessCode.TraxxerEngine, ApplicationConfig.RealTimePatrol.Active, ApplicationConfig.RealTimePatrol.Host, ApplicationConfig.RealTimePatrol.ServerProcessPort, ApplicationConfig.RealTimePatrol.AutoStart, ApplicationConfig.RealTimePatrol.Path, "TraxxerEngine", CGlobalVariable.TraxxerEngineID);
-            CheckAndConnect((int)GSProcessCode.Comm, ApplicationConfig.CommCenter.Active, ApplicationConfig.CommCenter.Host, ApplicationConfig.CommCenter.ServerProcessPort, ApplicationConfig.CommCenter.AutoStart, ApplicationConfig.CommCenter.Path, "Comm", CGlobalVariable.CommID);
-            CheckAndConnect((int)GSProcessCode.XMLTranslator, ApplicationConfig.ConvertDownloadUpload.Active, ApplicationConfig.ConvertDownloadUpload.Host, ApplicationConfig.ConvertDownloadUpload.ServerProcessPort, ApplicationConfig.ConvertDownloadUpload.AutoStart, ApplicationConfig.ConvertDownloadUpload.Path, "XMLTranslator", CGlobalVariable.ConvertDownloadUploadID);
-            CheckAndConnect((int)GSProcessCode.FileClient, ApplicationConfig.FileClient.Active, ApplicationConfig.FileClient.Host, ApplicationConfig.FileClient.ServerProcessPort, ApplicationConfig.FileClient.AutoStart, ApplicationConfig.FileClient.Path, "FilePitcher", CGlobalVariable.FilePitcherID);
+            CheckAndConnect((int)ProcessControl.CInterfaceApplicationCode.ProgramSchedule, ApplicationConfig.ProgramSchedule.Active, ApplicationConfig.ProgramSchedule.Host, ApplicationConfig.ProgramSchedule.ServerProcessPort, ApplicationConfig.ProgramSchedule.AutoStart, ApplicationConfig.ProgramSchedule.Path, "Scheduler", ProcessControl.CProcessID.ProgramSchedule);
+            CheckAndConnect((int)ProcessControl.CInterfaceApplicationCode.CreateReport, ApplicationConfig.CreateReport.Active, ApplicationConfig.CreateReport.Host, ApplicationConfig.CreateReport.ServerProcessPort, ApplicationConfig.CreateReport.AutoStart, ApplicationConfig.CreateReport.Path, "ReportGen", ProcessControl.CProcessID.CreateReport);
+            CheckAndConnect((int)ProcessControl.CInterfaceApplicationCode.FileServer, ApplicationConfig.FileServer.Active, ApplicationConfig.FileServer.Host, ApplicationConfig.FileServer.ServerProcessPort, ApplicationConfig.FileServer.AutoStart, ApplicationConfig.FileServer.Path, "FileCatcher", ProcessControl.CProcessID.FileServer);
+            CheckAndConnect((int)ProcessControl.CInterfaceApplicationCode.ImportDownload, ApplicationConfig.ImportDownload.Active, ApplicationConfig.ImportDownload.Host, ApplicationConfig.ImportDownload.ServerProcessPort, ApplicationConfig.ImportDownload.AutoStart, ApplicationConfig.ImportDownload.Path, "FileImport", ProcessControl.CProcessID.ImportDownload);
+            CheckAndConnect((int)ProcessControl.CInterfaceApplicationCode.Deployer, ApplicationConfig.Deployer.Active, ApplicationConfig.Deployer.Host, ApplicationConfig.Deployer.ServerProcessPort, ApplicationConfig.Deployer.AutoStart, ApplicationConfig.Deployer.Path, "Deployer", ProcessControl.CProcessID.Deployer);
+            CheckAndConnect((int)ProcessControl.CInterfaceApplicationCode.RealTimePatrol, ApplicationConfig.RealTimePatrol.Active, ApplicationConfig.RealTimePatrol.Host, ApplicationConfig.RealTimePatrol.ServerProcessPort, ApplicationConfig.RealTimePatrol.AutoStart, ApplicationConfig.RealTimePatrol.Path, "TraxxerEngine", ProcessControl.CProcessID.RealTimePatrol);
+            CheckAndConnect((int)ProcessControl.CInterfaceApplicationCode.CommCenter, ApplicationConfig.CommCenter.Active, ApplicationConfig.CommCenter.Host, ApplicationConfig.CommCenter.ServerProcessPort, ApplicationConfig.CommCenter.AutoStart, ApplicationConfig.CommCenter.Path, "Comm", ProcessControl.CProcessID.CommCenter);
+            CheckAndConnect((int)ProcessControl.CInterfaceApplicationCode.ConvertDownloadUpload, ApplicationConfig.ConvertDownloadUpload.Active, ApplicationConfig.ConvertDownloadUpload.Host, ApplicationConfig.ConvertDownloadUpload.ServerProcessPort, ApplicationConfig.ConvertDownloadUpload.AutoStart, ApplicationConfig.ConvertDownloadUpload.Path, "XMLTranslator", ProcessControl.CProcessID.ConvertDownloadUpload);
+            CheckAndConnect((int)ProcessControl.CInterfaceApplicationCode.FileClient, ApplicationConfig.FileClient.Active, ApplicationConfig.FileClient.Host, ApplicationConfig.FileClient.ServerProcessPort, ApplicationConfig.FileClient.AutoStart, ApplicationConfig.FileClient.Path, "FilePitcher", ProcessControl.CProcessID.FileClient);
         }
 
         /// <summary>
@@ -330,19 +330,19 @@ namespace ProcessManager
             // the attempt other than Open is reported as ErrorConnection.
             if (DataModule.CDataModuleControl.GetConnection() != null && DataModule.CDataModuleControl.GetConnectionState() == System.Data.ConnectionState.Open)
             {
-                DoOnSetStatus((int)GSProcessCode.DataBase, GSProcessStatus.Connected);
+                DoOnSetStatus((int)ProcessControl.CInterfaceApplicationCode.DataBaseServer, GSProcessStatus.Connected);
             }
             else 
             { 
-                DoOnSetStatus((int)GSProcessCode.DataBase, GSProcessStatus.Check);
+                DoOnSetStatus((int)ProcessControl.CInterfaceApplicationCode.DataBaseServer, GSProcessStatus.Check);
                 DataModule.CDataModuleControl.OpenDatabase();
                 switch (DataModule.CDataModuleControl.GetConnectionState())
                 {
                     case System.Data.ConnectionState.Open:
-                        DoOnSetStatus((int)GSProcessCode.DataBase, GSProcessStatus.Connected);;
+                        DoOnSetStatus((int)ProcessControl.CInterfaceApplicationCode.DataBaseServer, GSProcessStatus.Connected);;
                         break;
                     default:
-                        DoOnSetStatus((int)GSProcessCode.DataBase, GSProcessStatus.ErrorConnection);
+                        DoOnSetStatus((int)ProcessControl.CInterfaceApplicationCode.DataBaseServer, GSProcessStatus.ErrorConnection);
                         break;
                 }
             }
@@ -479,15 +479,15 @@ namespace ProcessManager
             try
             {
                 System.Threading.Monitor.Enter(LockToCheckProcess, ref MyLock);
-                ProcessStop((int)GSProcessCode.Scheduler, ApplicationConfig.ProgramSchedule.Host, ApplicationConfig.ProgramSchedule.ServerProcessPort, CGlobalVariable.ScheduleID);
-                ProcessStop((int)GSProcessCode.ReportGen, ApplicationConfig.CreateReport.Host, ApplicationConfig.CreateReport.ServerProcessPort, CGlobalVariable.ReportGenID);
-                ProcessStop((int)GSProcessCode.FileServer, ApplicationConfig.FileServer.Host, ApplicationConfig.FileServer.ServerProcessPort, CGlobalVariable.FileCatcherID);
-                ProcessStop((int)GSProcessCode.FileImport, ApplicationConfig.ImportDownload.Host, ApplicationConfig.ImportDownload.ServerProcessPort, CGlobalVariable.FileImportID);
-                ProcessStop((int)GSProcessCode.Deployer, ApplicationConfig.Deployer.Host, ApplicationConfig.Deployer.ServerProcessPort, CGlobalVariable.DeployID);
-                ProcessStop((int)GSProcessCode.TraxxerEngine, ApplicationConfig.RealTimePatrol.Host, ApplicationConfig.RealTimePatrol.ServerProcessPort, CGlobalVariable.TraxxerEngineID);
-                ProcessStop((int)GSProcessCode.Comm, ApplicationConfig.CommCenter.Host, ApplicationConfig.CommCenter.ServerProcessPort, CGlobalVariable.CommID);
-                ProcessStop((int)GSProcessCode.XMLTranslator, ApplicationConfig.ConvertDownloadUpload.Host, ApplicationConfig.ConvertDownloadUpload.ServerProcessPort, CGlobalVariable.ConvertDownloadUploadID);
-                ProcessStop((int)GSProcessCode.FileClient, ApplicationConfig.FileClient.Host, ApplicationConfig.FileClient.ServerProcessPort, CGlobalVariable.FilePitcherID);
+                ProcessStop((int)ProcessControl.CInterfaceApplicationCode.ProgramSchedule, ApplicationConfig.ProgramSchedule.Host, ApplicationConfig.ProgramSchedule.ServerProcessPort, ProcessControl.CProcessID.ProgramSchedule);
+                ProcessStop((int)ProcessControl.CInterfaceApplicationCode.CreateReport, ApplicationConfig.CreateReport.Host, ApplicationConfig.CreateReport.ServerProcessPort, ProcessControl.CProcessID.CreateReport);
+                ProcessStop((int)ProcessControl.CInterfaceApplicationCode.FileServer, ApplicationConfig.FileServer.Host, ApplicationConfig.FileServer.ServerProcessPort, ProcessControl.CProcessID.FileServer);
+                ProcessStop((int)ProcessControl.CInterfaceApplicationCode.ImportDownload, ApplicationConfig.ImportDownload.Host, ApplicationConfig.ImportDownload.ServerProcessPort, ProcessControl.CProcessID.ImportDownload);
+                ProcessStop((int)ProcessControl.CInterfaceApplicationCode.Deployer, ApplicationConfig.Deployer.Host, ApplicationConfig.Deployer.ServerProcessPort, ProcessControl.CProcessID.Deployer);
+                ProcessStop((int)ProcessControl.CInterfaceApplicationCode.RealTimePatrol, ApplicationConfig.RealTimePatrol.Host, ApplicationConfig.RealTimePatrol.ServerProcessPort, ProcessControl.CProcessID.RealTimePatrol);
+                ProcessStop((int)ProcessControl.CInterfaceApplicationCode.CommCenter, ApplicationConfig.CommCenter.Host, ApplicationConfig.CommCenter.ServerProcessPort, ProcessControl.CProcessID.CommCenter);
+                ProcessStop((int)ProcessControl.CInterfaceApplicationCode.ConvertDownloadUpload, ApplicationConfig.ConvertDownloadUpload.Host, ApplicationConfig.ConvertDownloadUpload.ServerProcessPort, ProcessControl.CProcessID.ConvertDownloadUpload);
+                ProcessStop((int)ProcessControl.CInterfaceApplicationCode.FileClient, ApplicationConfig.FileClient.Host, ApplicationConfig.FileClient.ServerProcessPort, ProcessControl.CProcessID.FileClient);
             }
             finally
             {
@@ -509,11 +509,11 @@ namespace ProcessManager
             {
                 //Para evitar que vários eventos aconteçam ao mesmo tempo
                 System.Threading.Monitor.Enter(LockToCheckProcess, ref MyLock);
-                ProcessStop((int)GSProcessCode.Scheduler, ApplicationConfig.ProgramSchedule.Host, ApplicationConfig.ProgramSchedule.ServerProcessPort, CGlobalVariable.ScheduleID);
-                ProcessStop((int)GSProcessCode.ReportGen, ApplicationConfig.CreateReport.Host, ApplicationConfig.CreateReport.ServerProcessPort, CGlobalVariable.ReportGenID);
-                ProcessStop((int)GSProcessCode.FileImport, ApplicationConfig.ImportDownload.Host, ApplicationConfig.ImportDownload.ServerProcessPort, CGlobalVariable.FileImportID);
-                ProcessStop((int)GSProcessCode.Deployer, ApplicationConfig.Deployer.Host, ApplicationConfig.Deployer.ServerProcessPort, CGlobalVariable.DeployID);
-                ProcessStop((int)GSProcessCode.TraxxerEngine, ApplicationConfig.RealTimePatrol.Host, ApplicationConfig.RealTimePatrol.ServerProcessPort, CGlobalVariable.TraxxerEngineID);
+                ProcessStop((int)ProcessControl.CInterfaceApplicationCode.ProgramSchedule, ApplicationConfig.ProgramSchedule.Host, ApplicationConfig.ProgramSchedule.ServerProcessPort, ProcessControl.CProcessID.ProgramSchedule);
+                ProcessStop((int)ProcessControl.CInterfaceApplicationCode.CreateReport, ApplicationConfig.CreateReport.Host, ApplicationConfig.CreateReport.ServerProcessPort, ProcessControl.CProcessID.CreateReport);
+                ProcessStop((int)ProcessControl.CInterfaceApplicationCode.ImportDownload, ApplicationConfig.ImportDownload.Host, ApplicationConfig.ImportDownload.ServerProcessPort, ProcessControl.CProcessID.ImportDownload);
+                ProcessStop((int)ProcessControl.CInterfaceApplicationCode.Deployer, ApplicationConfig.Deployer.Host, ApplicationConfig.Deployer.ServerProcessPort, ProcessControl.CProcessID.Deployer);
+                ProcessStop((int)ProcessControl.CInterfaceApplicationCode.RealTimePatrol, ApplicationConfig.RealTimePatrol.Host, ApplicationConfig.RealTimePatrol.ServerProcessPort, ProcessControl.CProcessID.RealTimePatrol);
             }
             finally
             {
@@ -531,15 +531,15 @@ namespace ProcessManager
             {
                 //Para evitar que vários eventos aconteçam ao mesmo tempo
                 System.Threading.Monitor.Enter(LockToCheckProcess, ref MyLock);
-                Check((int)GSProcessCode.Scheduler, ApplicationConfig.ProgramSchedule.Host, ApplicationConfig.ProgramSchedule.ServerProcessPort, "Scheduler", CGlobalVariable.ScheduleID);
-                Check((int)GSProcessCode.ReportGen, ApplicationConfig.CreateReport.Host, ApplicationConfig.CreateReport.ServerProcessPort, "ReportGen", CGlobalVariable.ReportGenID);
-                Check((int)GSProcessCode.FileServer, ApplicationConfig.FileServer.Host, ApplicationConfig.FileServer.ServerProcessPort, "FileCatcher", CGlobalVariable.FileCatcherID);
-                Check((int)GSProcessCode.FileImport, ApplicationConfig.ImportDownload.Host, ApplicationConfig.ImportDownload.ServerProcessPort, "FileImport", CGlobalVariable.FileImportID);
-                Check((int)GSProcessCode.Deployer, ApplicationConfig.Deployer.Host, ApplicationConfig.Deployer.ServerProcessPort, "Deployer", CGlobalVariable.DeployID);
-                Check((int)GSProcessCode.TraxxerEngine, ApplicationConfig.RealTimePatrol.Host, ApplicationConfig.RealTimePatrol.ServerProcessPort, "TraxxerEngine", CGlobalVariable.TraxxerEngineID);
-                Check((int)GSProcessCode.Comm, ApplicationConfig.CommCenter.Host, ApplicationConfig.CommCenter.ServerProcessPort, "Comm", CGlobalVariable.CommID);
-                Check((int)GSProcessCode.XMLTranslator, ApplicationConfig.ConvertDownloadUpload.Host, ApplicationConfig.ConvertDownloadUpload.ServerProcessPort, "XMLTranslator", CGlobalVariable.ConvertDownloadUploadID);
-                Check((int)GSProcessCode.FileClient, ApplicationConfig.FileClient.Host, ApplicationConfig.FileClient.ServerProcessPort, "FilePitcher", CGlobalVariable.FilePitcherID);
+                Check((int)ProcessControl.CInterfaceApplicationCode.ProgramSchedule, ApplicationConfig.ProgramSchedule.Host, ApplicationConfig.ProgramSchedule.ServerProcessPort, "Scheduler", ProcessControl.CProcessID.ProgramSchedule);
+                Check((int)ProcessControl.CInterfaceApplicationCode.CreateReport, ApplicationConfig.CreateReport.Host, ApplicationConfig.CreateReport.ServerProcessPort, "ReportGen", ProcessControl.CProcessID.CreateReport);
+                Check((int)ProcessControl.CInterfaceApplicationCode.FileServer, ApplicationConfig.FileServer.Host, ApplicationConfig.FileServer.ServerProcessPort, "FileCatcher", ProcessControl.CProcessID.FileServer);
+                Check((int)ProcessControl.CInterfaceApplicationCode.ImportDownload, ApplicationConfig.ImportDownload.Host, ApplicationConfig.ImportDownload.ServerProcessPort, "FileImport", ProcessControl.CProcessID.ImportDownload);
+                Check((int)ProcessControl.CInterfaceApplicationCode.Deployer, ApplicationConfig.Deployer.Host, ApplicationConfig.Deployer.ServerProcessPort, "Deployer", ProcessControl.CProcessID.Deployer);
+                Check((int)ProcessControl.CInterfaceApplicationCode.RealTimePatrol, ApplicationConfig.RealTimePatrol.Host, ApplicationConfig.RealTimePatrol.ServerProcessPort, "TraxxerEngine", ProcessControl.CProcessID.RealTimePatrol);
+                Check((int)ProcessControl.CInterfaceApplicationCode.CommCenter, ApplicationConfig.CommCenter.Host, ApplicationConfig.CommCenter.ServerProcessPort, "Comm", ProcessControl.CProcessID.CommCenter);
+                Check((int)ProcessControl.CInterfaceApplicationCode.ConvertDownloadUpload, ApplicationConfig.ConvertDownloadUpload.Host, ApplicationConfig.ConvertDownloadUpload.ServerProcessPort, "XMLTranslator", ProcessControl.CProcessID.ConvertDownloadUpload);
+                Check((int)ProcessControl.CInterfaceApplicationCode.FileClient, ApplicationConfig.FileClient.Host, ApplicationConfig.FileClient.ServerProcessPort, "FilePitcher", ProcessControl.CProcessID.FileClient);
                 VerifyConnectionApplicationToDataBase();
             }
             finally
@@ -564,39 +564,39 @@ namespace ProcessManager
                 System.Threading.Monitor.Enter(LockToCheckProcess, ref MyLock);
                 if (ApplicationConfig.ProgramSchedule.Active)
                 {
-                    ProcessStart((int)GSProcessCode.Scheduler, ApplicationConfig.ProgramSchedule.Path, false);
+                    ProcessStart((int)ProcessControl.CInterfaceApplicationCode.ProgramSchedule, ApplicationConfig.ProgramSchedule.Path, false);
                 }
                 if (ApplicationConfig.CreateReport.Active)
                 {
-                    ProcessStart((int)GSProcessCode.ReportGen, ApplicationConfig.CreateReport.Path, false);
+                    ProcessStart((int)ProcessControl.CInterfaceApplicationCode.CreateReport, ApplicationConfig.CreateReport.Path, false);
                 }
                 if (ApplicationConfig.FileServer.Active)
                 {
-                    ProcessStart((int)GSProcessCode.FileServer, ApplicationConfig.FileServer.Path, false);
+                    ProcessStart((int)ProcessControl.CInterfaceApplicationCode.FileServer, ApplicationConfig.FileServer.Path, false);
                 }
                 if (ApplicationConfig.ImportDownload.Active)
                 {
-                    ProcessStart((int)GSProcessCode.FileImport, ApplicationConfig.ImportDownload.Path, false);
+                    ProcessStart((int)ProcessControl.CInterfaceApplicationCode.ImportDownload, ApplicationConfig.ImportDownload.Path, false);
                 }
                 if (ApplicationConfig.Deployer.Active)
                 {
-                    ProcessStart((int)GSProcessCode.Deployer, ApplicationConfig.Deployer.Path, false);
+                    ProcessStart((int)ProcessControl.CInterfaceApplicationCode.Deployer, ApplicationConfig.Deployer.Path, false);
                }
                 if (ApplicationConfig.RealTimePatrol.Active)
                 {
-                    ProcessStart((int)GSProcessCode.TraxxerEngine, ApplicationConfig.RealTimePatrol.Path, false);
+                    ProcessStart((int)ProcessControl.CInterfaceApplicationCode.RealTimePatrol, ApplicationConfig.RealTimePatrol.Path, false);
                }
                 if (ApplicationConfig.CommCenter.Active)
                 {
-                    ProcessStart((int)GSProcessCode.Comm, ApplicationConfig.CommCenter.Path, false);
+                    ProcessStart((int)ProcessControl.CInterfaceApplicationCode.CommCenter, ApplicationConfig.CommCenter.Path, false);
                 }
                 if (ApplicationConfig.ConvertDownloadUpload.Active)
                 {
-                    ProcessStart((int)GSProcessCode.XMLTranslator, ApplicationConfig.ConvertDownloadUpload.Path, false);
+                    ProcessStart((int)ProcessControl.CInterfaceApplicationCode.ConvertDownloadUpload, ApplicationConfig.ConvertDownloadUpload.Path, false);
                 }
                 if (ApplicationConfig.FileClient.Active)
                 {
-                    ProcessStart((int)GSProcessCode.FileClient, ApplicationConfig.FileClient.Path, false);
+                    ProcessStart((int)ProcessControl.CInterfaceApplicationCode.FileClient, ApplicationConfig.FileClient.Path, false);
                }
             }
             finally
@@ -616,11 +616,11 @@ namespace ProcessManager
         protected bool CheckAllProcessIsStopedToRestart()
         {
             bool ReturnValue = false;
-            if (!CheckMutexExist(CGlobalVariable.ReportGenID)
-            && !CheckMutexExist(CGlobalVariable.FileImportID)
-            && !CheckMutexExist(CGlobalVariable.ScheduleID)
-            && !CheckMutexExist(CGlobalVariable.TraxxerEngineID)
-            && !CheckMutexExist(CGlobalVariable.DeployID))
+            if (!CheckMutexExist(ProcessControl.CProcessID.CreateReport)
+            && !CheckMutexExist(ProcessControl.CProcessID.ImportDownload)
+            && !CheckMutexExist(ProcessControl.CProcessID.ProgramSchedule)
+            && !CheckMutexExist(ProcessControl.CProcessID.RealTimePatrol)
+            && !CheckMutexExist(ProcessControl.CProcessID.Deployer))
             {
                 ReturnValue = true;
             }
@@ -656,7 +656,7 @@ namespace ProcessManager
                         System.Threading.Thread.Sleep(1000);
                         DataModule.CDataModuleControl.LoadConfig();
                         ApplicationConfig = DataModule.CDataModuleControl.GetApplicationConfig();
-                        SetStatus((int)GSProcessCode.Guardian, GSProcessStatus.Reload);
+                        SetStatus((int)ProcessControl.CInterfaceApplicationCode.Guardian, GSProcessStatus.Reload);
                     }
                     finally
                     {
