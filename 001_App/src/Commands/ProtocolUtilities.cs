@@ -418,18 +418,18 @@ namespace App.Commands
 
 		/// <summary>
 		/// Scans the folder for files matching the model-specific pattern and keeps the record with
-		/// the greatest C() value. Files whose bbg() value is already past are deleted, and files
-		/// that fail to parse are moved to rejectPath.
+		/// the greatest GetDateTimeToProgram() value. Files whose GetDateTimeExpire() value is
+		/// already past are deleted, and files that fail to parse are moved to rejectPath.
 		/// </summary>
 		public static string FindNewestValidFile(global::App.Settings.DataHeader header, string directory, string rejectPath, bool expectedFlag, ref global::App.Settings.FileRecord newest)
 		{
 			string text = null;
 			string[] files;
-			if (header.A() == global::App.Hardware.GuardusModel.GuardusT)
+			if (header.GetModel() == global::App.Hardware.GuardusModel.GuardusT)
 			{
 				files = Directory.GetFiles(directory, global::App.Resources2.StringTable.JE());
 			}
-			else if (header.A() == global::App.Hardware.GuardusModel.Celular)
+			else if (header.GetModel() == global::App.Hardware.GuardusModel.Celular)
 			{
 				files = Directory.GetFiles(directory, global::App.Resources2.StringTable.Je());
 			}
@@ -437,34 +437,34 @@ namespace App.Commands
 			{
 				files = Directory.GetFiles(directory, global::App.Resources2.StringTable.JF());
 			}
-			// newest is reset first, so its C() starts from the reset value and the first
-			// qualifying record wins the <= comparison.
-			newest.J();
+			// newest is reset first, so its GetDateTimeToProgram() starts from the reset value and
+			// the first qualifying record wins the <= comparison.
+			newest.Clear();
 			if (files.Length > 0)
 			{
-				uint now = global::App.Settings.TimeConverter.A(DateTime.Now);
+				uint now = global::App.Settings.TimeConverter.ToUInt32(DateTime.Now);
 				foreach (string file in files)
 				{
 					try
 					{
 						global::App.Settings.FileRecord record = default(global::App.Settings.FileRecord);
-						if (!record.C(file))
+						if (!record.Load(file))
 						{
 							throw new Exception();
 						}
-						if (expectedFlag == record.F())
+						if (expectedFlag == record.GetDeleteProgram())
 						{
-							if (header.c().A(global::App.Resources2.StringTable.GetString90()).ToUpper().EndsWith(record.G().ToUpper()))
+							if (header.GetSerial().Format(global::App.Resources2.StringTable.GetString90()).ToUpper().EndsWith(record.GetSerialMemory().ToUpper()))
 							{
-								// Records whose C() lies in the future are neither deleted nor
-								// chosen.
-								if (now >= record.C())
+								// Records whose GetDateTimeToProgram() lies in the future are
+								// neither deleted nor chosen.
+								if (now >= record.GetDateTimeToProgram())
 								{
-									if (record.bbg() < now)
+									if (record.GetDateTimeExpire() < now)
 									{
 										File.Delete(file);
 									}
-									else if (newest.C() <= record.C())
+									else if (newest.GetDateTimeToProgram() <= record.GetDateTimeToProgram())
 									{
 										text = file;
 										newest = record;
@@ -751,7 +751,7 @@ namespace App.Commands
 			MemoryStream memoryStream = new MemoryStream(data);
 			// Only the upper 16 bits of the version value take part in the mask, so both sides
 			// must build the version the same way for a round trip to work.
-			ushort versionKey = (ushort)(version.C() >> 16 & 65535u);
+			ushort versionKey = (ushort)(version.ToUInt32() >> 16 & 65535u);
 			byte[] word = new byte[2];
 			// BitConverter reads in machine byte order, which on this platform is little-endian. A
 			// buffer shorter than six bytes leaves stale bytes in the word array, because Read's
@@ -765,7 +765,7 @@ namespace App.Commands
 			ushort nonce = (ushort)((int)(versionKey ^ first) & 65535);
 			ushort mixed = (ushort)((int)(second ^ low) & 65535);
 			ushort high = (ushort)((int)(mixed ^ nonce) & 65535);
-			DateTime dateTime = global::App.Settings.TimeConverter.A((uint)(high << 16 & 4294901760L) | (uint)((uint)low & 65535u));
+			DateTime dateTime = global::App.Settings.TimeConverter.ToDateTime((uint)(high << 16 & 4294901760L) | (uint)((uint)low & 65535u));
 			return dateTime;
 		}
 
@@ -776,9 +776,9 @@ namespace App.Commands
 		public static byte[] EncodeTimestamp(DateTime time, global::App.Protocol.FirmwareVersion version)
 		{
 			MemoryStream memoryStream = new MemoryStream();
-			uint timestamp = global::App.Settings.TimeConverter.A(time);
+			uint timestamp = global::App.Settings.TimeConverter.ToUInt32(time);
 			Random random = new Random();
-			ushort versionKey = (ushort)(version.C() >> 16 & 65535u);
+			ushort versionKey = (ushort)(version.ToUInt32() >> 16 & 65535u);
 			ushort high = (ushort)(timestamp >> 16 & 65535u);
 			ushort low = (ushort)(timestamp & 65535u);
 			// Random.Next(65535) returns 0..65534, so the nonce never equals 0xFFFF.

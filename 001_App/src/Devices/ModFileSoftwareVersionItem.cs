@@ -72,9 +72,9 @@ namespace App.Devices
             // using that same count, so this assumes one byte per character under
             // Encoding.Default. A null name throws here.
             ushort length = (ushort)this.name.Length;
-			result = Checksum.Append (result, BitConverter.GetBytes (this.id), Marshal.SizeOf (this.id));
-            result = Checksum.Append(result, BitConverter.GetBytes(length), Marshal.SizeOf(length));
-            result = Checksum.Append(result, Encoding.Default.GetBytes(this.name), this.name.Length);
+			result = Checksum.Compute(result, BitConverter.GetBytes (this.id), Marshal.SizeOf (this.id));
+            result = Checksum.Compute(result, BitConverter.GetBytes(length), Marshal.SizeOf(length));
+            result = Checksum.Compute(result, Encoding.Default.GetBytes(this.name), this.name.Length);
             return result;
         }
         /// <summary>
@@ -145,8 +145,8 @@ namespace App.Devices
         public byte ComputeCheck()
         {
             byte result = 0;
-            result = ChecksumMath.Add(result, this.channel);
-            return ChecksumMath.Add(result, this.address, (uint)this.address.Length);
+            result = CRC.CCRC8.Calc(result, new byte[] { this.channel }, 1);
+            return CRC.CCRC8.Calc(result, this.address, (uint)this.address.Length);
         }
         public string GetLabel()
         {
@@ -204,23 +204,23 @@ namespace App.Devices
             ushort result = p;
 			// The channel is widened to short for GetBytes, but only Marshal.SizeOf(byte), which
 			// is 1 byte, is appended. That byte is the low byte on little-endian platforms.
-			result = Checksum.Append (result, BitConverter.GetBytes ((short)(this.channel)), Marshal.SizeOf(this.channel));
+			result = Checksum.Compute(result, BitConverter.GetBytes ((short)(this.channel)), Marshal.SizeOf(this.channel));
             if (this.address != null)
             {
-                result = Checksum.Append(result, this.address, (ushort)this.address.Length);
+                result = Checksum.Compute(result, this.address, (ushort)this.address.Length);
             }
             // A null label still contributes a zero length, so the checksum layout matches that of
             // an empty label.
             if (this.label != null)
             {
                 ushort length = (ushort)this.label.Length;
-				result = Checksum.Append (result, BitConverter.GetBytes (length), Marshal.SizeOf (length));
-                result = Checksum.Append(result, Encoding.Default.GetBytes(this.label), this.label.Length);
+				result = Checksum.Compute(result, BitConverter.GetBytes (length), Marshal.SizeOf (length));
+                result = Checksum.Compute(result, Encoding.Default.GetBytes(this.label), this.label.Length);
             }
             else
             {
                 ushort length = 0;
-                result = Checksum.Append(result, BitConverter.GetBytes(length), Marshal.SizeOf(length));
+                result = Checksum.Compute(result, BitConverter.GetBytes(length), Marshal.SizeOf(length));
             }
             return result;
         }
@@ -475,40 +475,6 @@ namespace App.Devices
 
     #endregion
 
-    #region ModFileLanguageTemplate
-    public class ResourceStrings
-    {
-        protected System.ComponentModel.ComponentResourceManager resources;
-
-        public ResourceStrings()
-        {
-            this.resources = new System.ComponentModel.ComponentResourceManager(typeof(ResourceStrings));
-        }
-        public ResourceStrings(Type source)
-        {
-            this.resources = new System.ComponentModel.ComponentResourceManager(source);
-        }
-        /// <summary>
-        /// Returns an empty string for a missing or empty resource. Literal "\r\n" escape text in a
-        /// resource is turned into a real line break.
-        /// </summary>
-        public string Localize(string tag)
-        {
-            string value = string.Empty;
-            value = this.resources.GetString(tag);
-            if ((value != null) &&
-                (value.Length > 0))
-            {
-                value = value.Replace("\\r\\n", "\r\n");
-            }
-            else
-            {
-                value = string.Empty;
-            }
-            return value;
-        }
-    }
-    #endregion
     #region Message Codes
     internal class MessageCodes
     {

@@ -1137,7 +1137,7 @@ namespace App.Devices {
           bytes = HexStringToBytes(result);
           if (bytes.Length >= 2) {
               System.Array.Reverse(bytes, 1, bytes.Length - 1);
-              checksum = global::App.Commands.D.A(0, bytes, (uint)bytes.Length);
+              checksum = CRC.CCRC8.Calc(0, bytes, (uint)bytes.Length);
           }
           result += string.Format(StringTable.fe(), checksum);
           return result;
@@ -1190,7 +1190,7 @@ namespace App.Devices {
           bytes = HexStringToBytes(hex);
           if (bytes.Length >= 8) {
               System.Array.Reverse(bytes, 1, bytes.Length - 2);
-              checksum = global::App.Commands.D.A(0, bytes, (uint)(bytes.Length - 1));
+              checksum = CRC.CCRC8.Calc(0, bytes, (uint)(bytes.Length - 1));
           }
           return checksum;
       }

@@ -70,9 +70,9 @@ namespace App.Files
                         this.fields.Add(parts[index + 3]);
                 }
                 // The three numbers come from parts 15, 16 and 17, after the twelve fields.
-                ValueParser.A(parts[15], out this.valueOne);
-                ValueParser.A(parts[16], out this.valueTwo);
-                ValueParser.A(parts[17], out this.valueThree);
+                ValueParser.TryParse(parts[15], out this.valueOne);
+                ValueParser.TryParse(parts[16], out this.valueTwo);
+                ValueParser.TryParse(parts[17], out this.valueThree);
 
             }
             catch

@@ -39,7 +39,7 @@ namespace App.Monitoring
         public void ReadFrom(IRemoteSink source)
         {
             this.header.a(source);
-            if (this.GetHeader().A() != EvmevelModel.M8000)
+            if (this.GetHeader().A() != GuardusModel.M8000)
             {
                 throw new Exception(StringTable.Hl());
             }
@@ -100,7 +100,7 @@ namespace App.Monitoring
             {
                 result = new ArchiveEntry();
                 DataHeader header = result.header;
-                header.A((EvmevelModel)260);
+                header.A((GuardusModel)260);
                 header.A((DeviceSerial)source.A());
                 result.header = header;
                 result.title = source.c();

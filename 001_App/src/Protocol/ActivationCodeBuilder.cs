@@ -42,18 +42,18 @@ namespace App.Protocol
             // The mask is the byte written by the last two hex characters of SerialNumber.
             if (key.SerialKey.Length >= 2)
                 mask = ValueHelper.HexStringToBytes(this.SerialNumber.Substring(this.SerialNumber.Length - 2, 2))[0];
-            registers.b = 0;
-            registers.B = 0;
-            registers.a = 0;
-            registers.aim = 0;
+            registers.ObjectId = 0;
+            registers.Version = 0;
+            registers.LengthHigh = 0;
+            registers.LengthLow = 0;
             // The byte fields are cleared before A is set, so the XORs that follow act on bytes
             // that overlap the seed in RegisterUnion.
-            registers.A = seed;
-            registers.b = (byte)(registers.b ^ mask);
-            registers.B = (byte)(registers.B ^ mask);
-            registers.a = (byte)(registers.a ^ mask);
-            registers.aim = (byte)(registers.aim ^ mask);
-            code += String.Format(StringTable.GetString13(), registers.A);
+            registers.Value = seed;
+            registers.ObjectId = (byte)(registers.ObjectId ^ mask);
+            registers.Version = (byte)(registers.Version ^ mask);
+            registers.LengthHigh = (byte)(registers.LengthHigh ^ mask);
+            registers.LengthLow = (byte)(registers.LengthLow ^ mask);
+            code += String.Format(StringTable.GetString13(), registers.Value);
             // The final field is a CRC16 over everything built so far, so it must stay the last
             // field appended.
             code += String.Format(StringTable.GetString12(), ValueHelper.ComputeCrc16(code));

@@ -112,7 +112,7 @@ namespace App.Protocol
             {
                 // Each value adds its 4 bytes in BitConverter order, so the result depends on item
                 // order.
-                num = Checksum.A(num, BitConverter.GetBytes(this.values[i]), Marshal.SizeOf(this.values[i].GetType()));
+                num = Checksum.Compute(num, BitConverter.GetBytes(this.values[i]), Marshal.SizeOf(this.values[i].GetType()));
             }
             return num;
         }

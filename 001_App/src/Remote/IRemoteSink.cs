@@ -12,7 +12,8 @@ namespace App.Remote
     /// </summary>
     public interface IRemoteSink
     {
-        uint Position { get; set; }
+        uint Position();
+        void SetPosition(uint position);
 
         void Write(bool value);
         void Write(byte value);
@@ -20,10 +21,10 @@ namespace App.Remote
         void Write(uint value);
         void Write(ulong value);
         /// <summary>
-        /// Writes the array starting from index.
+        /// Writes the first count bytes of the array.
         /// </summary>
-        void Write(byte[] value, int index);
-        void Write(byte[] value, int index, int offset);
+        void Write(byte[] value, int count);
+        void Write(byte[] value, int index, int count);
         void Write(string value);
         void Write(DateTime value);
         void Write(TimeSpan value);
@@ -31,23 +32,22 @@ namespace App.Remote
 
         bool ReadBoolean();
         byte ReadByte();
-        ushort Enabled();
+        ushort ReadUInt16();
         uint ReadUInt32();
-        ulong Count();
+        ulong ReadUInt64();
         /// <summary>
         /// Reads exactly the requested number of bytes.
         /// </summary>
         byte[] ReadBytes(int count);
         byte[] ReadByteArray();
-        string Name();
+        string ReadString();
         System.DateTime ReadDateTime();
         TimeSpan ReadTimeSpan();
         FirmwareVersion ReadVersion();
-        void WriteRaw(string value);
         /// <summary>
         /// Exposes the underlying stream, so position changes made through it affect this sink.
         /// </summary>
-        Stream Stream { get; }
+        Stream Stream();
         byte[] ToArray();
     }
 }

@@ -228,7 +228,7 @@ namespace App.Remote
                 {
                     // Decodes only the first length bytes of data and splits them into lines; the
                     // lines are then not used.
-                    string[] simMessage = TextDecoder.A(data, 0, length).Split(new string[] { StringTable.GetString69() }, StringSplitOptions.None);
+                    string[] simMessage = TextDecoder.GetString(data, 0, length).Split(new string[] { StringTable.GetString69() }, StringSplitOptions.None);
                     foreach (string strMessage in simMessage)
                     {
                     }

@@ -139,7 +139,7 @@ namespace App.Remote
             // conversion takes.
             byte[] temp = new byte[8] { address.GetOctet0(), address.Octet1, address.Octet2, address.Octet3, address.Octet4, address.Octet5, address.Octet6, 0 };
             serial = (DeviceSerial)temp;
-            serial.a(serial.C());
+            serial.SetChecksum(serial.ComputeChecksum());
 
             return serial;
         }
@@ -150,13 +150,13 @@ namespace App.Remote
             // Only Octet0 to Octet6 are folded in. The bits byte and the stored Checksum are
             // excluded.
             byte sum = 0;
-            sum = App.Hardware.B.A(sum, Octet0);
-            sum = App.Hardware.B.A(sum, Octet1);
-            sum = App.Hardware.B.A(sum, Octet2);
-            sum = App.Hardware.B.A(sum, Octet3);
-            sum = App.Hardware.B.A(sum, Octet4);
-            sum = App.Hardware.B.A(sum, Octet5);
-            sum = App.Hardware.B.A(sum, Octet6);
+            sum = CRC.CCRC8.Calc(sum, new byte[] { Octet0 }, 1);
+            sum = CRC.CCRC8.Calc(sum, new byte[] { Octet1 }, 1);
+            sum = CRC.CCRC8.Calc(sum, new byte[] { Octet2 }, 1);
+            sum = CRC.CCRC8.Calc(sum, new byte[] { Octet3 }, 1);
+            sum = CRC.CCRC8.Calc(sum, new byte[] { Octet4 }, 1);
+            sum = CRC.CCRC8.Calc(sum, new byte[] { Octet5 }, 1);
+            sum = CRC.CCRC8.Calc(sum, new byte[] { Octet6 }, 1);
 
             return (sum);
         }
@@ -171,7 +171,7 @@ namespace App.Remote
 
             // The length passed is one less than the buffer, so the trailing Checksum byte is left
             // out of its own computation.
-            byte result = App.Hardware.B.A((byte)0, bytes, (uint)(bytes.Length - 1));
+            byte result = CRC.CCRC8.Calc((byte)0, bytes, (uint)(bytes.Length - 1));
 
             // The folded value is returned bit-inverted.
             return (byte)~result;

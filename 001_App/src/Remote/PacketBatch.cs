@@ -119,7 +119,7 @@ namespace App.Remote
                 DataHeader header = default(DataHeader);
                 header.a(reader);
                 // Files from any other device model are rejected before the packet data is read.
-                if (header.A() != EvmevelModel.ThePipe)
+                if (header.A() != GuardusModel.ThePipe)
                 {
                     throw new Exception(StringTable.GetString166());
                 }

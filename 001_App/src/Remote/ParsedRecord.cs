@@ -44,13 +44,13 @@ namespace App.Remote
                 // midnight; the date is never taken from the line.
                 if (simStr[1].Length >= 6)
                 {
-                    tsFug = new TimeSpan(ValueParser.d(simStr[1].Substring(0, 2)), ValueParser.d(simStr[1].Substring(2, 2)), ValueParser.d(simStr[1].Substring(4, 2)));
+                    tsFug = new TimeSpan(ValueParser.ParseInt(simStr[1].Substring(0, 2)), ValueParser.ParseInt(simStr[1].Substring(2, 2)), ValueParser.ParseInt(simStr[1].Substring(4, 2)));
                     dtHoy = DateTime.UtcNow;
                     dtHoy = dtHoy.Add(-dtHoy.TimeOfDay);
                     this.timestamp = dtHoy.Add(tsFug);
                 }
                 // Fields 4 and 5 are passed first, then fields 2 and 3.
-                this.position = new GeoPoint(ValueParser.A(simStr[4], simStr[5]), ValueParser.A(simStr[2], simStr[3]));
+                this.position = new GeoPoint(ValueParser.ParseCoordinate(simStr[4], simStr[5]), ValueParser.ParseCoordinate(simStr[2], simStr[3]));
                 if (simStr[6].Equals(StringTable.GetString164()) == true)
                 {
                     this.direction = Direction2.Forward;
@@ -64,12 +64,12 @@ namespace App.Remote
                     this.direction = Direction2.Unset;
                 }
                 status = System.Convert.ToByte(simStr[7]);
-                ValueParser.A(simStr[8], out minValue);
-                ValueParser.A(simStr[9], out weight);
+                ValueParser.TryParse(simStr[8], out minValue);
+                ValueParser.TryParse(simStr[9], out weight);
                 code = simStr[10][0];
-                ValueParser.A(simStr[11], out maxValue);
+                ValueParser.TryParse(simStr[11], out maxValue);
                 // Field 12 is skipped.
-                ValueParser.A(simStr[13], out count);
+                ValueParser.TryParse(simStr[13], out count);
                 label = simStr[14];
             }
             catch

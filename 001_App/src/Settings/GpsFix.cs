@@ -43,7 +43,7 @@ namespace App.Settings {
                         // Date comes first, then the time from field 1, so the formats must expect
                         // that order.
                         dateText = fields[9] + fields[1];
-                        timestamp = DateTime.ParseExact(dateText, formats, ValueParser.bjb, DateTimeStyles.AssumeUniversal);
+                        timestamp = DateTime.ParseExact(dateText, formats, ValueParser.Provider, DateTimeStyles.AssumeUniversal);
                     } else {
                         timestamp = new DateTime();
                     }
@@ -56,10 +56,10 @@ namespace App.Settings {
                     mode = GpsFix.FixMode.NoFix;
                 // Fields 5 and 6 go first and fields 3 and 4 second, each as a value paired with
                 // the next field.
-                position = new GeoPoint(ValueParser.A(fields[5], fields[6]), ValueParser.A(fields[3], fields[4]));
-                ValueParser.A(fields[7], out speedKnots);
-                ValueParser.A(fields[8], out course);
-                ValueParser.A(fields[10], out altitude);
+                position = new GeoPoint(ValueParser.ParseCoordinate(fields[5], fields[6]), ValueParser.ParseCoordinate(fields[3], fields[4]));
+                ValueParser.TryParse(fields[7], out speedKnots);
+                ValueParser.TryParse(fields[8], out course);
+                ValueParser.TryParse(fields[10], out altitude);
                 // IndexOf returns the first match, so an earlier field with the same text gives a
                 // smaller index.
                 nextIndex = sentence.IndexOf(fields[13]);

@@ -88,7 +88,7 @@ namespace App.Usb
             // An existing stream counts as already holding its whole length. Its position is not
             // moved.
             this.ByteCount = (int)ah.Length;
-            this.Crc = Checksum.A();
+            this.Crc = Checksum.Seed;
         }
 
         public FrameWriter()
@@ -136,7 +136,7 @@ namespace App.Usb
                     // been written.
                     if (o[i] is byte)
                     {
-                        this.WriteByte((byte)o[i]);
+                        this.Write((byte)o[i]);
                     }
                     else if (o[i] is byte[])
                     {
@@ -144,19 +144,19 @@ namespace App.Usb
                     }
                     else if (o[i] is ushort)
                     {
-                        this.WriteUInt16((ushort)o[i]);
+                        this.Write((ushort)o[i]);
                     }
                     else if (o[i] is uint)
                     {
-                        this.WriteUInt32((uint)o[i]);
+                        this.Write((uint)o[i]);
                     }
                     else if (o[i] is DateTime)
                     {
-                        this.WriteDateTime((DateTime)o[i]);
+                        this.Write((DateTime)o[i]);
                     }
                     else if (o[i] is string)
                     {
-                        this.WriteString((string)o[i]);
+                        this.Write((string)o[i]);
                     }
                     else if (o[i] is IPAddress)
                     {
@@ -171,44 +171,44 @@ namespace App.Usb
             return flag;
         }
 
-        public void WriteBool(bool o)
+        public void Write(bool o)
         {
-            this.WriteByte((byte)(o ? 1 : 0));
+            this.Write((byte)(o ? 1 : 0));
         }
 
-        public virtual void WriteByte(byte db)
+        public virtual void Write(byte db)
         {
             if (this.TryWriteByte(db))
             {
-                this.Crc = Checksum.A(this.Crc, db);
+                this.Crc = Checksum.Update(this.Crc, db);
             }
         }
 
-        public void WriteUInt16(ushort us)
+        public void Write(ushort us)
         {
             // BitConverter uses the machine's native byte order, low byte first on little-endian
             // machines. The readers below decode with the same order.
             byte[] tb = BitConverter.GetBytes(us);
-            this.WriteSegment(tb, 0, tb.Length);
+            this.Write(tb, 0, tb.Length);
         }
 
-        public void WriteUInt32(uint ui)
+        public void Write(uint ui)
         {
             byte[] tb = BitConverter.GetBytes(ui);
 
-            this.WriteSegment(tb, 0, tb.Length);
+            this.Write(tb, 0, tb.Length);
         }
 
-        public void WriteUInt64(ulong ui)
+        public void Write(ulong ui)
         {
 
             byte[] tb = BitConverter.GetBytes(ui);
 
 
-            this.WriteSegment(tb, 0, tb.Length);
+            this.Write(tb, 0, tb.Length);
         }
 
-        public void WriteBytes(byte[] tb, int ab)
+        public void Write(byte[] tb, int ab)
         {
             this.WriteRange(tb, 0, ab);
         }
@@ -217,63 +217,63 @@ namespace App.Usb
         {
             for (int i = 0; i < len; i++)
             {
-                this.WriteByte(tb[si + i]);
+                this.Write(tb[si + i]);
             }
         }
 
-        public void WriteSegment(byte[] tb, int si, int len)
+        public void Write(byte[] tb, int si, int len)
         {
             for (int i = 0; i < len; i++)
             {
-                this.WriteByte(tb[si + i]);
+                this.Write(tb[si + i]);
             }
         }
 
-        public void WriteString(string stre)
+        public void Write(string stre)
         {
             if (stre != null)
             {
-                this.WriteSegment(Encoding.GetEncoding(StringTable.CachedString724()).GetBytes(stre), 0, stre.Length);
+                this.Write(Encoding.GetEncoding(StringTable.CachedString724()).GetBytes(stre), 0, stre.Length);
             }
             // The terminating zero is always written, so a null or empty string becomes a single
             // zero byte.
-            this.WriteByte((byte)0);
+            this.Write((byte)0);
         }
 
-        public void WriteDateTime(DateTime dt)
+        public void Write(DateTime dt)
         {
-            this.WriteUInt32(TimeConverter.A(dt));
+            this.Write(TimeConverter.ToUInt32(dt));
         }
 
-        public void WriteTimeSpan(TimeSpan ts)
+        public void Write(TimeSpan ts)
         {
             // Fractions of a millisecond are truncated, so 1.5 s is written as 1500.
-            this.WriteUInt64((ulong)ts.TotalMilliseconds);
+            this.Write((ulong)ts.TotalMilliseconds);
         }
 
-        public void WriteSignature(FirmwareVersion cm)
+        public void Write(FirmwareVersion cm)
         {
-            this.WriteByte(cm.A());
-            this.WriteByte(cm.a());
-            this.WriteByte(cm.B());
-            this.WriteByte(cm.b());
+            this.Write(cm.GetMajor());
+            this.Write(cm.GetMinor());
+            this.Write(cm.GetBuild());
+            this.Write(cm.GetRevision());
         }       
 
         public void WriteIPAddress(System.Net.IPAddress ip)
         {
-            this.WriteString(ip.ToString());
+            this.Write(ip.ToString());
         }
 
         public virtual void WriteArray(byte[] tb)
         {
-            this.WriteSegment(tb, 0, tb.Length);
+            this.Write(tb, 0, tb.Length);
         }
             
         #endregion
 
         #region Get methods
 
-        public bool ReadBool()
+        public bool ReadBoolean()
         {
             return (this.ReadByte() != 0);
         }
@@ -287,7 +287,7 @@ namespace App.Usb
             return (byte)this.BaseStream.ReadByte();
         }
 
-        public ushort Enabled()
+        public ushort ReadUInt16()
         {
             return BitConverter.ToUInt16(this.ReadBytes(2),0);
         }
@@ -297,9 +297,9 @@ namespace App.Usb
             return BitConverter.ToUInt32(this.ReadBytes(4), 0);
         }
 
-        public ulong Count()
+        public ulong ReadUInt64()
         {
-            return BitConverter.ToUInt32(this.ReadBytes(8),0);
+            return BitConverter.ToUInt64(this.ReadBytes(8),0);
         }
 
         public byte[] ReadBytes(int len)
@@ -322,14 +322,14 @@ namespace App.Usb
             }            
         }
 
-        public byte[] ReadSizedBytes()
+        public byte[] ReadByteArray()
         {
             // A two-byte length prefix is followed by that many bytes.
-            ushort rf = this.Enabled();
+            ushort rf = this.ReadUInt16();
             return ReadBytes(rf);
         }
 
-        public string Name()
+        public string ReadString()
         {
             string result = StringTable.GetString11();
             //special one: want traversing to the end 
@@ -360,16 +360,15 @@ namespace App.Usb
 
         public DateTime ReadDateTime()
         {
-            return TimeConverter.A(ReadUInt32());
+            return TimeConverter.ToDateTime(ReadUInt32());
         }
 
         public TimeSpan ReadTimeSpan()
         {
-            ulong i = Count();
-            return new TimeSpan((int)(i / (3600 * 24)), (int)((i / 3600) % 24), (int)((i / 60) % 60), (int)(i % 60));
+            return TimeSpan.FromMilliseconds(ReadUInt64());
         }
 
-        public FirmwareVersion ReadSignature()
+        public FirmwareVersion ReadVersion()
         {
             // C# evaluates arguments left to right, so the four bytes are taken in stream order,
             // matching WriteSignature.
@@ -378,7 +377,7 @@ namespace App.Usb
 
         public System.Net.IPAddress ReadIPAddress()
         {
-            return System.Net.IPAddress.Parse(Name());
+            return System.Net.IPAddress.Parse(ReadString());
         }
            
         #endregion
@@ -428,7 +427,7 @@ namespace App.Usb
         {
             BaseStream.SetLength(0);
             ByteCount = 0;  
-            Crc = Checksum.A();
+            Crc = Checksum.Seed;
         }
 
         public virtual int CheckBlock(ref byte[] fe, int i)
@@ -439,7 +438,7 @@ namespace App.Usb
             {
                 // A frame passes only when the checksum run over the whole block, its two trailing
                 // checksum bytes included, comes out equal to this fixed constant.
-                flag = Checksum.A(Checksum.A(), fe, i) == 45057;
+                flag = Checksum.Compute(Checksum.Seed, fe, i) == 45057;
             }
             else
             {

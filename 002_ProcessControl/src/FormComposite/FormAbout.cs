@@ -21,7 +21,7 @@ namespace FormComposite
             ClientSize = new System.Drawing.Size(284, 95);
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterParent;
+            StartPosition = FormStartPosition.CenterScreen;
             Text = "About";
         }
 

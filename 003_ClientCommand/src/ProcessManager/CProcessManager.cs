@@ -151,10 +151,11 @@ namespace ProcessManager
                     {
                         System.Diagnostics.Process NewProcess = new System.Diagnostics.Process();
                         NewProcess.EnableRaisingEvents = false;
-                        // The working directory is set to the program's folder and only the bare
-                        // file name is passed, so the program starts from its own folder.
+                        // The working directory is set to the program's folder, so the program
+                        // starts from its own folder. The file is named with that folder too:
+                        // Mono does not look for it in the working directory.
                         NewProcess.StartInfo.WorkingDirectory = FilePath;
-                        NewProcess.StartInfo.FileName = FilenameWithoutExtension + Extension;
+                        NewProcess.StartInfo.FileName = System.IO.Path.Combine(FilePath, FilenameWithoutExtension + Extension);
                         NewProcess.Start();
                         // When waiting, DoEvents keeps the message pump running until the child
                         // exits, polling every 100 ms.
@@ -385,13 +386,38 @@ namespace ProcessManager
             }
             catch (System.Threading.WaitHandleCannotBeOpenedException)
             {
-                result = false;
+                // Mono keeps named mutexes inside one process: there the holder also locks its
+                // file (HoldMutexFile), which is seen from other processes.
+                System.IO.FileStream vFile = HoldMutexFile(ApplicationID);
+                result = vFile == null;
+                if (vFile != null) vFile.Close();
             }
             catch (UnauthorizedAccessException)
             {
                 result = true;
             }
             return result;
+        }
+
+        /// <summary>
+        /// Locks the file named after the mutex in the temp folder and returns it, or null when
+        /// another process holds it (a file of another account counts as held). A program keeps
+        /// it open for as long as it holds the mutex.
+        /// </summary>
+        public static System.IO.FileStream HoldMutexFile(string ApplicationID)
+        {
+            System.IO.FileStream vFile = null;
+            try
+            {
+                vFile = new System.IO.FileStream(System.IO.Path.Combine(System.IO.Path.GetTempPath(), ApplicationID.Substring(ApplicationID.LastIndexOf('\\') + 1)), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
+                vFile.Lock(0, 1);
+                return vFile;
+            }
+            catch (Exception ex) when (ex is System.IO.IOException || ex is UnauthorizedAccessException)
+            {
+                if (vFile != null) vFile.Close();
+                return null;
+            }
         }
 
         /// <summary>

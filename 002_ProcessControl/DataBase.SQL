@@ -1,0 +1,35 @@
+-- Schema of the guard-tour database (MySQL), run by CDataModuleTools.InsertSqlInDataBase one
+-- statement at a time: every statement ends with a semicolon, and none appears anywhere else.
+CREATE TABLE Language ( Code INT NOT NULL PRIMARY KEY, Description VARCHAR(50) );
+CREATE TABLE TimeZone ( Code INT NOT NULL PRIMARY KEY, Time INT, DateTimeFormat VARCHAR(30), TimeFormat VARCHAR(30), DateFormat VARCHAR(30) );
+CREATE TABLE RecordStatus ( Code INT NOT NULL PRIMARY KEY );
+CREATE TABLE IdentifierState ( Code INT NOT NULL PRIMARY KEY );
+CREATE TABLE DataRegister ( Code INT NOT NULL PRIMARY KEY, Description VARCHAR(100), MonitorOption CHAR(1) );
+CREATE TABLE PatrolDay ( Code INT NOT NULL PRIMARY KEY );
+CREATE TABLE Modem ( Code INT NOT NULL PRIMARY KEY, Description VARCHAR(50) );
+CREATE TABLE Report ( Code INT NOT NULL PRIMARY KEY );
+CREATE TABLE Interface ( Code INT NOT NULL PRIMARY KEY );
+CREATE TABLE MonitorEventStatus ( Code INT NOT NULL PRIMARY KEY, Description VARCHAR(50) );
+CREATE TABLE MonitorEventType ( Code INT NOT NULL PRIMARY KEY, Description VARCHAR(50) );
+CREATE TABLE VersionControl ( Version INT NOT NULL, DateTimeUpdate DATETIME );
+CREATE TABLE Enterprise ( Code INT NOT NULL PRIMARY KEY, Name VARCHAR(100), LanguageCode INT, TimeZoneCode INT );
+CREATE TABLE IdentifierMaker ( Code INT NOT NULL PRIMARY KEY, Name VARCHAR(50) );
+CREATE TABLE IdentifierType ( Code INT NOT NULL PRIMARY KEY, Description VARCHAR(50) );
+CREATE TABLE ReaderMaker ( Code INT NOT NULL PRIMARY KEY, Description VARCHAR(50) );
+CREATE TABLE ReaderType ( Code INT NOT NULL PRIMARY KEY, Description VARCHAR(50), MakerCode INT, ProgramEnable INT );
+CREATE TABLE IdentifierGroup ( EnterpriseCode INT NOT NULL, Code INT NOT NULL, DescriptionSingular VARCHAR(50), DescriptionPlural VARCHAR(50), PRIMARY KEY ( EnterpriseCode, Code ) );
+CREATE TABLE Country ( EnterpriseCode INT NOT NULL, Code INT NOT NULL, Name VARCHAR(50), PRIMARY KEY ( EnterpriseCode, Code ) );
+CREATE TABLE State ( EnterpriseCode INT NOT NULL, Code INT NOT NULL, Name VARCHAR(50), Abbreviation VARCHAR(5), CountryCode INT, PRIMARY KEY ( EnterpriseCode, Code ) );
+CREATE TABLE City ( EnterpriseCode INT NOT NULL, Code INT NOT NULL, Name VARCHAR(50), StateCode INT, PRIMARY KEY ( EnterpriseCode, Code ) );
+CREATE TABLE EmployeeType ( EnterpriseCode INT NOT NULL, Code INT NOT NULL, Description VARCHAR(50), PRIMARY KEY ( EnterpriseCode, Code ) );
+CREATE TABLE UserGroup ( EnterpriseCode INT NOT NULL, Code INT NOT NULL, Description VARCHAR(50), PRIMARY KEY ( EnterpriseCode, Code ) );
+CREATE TABLE Action ( Code INT NOT NULL PRIMARY KEY, Description VARCHAR(50) );
+CREATE TABLE Operation ( Code INT NOT NULL PRIMARY KEY, ActionCode INT );
+CREATE TABLE User ( EnterpriseCode INT NOT NULL, Code INT NOT NULL, Name VARCHAR(50), Login VARCHAR(20), Password VARCHAR(20), ExternalKey VARCHAR(20), GroupCode INT, RecordStatusCode INT, PRIMARY KEY ( EnterpriseCode, Code ) );
+CREATE TABLE UserPermission ( EnterpriseCode INT NOT NULL, UserCode INT NOT NULL, OperationCode INT NOT NULL, PRIMARY KEY ( EnterpriseCode, UserCode, OperationCode ) );
+CREATE TABLE Config ( EnterpriseCode INT NOT NULL PRIMARY KEY, ImportIdentifierTable INT, ImportReaderNotRegister INT, ImportDescriptionIdentifierNotRegister VARCHAR(50), ImportProgram INT );
+CREATE TABLE CustomerGroup ( EnterpriseCode INT NOT NULL, Code INT NOT NULL, Description VARCHAR(50), PRIMARY KEY ( EnterpriseCode, Code ) );
+CREATE TABLE Customer ( EnterpriseCode INT NOT NULL, Code INT NOT NULL, Name VARCHAR(100), GroupCode INT, CityCode INT, LanguageCode INT, PRIMARY KEY ( EnterpriseCode, Code ) );
+CREATE TABLE PhisicalRange ( EnterpriseCode INT NOT NULL, Code INT NOT NULL, Description VARCHAR(50), CustomerCode INT, PRIMARY KEY ( EnterpriseCode, Code ) );
+CREATE TABLE Server ( EnterpriseCode INT NOT NULL, Code INT NOT NULL, Description VARCHAR(50), Localization VARCHAR(50), Host VARCHAR(100), Port INT, User VARCHAR(50), Password VARCHAR(50), PRIMARY KEY ( EnterpriseCode, Code ) );
+CREATE TABLE Event ( EnterpriseCode INT NOT NULL, Code INT NOT NULL, Description VARCHAR(50), Unit VARCHAR(10), RequireReference CHAR(1), PRIMARY KEY ( EnterpriseCode, Code ) );
