@@ -248,7 +248,7 @@ namespace App.Usb
         bool running = false;
         List<Message<IPacketComparable>> queue = null;
         Thread worker;
-        ConnectionMode address = ConnectionMode.A;
+        ConnectionMode address = ConnectionMode.None;
         MessageComparer comparer = null;
         [Obsolete]
         public delegate ErrorCode XHandler(Message<ItemRecord> message);
@@ -441,7 +441,7 @@ namespace App.Usb
             }
         }
         /// <summary>
-        /// A null handler is allowed. Frames then get ErrorCode.C until a handler is set.
+        /// A null handler is allowed. Frames then get ErrorCode.InvalidHandle until a handler is set.
         /// </summary>
         public Session(IRequestHandler handler) : base((IConnectionHandler)handler)
         {
@@ -451,7 +451,7 @@ namespace App.Usb
             this.A((Sequence)2);
             this.B(DefaultFlag);
             queue = new List<Message<IPacketComparable>>();
-            address = ConnectionMode.A;
+            address = ConnectionMode.None;
         }
         public Session() : this(null)
         {
@@ -479,10 +479,10 @@ namespace App.Usb
             {
                 switch(this.Command)
                 {
-                    case PortSpeed.A:
+                    case PortSpeed.Full:
                     this.ReceiveMessages();
                     break;
-                    case PortSpeed.a:
+                    case PortSpeed.Low:
                     this.Reconnect();
                     break;
                     default:
@@ -504,7 +504,7 @@ namespace App.Usb
         void ReceiveMessages()
         {
             byte count = ((IRemoteSink)this).a();
-            ErrorCode result = ErrorCode.A;
+            ErrorCode result = ErrorCode.None;
             for(int index = 0; index < count && (ushort)result == 0; index++)
             {
                 ((IRemoteSink)this).Enabled();
@@ -513,41 +513,41 @@ namespace App.Usb
                 FrameType kind = (FrameType)((IRemoteSink)this).a();
                 switch(kind)
                 {
-                    case FrameType.A:
+                    case FrameType.Data:
                     result = this.DispatchProgress(source, sequence, kind);
                     break;
-                    case FrameType.a:
+                    case FrameType.Ack:
                     result = this.DispatchItem(source, sequence, kind);
                     break;
-                    case FrameType.B:
+                    case FrameType.Nak:
                     result = this.DispatchLog(source, sequence, kind);
                     break;
-                    case FrameType.b:
+                    case FrameType.Command:
                     result = this.DispatchPayload(source, sequence, kind);
                     break;
-                    case FrameType.C:
+                    case FrameType.Response:
                     result = this.DispatchState(source, sequence, kind);
                     break;
-                    case FrameType.c:
+                    case FrameType.Status:
                     result = this.DispatchCollector(source, sequence, kind);
                     break;
-                    case FrameType.D:
+                    case FrameType.Event:
                     result = this.DispatchCommandRecord(source, sequence, kind);
                     break;
-                    case FrameType.d:
+                    case FrameType.Config:
                     result = this.DispatchSettings(source, sequence, kind);
                     break;
-                    case FrameType.E:
+                    case FrameType.Firmware:
                     result = this.DispatchBattery(source, sequence, kind);
                     break;
-                    case FrameType.e:
+                    case FrameType.Time:
                     result = this.DispatchHeader(source, sequence, kind);
                     break;
-                    case FrameType.F:
+                    case FrameType.Ping:
                     result = this.DispatchSettingsBlock(source, sequence, kind);
                     break;
                     default:
-                    // An unknown kind gives ErrorCode.B, which ends the loop. The frame's body is
+                    // An unknown kind gives ErrorCode.InvalidEventCode, which ends the loop. The frame's body is
                     // not consumed.
                     result = this.UnknownFrame();
                     break;
@@ -557,7 +557,7 @@ namespace App.Usb
             this.q();
         }
         /// <summary>
-        /// With no handler, ErrorCode.C is returned and the frame body is not read. Exceptions from
+        /// With no handler, ErrorCode.InvalidHandle is returned and the frame body is not read. Exceptions from
         /// the reader or the handler are not caught here and leave through A(), which returns
         /// false.
         /// </summary>
@@ -577,7 +577,7 @@ namespace App.Usb
             }
             else
             {
-                result = ErrorCode.C;
+                result = ErrorCode.InvalidHandle;
             }
             return result;
         }
@@ -597,7 +597,7 @@ namespace App.Usb
             }
             else
             {
-                result = ErrorCode.C;
+                result = ErrorCode.InvalidHandle;
             }
             return result;
         }
@@ -617,7 +617,7 @@ namespace App.Usb
             }
             else
             {
-                result = ErrorCode.C;
+                result = ErrorCode.InvalidHandle;
             }
             return result;
         }
@@ -637,7 +637,7 @@ namespace App.Usb
             }
             else
             {
-                result = ErrorCode.C;
+                result = ErrorCode.InvalidHandle;
             }
             return result;
         }
@@ -658,12 +658,12 @@ namespace App.Usb
             }
             else
             {
-                result = ErrorCode.C;
+                result = ErrorCode.InvalidHandle;
             }
             return result;
         }
         /// <summary>
-        /// Unlike the dispatchers above, this one turns any exception into ErrorCode.b.
+        /// Unlike the dispatchers above, this one turns any exception into ErrorCode.Unknown.
         /// </summary>
         ErrorCode DispatchCollector(ConnectionMode source, UInt16 sequence, FrameType kind)
         {
@@ -683,12 +683,12 @@ namespace App.Usb
                 }
                 else
                 {
-                    result = ErrorCode.C;
+                    result = ErrorCode.InvalidHandle;
                 }
             }
             catch(Exception)
             {
-                result = ErrorCode.b;
+                result = ErrorCode.Unknown;
             }
             return result;
         }
@@ -710,12 +710,12 @@ namespace App.Usb
                 }
                 else
                 {
-                    result = ErrorCode.C;
+                    result = ErrorCode.InvalidHandle;
                 }
             }
             catch(Exception)
             {
-                result = ErrorCode.b;
+                result = ErrorCode.Unknown;
             }
             return result;
         }
@@ -737,12 +737,12 @@ namespace App.Usb
                 }
                 else
                 {
-                    result = ErrorCode.C;
+                    result = ErrorCode.InvalidHandle;
                 }
             }
             catch(Exception)
             {
-                result = ErrorCode.b;
+                result = ErrorCode.Unknown;
             }
             return result;
         }
@@ -764,12 +764,12 @@ namespace App.Usb
                 }
                 else
                 {
-                    result = ErrorCode.C;
+                    result = ErrorCode.InvalidHandle;
                 }
             }
             catch(Exception)
             {
-                result = ErrorCode.b;
+                result = ErrorCode.Unknown;
             }
             return result;
         }
@@ -792,12 +792,12 @@ namespace App.Usb
                 }
                 else
                 {
-                    result = ErrorCode.C;
+                    result = ErrorCode.InvalidHandle;
                 }
             }
             catch(Exception)
             {
-                result = ErrorCode.b;
+                result = ErrorCode.Unknown;
             }
             return result;
         }
@@ -819,18 +819,18 @@ namespace App.Usb
                 }
                 else
                 {
-                    result = ErrorCode.C;
+                    result = ErrorCode.InvalidHandle;
                 }
             }
             catch(Exception)
             {
-                result = ErrorCode.b;
+                result = ErrorCode.Unknown;
             }
             return result;
         }
         ErrorCode UnknownFrame()
         {
-            return ErrorCode.B;
+            return ErrorCode.InvalidEventCode;
         }
         /// <summary>
         /// Marks the link, reports a zero result, waits 1 second, and then starts a fresh worker
@@ -868,7 +868,7 @@ namespace App.Usb
                 // The kind comes from the first item only. An empty list throws here, which makes
                 // the call return false.
                 message.Kind = GetFrameType(message.Items[0]);
-                if(message.Kind == FrameType.f)
+                if(message.Kind == FrameType.Unknown)
                 {
                     throw new Exception(StringTable.Gg());
                 }
@@ -896,7 +896,7 @@ namespace App.Usb
         }
         /// <summary>
         /// Maps an item's runtime type to its frame kind. Types are tested in order with "is", so a
-        /// type that derives from two of these would take the first match. FrameType.f marks "no
+        /// type that derives from two of these would take the first match. FrameType.Unknown marks "no
         /// match".
         /// </summary>
         FrameType GetFrameType(object item)
@@ -904,58 +904,58 @@ namespace App.Usb
             FrameType kind;
             if(item is ProgressTracker)
             {
-                kind = FrameType.A;
+                kind = FrameType.Data;
             }
             else if(item is ItemRecord)
             {
-                kind = FrameType.a;
+                kind = FrameType.Ack;
             }
             else if(item is LogEntry)
             {
-                kind = FrameType.B;
+                kind = FrameType.Nak;
             }
             else if(item is PayloadAx)
             {
-                kind = FrameType.b;
+                kind = FrameType.Command;
             }
             else if(item is StateRecord)
             {
-                kind = FrameType.C;
+                kind = FrameType.Response;
             }
             else if(item is CollectorDevice)
             {
-                kind = FrameType.c;
+                kind = FrameType.Status;
             }
             else if(item is CommandRecord)
             {
-                kind = FrameType.D;
+                kind = FrameType.Event;
             }
             else if(item is SettingsRecord)
             {
-                kind = FrameType.d;
+                kind = FrameType.Config;
             }
             else if(item is BatteryLevel)
             {
-                kind = FrameType.E;
+                kind = FrameType.Firmware;
             }
             else if(item is DataHeader)
             {
-                kind = FrameType.e;
+                kind = FrameType.Time;
             }
             else if(item is SettingsBlock)
             {
-                kind = FrameType.F;
+                kind = FrameType.Ping;
             }
             else
             {
-                kind = FrameType.f;
+                kind = FrameType.Unknown;
             }
             return kind;
         }
         /// <summary>
         /// Writes every item as its own frame into the outgoing buffer, then sends the buffer with
         /// command 502. The result is true only if the command goes through and the device answers
-        /// ErrorCode.A.
+        /// ErrorCode.None.
         /// </summary>
         bool Transmit(Message<IPacketComparable> message)
         {
@@ -984,7 +984,7 @@ namespace App.Usb
                 }
                 if(this.SendCommand((PortSpeed)502))
                 {
-                    success = this.LastResult() == ErrorCode.A;
+                    success = this.LastResult() == ErrorCode.None;
                 }
                 else
                 {
@@ -1003,7 +1003,7 @@ namespace App.Usb
         }
         /// <summary>
         /// Resets the outgoing buffer and sends command 501. The result is true only if the device
-        /// answers ErrorCode.A.
+        /// answers ErrorCode.None.
         /// </summary>
         public bool Synchronize()
         {
@@ -1011,7 +1011,7 @@ namespace App.Usb
             bool success;
             if(this.SendCommand((PortSpeed)501))
             {
-                success = (this.LastResult() == ErrorCode.A);
+                success = (this.LastResult() == ErrorCode.None);
             }
             else
             {

@@ -117,7 +117,7 @@ namespace App.Messages
             bool result;
             try
             {
-                if ((byte)(flags & ChannelFlags.B) != 0)
+                if ((byte)(flags & ChannelFlags.ThirdError) != 0)
                 {
                     //抄读终端地址
                     DeviceSerial serial;
@@ -129,7 +129,7 @@ namespace App.Messages
                     //设置终端地址
                     result = TryVerifyRecord(serial, timeout);
                 }
-                if ((byte)(flags & ChannelFlags.A) != 0)
+                if ((byte)(flags & ChannelFlags.FirstError) != 0)
                 {
                     PlaySequence(true, MotionProfiles.PauseSteps, MotionProfiles.PauseSteps.Length, timeout);
                 }

@@ -12,7 +12,7 @@ namespace App.Messages
     {
         /// <summary>
         /// Callbacks that serve remote requests. When one is null, the request is answered with
-        /// ConfigError.B.
+        /// ConfigError.TransmitError.
         /// </summary>
         public delegate ConfigStore ItemProvider();//读消息字典
         public ItemProvider ItemCallback;
@@ -70,22 +70,22 @@ namespace App.Messages
         {
             switch (GetCommand())
             {
-                case Port.B:
+                case Port.Data:
                     {
                         SendItems();
                     }
                     break;
-                case Port.b:
+                case Port.Control:
                     {
                         this.HandleList();
                     }
                     break;
-                case Port.a:
+                case Port.Backup:
                     {
                         HandleString();
                     }
                     break;
-                case Port.A:
+                case Port.Main:
                     {
                         HandleEntry();
                     }
@@ -104,7 +104,7 @@ namespace App.Messages
             }
             else
             {
-                WriteReply(ConfigError.B);
+                WriteReply(ConfigError.TransmitError);
                 q();
             }
         }
@@ -117,7 +117,7 @@ namespace App.Messages
             }
             else
             {
-                this.WriteReply(ConfigError.B);
+                this.WriteReply(ConfigError.TransmitError);
             }
             q();
         }
@@ -132,7 +132,7 @@ namespace App.Messages
             }
             else
             {
-                WriteReply(ConfigError.B);
+                WriteReply(ConfigError.TransmitError);
             }
             q();
         }
@@ -149,12 +149,12 @@ namespace App.Messages
                 string szSpace = ((IRemoteSink)this).Name();
                 // The reply code goes ahead of the value, so the peer reads the status first and
                 // then the string.
-                WriteReply(ConfigError.A);
+                WriteReply(ConfigError.None);
                 ((IRemoteSink)this).A(StringCallback(szVarName, szSpace));
             }
             else
             {
-                WriteReply(ConfigError.B);
+                WriteReply(ConfigError.TransmitError);
             }
             q();
         }
@@ -166,7 +166,7 @@ namespace App.Messages
         /// <summary>
         /// Sends each key/item/value triple. In compressed mode each triple is a reply frame sent
         /// with q(). Otherwise each triple is its own request (command 259), and it stops at the
-        /// first answer that is not ConfigError.A. A final empty frame marks the end.
+        /// first answer that is not ConfigError.None. A final empty frame marks the end.
         /// </summary>
         private bool WriteRecordSet(ConfigStore dictCommands,bool isCompressed)
         {
@@ -187,7 +187,7 @@ namespace App.Messages
 
                     if (isCompressed)
                     {
-                        WriteReply(ConfigError.A);
+                        WriteReply(ConfigError.None);
                     }
                     else
                     {
@@ -206,7 +206,7 @@ namespace App.Messages
                     {
                         if (TryExecute((Port)259))
                         {
-                            bRet = ReadReply() == ConfigError.A;
+                            bRet = ReadReply() == ConfigError.None;
                         }
                         else
                         {
@@ -220,7 +220,7 @@ namespace App.Messages
             {
                 if (isCompressed)
                 {
-                    WriteReply(ConfigError.A);
+                    WriteReply(ConfigError.None);
                     q();
                 }
                 else
@@ -246,7 +246,7 @@ namespace App.Messages
             {
                 do
                 {
-                    if (base.I() == Sequence.KeepAsk || ReadReply() == ConfigError.A)
+                    if (base.I() == Sequence.KeepAsk || ReadReply() == ConfigError.None)
                     {
                         string szType = ((IRemoteSink)this).Name();
                         string szName = ((IRemoteSink)this).Name();
@@ -254,7 +254,7 @@ namespace App.Messages
                         commands.a(szType, szName, szValue);
                         if (isCompressed)
                         {
-                            WriteReply(ConfigError.A);
+                            WriteReply(ConfigError.None);
                             q();
                         }
                     }
@@ -298,8 +298,8 @@ namespace App.Messages
             o();
             ((IRemoteSink)this).A(var);
             ((IRemoteSink)this).A(ns);
-            // Null means the call failed or the peer did not answer ConfigError.A.
-            if (TryExecute((Port)257) && ReadReply() == ConfigError.A)
+            // Null means the call failed or the peer did not answer ConfigError.None.
+            if (TryExecute((Port)257) && ReadReply() == ConfigError.None)
             {
                 retStr = ((IRemoteSink)this).Name();
             }
@@ -319,7 +319,7 @@ namespace App.Messages
             ((IRemoteSink)this).A(var);
             ((IRemoteSink)this).A(ns);
             ((IRemoteSink)this).A(val);
-            return TryExecute((Port)256) && ReadReply() == ConfigError.A;
+            return TryExecute((Port)256) && ReadReply() == ConfigError.None;
         }
     }
 }

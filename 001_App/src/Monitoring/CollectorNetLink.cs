@@ -66,8 +66,8 @@ namespace App.Monitoring{
 		protected override void ClientAccepted(ref Socket socket){
 			RemoteEndpoint endpoint=new RemoteEndpoint(socket);
 			FileUploadSession session=new FileUploadSession(endpoint);
-			// Sessions start as Idle when ClearEvmevelData is set, otherwise as Done.
-			session.SetTransferResult(this.GetServer().ClearEvmevelData?GprsCollector.ResultCode.Idle:GprsCollector.ResultCode.Done);
+			// Sessions start as Idle when ClearGuardusData is set, otherwise as Done.
+			session.SetTransferResult(this.GetServer().ClearGuardusData?GprsCollector.ResultCode.Idle:GprsCollector.ResultCode.Done);
 			session.SetEndpointName(GetOptions().GetName());
 			session.SetSecondaryEnabled(this.GetServer().MakeDownloadCopy);
 			session.StatusChanged=StateChanged;

@@ -180,9 +180,9 @@ namespace App.Monitoring
             byte[] aa = new byte[2];
             byte[] ab = new byte[3];
             ab[0] = 90;
-            // Command byte: 0x97 for Signal.D, 0x99 for any other signal; the third byte is the
+            // Command byte: 0x97 for Signal.Failure, 0x99 for any other signal; the third byte is the
             // inverted checksum of the first two.
-            ab[1] = (byte)((j == Signal.D) ? 0x97 : 0x99);
+            ab[1] = (byte)((j == Signal.Failure) ? 0x97 : 0x99);
             ab[2] = (byte)~Checksum.A(0, ab, 2);
             ((CommandPacket)this).a(k);
             base.A(ab, 0, 3);

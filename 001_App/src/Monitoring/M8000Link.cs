@@ -190,7 +190,7 @@ namespace App.Monitoring
         /// </summary>
         private void DetectSyncTime()
         {
-            if (this.GetCommCenterConfig().SetEvmevelClock && this.m_objMimic.AllowSetPCTime())
+            if (this.GetCommCenterConfig().SetGuardusClock && this.m_objMimic.AllowSetPCTime())
             {
                 System.DateTime now = DateTime.Now;
                 // Overwritten in both branches below.
@@ -423,7 +423,7 @@ namespace App.Monitoring
                     fileDonePath = this.Deal_Adj_Good_Data();
                     // The device is told to clear only after the data was saved to a file, and
                     // only when configuration asks for it.
-                    if ((fileDonePath != null) && this.GetCommCenterConfig().ClearEvmevelData)
+                    if ((fileDonePath != null) && this.GetCommCenterConfig().ClearGuardusData)
                     {
                         // Repeats the clear request until the send queue is empty. It tries at
                         // most 10 times with 50 ms pauses, so it waits about 500 ms at most.

@@ -216,7 +216,7 @@ namespace App.Protocol
                                 break;
                             case Sequence.B:
                                 connection = new Session();
-                                ((Session)connection).Address = ConnectionMode.a;
+                                ((Session)connection).Address = ConnectionMode.Direct;
                                 connection.A(endpoint);
                                 connection.z();
                                 break;
@@ -313,7 +313,7 @@ namespace App.Protocol
                         {
                             device = (CollectorDevice)pending;
                             ReaderStatus status = device.B();
-                            if (status == ReaderStatus.A)
+                            if (status == ReaderStatus.Idle)
                             {
                                 result = this.Sender.A(device.C(), (int)device.A(), 4, (byte)device.d(), device.D(), device.E(), ref message, (byte)device.a());
                             }

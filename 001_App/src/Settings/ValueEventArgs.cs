@@ -9,9 +9,9 @@ namespace App.Settings
  {
   private object[] values;
 
-  public object[] Values()
+  public object[] Values
   {
-   return values;
+   get { return values; }
   }
 
   public ValueEventArgs(object[] values)

@@ -86,6 +86,7 @@ namespace ApplicationConfig
 
         public Boolean DownloadGPSEnabled;
         public Boolean DownloadActiveGuardEnabled;
+        public Boolean DownloadM8000Enabled;
 
         public Int32 DownloadSerialPort;
         public Int32 DownloadCollectorNetPort;

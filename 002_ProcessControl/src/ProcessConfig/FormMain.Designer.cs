@@ -611,7 +611,7 @@ namespace ProcessConfig
 			this.tabControlConfig.Location = new System.Drawing.Point(6, 6);
 			this.tabControlConfig.Name = "tabControlConfig";
 			this.tabControlConfig.SelectedIndex = 0;
-			this.tabControlConfig.Size = new System.Drawing.Size(688, 520);
+			this.tabControlConfig.Size = new System.Drawing.Size(688, 490);
 			this.tabControlConfig.TabIndex = 0;
 			this.tabControlConfig.MouseClick += new System.Windows.Forms.MouseEventHandler(this.tabControlConfig_MouseClick);
 			this.tabControlConfig.Resize += new System.EventHandler(this.tabControlConfig_Resize);
@@ -3284,7 +3284,7 @@ namespace ProcessConfig
 			this.panelButtonsConfig.Controls.Add(this.buttonAbout);
 			this.panelButtonsConfig.Controls.Add(this.buttonSaveConfig);
 			this.panelButtonsConfig.Controls.Add(this.buttonReturn);
-			this.panelButtonsConfig.Location = new System.Drawing.Point(6, 544);
+			this.panelButtonsConfig.Location = new System.Drawing.Point(6, 514);
 			this.panelButtonsConfig.Name = "panelButtonsConfig";
 			this.panelButtonsConfig.Size = new System.Drawing.Size(688, 40);
 			this.panelButtonsConfig.TabIndex = 1;
