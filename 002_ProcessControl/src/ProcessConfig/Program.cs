@@ -74,6 +74,10 @@ namespace ProcessConfig
                         // machine, so a second copy started from any user session sees
                         // mutexCreated as false.
                         mutex = new Mutex(true, "Global\\ff9d2a99-bf9a-4e23-9259-5ea54491387f", out mutexCreated);
+                        // Mono keeps named mutexes inside one process: the lock on the mutex's file is
+                        // what a second copy sees.
+                        System.IO.FileStream mutexFile = ProcessManager.CProcessManager.HoldMutexFile("Global\\ff9d2a99-bf9a-4e23-9259-5ea54491387f");
+                        mutexCreated = mutexCreated && mutexFile != null;
                         if (mutexCreated)
                         {
                             // A zero mask from the command line or the file would disable
@@ -85,6 +89,7 @@ namespace ProcessConfig
                             Application.SetCompatibleTextRenderingDefault(false);
                             Application.Run(new FormMain(option));
                             mutex.ReleaseMutex();
+                            mutexFile.Close();
                         }
                         else
                         {
