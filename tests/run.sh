@@ -1,9 +1,10 @@
 #!/bin/sh
 # Builds everything and runs the tests under Mono, on an install of the installer stand-in kept
-# apart from the machine's own (its own registry and folders under tests/bin).
+# apart from the machine's own (its own registry, home and folders under tests/bin).
 set -e
 cd "$(dirname "$0")/.."
 dotnet build GuardTour.slnx -nologo -v q
-export MONO_IOMAP=all MONO_REGISTRY_PATH="$PWD/tests/bin/registry"
+runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
+export MONO_IOMAP=all MONO_REGISTRY_PATH="$PWD/tests/bin/registry" HOME="$PWD/tests/bin/home"
 stubs/install.sh tests/bin/install
-xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/Debug/net48/Tests.dll "$@"
+xvfb-run -a mono "$runner" tests/bin/Debug/net48/Tests.dll "$@"

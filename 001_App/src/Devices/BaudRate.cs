@@ -10,8 +10,10 @@ namespace App.Devices
         /// zero.
         /// </summary>
         None = 0,
+        Baud1200 = 1200,
         Baud2400 = 2400,
         Baud4800 = 4800,
+        Baud7200 = 7200,
         Baud9600= 9600,
         Baud14400 = 14400,
         Baud19200= 19200,

@@ -15,6 +15,9 @@ namespace App.Devices
         [Description("Standard")]
         Standard = 0x02,
 
+        // Auto (neither standard forced) is not in the code; 0 was chosen here.
+        Auto = 0x00,
+
         
     }
 }

@@ -336,8 +336,8 @@ namespace App.Devices
         #region Attributes
         //arributes
         private string title;
-        private DataBlock header;
-        private DataBlock footer;
+        private UintSequence header;
+        private UintSequence footer;
         private RecordList<AddressRecord> records;
         #endregion
 
@@ -350,19 +350,19 @@ namespace App.Devices
         {
             this.title = value;
         }
-        public DataBlock GetHeader()
+        public UintSequence GetHeader()
         {
             return this.header;
         }
-        public void SetHeader(DataBlock value)
+        public void SetHeader(UintSequence value)
         {
             this.header = value;
         }
-        public DataBlock GetFooter()
+        public UintSequence GetFooter()
         {
             return this.footer;
         }
-        public void SetFooter(DataBlock value)
+        public void SetFooter(UintSequence value)
         {
             this.footer = value;
         }
@@ -391,9 +391,9 @@ namespace App.Devices
             // step runs only if the previous one succeeded.
             bool result = true;
             if (this.header == null)
-                this.header = new DataBlock();
+                this.header = new UintSequence();
             if (this.footer == null)
-                this.footer = new DataBlock();
+                this.footer = new UintSequence();
             if (this.records == null)
                 this.records = new RecordList<AddressRecord>(MonitorCommand.ModuleList);
             if (result == true)

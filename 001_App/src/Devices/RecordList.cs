@@ -105,7 +105,7 @@ namespace App.Devices
         /// Folds every item into the running checksum value p. If any item throws, the whole list
         /// contributes nothing and p is returned unchanged.
         /// </summary>
-        protected override ushort AccumulateChecksum(ushort p)
+        protected override ushort ComputeChecksum(ushort p)
         {
             ushort result = p;
             try

@@ -6,5 +6,9 @@ namespace App.Devices
     public enum ResponseCode : byte
     {
         Ok = 0, Error = 0x01, Busy = 0x02,
+        /// <summary>
+        /// No authentication (network programming).
+        /// </summary>
+        None = 0x00,
     }
 }

@@ -6,5 +6,7 @@ namespace App.Devices
     public enum StandardKind : byte
     {
         NonStandard = 0x01, Standard = 0x02,
+        // Default is not in the code; chosen here as Standard.
+        Default = Standard,
     }
 }

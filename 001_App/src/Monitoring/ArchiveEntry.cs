@@ -24,37 +24,37 @@ namespace App.Monitoring
 
         public void WriteTo(IRemoteSink sink)
         {
-            this.header.A(sink);
-            sink.A(this.GetVersionTag());
-            sink.A(this.GetTitle());
-            sink.A(this.GetDescription());
-            sink.A(this.GetTimestamp());
-            sink.A((uint)this.GetEntryCount());
+            this.header.WriteTo(sink);
+            sink.Write(this.GetVersionTag());
+            sink.Write(this.GetTitle());
+            sink.Write(this.GetDescription());
+            sink.Write(this.GetTimestamp());
+            sink.Write((uint)this.GetEntryCount());
             foreach (string entry in this.entries)
             {
-                sink.A(entry);
+                sink.Write(entry);
             }
         }
 
         public void ReadFrom(IRemoteSink source)
         {
-            this.header.a(source);
-            if (this.GetHeader().A() != GuardusModel.M8000)
+            this.header.ReadFrom(source);
+            if (this.GetHeader().GetModel() != GuardusModel.M8000)
             {
                 throw new Exception(StringTable.Hl());
             }
-            if (source.e() != this.GetVersionTag())
+            if (source.ReadVersion() != this.GetVersionTag())
             {
                 throw new Exception(StringTable.HM());
             }
-            this.title = source.Name();
-            this.description = source.Name();
-            this.timestamp = source.d();
-            int count = (int)source.b();
+            this.title = source.ReadString();
+            this.description = source.ReadString();
+            this.timestamp = source.ReadDateTime();
+            int count = (int)source.ReadUInt32();
             this.entries.Clear();
             for (int i = 0; i < count; i++)
             {
-                this.entries.Add(source.Name());
+                this.entries.Add(source.ReadString());
             }
         }
 
@@ -80,7 +80,7 @@ namespace App.Monitoring
             try
             {
                 fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
-                this.TryReadFrom(fileStream);
+                result = this.TryReadFrom(fileStream);
             }
             catch
             {
@@ -100,8 +100,8 @@ namespace App.Monitoring
             {
                 result = new ArchiveEntry();
                 DataHeader header = result.header;
-                header.A((GuardusModel)260);
-                header.A((DeviceSerial)source.A());
+                header.SetModel((GuardusModel)260);
+                header.SetSerial((DeviceSerial)source.A());
                 result.header = header;
                 result.title = source.c();
                 result.description = source.C();

@@ -9,7 +9,7 @@ using App.Usb;
 
 namespace App.Protocol
 {
-    public class UintSequence : ArchiveBase
+    public class UintSequence : DataBlockBase
     {
         private List<uint> values;
         public UintSequence(MonitorCommand command)
@@ -57,12 +57,12 @@ namespace App.Protocol
         /// <summary>
         /// 우선 전체를 Empty상태로 만들고 전체 항목을 지운다.
         /// </summary>
-        public override void Clear()
+        public override void Reset()
         {
-            base.Clear();
+            base.Reset();
             values.RemoveRange(0, this.values.Count);
         }
-        protected override bool ProcessStream(Stream stream, bool reading)
+        protected override bool Transfer(Stream stream, bool reading)
         {
             bool flag = true;
             uint zero = 0;
@@ -73,9 +73,9 @@ namespace App.Protocol
                 {
                     // A read replaces the previous contents instead of appending to them.
                     this.values.RemoveRange(0, this.values.Count);
-                    for (int i = 0; i < this.D() && flag != false; i++)
+                    for (int i = 0; i < base.GetCount() && flag != false; i++)
                     {
-                        if (BinaryIo.A(ref zero, stream, reading))
+                        if (BinaryIo.Transfer(ref zero, stream, reading))
                         {
                             this.values.Add(zero);
                         }
@@ -86,14 +86,14 @@ namespace App.Protocol
                     }
                     // Reading succeeds only when exactly D() values arrived; an early failed read
                     // leaves fewer items and returns false.
-                    flag = (this.values.Count == this.D()) ? true : false;
+                    flag = (this.values.Count == base.GetCount()) ? true : false;
                 }
                 else
                 {
                     for (int i = 0; i < this.values.Count && flag != false; i++)
                     {
                         zero = this.values[i];
-                        flag = BinaryIo.A(ref zero, stream, reading);
+                        flag = BinaryIo.Transfer(ref zero, stream, reading);
                     }
                 }
             }
@@ -116,12 +116,12 @@ namespace App.Protocol
             }
             return num;
         }
-        public override void SaveHeader()
+        public override void Write()
         {
-            // The count is stored before base.SaveHeader runs, and the ushort cast wraps past
+            // The count is stored before base.Write runs, and the ushort cast wraps past
             // 65535, so 65536 items are recorded as 0.
-            this.B((ushort)this.values.Count);
-            base.SaveHeader();
+            this.SetCount((ushort)this.values.Count);
+            base.Write();
         }
     }
 }

@@ -12,6 +12,11 @@ namespace App.Remote
         /// </summary>
         [Description("Remote-i with SFV36K Internal Modem")]
         InternalModem = 0x00,						// Standard
+        Default = InternalModem,
+        /// <summary>
+        /// Kinds of the network programming: a direct line, or dial-up through a modem.
+        /// </summary>
+        NONE = DirectConnection, TELEPHONIC = StandardModem,
 
         /// <summary>
         /// Remote-i direct connection.

@@ -143,6 +143,14 @@ namespace App.Remote
             this.bits[relaySection] = (value ? 1 : 0);
         }
 
+        /// <summary>
+        /// The link bit (SetLocked) marks the last entry of a patrol circuit.
+        /// </summary>
+        public bool IsActive()
+        {
+            return GetLinked();
+        }
+
         public RemoteMode GetRoute()
         {
             return ((RemoteMode)(this.bits[routeSection]));

@@ -67,17 +67,17 @@ namespace App.Remote
         /// </summary>
         public void WriteTo(IRemoteSink sink)
         {
-            sink.A(kind);
-            sink.A(created);
+            sink.Write(kind);
+            sink.Write(created);
             // Only 8 bytes of the payload are written.
-            sink.A((Byte[])payload, 8);
+            sink.Write((Byte[])payload, 8);
         }
 
         public void ReadFrom(IRemoteSink sink)
         {
-            kind = sink.a();
-            created = sink.d();
-            payload = (DeviceSerial)sink.A(8);
+            kind = sink.ReadByte();
+            created = sink.ReadDateTime();
+            payload = (DeviceSerial)sink.ReadBytes(8);
         }
 
         #endregion

@@ -58,7 +58,7 @@ namespace App.Remote
             try
             {
                 this.Clear();
-                for (int index = 0; index < header.a(); index++)
+                for (int index = 0; index < header.GetSeconds(); index++)
                 {
                     this.Add(this.ReadPacket(reader));
                 }
@@ -114,16 +114,16 @@ namespace App.Remote
             try
             {
                 FrameWriter reader = new FrameWriter();
-                reader.A(stream);
+                reader.SetStream(stream);
 
                 DataHeader header = default(DataHeader);
-                header.a(reader);
+                header.ReadFrom(reader);
                 // Files from any other device model are rejected before the packet data is read.
-                if (header.A() != GuardusModel.ThePipe)
+                if (header.GetModel() != GuardusModel.ThePipe)
                 {
                     throw new Exception(StringTable.GetString166());
                 }
-                this.HeaderBlock.a(reader);
+                this.HeaderBlock.ReadFrom(reader);
                 if (!this.ReadPackets(this.HeaderBlock, reader))
                 {
                     throw new Exception(StringTable.GetString167());

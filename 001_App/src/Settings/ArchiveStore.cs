@@ -13,10 +13,10 @@ namespace App.Settings
     /// followed by the network programming header and user options, which are stored outside that
     /// block.
     /// </summary>
-    public class ArchiveStore : ArchiveBase
+    public class ArchiveStore : DataBlockBase
     {
         public const ushort ChecksumSeed = 0x881;
-        protected DataHeader headerData;
+        protected ProgramVersion headerData;
         protected UintSequence sectionHandler;
         protected RecordList<IdentityRecord> rowTable;
         protected RecordList<IdentityRecord> pageTable;
@@ -28,7 +28,7 @@ namespace App.Settings
 
         #region properties
 
-        public DataHeader HeaderData() { return this.headerData; }
+        public ProgramVersion HeaderData() { return this.headerData; }
         public UintSequence Section() { return this.sectionHandler; }
         public RecordList<IdentityRecord> RowTable() { return this.rowTable; }
         public RecordList<IdentityRecord> PageTable() { return this.pageTable; }
@@ -46,7 +46,7 @@ namespace App.Settings
 
         public ArchiveStore() : base(MonitorCommand.Archive)
         {
-            this.headerData = new DataHeader();
+            this.headerData = new ProgramVersion();
             this.sectionHandler = new UintSequence(MonitorCommand.Section);
             this.rowTable = new RecordList<IdentityRecord>(MonitorCommand.RowTable);
             this.pageTable = new RecordList<IdentityRecord>(MonitorCommand.PageTable);
@@ -56,19 +56,19 @@ namespace App.Settings
             this.header = new NetworkProgramming();
             this.options = new UserSettings();
 
-            // Runs the same reset as a later Prepare call, so a new store starts in the cleared
+            // Runs the same reset as a later Reset call, so a new store starts in the cleared
             // state.
-            this.Prepare();
+            this.Reset();
         }
 
         ~ArchiveStore() { }
 
-        public override void Prepare()
+        public override void Reset()
         {
-            base.Prepare();
+            base.Reset();
 
             this.headerData.Reset();
-            this.sectionHandler.Clear();
+            this.sectionHandler.Reset();
             this.rowTable.Reset();
             this.pageTable.Reset();
             this.entryTable.Reset();
@@ -78,7 +78,7 @@ namespace App.Settings
             this.options.ResetDefaults();
 
             // Set after headerData.Reset() so that the reset cannot clear the signature.
-            this.headerData.SetSignature((ushort)ArchiveStore.ChecksumSeed);
+            this.headerData.SetType((ushort)ArchiveStore.ChecksumSeed);
         }
 
         public static void CopyBytes(Stream source, Stream target, int count)
@@ -156,10 +156,10 @@ namespace App.Settings
                 else
                 {
                     ArchiveStore.CopyBytes(source, stream, (int)length);
-                    // Rewinds so the section reads in ProcessSections start at the first framed
+                    // Rewinds so the section reads in Transfer start at the first framed
                     // byte.
                     target.Seek(0, SeekOrigin.Begin);
-                    result = (stream.GetTotal() == (long)expected);
+                    result = (stream.GetResult() == (long)expected);
                 }
             }
             catch (System.Exception)
@@ -170,7 +170,7 @@ namespace App.Settings
             return result;
         }
 
-        public override bool ProcessMarker(Stream stream, bool reading)
+        public override bool Serialize(Stream stream, bool reading)
         {
             long start = stream.Position;
 
@@ -207,14 +207,14 @@ namespace App.Settings
                 stream.Position = start;
             }
 
-            return base.ProcessMarker(stream, reading);
+            return base.Serialize(stream, reading);
         }
 
         /// <summary>
         /// Read and write must visit the sections in this same order. The first section that fails
         /// stops the rest.
         /// </summary>
-        protected override bool ProcessSections(Stream stream, bool reading)
+        protected override bool Transfer(Stream stream, bool reading)
         {
             bool result = true;
 
@@ -292,7 +292,7 @@ namespace App.Settings
             ushort result = (ushort)seed;
             MemoryStream buffer = new MemoryStream();
 
-            this.ProcessSections(buffer, false);
+            this.Transfer(buffer, false);
 
             byte[] data = new byte[buffer.Length];
 
@@ -333,25 +333,25 @@ namespace App.Settings
             {
                 switch (kind)
                 {
-                    case Setting.First:
+                    case Setting.CheckPoint:
                         label = StringTable.GetString1177();
                         break;
-                    case Setting.Second:
+                    case Setting.Button:
                         label = StringTable.GetString1178();
                         break;
-                    case Setting.Third:
+                    case Setting.PatrolOfficer:
                         label = StringTable.GetString1179();
                         break;
-                    case Setting.Fourth:
+                    case Setting.Module:
                         label = StringTable.GetString1180();
                         break;
-                    case Setting.Fifth:
+                    case Setting.KeyboardEntry:
                         label = StringTable.GetString1181();
                         break;
-                    case Setting.Numbered:
+                    case Setting.Event:
                         // Numbered labels are computed each time and never stored.
                         return this.GetOrdinalText((int)index);
-                    case Setting.Unnamed:
+                    case Setting.Unassigned:
                     default:
                         break;
                 }
@@ -438,16 +438,16 @@ namespace App.Settings
         /// Finishes each section in the same order in which they are serialized, then lets the base
         /// class finish.
         /// </summary>
-        public override void ResetSections()
+        public override void Write()
         {
-            this.headerData.Finish();
-            this.sectionHandler.SaveHeader();
+            this.headerData.Write();
+            this.sectionHandler.Write();
             this.rowTable.Write();
             this.pageTable.Write();
             this.entryTable.Write();
-            this.checksum.Finish();
+            this.checksum.Write();
             this.valueTable.Write();
-            base.ResetSections();
+            base.Write();
         }
 
         /// <summary>
@@ -458,7 +458,7 @@ namespace App.Settings
             ushort size;
             MemoryStream buffer = new MemoryStream();
 
-            if (this.ProcessMarker(buffer, false))
+            if (this.Serialize(buffer, false))
             {
                 // The cast keeps only the low 16 bits, so a length of 65536 reads as 0.
                 size = (ushort)buffer.Length;

@@ -1,10 +1,11 @@
 namespace App.Usb
 {
     /// <summary>
-    /// Low is 0x0259 (601) and Full is 0x025A (602); these differ from PortSpeed.
+    /// 0x0259 (601) and 0x025A (602) are the control protocol's Ping and Stop; these differ from
+    /// PortSpeed.
     /// </summary>
     public enum UsbSpeed : ushort
     {
-        Low = 0x0259, Full = 0x025A,
+        PasswordRequest = 0x0259, DateRequest = 0x025A,
     }
 }

@@ -182,8 +182,8 @@ namespace App.Usb
                         )
                     ) guardusId.SetHardwareVersion(value);
                     else guardusId.SetHardwareVersion((byte)0);
-                    guardusId.SetMonitorVersion((FirmwareVersion)this.Probe.GuardusId.FirmwareMonitorVersion);
-                    guardusId.SetApplicationVersion((FirmwareVersion)this.Probe.GuardusId.FirmwareApplicationVersion);
+                    guardusId.SetBootloader((FirmwareVersion)this.Probe.GuardusId.FirmwareMonitorVersion);
+                    guardusId.SetFirmwareVersion((FirmwareVersion)this.Probe.GuardusId.FirmwareApplicationVersion);
                     ushort region;
                     if ((this.Probe.GuardusId.Region != null)
                         && ushort.TryParse(this.Probe.GuardusId.Region, NumberStyles.HexNumber, null, out region))
@@ -216,8 +216,8 @@ namespace App.Usb
                     StringTable.GetString89(),
                     value.GetHardwareVersion()
                 );
-                this.Probe.GuardusId.FirmwareMonitorVersion = value.GetMonitorVersion().ToString();
-                this.Probe.GuardusId.FirmwareApplicationVersion = value.GetApplicationVersion().ToString();
+                this.Probe.GuardusId.FirmwareMonitorVersion = value.GetBootloader().ToString();
+                this.Probe.GuardusId.FirmwareApplicationVersion = value.GetFirmwareVersion().ToString();
                 this.Probe.GuardusId.Region = string.Format(
                     ci,
                     StringTable.GetString88(),
@@ -368,20 +368,20 @@ namespace App.Usb
                 DeviceSerial serial = guardusId.GetSerial();
                 // The serial is rebuilt from its own number before it is stored, so the binary
                 // path gives the same serial as the XML path.
-                serial.SetNumber(serial.ToNumber());
+                serial.SetSerialNumber(serial.GetSerialNumber());
                 guardusId.SetSerial(serial);
                 this.GuardusId = guardusId;
                 // Only the first of these four reads gives the battery level; the other three are
                 // still made so the sink moves past them before the enterprise code is read.
-                int level = sink.Enabled();
-                sink.Enabled();
-                sink.Enabled();
-                sink.Enabled();
+                int level = sink.ReadUInt16();
+                sink.ReadUInt16();
+                sink.ReadUInt16();
+                sink.ReadUInt16();
                 BatteryLevel batteryLevel = new BatteryLevel();
                 batteryLevel.Load(level, guardusId);
                 this.Battery = batteryLevel;
                 this.EnterpriseCode = sink.ReadUInt32();
-                this.InterfaceDescription = sink.Name();
+                this.InterfaceDescription = sink.ReadString();
             }
         }
 

@@ -40,7 +40,7 @@ namespace Priteren.Data.Xml
                 downloadAttributesRec.InterfaceDateTime = dataFooter.Download.Interface.DateTime;
                 // The software time stamp is taken when the record is built, not when the download
                 // was made.
-                downloadAttributesRec.SoftwareDateTime = String.Format(ci, "{0:4}", App.Settings.TimeConverter.ConvertToUInt32(DateTime.Now));
+                downloadAttributesRec.SoftwareDateTime = String.Format(ci, "{0:4}", App.Settings.TimeConverter.ToUInt32(DateTime.Now));
                 downloadAttributesRec.RemoteID = dataFooter.Download.Interface.Descrition;
                 // GetType() gives the concrete subclass, so the name and version come from the
                 // assembly that defines the derived converter, not necessarily this one.
@@ -159,7 +159,7 @@ namespace Priteren.Data.Xml
                 {
                     modemProgramming.SetNote(modemRec.Description);
                     modemProgramming.SetKind(App.Monitoring.MonitorCommand.ProgramModem);
-                    modemProgramming.SetModificationType(App.Settings.UserSettings.FormatVersion());
+                    modemProgramming.SetLevel(App.Settings.UserSettings.FormatVersion());
                     Byte interfaceCode;
                     // Number fields are hex text, so "0A" gives 10. Null, empty or out-of-range
                     // text fails TryParse and takes the fallback instead of throwing.
@@ -298,7 +298,7 @@ namespace Priteren.Data.Xml
                 // The object is cleared first so that fields missing from the record do not keep
                 // earlier values. When networkRec is null, the caller gets back the cleared
                 // object.
-                networkProgramming.clear();
+                networkProgramming.Reset();
                 if (networkRec != null)
                 {
                     Byte interfaceCode;
@@ -368,13 +368,13 @@ namespace Priteren.Data.Xml
                         // text is left behind. Type codes other than TELEPHONIC and NONE skip both
                         // cases and only get the common host, port and retry settings set below.
                         case App.Remote.ModemType.NONE:
-                            networkProgramming.setAreaName("");
-                            networkProgramming.setCountryName("");
+                            networkProgramming.setAreaCode("");
+                            networkProgramming.setCountryCode(0);
                             networkProgramming.setAuthentication(App.Devices.ResponseCode.None);
                             networkProgramming.setPhoneNumber("");
                             networkProgramming.setUser("");
                             networkProgramming.setPassword("");
-                            networkProgramming.setDialPrefix("");
+                            networkProgramming.setPrefixPhoneNumber("");
                             break;
                     }
                     networkProgramming.setActionCommand(App.Monitoring.MonitorCommand.ProgramNetwork);
@@ -407,37 +407,37 @@ namespace Priteren.Data.Xml
             try
             {
                 App.Settings.FileRecord programSchedule = new App.Settings.FileRecord();
-                programSchedule.clear();
+                programSchedule.Clear();
                 // Codes, times, host and port are required. Parse throws on null or non-hex text,
                 // and the whole schedule read fails.
-                programSchedule.setEnterpriseCode(UInt16.Parse(xmlData.ProgramSchedule[0].EnterpriseCode, System.Globalization.NumberStyles.HexNumber));
-                programSchedule.setReaderCode(UInt16.Parse(xmlData.ProgramSchedule[0].ReaderCode, System.Globalization.NumberStyles.HexNumber));
-                programSchedule.setServerCode(UInt16.Parse(xmlData.ProgramSchedule[0].ServerCode, System.Globalization.NumberStyles.HexNumber));
-                programSchedule.setDateTimeProgram(UInt32.Parse(xmlData.ProgramSchedule[0].DateTimeProgram, System.Globalization.NumberStyles.HexNumber));
-                programSchedule.setDateTimeToProgram(UInt32.Parse(xmlData.ProgramSchedule[0].DateTimeToProgram, System.Globalization.NumberStyles.HexNumber));
-                programSchedule.setDateTimeSchedule(UInt32.Parse(xmlData.ProgramSchedule[0].DateTimeSchedule, System.Globalization.NumberStyles.HexNumber));
-                programSchedule.setDateTimeExpire(UInt32.Parse(xmlData.ProgramSchedule[0].DateTimeExpire, System.Globalization.NumberStyles.HexNumber));
-                programSchedule.setHost(xmlData.ProgramSchedule[0].Host);
-                programSchedule.setPort(UInt16.Parse(xmlData.ProgramSchedule[0].Port, System.Globalization.NumberStyles.HexNumber));
+                programSchedule.SetEnterpriseCode(UInt16.Parse(xmlData.ProgramSchedule[0].EnterpriseCode, System.Globalization.NumberStyles.HexNumber));
+                programSchedule.SetReaderCode(UInt16.Parse(xmlData.ProgramSchedule[0].ReaderCode, System.Globalization.NumberStyles.HexNumber));
+                programSchedule.SetServerCode(UInt16.Parse(xmlData.ProgramSchedule[0].ServerCode, System.Globalization.NumberStyles.HexNumber));
+                programSchedule.SetDateTimeProgram(UInt32.Parse(xmlData.ProgramSchedule[0].DateTimeProgram, System.Globalization.NumberStyles.HexNumber));
+                programSchedule.SetDateTimeToProgram(UInt32.Parse(xmlData.ProgramSchedule[0].DateTimeToProgram, System.Globalization.NumberStyles.HexNumber));
+                programSchedule.SetDateTimeSchedule(UInt32.Parse(xmlData.ProgramSchedule[0].DateTimeSchedule, System.Globalization.NumberStyles.HexNumber));
+                programSchedule.SetDateTimeExpire(UInt32.Parse(xmlData.ProgramSchedule[0].DateTimeExpire, System.Globalization.NumberStyles.HexNumber));
+                programSchedule.SetHost(xmlData.ProgramSchedule[0].Host);
+                programSchedule.SetPort(UInt16.Parse(xmlData.ProgramSchedule[0].Port, System.Globalization.NumberStyles.HexNumber));
                 Byte byteValue;
                 // Update clock, its time and the rest day are optional and fall back to 0 when
                 // missing or invalid.
                 if (!Byte.TryParse(xmlData.ProgramSchedule[0].UpdateClock, System.Globalization.NumberStyles.HexNumber, null, out byteValue))
                     byteValue = 0;
-                programSchedule.setUpdateClock((App.Settings.FileRecord.UpdateClockMode)byteValue);
+                programSchedule.SetUpdateClock((App.Settings.FileRecord.UpdateClockMode)byteValue);
                 UInt32 uint32Value;
                 if (!UInt32.TryParse(xmlData.ProgramSchedule[0].UpdateClockTime, System.Globalization.NumberStyles.HexNumber, null, out uint32Value))
                     uint32Value = 0;
-                programSchedule.setUpdateClockTime(uint32Value);
+                programSchedule.SetUpdateClockTime(uint32Value);
                 if (!Byte.TryParse(xmlData.ProgramSchedule[0].RestDay, System.Globalization.NumberStyles.HexNumber, null, out byteValue))
                     byteValue = 0;
-                programSchedule.setRestDay((App.Hardware.Flag)byteValue);
-                programSchedule.setSerialMemory(xmlData.Reader.Information[0].SerialNumber);
+                programSchedule.SetRestDay((App.Hardware.Flag)byteValue);
+                programSchedule.SetSerialMemory(xmlData.Reader.Information[0].SerialNumber);
                 // FreeProgram is parsed as decimal. When parsing fails, TryParse sets byteValue to
                 // 0, so the delete flag is false. It does not keep the rest day value parsed just
                 // above.
                 Byte.TryParse(xmlData.ProgramSchedule[0].FreeProgram, out byteValue);
-                programSchedule.setDeleteProgram(byteValue == 0 ? false : true);
+                programSchedule.SetDeleteProgram(byteValue == 0 ? false : true);
                 return programSchedule;
             }
             catch (Exception ex)

@@ -341,4 +341,44 @@ namespace Priteren.Data.Xml
         }
     }
 
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true)]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace = "", IsNullable = false)]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public partial class DownloadInfo
+    {
+        public DownloadInfoDownload Download { get; set; }
+        public DownloadInfoEnterprise Enterprise { get; set; }
+        public DownloadInfoProbe Probe { get; set; }
+        [System.Xml.Serialization.XmlArrayItemAttribute("Rec", IsNullable = false)]
+        public FileAttributesRec[] File { get; set; }
+    }
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true)]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public partial class DownloadInfoDownload
+    {
+        public DownloadInfoDownloadInterface Interface { get; set; }
+        public DownloadInfoDownloadSoftware Software { get; set; }
+    }
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true)]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public partial class DownloadInfoDownloadInterface
+    {
+        [System.Xml.Serialization.XmlAttributeAttribute()] public string Code { get; set; }
+        [System.Xml.Serialization.XmlAttributeAttribute()] public string DateTime { get; set; }
+        [System.Xml.Serialization.XmlAttributeAttribute()] public string Descrition { get; set; }
+        [System.Xml.Serialization.XmlAttributeAttribute()] public string MonFwVersion { get; set; }
+        [System.Xml.Serialization.XmlAttributeAttribute()] public string AppFwVersion { get; set; }
+        [System.Xml.Serialization.XmlAttributeAttribute()] public string SerialNumber { get; set; }
+    }
 }
