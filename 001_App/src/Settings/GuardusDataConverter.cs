@@ -10,6 +10,7 @@ using App.Monitoring;
 using App.Protocol;
 using App.Remote;
 using App.Resources2;
+using App.Usb;
 
 namespace App.Settings
 {
@@ -59,21 +60,21 @@ namespace App.Settings
                 FirmwareVersion romVersion = (FirmwareVersion)Xmldata.Reader.Information[0].FirmwareVersion;
                 // The maintainer goes in the high nibble and the power type in the low nibble: 3
                 // and 2 give 0x32.
-                structHeader.SetCoreType((byte)((romVersion.GetMaintainer() << 4) | romVersion.GetPowerType()));
+                structHeader.SetCoreType((byte)((romVersion.GetMajor() << 4) | romVersion.GetMinor()));
 
                 structHeader.SetAnchorStart((uint)usCircLastPos);
                 structHeader.SetAnchorCount((byte)0);
                 structHeader.SetHolidayStart((uint)usCircLastPos);
                 structHeader.SetHolidayCount((byte)0);
 
-                structHeader.SetDateTime(TimeConverter.ToDeviceTime(System.DateTime.Now));
+                structHeader.SetDateTime(TimeConverter.ToUInt32(System.DateTime.Now));
                 structHeader.SetDownloadLocked(false);
                 structHeader.SetUploadLocked(false);
 
                 structHeader.SetBeepEnable(Convert.ToBoolean(byte.Parse(Xmldata.Reader.Program.ParametersProgram[0].SoundBeginPatrol, NumberStyles.HexNumber)));
                 structHeader.SetLightEnable(Convert.ToBoolean(byte.Parse(Xmldata.Reader.Program.ParametersProgram[0].LightBeginPatrol, NumberStyles.HexNumber)));
                 structHeader.SetRequirePatrolOfficer(Convert.ToBoolean(byte.Parse(Xmldata.Reader.Program.ParametersProgram[0].RequirePatrolOfficer, NumberStyles.HexNumber)));
-                structHeader.SetBeepAlerta(Convert.ToBoolean(byte.Parse(Xmldata.Reader.Program.ParametersProgram[0].SoundBeginPatrol, NumberStyles.HexNumber)));
+                structHeader.SetBeepAlerta(Convert.ToBoolean(byte.Parse(Xmldata.Reader.Program.ParametersProgram[0].SoundEndPatrol, NumberStyles.HexNumber)));
                 structHeader.SetLightAlerta(Convert.ToBoolean(byte.Parse(Xmldata.Reader.Program.ParametersProgram[0].LightEndPatrol, NumberStyles.HexNumber)));
                 structHeader.SetHardwareWatchdog(true);
                 structHeader.SetDebugMode(false);
@@ -672,7 +673,7 @@ namespace App.Settings
                     {
                         structHoliday = new FileItem();
                         datDate = uint.Parse(Xmldata.Reader.Program.Holiday[i].DateTime, NumberStyles.HexNumber);
-                        datHoliday = TimeConverter.FromDeviceTime(datDate);
+                        datHoliday = TimeConverter.ToDateTime(datDate);
                         // A year of 1970 is stored as 0xFF. Other years are stored as an offset
                         // from 1900, so the byte covers 1900 to 2155.
                         if (datHoliday.Year == 1970)
@@ -713,7 +714,7 @@ namespace App.Settings
                 ushort.TryParse(Xmldata.Download[0].ModuleVersion, out ModuleVersion);
                 pxxstruGuardusData.GetTrailer().GetProgramHeader().SetVersionMinor(ModuleVersion);
                 pxxstruGuardusData.GetTrailer().GetProgramHeader().SetModuleName(Xmldata.Download[0].ModuleName);
-                pxxstruGuardusData.GetTrailer().GetProgramHeader().SetDateTime(TimeConverter.ToDeviceTime(System.DateTime.Now));
+                pxxstruGuardusData.GetTrailer().GetProgramHeader().SetDateTime(TimeConverter.ToUInt32(System.DateTime.Now));
 
                 args = StringTable.GetString1196();
                 pxxstruGuardusData.GetTrailer().GetSemanticEvents().Reset();
@@ -794,7 +795,7 @@ namespace App.Settings
                 // is not null.
                 if (Xmldata.Reader.Program.Profile != null && pxxstruGuardusData.GetTrailer().GetStructProfile().GetName() != null)
                 {
-                    pxxstruGuardusData.GetTrailer().GetStructProfile().Clear();
+                    pxxstruGuardusData.GetTrailer().GetStructProfile().Reset();
                     pxxstruGuardusData.GetTrailer().GetStructProfile().SetName(Xmldata.Reader.Program.Profile[0].Name);
                     pxxstruGuardusData.GetTrailer().GetStructProfile().SetAdditionalButton(Xmldata.Reader.Program.Profile[0].AdditionalButton);
                     pxxstruGuardusData.GetTrailer().GetStructProfile().SetAdditionalButtons(Xmldata.Reader.Program.Profile[0].AdditionalButtons);
@@ -832,9 +833,9 @@ namespace App.Settings
                         if (structProgramGroupMask.GetTitle() != Xmldata.Reader.Program.GroupsTable[iIndice].Name)
                         {
                             structProgramGroupMask = new DeviceRecord();
-                            structProgramGroupMask.SetHeader(new IdSegment());
+                            structProgramGroupMask.SetHeader(new UintSequence());
                             structProgramGroupMask.SetRecords(new RecordList<AddressRecord>(MonitorCommand.Keyboard));
-                            structProgramGroupMask.SetFooter(new IdSegment());
+                            structProgramGroupMask.SetFooter(new UintSequence());
 
                             structProgramGroupMask.SetTitle(Xmldata.Reader.Program.GroupsTable[iIndice].Name);
                         }
@@ -846,7 +847,7 @@ namespace App.Settings
                         // with no match are dropped.
                         if (romType == 142)
                         {
-                            structProgramGroupMask.GetHeader().Add(uint.Parse(Xmldata.Reader.Program.GroupsTable[iIndice].Identifier));
+                            structProgramGroupMask.GetHeader().Append(uint.Parse(Xmldata.Reader.Program.GroupsTable[iIndice].Identifier));
                         }
                         else if (romType == 128)
                         {
@@ -871,7 +872,7 @@ namespace App.Settings
                             {
                                 if (Xmldata.Reader.IdentifierTable[ii].Identifier == Xmldata.Reader.Program.GroupsTable[iIndice].Identifier)
                                 {
-                                    structProgramGroupMask.GetFooter().Add(ii);
+                                    structProgramGroupMask.GetFooter().Append(ii);
                                     break;
                                 }
                             }
@@ -883,7 +884,7 @@ namespace App.Settings
                 }
 
                 args = StringTable.GetString1200();
-                pxxstruGuardusData.GetTrailer().GetNetworkConfig().Clear();
+                pxxstruGuardusData.GetTrailer().GetNetworkConfig().Reset();
                 // The network config is cleared and the modem config reset to defaults before
                 // reading, so a missing interface leaves them empty or at defaults.
                 pxxstruGuardusData.GetTrailer().GetGSMConfig().ResetDefaults();
@@ -1269,7 +1270,7 @@ namespace App.Settings
                 DocumentFile.ComputeLayout(structSourceData.GetLayout(), structSourceData.GetEntries(), structSourceData.GetTrailer(), ref iExportedPosition, ref iExportedTotal);
 
                 structInformation.Description = structSourceData.GetTrailer().GetProgramHeader().GetDescription();
-                structInformation.Battery = String.Format(formatter, StringTable.GetString88(), (int)structSourceData.GetFooter().Battery.GetValue());
+                structInformation.Battery = String.Format(formatter, StringTable.GetString88(), (int)structSourceData.GetFooter().Battery.GetVolts());
                 structInformation.FirmwareVersion = structSourceData.GetFooter().GuardusId.GetFirmwareVersion().ToString();
                 structInformation.SerialNumber = structSourceData.GetLayout().GetSerial().Format(StringTable.GetString90());
                 structInformation.TotalDataMemory = String.Format(formatter, StringTable.GetString88(), iExportedPosition);
@@ -1390,7 +1391,7 @@ namespace App.Settings
         {
             battery.Update(report.GetIndex(), structSourceData.GetFooter().GuardusId);
             fullReport.SubType = String.Format(formatter, StringTable.GetString89(), report.GetIndex());
-            fullReport.Battery = String.Format(formatter, StringTable.GetString88(), (int)battery.GetValue());
+            fullReport.Battery = String.Format(formatter, StringTable.GetString88(), (int)battery.GetVolts());
         }
 
         public Priteren.Data.Xml.FullReportRec[] BuildFullReport(DocumentFile structSourceData)
@@ -1877,13 +1878,13 @@ namespace App.Settings
                     uint ulLink;
                     for (int i = 0; i < sourceData.GetTrailer().GetGroupMask().Count; i++)
                     {
-                        for (int ii = 0; ii < sourceData.GetTrailer().GetGroupMask()[i].GetFooter().GetTotIdInSegment(); ++ii)
+                        for (int ii = 0; ii < sourceData.GetTrailer().GetGroupMask()[i].GetFooter().GetCount(); ++ii)
                         {
                             vtro_PDA = new Priteren.Data.Xml.GroupsTableRec();
                             // Nome do Grupo
                             vtro_PDA.Name = sourceData.GetTrailer().GetGroupMask()[i].GetTitle();
                             // Chave referente ao id do grupo
-                            ulLink = sourceData.GetTrailer().GetGroupMask()[i].GetFooter().GetLnkId(ii);
+                            ulLink = sourceData.GetTrailer().GetGroupMask()[i].GetFooter().ItemAt(ii);
                             // Footer links are positions in the records list, written back as type
                             // plus address.
                             vtro_PDA.Type = String.Format(formatter, StringTable.GetString89(), (byte)sourceData.GetRecords()[(int)ulLink].GetKind());
@@ -1904,13 +1905,13 @@ namespace App.Settings
                             myList.Add(vtro_PDA);
                         }
 
-                        for (int ii = 0; ii < sourceData.GetTrailer().GetGroupMask()[i].GetHeader().GetTotIdInSegment(); ++ii)
+                        for (int ii = 0; ii < sourceData.GetTrailer().GetGroupMask()[i].GetHeader().GetCount(); ++ii)
                         {
                             vtro_PDA = new Priteren.Data.Xml.GroupsTableRec();
                             // Nome do Grupo
                             vtro_PDA.Name = sourceData.GetTrailer().GetGroupMask()[i].GetTitle();
                             // Header entries are raw numbers written in decimal under type 142.
-                            vtro_PDA.Identifier = String.Format(formatter, StringTable.GetString88(), sourceData.GetTrailer().GetGroupMask()[i].GetHeader().GetLnkId(ii));
+                            vtro_PDA.Identifier = String.Format(formatter, StringTable.GetString88(), sourceData.GetTrailer().GetGroupMask()[i].GetHeader().ItemAt(ii));
                             vtro_PDA.Type = String.Format(formatter, StringTable.GetString89(), (byte)142);
                             myList.Add(vtro_PDA);
                         }
@@ -1942,7 +1943,7 @@ namespace App.Settings
                 xmlPrograma.Schedule = BuildPatrolCircuits(structSourceData);
                 xmlPrograma.Holiday = BuildHolidayTable(structSourceData);
                 if (structSourceData.GetTrailer().GetGSMConfig().HasKindGame()
-                    || structSourceData.GetTrailer().GetNetworkConfig().IsConfigured())
+                    || structSourceData.GetTrailer().GetNetworkConfig().networkDefined())
                 {
                     xmlPrograma.Interface = new Priteren.Data.Xml.Interface();
 
@@ -1955,7 +1956,7 @@ namespace App.Settings
                             xmlPrograma.Interface.Modem[0] = modemRecord;
                         }
                     }
-                    if (structSourceData.GetTrailer().GetNetworkConfig().IsConfigured())
+                    if (structSourceData.GetTrailer().GetNetworkConfig().networkDefined())
                     {
                         Priteren.Data.Xml.NetworkRec networkRecord = GetReaderProgramInterfaceNetworkAttributes(structSourceData.GetTrailer().GetNetworkConfig());
                         if (networkRecord != null)
