@@ -59,6 +59,96 @@ public class BinaryRecordsTests
         Assert.False(new RecordList<AddressRecord>(MonitorCommand.EntryTable).Serialize(new MemoryStream(data), true));
     }
 
+    static IdentityRecord Page(uint id, string name)
+    {
+        var record = new IdentityRecord();
+        record.SetId(id);
+        record.SetName(name);
+        return record;
+    }
+
+    [Fact]
+    public void ArchiveStoreWithPagesAndEntries_ReadsBackEqual_AndADamagedCheckIsRefused()
+    {
+        var store = new ArchiveStore();
+        store.PageTable().Add(Page(0x0121, "Front gate"));
+        store.PageTable().Add(Page(0x0221, "Roof"));
+        store.PageTable().Add(Page(0x0122, "Guard 1"));
+        store.EntryTable().Add(Address(0x01, "gate"));
+        store.EntryTable().Add(Address(0x2D, "roof"));
+        store.Header().setHost("localhost");
+        store.Header().setPort(5120);
+        store.Header().setActionCommand(MonitorCommand.ProgramNetwork);
+        store.Header().setActionNetworkDefined(store.Header().getActionNetworkDefined(0));
+        store.Write();
+        byte[] data = Bytes(s => store.Serialize(s, false));
+        Assert.Equal(data.Length, store.MeasureSize());
+
+        var back = new ArchiveStore();
+        Assert.True(back.Serialize(new MemoryStream(data), true));
+        Assert.Equal(data, Bytes(s => back.Serialize(s, false)));
+        Assert.Equal(3, back.PageTable().Count);
+        Assert.Equal("roof", back.EntryTable()[1].GetLabel());
+        Assert.True(back.Header().networkDefined());
+        Assert.Equal("localhost", back.Header().getHost());
+        // Stored labels are found by kind and index; events are numbered.
+        Assert.Equal("Roof", back.GetLabel(Setting.CheckPoint, 2));
+        Assert.Equal("4", back.GetLabel(Setting.Event, 3));
+
+        // Byte 0 is the pad, then the block header: marker, id, count, length, its check (11),
+        // then the framed sections' check (13) and length.
+        foreach (int at in new[] { 11, 13 })
+        {
+            byte[] damaged = (byte[])data.Clone();
+            damaged[at] ^= 0x01;
+            Assert.False(new ArchiveStore().Serialize(new MemoryStream(damaged), true));
+        }
+    }
+
+    [Fact]
+    public void ThePipeBatchFileLoadsWithItsPackets_AndAnotherModelIsRefused()
+    {
+        var writer = new FrameWriter();
+        var header = new DataHeader();
+        header.SetModel(GuardusModel.ThePipe);
+        header.WriteTo(writer);
+        writer.Write(3u);
+        writer.Write((ushort)0);
+        for (byte i = 1; i <= 3; i++)
+        {
+            var packet = new Packet();
+            packet.SetKind(i);
+            packet.SetCreated(new DateTime(2024, 5, 6, 7, 8, i));
+            packet.SetPayload((DeviceSerial)("0100000000000" + i + "00"));
+            packet.WriteTo(writer);
+        }
+        // The footer in its binary layout: time, interface code, reader header, four status
+        // words, enterprise code, description.
+        writer.Write(0u);
+        writer.Write(0u);
+        var reader = new DataHeader();
+        reader.SetSerial((DeviceSerial)"81000012345678F0");
+        reader.WriteTo(writer);
+        for (int i = 0; i < 4; i++) writer.Write((ushort)7);
+        writer.Write(0u);
+        writer.Write((string)null);
+        Directory.CreateDirectory(Dir);
+        string path = Path.Combine(Dir, "thepipe.dat");
+        File.WriteAllBytes(path, writer.ToArray());
+
+        var batch = new PacketBatch();
+        Assert.True(batch.LoadFile(path));
+        Assert.Equal(3, batch.Count);
+        Assert.Equal(2, batch[1].Kind());
+        Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 3), batch[2].Created());
+        Assert.Equal("01000000000003" + "00", batch[2].Payload().ToString());
+        Assert.Equal("81000012345678F0", batch.GetFooter().GuardusId.GetSerial().ToString());
+
+        byte[] other = File.ReadAllBytes(path);
+        other[1] = 0x03; // the model's low byte: GPS (0x0103) instead of ThePipe (0x0101)
+        Assert.False(new PacketBatch().Load(new MemoryStream(other)));
+    }
+
     [Fact]
     public void ModemProfileRecord_RoundTripsItsCommandLines_AndARecordOfAnotherKindIsNotTaken()
     {

@@ -55,17 +55,17 @@ namespace App.Commands
                 try
                 {
                     FrameWriter mbr = new FrameWriter();
-                    mbr.ReadWhole(ReadStream);
+                    mbr.SetStream(ReadStream);
 
                     DataHeader gmsg = new DataHeader();
                     gmsg.ReadFrom(mbr);
 
                     // Any message type other than GPS is rejected, and the load returns false.
-                    if (gmsg.MessageType != GuardusModel.GPS)
+                    if (gmsg.GetModel() != GuardusModel.GPS)
                     {
                         throw new Exception(StringTable.EX_NOT_GPS_FILE());
                     }
-                    retValue = Parse(mbr.Name);
+                    retValue = Parse(mbr.ReadString());
 
                 }
                 catch (Exception )
@@ -101,10 +101,10 @@ namespace App.Commands
                 try
                 {
                     FrameWriter mbr = new FrameWriter();
-                    mbr.ReadWhole(WriteStream);
+                    mbr.SetStream(WriteStream);
                     DataHeader gmsg = new DataHeader();
-                    gmsg.MessageType = GuardusModel.GPS_Azimuth;
-                    gmsg.Serial = (DeviceSerial)Model;
+                    gmsg.SetModel(GuardusModel.GPS_Azimuth);
+                    gmsg.SetSerial((DeviceSerial)Model);
                     gmsg.WriteTo(mbr);
 
                     StreamWriter writer = new StreamWriter(WriteStream);
@@ -499,8 +499,8 @@ namespace App.Commands
             /// </summary>
             public void ReadFrom(IRemoteSink reader)
             {
-                portType = (DeviceKind)reader.Enabled;
-                deviceName = reader.Name;
+                portType = (DeviceKind)reader.ReadUInt16();
+                deviceName = reader.ReadString();
                 status = (IRemoteDevice)reader.ReadByte();
                 // Percent is set after status so that a zero maximum is replaced by 100 before
                 // current is computed.
@@ -695,11 +695,11 @@ namespace App.Commands
             /// </summary>
             public void ReadFrom(IRemoteSink reader)
             {
-                this.Kind = (DeviceKind)reader.Enabled;
-                this.Name = reader.Name;
+                this.Kind = (DeviceKind)reader.ReadUInt16();
+                this.Name = reader.ReadString();
                 this.Status = (IRemoteDevice)reader.ReadByte();
                 this.Enabled = reader.ReadBoolean();
-                this.Description = reader.Name;
+                this.Description = reader.ReadString();
             }
         }
 
@@ -736,7 +736,7 @@ namespace App.Commands
             {
                 myTime = DateTime.MinValue;
                 state = Signal.NotStarted;
-                payload.reset();
+                payload.Clear();
                 timespan = TimeSpan.Zero;
                 string2 = StringTable.GetString11();
             }
@@ -770,7 +770,7 @@ namespace App.Commands
                             Name, 
                             Timestamp.ToString(), 
                             Category.ToString(), 
-                            Payload.toCSV('f'), 
+                            Payload.Format('f'), 
                             Duration.ToString(), 
                             Note.ToString());
                 }
@@ -838,15 +838,15 @@ namespace App.Commands
 
             public void ReadFrom(IRemoteSink reader)
             {
-                Kind = (DeviceKind)reader.Enabled;
-                Name = reader.Name;
+                Kind = (DeviceKind)reader.ReadUInt16();
+                Name = reader.ReadString();
                 Timestamp = reader.ReadDateTime();
                 Category = (Signal)reader.ReadByte();
                 // The payload is read into the field directly, since reading through the property
                 // would fill a copy.
                 payload.ReadFrom(reader);
                 Duration = reader.ReadTimeSpan();
-                Note = reader.Name;
+                Note = reader.ReadString();
             }
 
             public static bool operator >(LogEntry x, LogEntry y)
@@ -908,12 +908,12 @@ namespace App.Commands
 
             public DeviceSerial Payload { get { return azimuthRcNumber; } set { azimuthRcNumber = value; } }
 
-            public Signal Category { get { return (Signal)azimuthRcNumber.get_CoordinateSystem(); } }
+            public Signal Category { get { return (Signal)azimuthRcNumber.GetFamily(); } }
             #endregion
 
             public override String ToString()
             {
-                return String.Format(StringTable.TIME_MESSAGE_AZIMUTH_STRING_FORMAT(), Payload.toCSV('F'), Kind.ToString(), Timestamp.ToString());
+                return String.Format(StringTable.TIME_MESSAGE_AZIMUTH_STRING_FORMAT(), Payload.Format('F'), Kind.ToString(), Timestamp.ToString());
             }
 
             public override int GetHashCode()
@@ -969,7 +969,7 @@ namespace App.Commands
             {
                 // Read into the field so the payload is filled in place instead of in a copy.
                 azimuthRcNumber.ReadFrom(reader);
-                Kind = (DeviceKind)reader.Enabled;
+                Kind = (DeviceKind)reader.ReadUInt16();
                 Timestamp = reader.ReadDateTime();
             }
 

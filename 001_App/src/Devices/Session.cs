@@ -260,11 +260,11 @@ namespace App.Usb
                 // The first delegate setter wraps whatever handler is current in an adapter. Later
                 // setters reuse that adapter, so every delegate property lands on the same
                 // instance.
-                if(this.xa is HandlerAdapter == false)
+                if(this.handler is HandlerAdapter == false)
                 {
-                    this.xa = new HandlerAdapter(this.xa);
+                    this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.xa).OnX = value;
+                ((HandlerAdapter)this.handler).OnX = value;
             }
         }
         [Obsolete]
@@ -274,11 +274,11 @@ namespace App.Usb
         {
             set
             {
-                if(this.xa is HandlerAdapter == false)
+                if(this.handler is HandlerAdapter == false)
                 {
-                    this.xa = new HandlerAdapter(this.xa);
+                    this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.xa).OnUpperX = value;
+                ((HandlerAdapter)this.handler).OnUpperX = value;
             }
         }
         [Obsolete]
@@ -288,11 +288,11 @@ namespace App.Usb
         {
             set
             {
-                if(this.xa is HandlerAdapter == false)
+                if(this.handler is HandlerAdapter == false)
                 {
-                    this.xa = new HandlerAdapter(this.xa);
+                    this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.xa).OnY = value;
+                ((HandlerAdapter)this.handler).OnY = value;
             }
         }
         [Obsolete]
@@ -302,11 +302,11 @@ namespace App.Usb
         {
             set
             {
-                if(this.xa is HandlerAdapter == false)
+                if(this.handler is HandlerAdapter == false)
                 {
-                    this.xa = new HandlerAdapter(this.xa);
+                    this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.xa).OnAx = value;
+                ((HandlerAdapter)this.handler).OnAx = value;
             }
         }
         [Obsolete]
@@ -316,11 +316,11 @@ namespace App.Usb
         {
             set
             {
-                if(this.xa is HandlerAdapter == false)
+                if(this.handler is HandlerAdapter == false)
                 {
-                    this.xa = new HandlerAdapter(this.xa);
+                    this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.xa).OnLowerY = value;
+                ((HandlerAdapter)this.handler).OnLowerY = value;
             }
         }
         [Obsolete]
@@ -330,11 +330,11 @@ namespace App.Usb
         {
             set
             {
-                if(this.xa is HandlerAdapter == false)
+                if(this.handler is HandlerAdapter == false)
                 {
-                    this.xa = new HandlerAdapter(this.xa);
+                    this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.xa).OnZ = value;
+                ((HandlerAdapter)this.handler).OnZ = value;
             }
         }
         [Obsolete]
@@ -344,11 +344,11 @@ namespace App.Usb
         {
             set
             {
-                if(this.xa is HandlerAdapter == false)
+                if(this.handler is HandlerAdapter == false)
                 {
-                    this.xa = new HandlerAdapter(this.xa);
+                    this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.xa).OnLowerZ = value;
+                ((HandlerAdapter)this.handler).OnLowerZ = value;
             }
         }
         [Obsolete]
@@ -358,11 +358,11 @@ namespace App.Usb
         {
             set
             {
-                if(this.xa is HandlerAdapter == false)
+                if(this.handler is HandlerAdapter == false)
                 {
-                    this.xa = new HandlerAdapter(this.xa);
+                    this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.xa).OnOh = value;
+                ((HandlerAdapter)this.handler).OnOh = value;
             }
         }
         [Obsolete]
@@ -372,11 +372,11 @@ namespace App.Usb
         {
             set
             {
-                if(this.xa is HandlerAdapter == false)
+                if(this.handler is HandlerAdapter == false)
                 {
-                    this.xa = new HandlerAdapter(this.xa);
+                    this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.xa).OnC = value;
+                ((HandlerAdapter)this.handler).OnC = value;
             }
         }
         [Obsolete]
@@ -386,11 +386,11 @@ namespace App.Usb
         {
             set
             {
-                if(this.xa is HandlerAdapter == false)
+                if(this.handler is HandlerAdapter == false)
                 {
-                    this.xa = new HandlerAdapter(this.xa);
+                    this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.xa).OnOi = value;
+                ((HandlerAdapter)this.handler).OnOi = value;
             }
         }
         [Obsolete]
@@ -400,11 +400,11 @@ namespace App.Usb
         {
             set
             {
-                if(this.xa is HandlerAdapter == false)
+                if(this.handler is HandlerAdapter == false)
                 {
-                    this.xa = new HandlerAdapter(this.xa);
+                    this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.xa).OnB = value;
+                ((HandlerAdapter)this.handler).OnB = value;
             }
         }
         public ConnectionMode Address
@@ -422,22 +422,22 @@ namespace App.Usb
         {
             get
             {
-                return (PortSpeed)this.j();
+                return (PortSpeed)this.CommandCode;
             }
             set
             {
-                this.a((ushort)value);
+                this.CommandCode = (ushort)value;
             }
         }
         public IRequestHandler Handler
         {
             get
             {
-                return (IRequestHandler)this.n();
+                return (IRequestHandler)base.Handler;
             }
             set
             {
-                this.A((IConnectionHandler)value);
+                base.Handler = (IConnectionHandler)value;
             }
         }
         /// <summary>
@@ -448,8 +448,8 @@ namespace App.Usb
             comparer = new MessageComparer();
             // The sequence and flag are set before the queue exists. No worker runs until Start is
             // called.
-            this.A((Sequence)2);
-            this.B(DefaultFlag);
+            this.JobType = (Sequence)2;
+            this.SetVersion(DefaultFlag);
             queue = new List<Message<IPacketComparable>>();
             address = ConnectionMode.None;
         }
@@ -458,21 +458,21 @@ namespace App.Usb
         }
         public bool SendCommand(PortSpeed command)
         {
-            return this.C((ushort)command);
+            return base.SendCommand((ushort)command);
         }
         public void ApplyResult(ErrorCode result)
         {
-            this.c((byte)(ushort)result);
+            this.SetResultCode((byte)(ushort)result);
         }
         public ErrorCode LastResult()
         {
-            return (ErrorCode)this.w();
+            return (ErrorCode)this.GetResultCode();
         }
         /// <summary>
         /// Runs the current command. An exception from any branch makes this return false instead
         /// of propagating.
         /// </summary>
-        public override bool A()
+        public override bool ProcessCommand()
         {
             bool success = true;
             try
@@ -486,7 +486,7 @@ namespace App.Usb
                     this.Reconnect();
                     break;
                     default:
-                    base.A();
+                    base.ProcessCommand();
                     break;
                 }
             }
@@ -499,18 +499,18 @@ namespace App.Usb
         /// <summary>
         /// Reads a count byte and then that many frames, handing each to its typed dispatcher. It
         /// stops at the first frame whose result is nonzero and reports that result back before
-        /// q().
+        /// SendReply().
         /// </summary>
         void ReceiveMessages()
         {
-            byte count = ((IRemoteSink)this).a();
+            byte count = ((IRemoteSink)this).ReadByte();
             ErrorCode result = ErrorCode.None;
             for(int index = 0; index < count && (ushort)result == 0; index++)
             {
-                ((IRemoteSink)this).Enabled();
-                ConnectionMode source = (ConnectionMode)((IRemoteSink)this).a();
-                ushort sequence = ((IRemoteSink)this).Enabled();
-                FrameType kind = (FrameType)((IRemoteSink)this).a();
+                ((IRemoteSink)this).ReadUInt16();
+                ConnectionMode source = (ConnectionMode)((IRemoteSink)this).ReadByte();
+                ushort sequence = ((IRemoteSink)this).ReadUInt16();
+                FrameType kind = (FrameType)((IRemoteSink)this).ReadByte();
                 switch(kind)
                 {
                     case FrameType.Data:
@@ -554,11 +554,11 @@ namespace App.Usb
                 }
             }
             this.ApplyResult(result);
-            this.q();
+            this.SendReply();
         }
         /// <summary>
         /// With no handler, ErrorCode.InvalidHandle is returned and the frame body is not read. Exceptions from
-        /// the reader or the handler are not caught here and leave through A(), which returns
+        /// the reader or the handler are not caught here and leave through ProcessCommand(), which returns
         /// false.
         /// </summary>
         ErrorCode DispatchProgress(ConnectionMode source, UInt16 sequence, FrameType kind)
@@ -838,9 +838,9 @@ namespace App.Usb
         /// </summary>
         void Reconnect()
         {
-            this.wy = true;
+            this.stopListening = true;
             this.ApplyResult((ErrorCode)0);
-            this.q();
+            this.SendReply();
             Thread.Sleep(1000);
             this.Start();
         }
@@ -964,23 +964,23 @@ namespace App.Usb
             {
                 uint start, end;
                 ushort lengthPlaceholder = 0;
-                this.o();
-                ((IRemoteSink)this).A((byte)message.Count);
+                this.ResetBuffer();
+                ((IRemoteSink)this).Write((byte)message.Count);
                 for(int index = 0; index < message.Count; index++)
                 {
-                    ((IRemoteSink)this).A(lengthPlaceholder);
+                    ((IRemoteSink)this).Write(lengthPlaceholder);
                     // start is taken right after the 2-byte placeholder, so start - 2 is where the
-                    // placeholder sits. For example, if L() is 5 at this point, start is 15, the
+                    // placeholder sits. For example, if GetLength() is 5 at this point, start is 15, the
                     // placeholder is at 13, and a frame that ends at 27 gets a length of 12.
-                    start = 10U + this.L();
-                    ((IRemoteSink)this).A((byte)message.Source);
-                    ((IRemoteSink)this).A((UInt16)message.Sequence);
-                    ((IRemoteSink)this).A((byte)message.Kind);
+                    start = 10U + this.GetLength();
+                    ((IRemoteSink)this).Write((byte)message.Source);
+                    ((IRemoteSink)this).Write((UInt16)message.Sequence);
+                    ((IRemoteSink)this).Write((byte)message.Kind);
                     message.Items[index].WriteTo(this);
                     // The same 10 is added to both start and end, so it cancels out of the length.
                     // The length covers the header and body but not the length field itself.
-                    end = 10U + this.L();
-                    base.A((UInt16)(end - start), (start - 2));
+                    end = 10U + this.GetLength();
+                    base.WriteAt((UInt16)(end - start), (start - 2));
                 }
                 if(this.SendCommand((PortSpeed)502))
                 {
@@ -997,7 +997,7 @@ namespace App.Usb
             }
             return success;
         }
-        public override bool a()
+        public override bool KeepAlive()
         {
             return true;
         }
@@ -1007,7 +1007,7 @@ namespace App.Usb
         /// </summary>
         public bool Synchronize()
         {
-            this.o();
+            this.ResetBuffer();
             bool success;
             if(this.SendCommand((PortSpeed)501))
             {
@@ -1046,7 +1046,7 @@ namespace App.Usb
                         {
                             // A failed send re-reads connectivity, so losing the link stops the
                             // loop after this pass.
-                            this.running = Connectivity.B();
+                            this.running = Connectivity.IsAvailable();
                             // This is a post-increment, so the comparison sees the count from
                             // before this failure. retries is reset only after a success.
                             if(retries++ > 3)
@@ -1069,7 +1069,7 @@ namespace App.Usb
                         // pass, which is about every 5 seconds at 500 ms per pass. idleCount is a
                         // byte and wraps after 255, and 256 % 10 is 6, so the spacing shifts once
                         // at the wrap.
-                        if(idleCount++ % 10 == 0 && !Connectivity.B())
+                        if(idleCount++ % 10 == 0 && !Connectivity.IsAvailable())
                         {
                             // Throwing here leaves the loop through the outer catch and ends the
                             // worker.
@@ -1222,18 +1222,18 @@ namespace App.Usb
             /// <summary>
             /// A null inner handler means the callback is ignored.
             /// </summary>
-            void IConnectionHandler.A(Object state)
+            void IConnectionHandler.HandleSessionChanged(Object state)
             {
                 if(inner != null)
                 {
-                    inner.A(state);
+                    inner.HandleSessionChanged(state);
                 }
             }
-            void IConnectionHandler.a(Object state)
+            void IConnectionHandler.HandleSessionClosed(Object state)
             {
                 if(inner != null)
                 {
-                    inner.a(state);
+                    inner.HandleSessionClosed(state);
                 }
             }
         }

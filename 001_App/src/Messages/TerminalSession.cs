@@ -31,11 +31,11 @@ namespace App.Messages
         /// </summary>
         public Port GetCommand()
         {
-            return (Port)base.j();
+            return (Port)base.CommandCode;
         }
         public void SetCommand(Port command)
         {
-            base.a((ushort)command);
+            base.CommandCode = (ushort)command;
         }
         #endregion
 
@@ -43,24 +43,24 @@ namespace App.Messages
         public TerminalSession()
             : base()
         {
-            base.A(Sequence.MasterAsk);
-            this.B(SessionCode);
+            base.JobType = Sequence.MasterAsk;
+            this.SetVersion(SessionCode);
         }
         #endregion
 
         public void WriteReply(ConfigError reply)
         {
-            c((byte)reply);
+            SetResultCode((byte)reply);
         }
 
         public ConfigError ReadReply()
         {
-            return (ConfigError)base.w();
+            return (ConfigError)base.GetResultCode();
         }
 
         public bool TryExecute(Port command)
         {
-            return this.C((ushort)command);
+            return this.SendCommand((ushort)command);
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace App.Messages
             else
             {
                 WriteReply(ConfigError.TransmitError);
-                q();
+                SendReply();
             }
         }
 
@@ -119,7 +119,7 @@ namespace App.Messages
             {
                 this.WriteReply(ConfigError.TransmitError);
             }
-            q();
+            SendReply();
         }
 
         private void HandleEntry()
@@ -128,13 +128,13 @@ namespace App.Messages
             {
                 // The three Name() calls read type, name and value in that order. Each argument is
                 // evaluated left to right, so the order on the wire is kept.
-                WriteReply(EntryCallback(((IRemoteSink)this).Name(), ((IRemoteSink)this).Name(), ((IRemoteSink)this).Name()));
+                WriteReply(EntryCallback(((IRemoteSink)this).ReadString(), ((IRemoteSink)this).ReadString(), ((IRemoteSink)this).ReadString()));
             }
             else
             {
                 WriteReply(ConfigError.TransmitError);
             }
-            q();
+            SendReply();
         }
 
 
@@ -145,18 +145,18 @@ namespace App.Messages
         {
             if (StringCallback != null)
             {
-                string szVarName = ((IRemoteSink)this).Name();
-                string szSpace = ((IRemoteSink)this).Name();
+                string szVarName = ((IRemoteSink)this).ReadString();
+                string szSpace = ((IRemoteSink)this).ReadString();
                 // The reply code goes ahead of the value, so the peer reads the status first and
                 // then the string.
                 WriteReply(ConfigError.None);
-                ((IRemoteSink)this).A(StringCallback(szVarName, szSpace));
+                ((IRemoteSink)this).Write(StringCallback(szVarName, szSpace));
             }
             else
             {
                 WriteReply(ConfigError.TransmitError);
             }
-            q();
+            SendReply();
         }
 
         public bool WriteRecordSet(ConfigStore command)
@@ -165,25 +165,25 @@ namespace App.Messages
         }
         /// <summary>
         /// Sends each key/item/value triple. In compressed mode each triple is a reply frame sent
-        /// with q(). Otherwise each triple is its own request (command 259), and it stops at the
+        /// with SendReply(). Otherwise each triple is its own request (command 259), and it stops at the
         /// first answer that is not ConfigError.None. A final empty frame marks the end.
         /// </summary>
         private bool WriteRecordSet(ConfigStore dictCommands,bool isCompressed)
         {
             bool bRet = true;
-            string[] keys = dictCommands.A();
+            string[] keys = dictCommands.GetKeys();
             foreach (string key in keys)
             {
                 // Stops early on a failed triple or a protocol error. The end marker is then
                 // skipped, and a link error is what gets returned.
                 if (!bRet) break;
-                if (xe() != ProtocolError.Success) break;
+                if (Error != ProtocolError.Success) break;
 
-                string[] items = dictCommands.B(key);
+                string[] items = dictCommands.GetItems(key);
                 foreach (string item in items)
                 {
                     if (!bRet) break;
-                    if (xe() != ProtocolError.Success) break;
+                    if (Error != ProtocolError.Success) break;
 
                     if (isCompressed)
                     {
@@ -191,16 +191,16 @@ namespace App.Messages
                     }
                     else
                     {
-                        o();
+                        ResetBuffer();
                     }
 
-                    ((IRemoteSink)this).A(key);
-                    ((IRemoteSink)this).A(item);
-                    ((IRemoteSink)this).A(dictCommands.a(key, item));
+                    ((IRemoteSink)this).Write(key);
+                    ((IRemoteSink)this).Write(item);
+                    ((IRemoteSink)this).Write(dictCommands.GetValue(key, item));
 
                     if (isCompressed)
                     {
-                        q();
+                        SendReply();
                     }
                     else
                     {
@@ -221,48 +221,48 @@ namespace App.Messages
                 if (isCompressed)
                 {
                     WriteReply(ConfigError.None);
-                    q();
+                    SendReply();
                 }
                 else
                 {
-                    o();
+                    ResetBuffer();
                     TryExecute((Port)259);
                 }
             }
 
-            return xe() == ProtocolError.Success;
+            return Error == ProtocolError.Success;
         }
 
         /// <summary>
-        /// Reads triples until W() ends, the link errors, or L() is 1 or less. In compressed mode
+        /// Reads triples until Receive() ends, the link errors, or GetLength() is 1 or less. In compressed mode
         /// each triple is acknowledged. A link error clears what was read, so callers never get a
         /// partial set.
         /// </summary>
         private ConfigStore ReadRecordSet(bool isCompressed)
         {
             ConfigStore commands = new ConfigStore();
-            commands.a();
-            if (xe() == ProtocolError.Success)
+            commands.Clear();
+            if (Error == ProtocolError.Success)
             {
                 do
                 {
-                    if (base.I() == Sequence.KeepAsk || ReadReply() == ConfigError.None)
+                    if (base.JobType == Sequence.KeepAsk || ReadReply() == ConfigError.None)
                     {
-                        string szType = ((IRemoteSink)this).Name();
-                        string szName = ((IRemoteSink)this).Name();
-                        string szValue = ((IRemoteSink)this).Name();
-                        commands.a(szType, szName, szValue);
+                        string szType = ((IRemoteSink)this).ReadString();
+                        string szName = ((IRemoteSink)this).ReadString();
+                        string szValue = ((IRemoteSink)this).ReadString();
+                        commands.Add(szType, szName, szValue);
                         if (isCompressed)
                         {
                             WriteReply(ConfigError.None);
-                            q();
+                            SendReply();
                         }
                     }
-                } while (W() && xe() == ProtocolError.Success && L() > 1);
+                } while (Receive() && Error == ProtocolError.Success && GetLength() > 1);
             }
-            if (xe() != ProtocolError.Success)
+            if (Error != ProtocolError.Success)
             {
-                commands.a();
+                commands.Clear();
             }
             return commands;
         }
@@ -273,7 +273,7 @@ namespace App.Messages
         /// </summary>
         public ConfigStore ReadRecordSet()
         {
-            o();
+            ResetBuffer();
             ConfigStore commands;
             if (TryExecute((Port)258))
             {
@@ -295,13 +295,13 @@ namespace App.Messages
         {
             string retStr = null;
 
-            o();
-            ((IRemoteSink)this).A(var);
-            ((IRemoteSink)this).A(ns);
+            ResetBuffer();
+            ((IRemoteSink)this).Write(var);
+            ((IRemoteSink)this).Write(ns);
             // Null means the call failed or the peer did not answer ConfigError.None.
             if (TryExecute((Port)257) && ReadReply() == ConfigError.None)
             {
-                retStr = ((IRemoteSink)this).Name();
+                retStr = ((IRemoteSink)this).ReadString();
             }
 
             return retStr;
@@ -315,10 +315,10 @@ namespace App.Messages
         /// <returns></returns>
         public bool TryWriteEntry(string var, string ns, string val)
         {
-            o();
-            ((IRemoteSink)this).A(var);
-            ((IRemoteSink)this).A(ns);
-            ((IRemoteSink)this).A(val);
+            ResetBuffer();
+            ((IRemoteSink)this).Write(var);
+            ((IRemoteSink)this).Write(ns);
+            ((IRemoteSink)this).Write(val);
             return TryExecute((Port)256) && ReadReply() == ConfigError.None;
         }
     }

@@ -30,6 +30,7 @@ namespace App.Protocol
         private EventHandler statusChanged;
         protected ManualResetEvent StopSignal;
         private static Mutex instanceMutex;
+        private static FileStream instanceFile;
         /// <summary>
         /// Records queued for the sender thread; it takes them from the front in FIFO order under a
         /// lock.
@@ -62,7 +63,7 @@ namespace App.Protocol
 
         public ApplicationConfig.CConfigGDB Database
         {
-            get { return AppContext.c().GDB; }
+            get { return AppContext.Get().GDB; }
         }
 
         public bool IsRunning
@@ -90,14 +91,19 @@ namespace App.Protocol
         }
 
         /// <summary>
-        /// The named mutex allows only one service with this name per machine; a second instance
-        /// throws.
+        /// The named mutex, the one Guardian checks for the comm center, allows only one service
+        /// per machine; a second instance throws. Mono keeps named mutexes inside one process, so
+        /// the holder also keeps the mutex's file locked, which other processes see.
         /// </summary>
         public MonitorServiceBase(string name, ConnectionMode mode)
         {
             bool createdNew;
-            instanceMutex = new Mutex(true, StringTable.GetString50() + name, out createdNew, BuildMutexSecurity());
-            if (!createdNew)
+            instanceMutex = new Mutex(true, ProcessControl.CProcessID.CommCenter, out createdNew, BuildMutexSecurity());
+            if (createdNew)
+            {
+                instanceFile = ProcessManager.CProcessManager.HoldMutexFile(ProcessControl.CProcessID.CommCenter);
+            }
+            if (!createdNew || instanceFile == null)
             {
                 throw new Exception(this.LocalizeText(StringTable.GetString51()));
             }
@@ -150,7 +156,7 @@ namespace App.Protocol
                 {
                     for (int index = 0; index < this.ActiveTasks.Count; index++)
                     {
-                        if (this.ActiveTasks[index].J() == Sequence.B)
+                        if (this.ActiveTasks[index].JobType == Sequence.Client)
                         {
                             ((Session)this.ActiveTasks[index]).Enqueue((IPacketComparable)payload, tag);
                         }
@@ -195,30 +201,30 @@ namespace App.Protocol
             try
             {
                 RemoteEndpoint endpoint = new RemoteEndpoint();
-                endpoint.A(socket);
+                endpoint.SetSocket(socket);
                 // 10000 is passed to the endpoint before the handshake starts.
-                endpoint.a(10000);
+                endpoint.Delay(10000);
                 Connection connection = new Connection();
-                connection.A(endpoint);
-                if (connection.W() && (byte)connection.xe() == 0)
+                connection.SetConnection(endpoint);
+                if (connection.Receive() && (byte)connection.Error == 0)
                 {
-                    connection.A();
-                    if ((byte)connection.xe() == 0)
+                    connection.ProcessCommand();
+                    if ((byte)connection.Error == 0)
                     {
-                        switch (connection.J())
+                        switch (connection.JobType)
                         {
-                            case Sequence.b:
+                            case Sequence.ActionRequest:
                                 connection = new ActionDispatcher();
                                 ((ActionDispatcher)connection).FirstProvider = new ActionDispatcher.FirstResultProvider(this.HandleFirstAction);
                                 ((ActionDispatcher)connection).SecondProvider = new ActionDispatcher.SecondResultProvider(this.NotifyStatusChanged);
-                                connection.A(endpoint);
-                                connection.z();
+                                connection.SetConnection(endpoint);
+                                connection.Start();
                                 break;
-                            case Sequence.B:
+                            case Sequence.Client:
                                 connection = new Session();
                                 ((Session)connection).Address = ConnectionMode.Direct;
-                                connection.A(endpoint);
-                                connection.z();
+                                connection.SetConnection(endpoint);
+                                connection.Start();
                                 break;
                         }
                         if (this.TryRegisterTask(ref connection))
@@ -233,7 +239,7 @@ namespace App.Protocol
                 else
                 {
                     // A failed handshake closes the endpoint so the socket is not left open.
-                    connection.m().b();
+                    connection.GetConnection().Closed();
                     connection = null;
                 }
             }
@@ -296,7 +302,7 @@ namespace App.Protocol
             {
                 if ((int)this.connectionMode != 0)
                 {
-                    this.Sender.A((int)this.connectionMode, 0, Dns.GetHostAddresses(Dns.GetHostName())[0].ToString(), this.CurrentId, DateTime.Now, Application.ExecutablePath);
+                    this.Sender.Send((int)this.connectionMode, 0, Dns.GetHostAddresses(Dns.GetHostName())[0].ToString(), this.CurrentId, DateTime.Now, Application.ExecutablePath);
                 }
             }
             catch
@@ -312,20 +318,20 @@ namespace App.Protocol
                         if (pending is CollectorDevice)
                         {
                             device = (CollectorDevice)pending;
-                            ReaderStatus status = device.B();
+                            ReaderStatus status = device.GetStatus();
                             if (status == ReaderStatus.Idle)
                             {
-                                result = this.Sender.A(device.C(), (int)device.A(), 4, (byte)device.d(), device.D(), device.E(), ref message, (byte)device.a());
+                                result = this.Sender.Send(device.GetCode(), (int)device.GetKind(), 4, (byte)device.GetProgress(), device.GetHostName(), device.GetEndpointName(), ref message, (byte)device.GetModem());
                             }
                             else
                             {
-                                result = this.Sender.A(device.C(), device.c(), (int)device.A(), (byte)device.B(), device.F().ToString(), (double)device.b(), device.e(), ref message, device.f(), (byte)device.a());
+                                result = this.Sender.Send(device.GetCode(), device.GetNumericId(), (int)device.GetKind(), (byte)device.GetStatus(), device.GetSerial().ToString(), (double)device.GetProgress(), device.GetTimestamp(), ref message, device.GetMessage(), (byte)device.GetModem());
                             }
                         }
                         else if (pending is ItemRecord)
                         {
                             ItemRecord record = (ItemRecord)pending;
-                            result = this.Sender.A((byte)record.Kind, record.NumericId, (byte)record.Status);
+                            result = this.Sender.Send((byte)record.Kind, record.NumericId, (byte)record.Status);
                         }
                         // A non-zero result is turned into an exception so the catch block writes
                         // the message to the log.
@@ -430,36 +436,36 @@ namespace App.Protocol
         }
 
         /// <summary>
-        /// Starts the sender thread the first time the database is active; if AppContext.B() fails,
-        /// it copies pending router log entries to the file log first.
+        /// Starts the sender thread the first time the database is active; if the database does
+        /// not open, it copies the pending error list entries to the file log first.
         /// </summary>
         private bool EnsureSender()
         {
             bool ok = true;
             try
             {
-                if (AppContext.c().GDB.Active && this.Sender == null)
+                if (AppContext.Get().GDB.Active && this.Sender == null)
                 {
-                    if (!AppContext.B())
+                    if (!AppContext.OpenDatabase())
                     {
-                        while (LogRouter.a() != null)
+                        while (ErrorControl.CErrorList.Next() != null)
                         {
-                            if (this.lastLogIndex != LogRouter.bqx.A())
+                            if (this.lastLogIndex != ErrorControl.CErrorList.Error.Code)
                             {
-                                this.lastLogIndex = LogRouter.bqx.A();
-                                FileLogger.Write(null, LogRouter.bqx.a());
+                                this.lastLogIndex = ErrorControl.CErrorList.Error.Code;
+                                FileLogger.Write(null, ErrorControl.CErrorList.Error.Message);
                             }
                         }
                         throw new Exception();
                     }
                     FileLogger.Write(null, StringTable.GetString55());
                     this.Sender = new DataSender();
-                    AppContext.A(this.Sender);
+                    AppContext.SetSender(this.Sender);
                     // A Thread can be started only once, so a later call after Sender is cleared
                     // would throw and return false.
                     this.senderThread.Start();
                 }
-                if (!AppContext.c().GDB.Active)
+                if (!AppContext.Get().GDB.Active)
                 {
                     // While the database is inactive, queued records are discarded instead of
                     // growing without limit.
@@ -513,12 +519,12 @@ namespace App.Protocol
             bool ok = true;
             try
             {
-                AppContext.a();
-                if (AppContext.c() == null)
+                AppContext.Reload();
+                if (AppContext.Get() == null)
                 {
                     throw new Exception(StringTable.GetString58());
                 }
-                AppContext.c().GDB.Active = false;
+                AppContext.Get().GDB.Active = false;
             }
             catch (Exception ex)
             {
@@ -540,7 +546,7 @@ namespace App.Protocol
                 {
                     for (int index = 0; index < this.ActiveTasks.Count; index++)
                     {
-                        if (!this.ActiveTasks[index].m().B())
+                        if (!this.ActiveTasks[index].GetConnection().IsReady())
                         {
                             this.ActiveTasks.RemoveAt(index--);
                         }
@@ -560,8 +566,8 @@ namespace App.Protocol
                 {
                     for (int index = 0; index < this.ActiveTasks.Count; index++)
                     {
-                        this.ActiveTasks[index].aA();
-                        this.ActiveTasks[index].m().b();
+                        this.ActiveTasks[index].Stop();
+                        this.ActiveTasks[index].GetConnection().Closed();
                     }
                 }
                 this.PruneClosedTasks();
@@ -628,7 +634,7 @@ namespace App.Protocol
         {
             try
             {
-                AppContext.A();
+                AppContext.Initialize();
                 this.ReloadConfig();
                 this.StopEvent.Reset();
                 new PayloadAx(this.GetType().Assembly.GetName().Name, (Signal)0x90);

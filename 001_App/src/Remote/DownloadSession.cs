@@ -52,7 +52,7 @@ namespace App.Remote {
         /// </summary>
         public DownloadSession(Connection.IConnectionHandler handler)
             : base(handler) {
-            base.SetInterfaceType(Sequence.SmartCard);
+            base.JobType = Sequence.Live;
             base.SetVersion(IC_VERSION);
         }
         /// <summary>
@@ -90,13 +90,13 @@ namespace App.Remote {
         public bool RequestSend(FileRecord record) {
             base.ResetBuffer();
 
-            ((IRemoteSink)this).Write(record.Year);
-            ((IRemoteSink)this).Write(record.Month);
-            ((IRemoteSink)this).Write(record.Day);
+            ((IRemoteSink)this).Write(record.GetEnterpriseCode());
+            ((IRemoteSink)this).Write(record.GetReaderCode());
+            ((IRemoteSink)this).Write(record.GetServerCode());
 
-            ((IRemoteSink)this).Write(record.Hour);
-            ((IRemoteSink)this).Write(record.Minute);
-            ((IRemoteSink)this).Write(record.Second);
+            ((IRemoteSink)this).Write(record.GetDateTimeProgram());
+            ((IRemoteSink)this).Write(record.GetDateTimeToProgram());
+            ((IRemoteSink)this).Write(record.GetDateTimeSchedule());
 
             if (Execute(DownloadCommand.Send))
                 return this.GetStatus() == DownloadStatus.CM_SUCCESS;
@@ -110,12 +110,12 @@ namespace App.Remote {
         private bool RequestSendRaw(FileRecord record) {
             base.ResetBuffer();
 
-            ((IRemoteSink)this).Write(record.Year);
-            ((IRemoteSink)this).Write(record.Month);
-            ((IRemoteSink)this).Write(record.Day);
+            ((IRemoteSink)this).Write(record.GetEnterpriseCode());
+            ((IRemoteSink)this).Write(record.GetReaderCode());
+            ((IRemoteSink)this).Write(record.GetServerCode());
 
-            ((IRemoteSink)this).Write(record.Hour);
-            ((IRemoteSink)this).Write(record.Minute);
+            ((IRemoteSink)this).Write(record.GetDateTimeProgram());
+            ((IRemoteSink)this).Write(record.GetDateTimeToProgram());
 
             if (Execute(DownloadCommand.SendRaw))
                 return this.GetStatus() == DownloadStatus.CM_SUCCESS;
@@ -128,12 +128,12 @@ namespace App.Remote {
         /// alone.
         /// </summary>
         public bool ExchangeSerial(ref DeviceSerial serial) {
-            serial.Reset();
+            serial.Clear();
 
             base.ResetBuffer();
 
             if (Execute(DownloadCommand.ExchangeSerial) && (this.GetStatus() == DownloadStatus.CM_SUCCESS)) {
-                serial = (DeviceSerial)((IRemoteSink)this).ReadObject();
+                serial.ReadFrom(this);
             }
 
             return (serial.GetChecksum() == serial.ComputeChecksum());
@@ -277,7 +277,7 @@ namespace App.Remote {
             bool result = true;
 
             try {
-                header.Clear();
+                header.Reset();
 
                 base.ResetBuffer();
 
@@ -290,7 +290,7 @@ namespace App.Remote {
             }
             catch (Exception exc) {
                 result = false;
-                header.Clear();
+                header.Reset();
             }
 
             return result;
@@ -439,7 +439,7 @@ namespace App.Remote {
                     throw new Exception(StringTable.GetString182());
                 }
 
-                value = ((IRemoteSink)this).Enabled;
+                value = ((IRemoteSink)this).ReadUInt16();
 
                 return true;
             }
@@ -457,7 +457,7 @@ namespace App.Remote {
                     throw new Exception(StringTable.GetString183());
                 }
 
-                value = ((IRemoteSink)this).Enabled;
+                value = ((IRemoteSink)this).ReadUInt16();
 
                 return true;
             }
@@ -584,7 +584,7 @@ namespace App.Remote {
         /// </summary>
         protected void HandleConnect() {
             if (Host != null) {
-                this.SetStatus(Host.Connect(((DeviceKind)(((IRemoteSink)this).Enabled))));
+                this.SetStatus(Host.Connect(((DeviceKind)(((IRemoteSink)this).ReadUInt16()))));
             }
             else {
                 this.SetStatus(DownloadStatus.CM_NULL_EVENT);
@@ -615,7 +615,7 @@ namespace App.Remote {
         }
         protected void HandleStandby() {
             if (Host != null) {
-                this.SetStatus(Host.Standby((uint)((IRemoteSink)this).Enabled));
+                this.SetStatus(Host.Standby(((IRemoteSink)this).ReadUInt32()));
             }
             else {
                 this.SetStatus(DownloadStatus.CM_NULL_EVENT);
@@ -760,18 +760,16 @@ namespace App.Remote {
             base.SendReply();
         }
         protected void HandleSend() {
-            base.ResetBuffer();
-
             if (Host != null) {
                 FileRecord record = new FileRecord();
 
-                record.Year = ((IRemoteSink)this).Enabled;
-                record.Month = ((IRemoteSink)this).Enabled;
-                record.Day = ((IRemoteSink)this).Enabled;
+                record.SetEnterpriseCode(((IRemoteSink)this).ReadUInt16());
+                record.SetReaderCode(((IRemoteSink)this).ReadUInt16());
+                record.SetServerCode(((IRemoteSink)this).ReadUInt16());
 
-                record.Hour = ((IRemoteSink)this).ReadUInt32();
-                record.Minute = ((IRemoteSink)this).ReadUInt32();
-                record.Second = ((IRemoteSink)this).ReadUInt32();
+                record.SetDateTimeProgram(((IRemoteSink)this).ReadUInt32());
+                record.SetDateTimeToProgram(((IRemoteSink)this).ReadUInt32());
+                record.SetDateTimeSchedule(((IRemoteSink)this).ReadUInt32());
 
                 this.SetStatus(Host.Send(record));
             }
@@ -790,12 +788,12 @@ namespace App.Remote {
 
                 record.Clear();
 
-                record.Year = ((IRemoteSink)this).Enabled;
-                record.Month = ((IRemoteSink)this).Enabled;
-                record.Day = ((IRemoteSink)this).Enabled;
+                record.SetEnterpriseCode(((IRemoteSink)this).ReadUInt16());
+                record.SetReaderCode(((IRemoteSink)this).ReadUInt16());
+                record.SetServerCode(((IRemoteSink)this).ReadUInt16());
 
-                record.Hour = ((IRemoteSink)this).ReadUInt32();
-                record.Minute = ((IRemoteSink)this).ReadUInt32();
+                record.SetDateTimeProgram(((IRemoteSink)this).ReadUInt32());
+                record.SetDateTimeToProgram(((IRemoteSink)this).ReadUInt32());
 
                 this.SetStatus(Host.SendRaw(record));
             }
@@ -816,7 +814,7 @@ namespace App.Remote {
             // requester then reads nothing, and its checksum check decides the result.
             if (this.Serial.IsValid()) {
                 deviceSerial.WriteTo(this);
-                deviceSerial.Reset();
+                deviceSerial.Clear();
             }
 
             base.SendReply();
@@ -855,7 +853,7 @@ namespace App.Remote {
 
                 // The string is read through Name, which pairs with the Write(string) in
                 // RequestTryCheckPin.
-                string str = ((IRemoteSink)this).Name;
+                string str = ((IRemoteSink)this).ReadString();
 
                 this.SetStatus(Host.TryCheckPin(str, out value));
 
@@ -869,7 +867,7 @@ namespace App.Remote {
         }
         protected void HandleLocalizeText() {
             if (Host != null) {
-                string str = ((IRemoteSink)this).Name;
+                string str = ((IRemoteSink)this).ReadString();
 
                 this.SetStatus(Host.LocalizeText(str));
             }
@@ -1007,7 +1005,7 @@ namespace App.Remote {
             public void ReadFrom(IRemoteSink sink) {
                 Model = ((GuardusModel)(sink.ReadByte()));
                 Revision = sink.ReadByte();
-                Firmware = sink.ReadFirmwareVersion();
+                Firmware = sink.ReadVersion();
             }
         }
         /// <summary>

@@ -76,12 +76,12 @@ namespace App.Usb
         {
             get
             {
-                return (UsbSpeed)GetSubCommand();
+                return (UsbSpeed)CommandCode;
             }
             set
             {
                 // Going through byte keeps only the low 8 bits of the action code.
-                this.SetSubCommand( (ushort) (byte) (ushort) value );
+                this.CommandCode = (ushort) (byte) (ushort) value;
             }
         }
 
@@ -95,23 +95,23 @@ namespace App.Usb
         public ActionDispatcher()
             : base()
         {
-            SetSequence(Sequence.ActionRequest);
+            JobType = Sequence.ActionRequest;
             this.SetVersion(ProtocolVersion);
         }
 
         public bool TrySetAction(UsbSpeed action)
         {
-            return this.SendSubCommand((ushort)action);
+            return this.SendCommand((ushort)action);
         }
 
         public void SetResult(UsbErrorCode value)
         {
-            this.SetResultByte((byte)value);
+            this.SetResultCode((byte)value);
         }
 
         public UsbErrorCode GetResult()
         {
-            return (UsbErrorCode)GetResultByte();
+            return (UsbErrorCode)GetResultCode();
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace App.Usb
         /// other action is passed to the base class. The method always reports the request as
         /// handled.
         /// </summary>
-        public override bool Dispatch()
+        public override bool ProcessCommand()
         {
 
             switch (CurrentAction)
@@ -133,11 +133,11 @@ namespace App.Usb
                     break;
 
                 default:
-                    base.Dispatch();
+                    base.ProcessCommand();
                     break;
             }
             return true;
-        }//Dispatch()
+        }//ProcessCommand()
 
         private void HandleFirstAction()
         {
@@ -147,7 +147,7 @@ namespace App.Usb
                 SetResult(FirstProvider());
             else
                 SetResult(UsbErrorCode.UnknownError);
-            SendResponse();
+            SendReply();
         }
 
         private void HandleSecondAction()
@@ -156,19 +156,19 @@ namespace App.Usb
                 SetResult(SecondProvider());
             else
                 SetResult(UsbErrorCode.UnknownError);
-            SendResponse();
+            SendReply();
         }
 
         public bool IsFirstActionSucceeded()
         {
-            BeginRequest();
+            ResetBuffer();
             // Succeeds only when the send works and the device answers NoError.
             return TrySetAction(UsbSpeed.PasswordRequest) && GetResult() == UsbErrorCode.NoError;
         }
 
         public bool IsSecondActionSucceeded()
         {
-            BeginRequest();
+            ResetBuffer();
             return TrySetAction(UsbSpeed.DateRequest) && GetResult() == UsbErrorCode.NoError;
         }
     }//ActionDispatcher

@@ -14,7 +14,7 @@ namespace App.Usb
 
         protected Socket socket;
 
-        protected H endPoint;
+        protected EndpointSettings endPoint;
 
         public void AddDisconnectHandler(ConnectionBase.DisconnectHandler handler)
         {
@@ -40,7 +40,7 @@ namespace App.Usb
             while ((object)System.Threading.Interlocked.CompareExchange<ConnectionBase.DisconnectHandler>(ref this.disconnectHandlers, remaining, current) != current);
         }
 
-        public H GetEndPoint()
+        public EndpointSettings GetEndPoint()
         {
             return this.endPoint;
         }
@@ -54,15 +54,15 @@ namespace App.Usb
         {
             if (connectedSocket != null && connectedSocket.Connected)
             {
-                this.endPoint.A(((IPEndPoint)connectedSocket.RemoteEndPoint).Address);
-                this.endPoint.A(((IPEndPoint)connectedSocket.RemoteEndPoint).Port);
+                this.endPoint.SetAddress(((IPEndPoint)connectedSocket.RemoteEndPoint).Address);
+                this.endPoint.SetPort(((IPEndPoint)connectedSocket.RemoteEndPoint).Port);
             }
             this.socket = connectedSocket;
         }
 
         public ConnectionBase()
         {
-            this.endPoint = new H(IPAddress.Any, 5120);
+            this.endPoint = new EndpointSettings(IPAddress.Any, 5120);
         }
 
         ~ConnectionBase()
@@ -75,7 +75,7 @@ namespace App.Usb
             try
             {
                 this.socket.ReceiveTimeout = 500;
-                this.socket.SendTimeout = ((g)this.endPoint).a();
+                this.socket.SendTimeout = this.endPoint.GetWriteTimeout();
                 this.socket.Blocking = true;
                 result = true;
             }
@@ -92,7 +92,7 @@ namespace App.Usb
                 while (this.socket.Available > 0)
                 {
                     byte[] discard = new byte[this.socket.Available];
-                    this.ReceiveBytes(discard, 0, this.socket.Available);
+                    this.ReadBytes(discard, 0, this.socket.Available);
                 }
             }
             catch (Exception)
@@ -100,15 +100,15 @@ namespace App.Usb
             }
         }
 
-        public override bool ApplySettings(g settings)
+        public override bool SendFrame(DataFrame settings)
         {
             try
             {
-                if (this.endPoint.B() != ((H)settings).B() || this.endPoint.a() != ((H)settings).a())
+                if (this.endPoint.GetAddress() != ((EndpointSettings)settings).GetAddress() || this.endPoint.GetPort() != ((EndpointSettings)settings).GetPort())
                 {
-                    this.Close();
+                    this.Closed();
                 }
-                this.endPoint = (H)settings;
+                this.endPoint = (EndpointSettings)settings;
                 return this.ConfigureSocket();
             }
             catch (Exception)
@@ -117,20 +117,20 @@ namespace App.Usb
             }
         }
 
-        public override g GetSettings()
+        public override DataFrame ReceiveFrame()
         {
             return this.endPoint;
         }
 
-        public override bool Close()
+        public override bool Closed()
         {
             bool result;
             try
             {
                 if (this.socket != null)
                 {
-                    this.socket.Disconnect(false);
                     this.socket.Shutdown(SocketShutdown.Both);
+                    this.socket.Disconnect(false);
                     this.socket.Close(1);
                     this.socket = null;
                 }
@@ -147,15 +147,15 @@ namespace App.Usb
             return result;
         }
 
-        public override bool SendByte(byte value)
+        public override bool WriteByte(byte value)
         {
-            return this.SendBytes(new byte[]
+            return this.WriteBytes(new byte[]
             {
                 value
             }, 0, 1);
         }
 
-        public override bool SendBytes(byte[] buffer, int offset, int count)
+        public override bool WriteBytes(byte[] buffer, int offset, int count)
         {
             int sent = 0;
             try
@@ -174,10 +174,10 @@ namespace App.Usb
             return sent == count;
         }
 
-        public override int ReceiveBytes(byte[] buffer, int offset, int count)
+        public override int ReadBytes(byte[] buffer, int offset, int count)
         {
             int total = 0;
-            DateTime deadline = DateTime.Now.AddMilliseconds((double)((g)this.endPoint).A());
+            DateTime deadline = DateTime.Now.AddMilliseconds((double)this.endPoint.GetReadTimeout());
             do
             {
                 try
@@ -208,13 +208,13 @@ namespace App.Usb
             return total;
         }
 
-        public override bool ReceiveByte(ref byte value)
+        public override bool TryReadByte(ref byte value)
         {
             bool result = false;
             byte[] buffer = new byte[1];
             try
             {
-                DateTime deadline = DateTime.Now.AddMilliseconds((double)((g)this.endPoint).A());
+                DateTime deadline = DateTime.Now.AddMilliseconds((double)this.endPoint.GetReadTimeout());
                 do
                 {
                     try
@@ -241,7 +241,7 @@ namespace App.Usb
                             this.socket.Close();
                             throw ex;
                         }
-                        Thread.Sleep(Math.Min(500, ((g)this.endPoint).A() / 5));
+                        Thread.Sleep(Math.Min(500, this.endPoint.GetReadTimeout() / 5));
                     }
                 }
                 while (!result);
@@ -253,13 +253,13 @@ namespace App.Usb
             return result;
         }
 
-        public override bool SetTimeout(int timeout)
+        public override bool Delay(int timeout)
         {
             bool result;
             try
             {
-                ((g)this.endPoint).A(timeout);
-                this.endPoint.a(timeout);
+                this.endPoint.SetReadTimeout(timeout);
+                this.endPoint.SetWriteTimeout(timeout);
                 result = this.ConfigureSocket();
             }
             catch (Exception)
@@ -269,9 +269,9 @@ namespace App.Usb
             return result;
         }
 
-        public override string GetAddressText()
+        public override string PortName()
         {
-            return this.endPoint.A().ToString();
+            return this.endPoint.ToString();
         }
 
         public override string ToString()

@@ -11,8 +11,8 @@ namespace App.Usb
             this.socket = acceptedSocket;
             try
             {
-                this.endPoint.A(((IPEndPoint)acceptedSocket.RemoteEndPoint).Address);
-                this.endPoint.A(((IPEndPoint)acceptedSocket.RemoteEndPoint).Port);
+                this.endPoint.SetAddress(((IPEndPoint)acceptedSocket.RemoteEndPoint).Address);
+                this.endPoint.SetPort(((IPEndPoint)acceptedSocket.RemoteEndPoint).Port);
             }
             catch
             {
@@ -21,8 +21,8 @@ namespace App.Usb
 
         public RemoteEndpoint(IPAddress address, int port)
         {
-            this.endPoint.A(address);
-            this.endPoint.A(port);
+            this.endPoint.SetAddress(address);
+            this.endPoint.SetPort(port);
         }
 
         public RemoteEndpoint()
@@ -33,11 +33,11 @@ namespace App.Usb
         {
         }
 
-        public override bool Connect()
+        public override bool HasKey()
         {
             try
             {
-                IPEndPoint remoteEP = new IPEndPoint(this.endPoint.B(), this.endPoint.a());
+                IPEndPoint remoteEP = new IPEndPoint(this.endPoint.GetAddress(), this.endPoint.GetPort());
                 this.socket = new Socket(remoteEP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 this.socket.Connect(remoteEP);
                 this.ConfigureSocket();
@@ -46,21 +46,21 @@ namespace App.Usb
             {
                 return false;
             }
-            return this.CheckConnected();
+            return this.IsReady();
         }
 
         public bool ConnectToEndPoint(IPEndPoint remote)
         {
-            this.endPoint.A(remote.Address);
-            this.endPoint.A(remote.Port);
-            return this.Connect();
+            this.endPoint.SetAddress(remote.Address);
+            this.endPoint.SetPort(remote.Port);
+            return this.HasKey();
         }
 
         public bool ConnectToAddress(IPAddress address, int port)
         {
-            this.endPoint.A(address);
-            this.endPoint.A(port);
-            return this.Connect();
+            this.endPoint.SetAddress(address);
+            this.endPoint.SetPort(port);
+            return this.HasKey();
         }
 
         public new bool GetEndPoint()
@@ -100,7 +100,7 @@ namespace App.Usb
             return result;
         }
 
-        public override bool CheckConnected()
+        public override bool IsReady()
         {
             bool result = false;
             int size = 1;
@@ -141,7 +141,7 @@ namespace App.Usb
             return result;
         }
 
-        public override void ApplyTimeout(int timeout)
+        public override void SetTimeout(int timeout)
         {
         }
     }
