@@ -67,7 +67,7 @@ public class ServiceBaseTests
     }
 
     [Fact]
-    public void TheFramesOf003AndOfConnectionAgreeByteForByte()
+    public void FramesOf003AndOfConnectionAgreeByteForByte()
     {
         Socket client;
         Connection server = Pair(out client);
