@@ -358,11 +358,11 @@ namespace App.Files
         {
             byte[] byte2;
             System.IO.MemoryStream msOut = null;
-            global::App.Hardware.G gs = null;
+            global::App.Hardware.ZOutputStream gs = null;
             try
             {
                 msOut = new System.IO.MemoryStream();
-                gs = new global::App.Hardware.G(msOut, -1);
+                gs = new global::App.Hardware.ZOutputStream(msOut, -1);
                 gs.Write(byte1, 0, byte1.Length);
                 // The compressed data is finished before the output is measured. Before that,
                 // msOut may not hold all of it.
@@ -396,11 +396,11 @@ namespace App.Files
         {
             byte[] byte2;
             System.IO.MemoryStream msOut = null;
-            global::App.Hardware.G gs = null;
+            global::App.Hardware.ZOutputStream gs = null;
             try
             {
                 msOut = new System.IO.MemoryStream();
-                gs = new global::App.Hardware.G(msOut);
+                gs = new global::App.Hardware.ZOutputStream(msOut);
                 gs.Write(byte1, 0, byte1.Length);
                 gs.C();
                 byte2 = new byte[msOut.Length];
@@ -431,14 +431,14 @@ namespace App.Files
         {
             bool ret;
             System.IO.FileStream fs = null;
-            global::App.Hardware.G cfs = null;
+            global::App.Hardware.ZOutputStream cfs = null;
             System.IO.FileStream fsin = null;
             try
             {
                 // The output file is created or cut to zero before the input is opened. A missing
                 // input still leaves an empty output file.
                 fs = new System.IO.FileStream(outStr, System.IO.FileMode.Create);
-                cfs = new global::App.Hardware.G(fs, -1);
+                cfs = new global::App.Hardware.ZOutputStream(fs, -1);
                 fsin = new System.IO.FileStream(inStr, System.IO.FileMode.Open);
                 ret = CopyStream(fsin, cfs);
             }
@@ -470,12 +470,12 @@ namespace App.Files
         {
             bool ret;
             System.IO.FileStream fs = null;
-            global::App.Hardware.G dfs = null;
+            global::App.Hardware.ZOutputStream dfs = null;
             System.IO.FileStream fsin = null;
             try
             {
                 fs = new System.IO.FileStream(outStr, System.IO.FileMode.Create);
-                dfs = new global::App.Hardware.G(fs);
+                dfs = new global::App.Hardware.ZOutputStream(fs);
                 fsin = new System.IO.FileStream(inStr, System.IO.FileMode.Open);
                 ret = CopyStream(fsin, dfs);
             }

@@ -10,7 +10,7 @@ namespace App.Monitoring
 
         protected byte[] inputBuffer;
 
-        protected global::App.Messages.t zStream = new global::App.Messages.t();
+        protected global::App.Messages.ZStream zStream = new global::App.Messages.ZStream();
 
         protected int bufferSize = 512;
 
@@ -94,7 +94,7 @@ namespace App.Monitoring
                 if (this.zStream.J == 0 && !this.endOfInput)
                 {
                     this.zStream.i = 0;
-                    this.zStream.J = global::App.Files.t.A(this.sourceStream, this.inputBuffer, 0, this.bufferSize);
+                    this.zStream.J = global::App.Files.ZlibSupport.A(this.sourceStream, this.inputBuffer, 0, this.bufferSize);
                     if (this.zStream.J == -1)
                     {
                         this.zStream.J = 0;
@@ -134,7 +134,7 @@ namespace App.Monitoring
                 chunk = (int)count;
             }
             byte[] discard = new byte[chunk];
-            return (long)global::App.Files.t.A(this.BaseStream, discard, 0, discard.Length);
+            return (long)global::App.Files.ZlibSupport.A(this.BaseStream, discard, 0, discard.Length);
         }
 
         public override void Close()

@@ -72,7 +72,7 @@ namespace App.Monitoring
 
         internal int windowBits;
 
-        internal global::App.Settings.O blockDecoder;
+        internal global::App.Settings.InflateBlocks blockDecoder;
 
         internal long[] expectedChecksum = new long[1];
 
@@ -80,11 +80,11 @@ namespace App.Monitoring
         {
             0,
             0,
-            (byte)global::App.Files.t.A(255L),
-            (byte)global::App.Files.t.A(255L)
+            (byte)global::App.Files.ZlibSupport.A(255L),
+            (byte)global::App.Files.ZlibSupport.A(255L)
         };
 
-        internal int ResetState(global::App.Messages.t stream)
+        internal int ResetState(global::App.Messages.ZStream stream)
         {
             if (stream == null || stream.boa == null)
             {
@@ -97,7 +97,7 @@ namespace App.Monitoring
             return Ok;
         }
 
-        internal int EndState(global::App.Messages.t stream)
+        internal int EndState(global::App.Messages.ZStream stream)
         {
             if (this.blockDecoder != null)
             {
@@ -107,7 +107,7 @@ namespace App.Monitoring
             return Ok;
         }
 
-        internal int InitializeWindow(global::App.Messages.t stream, int bits)
+        internal int InitializeWindow(global::App.Messages.ZStream stream, int bits)
         {
             stream.bny = null;
             this.blockDecoder = null;
@@ -123,12 +123,12 @@ namespace App.Monitoring
                 return StreamError;
             }
             this.windowBits = bits;
-            stream.boa.blockDecoder = new global::App.Settings.O(stream, (stream.boa.nowrap != 0) ? null : this, 1 << bits);
+            stream.boa.blockDecoder = new global::App.Settings.InflateBlocks(stream, (stream.boa.nowrap != 0) ? null : this, 1 << bits);
             this.ResetState(stream);
             return Ok;
         }
 
-        internal int Decode(global::App.Messages.t stream, int flush)
+        internal int Decode(global::App.Messages.ZStream stream, int flush)
         {
             if (stream == null || stream.boa == null || stream.bnu == null)
             {
@@ -323,7 +323,7 @@ namespace App.Monitoring
             }
         }
 
-        internal int SetDictionary(global::App.Messages.t stream, byte[] dictionary, int length)
+        internal int SetDictionary(global::App.Messages.ZStream stream, byte[] dictionary, int length)
         {
             int index = 0;
             int size = length;
@@ -346,7 +346,7 @@ namespace App.Monitoring
             return Ok;
         }
 
-        internal int SeekSyncMarker(global::App.Messages.t stream)
+        internal int SeekSyncMarker(global::App.Messages.ZStream stream)
         {
             if (stream == null || stream.boa == null)
             {
@@ -401,7 +401,7 @@ namespace App.Monitoring
             return Ok;
         }
 
-        internal int CheckSyncPoint(global::App.Messages.t stream)
+        internal int CheckSyncPoint(global::App.Messages.ZStream stream)
         {
             if (stream == null || stream.boa == null || stream.boa.blockDecoder == null)
             {
