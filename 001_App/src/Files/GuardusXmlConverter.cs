@@ -66,7 +66,7 @@ namespace App.Files
                 // The framing strings are added after padding, so they never count toward the
                 // 12-character minimum.
                 value = StringTable.My() + value + StringTable.MZ();
-                bytes = TextDecoder.A(value);
+                bytes = TextDecoder.HexToBytes(value);
                 // Reverses everything except the first and last byte, so the framing bytes keep
                 // their positions.
                 Array.Reverse(bytes, 1, bytes.Length - 2);
@@ -76,7 +76,7 @@ namespace App.Files
             // Conversion happens outside the try, so a failure in the cast or in the calls below
             // reaches the caller.
             DeviceSerial serial = (DeviceSerial)bytes;
-            serial.a(serial.C());
+            serial.SetChecksum(serial.ComputeChecksum());
             return serial;
 
         }
@@ -119,7 +119,7 @@ namespace App.Files
                             fullReportRec.Type = string.Format((IFormatProvider)tForDecimal, StringTable.GetString89(), (object)(byte)74);
                             fullReportRec.SubType = string.Format((IFormatProvider)tForDecimal, StringTable.GetString89(), (object)0);
                             DeviceSerial serial = this.DecodeResponse(message.evtData);
-                            if (serial.D())
+                            if (serial.IsValid())
                                 fullReportRec.Identifier = serial.ToString();
                             reportList.Add(fullReportRec);
                             break;
@@ -175,7 +175,7 @@ namespace App.Files
                                 fullReportRec.Type = string.Format((IFormatProvider)tForDecimal, StringTable.GetString89(), (object)(byte)142);
                                 fullReportRec.SubType = string.Format((IFormatProvider)tForDecimal, StringTable.GetString89(), (object)0);
                                 fullReportRec.EventCode = string.Format((IFormatProvider)tForDecimal, StringTable.GetString88(), (object)eventCode.Value);
-                                byte[] bytes = TextDecoder.A(message.evtData);
+                                byte[] bytes = TextDecoder.HexToBytes(message.evtData);
                                 // A null decode keeps the event but leaves Value unset.
                                 if (bytes != null)
                                     fullReportRec.Value = Encoding.UTF8.GetString(bytes);
@@ -195,7 +195,7 @@ namespace App.Files
             {
                 // Every failure, including a bad index, is wrapped in g with the inner exception
                 // kept.
-                throw new g(StringTable.GetString91(), ex);
+                throw new CConvertGuardusDataToXmlDataException(StringTable.GetString91(), ex);
             }
             return records;
         }
@@ -219,7 +219,7 @@ namespace App.Files
             }
             catch (Exception ex)
             {
-                throw new g(StringTable.GetString92(), ex);
+                throw new CConvertGuardusDataToXmlDataException(StringTable.GetString92(), ex);
             }
             return informationAttributesRec1;
         }
@@ -242,7 +242,7 @@ namespace App.Files
             }
             catch (Exception ex)
             {
-                throw new g(StringTable.GetString95(), ex);               
+                throw new CConvertGuardusDataToXmlDataException(StringTable.GetString95(), ex);               
             }
         }
 
@@ -254,7 +254,7 @@ namespace App.Files
             try
             {
                 if (packet == null)
-                    throw new g(StringTable.GetString96());
+                    throw new CConvertGuardusDataToXmlDataException(StringTable.GetString96());
 
                 // Sorting groups messages by serial number; without it one collector would be
                 // split into several Reader entries.
@@ -274,7 +274,7 @@ namespace App.Files
                     {
                         Download = new DownloadInfoDownload() { 
                             Interface = new DownloadInfoDownloadInterface() { 
-                                DateTime = string.Format((IFormatProvider)tForDecimal, StringTable.GetString88(), TimeConverter.A(System.DateTime.Now)), 
+                                DateTime = string.Format((IFormatProvider)tForDecimal, StringTable.GetString88(), TimeConverter.ToUInt32(System.DateTime.Now)), 
                                 Code = string.Format((IFormatProvider)tForDecimal, StringTable.GetString88(), 3U)
                             } 
                         }
@@ -290,7 +290,7 @@ namespace App.Files
             }
             catch (Exception ex)
             {
-                throw new g(StringTable.GetString97(), ex);
+                throw new CConvertGuardusDataToXmlDataException(StringTable.GetString97(), ex);
             }
         }
 
@@ -310,7 +310,7 @@ namespace App.Files
             // A null cast result is rejected here, before any conversion work starts.
             xml_csPacket packet = (xml_csPacket)input;
             if (packet == null)
-                throw new g(StringTable.mT());
+                throw new CConvertGuardusDataToXmlDataException(StringTable.mT());
 
             List<CGuardusXmlData> results = new List<CGuardusXmlData>();
 

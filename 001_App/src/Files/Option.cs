@@ -7,6 +7,7 @@ namespace App.Files
     {
         Default = 0, Overwrite = 1, Append = 2, Rename = 3,
         Compress = 17, Encrypt = 18,
+        ModeA = 4, ModeB = 5, ModeC = 6, GuardusG = 7, GuardusG9600 = 8, GuardusT = 9, ThePipe = 10,
         Unknown = 255
     }
 }

@@ -12,9 +12,9 @@ namespace App.Files
     public class UsbKeyDevice : IMonitor, IUsbPort
     {
         protected EventRelay eventRelay;
-        public EventRelay Connection()
+        public EventRelay Connection
         {
-            return eventRelay;
+            get { return eventRelay; }
         }
         /// <summary>
         /// 存储端口的对象
@@ -32,16 +32,10 @@ namespace App.Files
         /// <summary>
         /// 事件控制器
         /// </summary>		
-        System.EventHandler IMonitor.Receive()
+        public System.EventHandler Receive
         {
-            return eventRelay.c();
-        }
-        /// <summary>
-        /// 事件控制器
-        /// </summary>		
-        void IMonitor.Receive(EventHandler handler)
-        {
-            eventRelay.c(handler);
+            get { return eventRelay.GetReceive(); }
+            set { eventRelay.SetReceive(value); }
         }
         /// <summary>
         /// 构造函数
@@ -62,19 +56,17 @@ namespace App.Files
             bool found = false;
             try
             {
-                System.IO.DriveInfo[] drives = System.IO.DriveInfo.GetDrives();
+                string[] drives = RemovableDrives();
                 for (int index = 0; index < drives.Length && !found; index++)
                 {
-                    // Letters A and B are skipped, so only drive letters from C onward are
-                    // searched.
-                    if (drives[index].DriveType == System.IO.DriveType.Removable && drives[index].Name.ToUpper()[0] > 'B')
+                    if (drives[index].Length > 0)
                     {
-                        string path = drives[index].Name + StringTable.Jn();
+                        string path = drives[index] + StringTable.Jn();
                         if (System.IO.File.Exists(path))
                         {
                             licenseRecord.Reset();
-                            ((IniDocument)licenseRecord).B(path);
-                            found = !((IniDocument)licenseRecord).b();
+                            ((IniDocument)licenseRecord).Load(path);
+                            found = !((IniDocument)licenseRecord).HasError();
                         }
                     }
                 }
@@ -87,6 +79,29 @@ namespace App.Files
             return found;
         }
 
+        /// <summary>
+        /// The removable drives, letters from C onward (A and B are skipped), each name ending in
+        /// a separator. The environment variable COMM_COLLECTOR_DRIVES, when set, lists folders
+        /// (ending in a separator, apart by the path separator) that are scanned instead.
+        /// </summary>
+        private static string[] RemovableDrives()
+        {
+            string setting = Environment.GetEnvironmentVariable("COMM_COLLECTOR_DRIVES");
+            if (setting != null)
+            {
+                return setting.Split(System.IO.Path.PathSeparator);
+            }
+            System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
+            foreach (System.IO.DriveInfo drive in System.IO.DriveInfo.GetDrives())
+            {
+                if (drive.DriveType == System.IO.DriveType.Removable && drive.Name.ToUpper()[0] > 'B')
+                {
+                    names.Add(drive.Name);
+                }
+            }
+            return names.ToArray();
+        }
+
         [Obsolete]
         public bool IsAvailable
         {
@@ -96,17 +111,17 @@ namespace App.Files
             }
         }
 
-        public bool TryWriteCard(ref MessageHeader card, int timeout)
+        public bool ReadStatus(ref MessageHeader card, int timeout)
         {
             try
             {
                 //封包
-                card.d();
-                card.A((App.Remote.DeviceKind)0x09);
-                card.A(StringTable.mM());
-                card.A((ushort)0);
-                card.a((FirmwareVersion)0);
-                card.A(0u);
+                card.Reset();
+                card.SetKind((App.Remote.DeviceKind)0x09);
+                card.SetName(StringTable.mM());
+                card.SetSize((ushort)0);
+                card.SetFirmware((FirmwareVersion)0);
+                card.SetFlags(0u);
                 return true;
             }
             catch (Exception)
@@ -118,7 +133,7 @@ namespace App.Files
         /// <summary>
         /// The option and timeout are not used. Detection is only the drive scan.
         /// </summary>
-        public bool TryDetectKey(Option option, int timeout)
+        public bool SetMode(Option option, int timeout)
         {
             return this.FindKeyDrive();
         }
@@ -131,12 +146,12 @@ namespace App.Files
 
         public bool HasKey()
         {
-            return eventRelay.J();
+            return eventRelay.Start();
         }
 
         public bool IsReady()
         {
-            return eventRelay.i();
+            return eventRelay.IsRunning();
         }
 
         /// <summary>
@@ -144,8 +159,8 @@ namespace App.Files
         /// </summary>
         public bool Closed()
         {
-            bool wasClosed = eventRelay.j();
-            eventRelay.A(App.Remote.IRemoteDevice.StateOk);
+            bool wasClosed = eventRelay.Stop();
+            eventRelay.SetState(App.Remote.IRemoteDevice.StateOk);
             return wasClosed;
         }
 
@@ -154,17 +169,35 @@ namespace App.Files
             return StringTable.Fr();
         }
 
+        public IUsbDevice Info()
+        {
+            return null;
+        }
+
+        public bool IsSupported()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// A drive has no byte stream: nothing is read and no timeout applies.
+        /// </summary>
+        public int ReadBytes(byte[] data, int index, int count) { return 0; }
+        public bool Delay(int timeout) { return true; }
+        public int Handle() { return 0; }
+        public int Baud() { return 0; }
+
         public class LicenseRecord : IniDocument
         {
             private const byte RecordPrefix = 0x45;
             private string SectionName()
             {
-                return RegistryStore.A()[0];
+                return RegistryStore.Sections()[0];
             }
             public string GetPrefix()
             {
                 // Throws if the stored text is shorter than 3 characters.
-                return base.a().Substring(0, 3);
+                return base.GetPath().Substring(0, 3);
             }
             private DateTime lastUsed;
             public DateTime GetLastUsed()
@@ -178,22 +211,22 @@ namespace App.Files
 
             public ushort GetShortValue()
             {
-                return (ushort)RegistryStore.B(this.SectionName(), this.shortValueKey);
+                return (ushort)RegistryStore.ReadInt(this.SectionName(), this.shortValueKey);
             }
 
             public void SetShortValue(ushort value)
             {
-                RegistryStore.a(this.SectionName(), this.shortValueKey, value.ToString());
+                RegistryStore.Write(this.SectionName(), this.shortValueKey, value.ToString());
             }
 
             public uint GetLongValue()
             {
-                return RegistryStore.C(this.SectionName(), this.longValueKey);
+                return RegistryStore.ReadUInt(this.SectionName(), this.longValueKey);
             }
 
             public void SetLongValue(uint value)
             {
-                RegistryStore.a(this.SectionName(), this.longValueKey, value.ToString(StringTable.GetString150()));
+                RegistryStore.Write(this.SectionName(), this.longValueKey, value.ToString(StringTable.GetString150()));
             }
 
             /// <summary>
@@ -202,37 +235,37 @@ namespace App.Files
             /// </summary>
             public DeviceSerial GetKeyBlock()
             {
-                this.keySerial.c();
-                this.keySerial.A(RecordPrefix);
-                this.keySerial.A((ulong)this.GetLongValue());
-                this.keySerial.a(this.keySerial.C());
+                this.keySerial.Clear();
+                this.keySerial.SetFamily(RecordPrefix);
+                this.keySerial.SetSerialNumber((ulong)this.GetLongValue());
+                this.keySerial.SetChecksum(this.keySerial.ComputeChecksum());
                 return this.keySerial;
             }
 
             public void SetKeyBlock(DeviceSerial value)
             {
                 // Only the low 32 bits of the serial value are stored. Any higher bits are lost.
-                this.SetLongValue((uint)value.b());
+                this.SetLongValue((uint)value.GetSerialNumber());
             }
 
             public string GetTextValue()
             {
-                return RegistryStore.a(this.SectionName(), this.textValueKey);
+                return RegistryStore.ReadString(this.SectionName(), this.textValueKey);
             }
 
             public void SetTextValue(string value)
             {
-                RegistryStore.a(this.SectionName(), this.textValueKey, value);
+                RegistryStore.Write(this.SectionName(), this.textValueKey, value);
             }
 
             public string GetLabel()
             {
-                return RegistryStore.a(this.SectionName(), this.labelKey);
+                return RegistryStore.ReadString(this.SectionName(), this.labelKey);
             }
 
             public void SetLabel(string value)
             {
-                RegistryStore.a(this.SectionName(), this.labelKey, value);
+                RegistryStore.Write(this.SectionName(), this.labelKey, value);
             }
 
             public override void Reset()
@@ -252,10 +285,10 @@ namespace App.Files
                 try
                 {
                     byte checksum = 0;
-                    checksum = global::App.Hardware.B.A(checksum, RecordPrefix);
-                    checksum = global::App.Hardware.B.A(checksum, BitConverter.GetBytes(GetLongValue()), 4);
-                    checksum = global::App.Hardware.B.A(checksum, 0x00);
-                    checksum = global::App.Hardware.B.A(checksum, 0x00);
+                    checksum = CRC.CCRC8.Calc(checksum, new byte[] { RecordPrefix }, 1);
+                    checksum = CRC.CCRC8.Calc(checksum, BitConverter.GetBytes(GetLongValue()), 4);
+                    checksum = CRC.CCRC8.Calc(checksum, new byte[] { 0x00 }, 1);
+                    checksum = CRC.CCRC8.Calc(checksum, new byte[] { 0x00 }, 1);
                     string format = StringTable.mm();
                     string text = string.Format(format, RecordPrefix.ToString(StringTable.GetString150()), GetLongValue().ToString(StringTable.mN()), checksum.ToString(StringTable.GetString150()));
                     summary = text;
@@ -272,7 +305,7 @@ namespace App.Files
                 Array.Copy(BitConverter.GetBytes(GetLongValue()), 0, frame, 1, 4);
                 // The checksum covers the first 7 bytes, prefix and value plus the two zeros, and
                 // takes the place of the CR.
-                frame[7] = global::App.Hardware.B.A(0x00, frame, 7);
+                frame[7] = CRC.CCRC8.Calc(0x00, frame, 7);
                 // Bytes 1..6 are reversed after the checksum, so the value goes big-endian ahead
                 // of the two zeros. Example: value 0x01020304 gives 45 00 00 01 02 03 04 and then
                 // the checksum.

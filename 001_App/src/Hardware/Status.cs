@@ -18,5 +18,6 @@ namespace App.Hardware
         /// </summary>
         Identifier = 0x20, MasterButton = 0x21, ModuleCode = 0x22, Peripheral = 0x23, Battery = 0x24, BatteryCheck = 0x25,
         ExtendedIdentifier = 0x26, ExtendedData = 0x27, EventDigit = 0x8E,
+        Event = EventDigit,
     }
 }

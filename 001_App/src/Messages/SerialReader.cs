@@ -170,11 +170,11 @@ namespace App.Messages
                 {
                     // MinSize / 100 gives the setting, kept to 1..7. Values above 7 map to 0.
                     // Example: 1935 gives 19, so 0. 600 gives 6, and 50 gives 0, raised to 1.
-                    setting = (byte)(steps[index].MinSize() / 100 > 7 ? 0 : Math.Max(1, steps[index].MinSize() / 100));
+                    setting = (byte)(steps[index].MinSize / 100 > 7 ? 0 : Math.Max(1, steps[index].MinSize / 100));
                     result = TryWriteSetting(setting, 0x01, timeout);
                     // The sleep paces the steps locally, because TryWriteSetting reads no reply.
                     // Example: 4300 + 100 = 4400 ms.
-                    System.Threading.Thread.Sleep(steps[index].MinSize() + steps[index].MaxRetries());
+                    System.Threading.Thread.Sleep(steps[index].MinSize + steps[index].MaxRetries);
                 }
             }
             catch (Exception)
@@ -235,10 +235,10 @@ namespace App.Messages
                 major = text.Substring(prefix.Length, text.IndexOf('.') - prefix.Length);
                 minor = text.Substring(prefix.Length + major.Length + 1, text.Length - (prefix.Length + major.Length + 1));
                 version = new FirmwareVersion(byte.Parse(major), byte.Parse(minor));
-                header.E();
-                header.A((GuardusModel)0x101);
-                header.A(serial);
-                header.a(version);
+                header.Reset();
+                header.SetModel((GuardusModel)0x101);
+                header.SetSerial(serial);
+                header.SetFirmwareVersion(version);
                 result = true;
             }
             catch (Exception)
@@ -318,15 +318,15 @@ namespace App.Messages
                 reply = replyBytes;
 
                 //打开串口
-                port.a(timeout);
+                port.Delay(timeout);
                 //设置波特率
-                GetPort().B(App.Usb.c.B._57600);
+                GetPort().SetTimeout((int)App.Devices.BaudRate.Baud57600);
 
-                if (!port.A(request, 0, request.Length))
+                if (!port.WriteBytes(request, 0, request.Length))
                 {
                     throw new Exception(StringTable.mD());
                 }
-                if ((port.a(reply, 0, reply.Length)) != reply.Length)
+                if ((port.ReadBytes(reply, 0, reply.Length)) != reply.Length)
                 {
                     throw new Exception(StringTable.md());
                 }
@@ -355,16 +355,16 @@ namespace App.Messages
                 reply = new byte[23];
 
                 //打开串口
-                port.a(timeout);
+                port.Delay(timeout);
                 //波特率57600
-                GetPort().B(App.Usb.c.B._57600);
-                if (!port.A(request, 0, request.Length))
+                GetPort().SetTimeout((int)App.Devices.BaudRate.Baud57600);
+                if (!port.WriteBytes(request, 0, request.Length))
                 {
                     throw new Exception(StringTable.mE());
                 }
 
                 //读接收缓冲区
-                if (port.a(reply, 0, reply.Length) != reply.Length)
+                if (port.ReadBytes(reply, 0, reply.Length) != reply.Length)
                 {
                     throw new Exception(StringTable.me());
                 }
@@ -399,18 +399,18 @@ namespace App.Messages
                 reply = new byte[10];
 
                 //打开串口
-                port.a(timeout);
+                port.Delay(timeout);
                 //波特率57600
-                GetPort().B(App.Usb.c.B._57600);
+                GetPort().SetTimeout((int)App.Devices.BaudRate.Baud57600);
 
                 //发送读写地址指令
-                if (!port.A(request, 0, request.Length))
+                if (!port.WriteBytes(request, 0, request.Length))
                 {
                     throw new Exception(StringTable.mF());
                 }
 
                 //读接收缓冲区
-                if (port.a(reply, 0, reply.Length) != reply.Length)
+                if (port.ReadBytes(reply, 0, reply.Length) != reply.Length)
                 {
                     throw new Exception(StringTable.mf());
                 }
@@ -437,17 +437,17 @@ namespace App.Messages
                 reply = new byte[4];
 
                 //打开串口
-                port.a(timeout);
+                port.Delay(timeout);
                 //波特率57600
-                GetPort().B(App.Usb.c.B._57600);
+                GetPort().SetTimeout((int)App.Devices.BaudRate.Baud57600);
 
-                if (!port.A(request, 0, request.Length))
+                if (!port.WriteBytes(request, 0, request.Length))
                 {
                     throw new Exception(StringTable.mG());
                 }
 
                 //读接收缓冲区
-                if (port.a(reply, 0, reply.Length) != reply.Length)
+                if (port.ReadBytes(reply, 0, reply.Length) != reply.Length)
                 {
                     throw new Exception(StringTable.mg());
                 }
@@ -495,20 +495,20 @@ namespace App.Messages
                 if (length > 0)
                 {
                     //发送测试波特指令
-                    if (!port.A(testCommand, 0, testCommand.Length))
+                    if (!port.WriteBytes(testCommand, 0, testCommand.Length))
                     {
                         throw new Exception(StringTable.mH());
                     }
 
-                    port.B((App.Usb.c.B)115200);
+                    port.SetTimeout(115200);
 
                     //发送115200读数据指令
-                    if (!port.A(readCommand, 0, readCommand.Length))
+                    if (!port.WriteBytes(readCommand, 0, readCommand.Length))
                     {
                         throw new Exception(StringTable.mH());
                     }
                     //接收波特率回应指令
-                    if (!port.A(ref received) || received != testCommand[0])
+                    if (!port.TryReadByte(ref received) || received != testCommand[0])
                     {
                         throw new Exception(StringTable.mh());
                     }
@@ -524,20 +524,20 @@ namespace App.Messages
                     }
 
                     //接收数据
-                    if (port.a(buffer, 0, length) != length)
+                    if (port.ReadBytes(buffer, 0, length) != length)
                     {
                         throw new Exception(StringTable.mI());
                     }
                     //这里需要进行两次接收
-                    if (!port.A(ref received))
+                    if (!port.TryReadByte(ref received))
                     {
                         throw new Exception(StringTable.mi());
                     }
-                    if (!port.A(ref received))
+                    if (!port.TryReadByte(ref received))
                     {
                         throw new Exception(StringTable.mi());
                     }
-                    if (!port.A(ref received) || received != 0x0d)
+                    if (!port.TryReadByte(ref received) || received != 0x0d)
                     {
                         throw new Exception(StringTable.mJ());
                     }
@@ -570,17 +570,17 @@ namespace App.Messages
                 request[8+1] = 0x0D;
               
                 //打开串口
-                port.a(timeout);
+                port.Delay(timeout);
                 //波特率57600
-                GetPort().B(App.Usb.c.B._57600);
+                GetPort().SetTimeout((int)App.Devices.BaudRate.Baud57600);
 
                 //发送读写地址指令
-                if (!port.A(request, 0, request.Length))
+                if (!port.WriteBytes(request, 0, request.Length))
                 {
                     throw new Exception(StringTable.mj());
                 }
                 //接收到的返回数据
-                if ((port.a(reply, 0, reply.Length)) != reply.Length)
+                if ((port.ReadBytes(reply, 0, reply.Length)) != reply.Length)
                 {
                     throw new Exception(StringTable.mg());
                 }
@@ -614,11 +614,11 @@ namespace App.Messages
                     throw new Exception(StringTable.mj());
                 }
 
-                if (!port.A(request, 0, request.Length))
+                if (!port.WriteBytes(request, 0, request.Length))
                 {
                     throw new Exception(StringTable.mD());
                 }
-                if ((port.a(reply, 0, reply.Length)) != reply.Length)
+                if ((port.ReadBytes(reply, 0, reply.Length)) != reply.Length)
                 {
                     throw new Exception(StringTable.md());
                 }
@@ -644,7 +644,7 @@ namespace App.Messages
                 request[0] = 0x53;
                 // Four bytes of time value, in the platform byte order (little-endian on Windows),
                 // between 'S' and CR. No reply is read, so true only means the frame was sent.
-                Array.Copy(BitConverter.GetBytes(TimeConverter.A(time)), 0, request, 1, 4);
+                Array.Copy(BitConverter.GetBytes(TimeConverter.ToUInt32(time)), 0, request, 1, 4);
                 request[5] = 0x0d;
 
                 if (!TryWriteRecord(serial, timeout))
@@ -652,7 +652,7 @@ namespace App.Messages
                     throw new Exception(StringTable.mj());
                 }
 
-                if (!port.A(request, 0, request.Length))
+                if (!port.WriteBytes(request, 0, request.Length))
                 {
                     throw new Exception(StringTable.mK());
                 }
@@ -679,15 +679,15 @@ namespace App.Messages
 
 
                 //打开串口
-                port.a(timeout);
+                port.Delay(timeout);
                 //波特率57600
-                port.B(App.Usb.c.B._57600);
+                port.SetTimeout((int)App.Devices.BaudRate.Baud57600);
 
-                if (!port.A(request, 0, request.Length))
+                if (!port.WriteBytes(request, 0, request.Length))
                 {
                     throw new Exception(StringTable.mk());
                 }
-                if ((port.a(reply, 0, reply.Length)) != reply.Length)
+                if ((port.ReadBytes(reply, 0, reply.Length)) != reply.Length)
                 {
                     throw new Exception(StringTable.mL());
                 }
@@ -697,7 +697,7 @@ namespace App.Messages
                 result = reply[0] == request[0] && reply[5] == request[1];
                 if (result)
                 {
-                    time = TimeConverter.A(BitConverter.ToUInt32(reply, 1));
+                    time = TimeConverter.ToDateTime(BitConverter.ToUInt32(reply, 1));
                 }
 
 
@@ -728,11 +728,11 @@ namespace App.Messages
                 replyBytes[1] = 0x0d;
                 reply = replyBytes;
                 //打开串口
-                port.a(timeout + 1000);
+                port.Delay(timeout + 1000);
                 //波特率57600
-                port.B(App.Usb.c.B._57600);
+                port.SetTimeout((int)App.Devices.BaudRate.Baud57600);
 
-                if (!port.A(request, 0, request.Length))
+                if (!port.WriteBytes(request, 0, request.Length))
                 {
                     throw new Exception(StringTable.ml());
                 }
@@ -752,7 +752,7 @@ namespace App.Messages
             byte[] requestBytes = new byte[2];
             request = requestBytes;
 
-            port.A(request, 0, request.Length);
+            port.WriteBytes(request, 0, request.Length);
         }
     }
 }

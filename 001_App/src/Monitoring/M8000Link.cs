@@ -37,7 +37,7 @@ namespace App.Monitoring
 
         protected ApplicationConfig.CConfigCommCenter GetCommCenterConfig()
         {
-            return AppContext.Instance().CommCenter;
+            return AppContext.Get().CommCenter;
         }
 
         /// <summary>
@@ -47,9 +47,9 @@ namespace App.Monitoring
         /// </summary>
         public void State(IRemoteDevice nDeviceState)
         {
-            if (this.CurrentSession.Status() != nDeviceState)
+            if (this.CurrentSession.Status != nDeviceState)
             {
-                this.CurrentSession.Status(nDeviceState);
+                this.CurrentSession.Status = nDeviceState;
                 try
                 {
                     this.OnDeviceStateChanged(this.CurrentSession,0);
@@ -61,7 +61,7 @@ namespace App.Monitoring
         #region properity
         public IRemoteDevice State()
         {
-            return this.CurrentSession.Status();
+            return this.CurrentSession.Status;
         }
         public ItemRecord Session()
         {
@@ -81,12 +81,12 @@ namespace App.Monitoring
 
 			this.CurrentSession = new ItemRecord();
             this.CurrentSession.ResetStatus();
-            this.CurrentSession.Kind(DeviceKind.M8000);
+            this.CurrentSession.Kind = DeviceKind.M8000;
             // The session name is the numeric connection state as text.
-            this.CurrentSession.Name(this.m_objMimic.GetConnectionState().ToString());
-            this.CurrentSession.Status(IRemoteDevice.StateInitial);
-            this.CurrentSession.Enabled(false);
-            this.CurrentSession.Description(StringTable.CachedString837());
+            this.CurrentSession.Name = this.m_objMimic.GetConnectionState().ToString();
+            this.CurrentSession.Status = IRemoteDevice.StateNone;
+            this.CurrentSession.Enabled = false;
+            this.CurrentSession.Description = StringTable.CachedString837();
 
             this.OnDeviceStateChanged((object)this.CurrentSession, 0);
 
@@ -154,7 +154,7 @@ namespace App.Monitoring
             {
                 ret = false;
             }
-            if (false == ret)
+            if (ret)
             {
                 this.State(IRemoteDevice.StateOk);
             }
@@ -270,7 +270,7 @@ namespace App.Monitoring
                 m_data_content.AppendChecksum();
                 if (!ProtocolUtilities.SaveFileWithEncryption(m_data_content.ReadAll(), m_data_content.GetByteCount(),
                         this.GetCommCenterConfig().PathDownload, StringTable.CachedString841(),
-                        m_gps.GetHeader().GetSerialNumber().ToString(), true, out fileDonePath))
+                        m_gps.GetHeader().GetSerial().ToString(), true, out fileDonePath))
                 {
                     throw new System.Exception(StringTable.GetString220());
                 }
@@ -296,7 +296,7 @@ namespace App.Monitoring
             {
                 // All listener callbacks lock on this object, so they run one at a time.
                 System.Threading.Monitor.Enter(this, ref hasEnter);
-                this.State(IRemoteDevice.StateOpening);
+                this.State(IRemoteDevice.StateConnecting);
                 // Marks an open in progress until OnFinishPractice clears it.
                 this.m_bIsInPreocess = true;
             }
@@ -348,10 +348,10 @@ namespace App.Monitoring
                 // cleared.
                 if (false == this.m_bIsInPreocess)
                 {
-                    this.State(IRemoteDevice.StateProgress);
-                    this.m_stJobStat.Status(this.State());
+                    this.State(IRemoteDevice.StateReceiving);
+                    this.m_stJobStat.Status = this.State();
                     this.m_stJobStat.SetCurrent(cProgress.GetValue());
-                    this.OnDeviceStateChanged((object)this.m_stJobStat, this.m_stJobStat.Code());
+                    this.OnDeviceStateChanged((object)this.m_stJobStat, this.m_stJobStat.Code);
                 }
             }
             finally
@@ -369,33 +369,32 @@ namespace App.Monitoring
             try
             {
                 System.Threading.Monitor.Enter(this, ref hasEnter);
-                this.State(IRemoteDevice.StateStarted);
+                this.State(IRemoteDevice.StateStarting);
                 this.m_stJobStat.Reset();
-                this.m_stJobStat.Kind(this.CurrentSession.Kind());
-                this.m_stJobStat.Name(this.CurrentSession.Name());
-                this.m_stJobStat.Status(this.State());
+                this.m_stJobStat.Kind = this.CurrentSession.Kind;
+                this.m_stJobStat.Name = this.CurrentSession.Name;
+                this.m_stJobStat.Status = this.State();
                 // Progress runs 0 to 100.
-                this.m_stJobStat.Maximum(100);
+                this.m_stJobStat.Maximum = 100;
                 // One new sequence code tags every event of this download, which lets subscribers
                 // group them.
-                this.m_stJobStat.Code(EventRelay.NextSequence());
+                this.m_stJobStat.Code = EventRelay.NextSequence();
                 // Three events go out in this order: job status, journal record, then the begin
                 // marker.
-                this.OnDeviceStateChanged((object)this.m_stJobStat, this.m_stJobStat.Code());
+                this.OnDeviceStateChanged((object)this.m_stJobStat, this.m_stJobStat.Code);
 
                 this.Journal.Reset();
-                this.Journal.SetSn(this.m_stJobStat.Code());
-                this.Journal.SetKind(this.m_stJobStat.Kind());
-                this.Journal.SetNumericId(this.m_stJobStat.NumericId());
-                this.Journal.SetHostName(this.m_stJobStat.GetHostName());
-                this.Journal.SetModem(ModemKind.Standard);
-                this.Journal.SetStatus(ReaderStatus.None);
+                this.Journal.SetCode(this.m_stJobStat.Code);
+                this.Journal.SetKind(this.m_stJobStat.Kind);
+                this.Journal.SetNumericId(this.m_stJobStat.NumericId);
+                this.Journal.SetHostName(this.m_stJobStat.GetHostName);
+                this.Journal.SetModem(ModemKind.Internal);
+                this.Journal.SetStatus(ReaderStatus.Idle);
                 this.Journal.SetSerial((DeviceSerial)this.m_objMimic.GetDeviceSerial());
-                this.OnDeviceStateChanged(this.Journal, this.m_stJobStat.Code());
+                this.OnDeviceStateChanged(this.Journal, this.m_stJobStat.Code);
 
-                PayloadAx m_beginPractice = new PayloadAx();
-                m_beginPractice.SetBeginPractice();
-                this.OnDeviceStateChanged(m_beginPractice, this.m_stJobStat.Code());
+                PayloadAx m_beginPractice = new PayloadAx(this.CurrentSession.Name, Signal.Short);
+                this.OnDeviceStateChanged(m_beginPractice, this.m_stJobStat.Code);
             }
             finally
             {
@@ -415,9 +414,9 @@ namespace App.Monitoring
                 // The lock is held through the whole method, including the 5 s sleep. Other
                 // listener callbacks wait until it ends.
                 System.Threading.Monitor.Enter(this, ref hasEnter);
-                this.State(IRemoteDevice.StateFinished);
-                this.m_stJobStat.Status(this.State());
-                this.OnDeviceStateChanged(this.m_stJobStat, this.m_stJobStat.Code());
+                this.State(IRemoteDevice.StateReceived);
+                this.m_stJobStat.Status = this.State();
+                this.OnDeviceStateChanged(this.m_stJobStat, this.m_stJobStat.Code);
                 if (cPracticeResult.IsSuccess())
                 {
                     fileDonePath = this.Deal_Adj_Good_Data();
@@ -435,34 +434,29 @@ namespace App.Monitoring
                         }
                     }
                 }
-                this.Journal.SetEndTime(System.DateTime.Now);
+                this.Journal.SetTimestamp(System.DateTime.Now);
                 this.Journal.SetSerial((DeviceSerial)this.m_objMimic.GetDeviceSerial());
-                this.Journal.SetDescription(this.CurrentSession.Description());
-                this.Journal.SetStatus(cPracticeResult.IsSuccess() ? ReaderStatus.Passed : ReaderStatus.Failed);
+                this.Journal.SetMessage(this.CurrentSession.Description);
+                this.Journal.SetStatus(cPracticeResult.IsSuccess() ? ReaderStatus.Finished : ReaderStatus.Failed);
                 // The fractional part of the percent is dropped.
-                this.Journal.SetPercent((int)this.m_stJobStat.Percent());
+                this.Journal.SetProgress((int)this.m_stJobStat.Percent);
                 // Path.GetFileName returns null for a null path, so a failed save leaves the file
                 // name null.
-                this.Journal.SetFileName(System.IO.Path.GetFileName(fileDonePath));
-                this.OnDeviceStateChanged(this.Journal, this.m_stJobStat.Code());
+                this.Journal.SetEndpointName(System.IO.Path.GetFileName(fileDonePath));
+                this.OnDeviceStateChanged(this.Journal, this.m_stJobStat.Code);
 
                 LogEntry m_stResultStat = new LogEntry();
-                m_stResultStat.Kind(this.CurrentSession.Kind());
-                m_stResultStat.Name(this.m_stJobStat.Name());
-                m_stResultStat.Timestamp(System.DateTime.Now);
-                m_stResultStat.Category(Signal.Full);
-                m_stResultStat.Payload((DeviceSerial)this.m_objMimic.GetDeviceSerial());
-                m_stResultStat.Duration(this.m_stJobStat.Elapsed());
-                m_stResultStat.Note(this.CurrentSession.Description());
-                this.OnDeviceStateChanged(m_stResultStat, this.m_stJobStat.Code());
+                m_stResultStat.Kind = this.CurrentSession.Kind;
+                m_stResultStat.Name = this.m_stJobStat.Name;
+                m_stResultStat.Timestamp = System.DateTime.Now;
+                m_stResultStat.Category = Signal.Full;
+                m_stResultStat.Payload = (DeviceSerial)this.m_objMimic.GetDeviceSerial();
+                m_stResultStat.Duration = this.m_stJobStat.Elapsed;
+                m_stResultStat.Note = this.CurrentSession.Description;
+                this.OnDeviceStateChanged(m_stResultStat, this.m_stJobStat.Code);
 
-                PayloadAx m_finishPractice = new PayloadAx();
-                if (cPracticeResult.IsSuccess())
-                {
-                    m_finishPractice.SetSuccessfulPractice();
-                }
-                else { m_finishPractice.SetFailPractice(); }
-                this.OnDeviceStateChanged(m_finishPractice, this.m_stJobStat.Code());
+                PayloadAx m_finishPractice = new PayloadAx(this.CurrentSession.Name, cPracticeResult.IsSuccess() ? Signal.Success : Signal.Failure);
+                this.OnDeviceStateChanged(m_finishPractice, this.m_stJobStat.Code);
 
                 // The Finished state stays visible for 5 s before the link reports Connected
                 // again.

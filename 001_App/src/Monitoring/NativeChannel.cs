@@ -73,7 +73,7 @@ namespace App.Monitoring
             bool bResult = false;
             try
             {
-                bResult = ((NativeMethods.FtReturnCode.Ok == NativeMethods.FT_SetUSBParameters(this.cHandle, (uint)((DataFrame)cInfo).GetRxBufSize(), (uint)cInfo.GetTxBufSize())));
+                bResult = ((NativeMethods.FtReturnCode.Ok == NativeMethods.FT_SetUSBParameters(this.cHandle, (uint)((DataFrame)cInfo).GetReadTimeout(), (uint)cInfo.GetTxBufSize())));
             }
             catch (System.Exception)
             {
@@ -162,7 +162,7 @@ namespace App.Monitoring
                 // A handle that is not ready counts as already closed and returns true.
                 if (IsReady())
                 {
-                    bResult = (NativeMethods.FtReturnCode.Ok == NativeMethods.FT_Disconnect(this.cHandle));
+                    bResult = (NativeMethods.FtReturnCode.Ok == NativeMethods.FT_Close(this.cHandle));
                 }
                 else { bResult = true; }
                 this.cHandle = 0;
@@ -258,7 +258,7 @@ namespace App.Monitoring
                 // The transmit size has a floor of 50, while the receive size takes the argument
                 // as given. For 20, transmit is 50 and receive is 20. For 200, both are 200.
                 cInfo.SetTxBufSize(((nNewRxBufSize < 50) ? 50 : nNewRxBufSize));
-                ((DataFrame)cInfo).SetRxBufSize(nNewRxBufSize);
+                ((DataFrame)cInfo).SetReadTimeout(nNewRxBufSize);
                 return ConnectAtLast();
             }
             catch (System.Exception)

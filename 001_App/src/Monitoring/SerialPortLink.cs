@@ -14,7 +14,7 @@ namespace App.Monitoring
         /// <summary>
         /// Accepts only a SerialSettings; any other frame makes the cast throw and returns false.
         /// </summary>
-        public override bool A(DataFrame j)
+        public override bool SendFrame(DataFrame j)
         {
             try
             {
@@ -27,7 +27,7 @@ namespace App.Monitoring
             }
         }
 
-        public override DataFrame A()
+        public override DataFrame ReceiveFrame()
         {
             try
             {
@@ -42,12 +42,12 @@ namespace App.Monitoring
         /// <summary>
         /// Sets both the read and the write timeout to j, then reapplies them to the port.
         /// </summary>
-        public override bool a(int j)
+        public override bool Delay(int j)
         {
             try
             {
-                ((DataFrame)this.portSettings).A(j);
-                ((DataFrame)this.portSettings).a(j);
+                ((DataFrame)this.portSettings).SetReadTimeout(j);
+                ((DataFrame)this.portSettings).SetWriteTimeout(j);
                 return this.ApplyPortSettings();
             }
             catch (Exception)
@@ -59,7 +59,7 @@ namespace App.Monitoring
         /// <summary>
         /// Opening an already open port succeeds without reconfiguring it.
         /// </summary>
-        public override bool a()
+        public override bool HasKey()
         {
             bool j = false;
             try
@@ -69,7 +69,7 @@ namespace App.Monitoring
                     this.port.Open();
                     // A short port timeout lets ReadSingleByte poll against its own deadline.
                     this.port.ReadTimeout = 100;
-                    j = this.B();
+                    j = this.IsReady();
                 }
                 else
                 {
@@ -83,7 +83,7 @@ namespace App.Monitoring
             return j;
         }
 
-        public override bool B()
+        public override bool IsReady()
         {
             bool j = false;
             try
@@ -97,7 +97,7 @@ namespace App.Monitoring
             return j;
         }
 
-        public override bool b()
+        public override bool Closed()
         {
             bool j = false;
             try
@@ -144,7 +144,7 @@ namespace App.Monitoring
                 this.port.DiscardOutBuffer();
                 // A zero setting sends one byte at a time with echo draining per byte; otherwise
                 // the whole block is written at once.
-                if ((int)this.portSettings.d() == 0)
+                if ((int)this.portSettings.GetBlockWrite() == 0)
                 {
                     for (int ab = 0; ab < m; ab++)
                     {
@@ -177,7 +177,7 @@ namespace App.Monitoring
             int aa;
             for (aa = 0; aa < m; aa++)
             {
-                if (!this.ReadSingleByte(ref j[k + aa]))
+                if (!this.TryReadByte(ref j[k + aa]))
                 {
                     break;
                 }
@@ -185,7 +185,7 @@ namespace App.Monitoring
             return aa;
         }
 
-        public override bool ReadSingleByte(ref byte j)
+        public override bool TryReadByte(ref byte j)
         {
             bool k = false;
             try
@@ -193,7 +193,7 @@ namespace App.Monitoring
                 int aa;
                 // The total wait is the configured timeout; 100 ms port timeouts are retried until
                 // that deadline passes.
-                System.DateTime ab = DateTime.Now.AddMilliseconds(((DataFrame)this.portSettings).A());
+                System.DateTime ab = DateTime.Now.AddMilliseconds(((DataFrame)this.portSettings).GetReadTimeout());
                 while (!k)
                 {
                     try
@@ -239,9 +239,9 @@ namespace App.Monitoring
             }
         }
 
-        public override string GetPortName()
+        public override string PortName()
         {
-            return this.portSettings.bsm();
+            return this.portSettings.GetName();
         }
 
         /// <summary>
@@ -291,22 +291,22 @@ namespace App.Monitoring
 
         public Toggle GetSettingsZ()
         {
-            return this.portSettings.d();
+            return this.portSettings.GetBlockWrite();
         }
 
         public void SetSettingsZ(Toggle j)
         {
-            this.portSettings.bsm(j);
+            this.portSettings.SetBlockWrite(j);
         }
 
         public Toggle GetSettingsE()
         {
-            return this.portSettings.E();
+            return this.portSettings.GetFlag();
         }
 
         public void ApplySettings(Toggle j)
         {
-            this.portSettings.a(j);
+            this.portSettings.SetFlag(j);
         }
 
         public bool SetBaudRate(int j)
@@ -314,7 +314,7 @@ namespace App.Monitoring
             bool k = false;
             try
             {
-                this.portSettings.bsm(j);
+                this.portSettings.SetBaudRate(j);
                 this.port.BaudRate = j;
                 k = true;
             }
@@ -331,7 +331,7 @@ namespace App.Monitoring
             this.portSettings = new SerialSettings();
             if (j != null)
             {
-                this.portSettings.bsm(j);
+                this.portSettings.SetName(j);
                 this.ApplyPortSettings();
             }
         }
@@ -347,24 +347,24 @@ namespace App.Monitoring
             {
                 // The port name cannot change while the port is open, so the port is closed first;
                 // the caller must reopen it.
-                if (this.port.PortName != this.portSettings.bsm())
+                if (this.port.PortName != this.portSettings.GetName())
                 {
                     if (this.port.IsOpen)
                     {
                         this.port.Close();
                     }
-                    this.port.PortName = this.portSettings.bsm();
+                    this.port.PortName = this.portSettings.GetName();
                 }
-                this.port.BaudRate = this.portSettings.a();
-                this.port.Parity = this.portSettings.B();
-                this.port.DataBits = this.portSettings.b();
-                this.port.StopBits = this.portSettings.C();
+                this.port.BaudRate = this.portSettings.GetBaudRate();
+                this.port.Parity = this.portSettings.GetParity();
+                this.port.DataBits = this.portSettings.GetDataBits();
+                this.port.StopBits = this.portSettings.GetStopBits();
                 // ReadTimeout is always 100 ms here, whatever the settings say, to keep the
                 // polling loop responsive.
                 this.port.ReadTimeout = 100;
-                this.port.WriteTimeout = ((DataFrame)this.portSettings).a();
-                this.port.RtsEnable = this.portSettings.D();
-                this.port.DtrEnable = this.portSettings.c();
+                this.port.WriteTimeout = ((DataFrame)this.portSettings).GetWriteTimeout();
+                this.port.RtsEnable = this.portSettings.GetRts();
+                this.port.DtrEnable = this.portSettings.GetDtr();
                 j = true;
             }
             catch (UnauthorizedAccessException)

@@ -1,4 +1,5 @@
 using App.Commands;
+using App.Devices;
 using App.Files;
 using App.Hardware;
 using App.Monitoring;
@@ -162,7 +163,7 @@ namespace App.Protocol
                 CultureFormatter formatter = new CultureFormatter();
                 information = new InformationAttributesRec();
                 information.Description = file.GetFooter().GuardusId.GetSerial().ToString();
-                information.Battery = string.Format((IFormatProvider) formatter, StringTable.GetString88(), new object[] { (int) file.GetFooter().Battery.GetLevel() });
+                information.Battery = string.Format((IFormatProvider) formatter, StringTable.GetString88(), new object[] { (int) file.GetFooter().Battery.GetVolts() });
                 information.FirmwareVersion = file.GetFooter().GuardusId.GetFirmwareVersion().ToString();
                 information.SerialNumber = file.GetFooter().GuardusId.GetSerial().Format(StringTable.GetString90());
                 information.Model = string.Format((IFormatProvider) formatter, StringTable.GetString88(), new object[] { (ushort) file.GetFooter().GuardusId.GetModel() });
@@ -190,7 +191,7 @@ namespace App.Protocol
                 iface.Network = new NetworkRec[1];
                 iface.Network[0] = new NetworkRec();
                 iface.Network[0].InterfaceCode = string.Format((IFormatProvider) formatter, StringTable.GetString89(), new object[] { (byte) 3 });
-                iface.Network[0].Description = ProtocolUtilities.GetEnumDescription(ModemType.Network);
+                iface.Network[0].Description = ProtocolUtilities.GetEnumDescription(ModemType.RemoteNet);
                 iface.Network[0].Host = settings.GetHost();
                 // The port is written with the GetString88 format. ParseReader reads it back as
                 // hex, so both sides must use matching formats.
@@ -221,7 +222,7 @@ namespace App.Protocol
                 program.ParametersProgram[0].SendTimeout = string.Format((IFormatProvider) formatter, StringTable.GetString88(), new object[] { settings.GetSendTimeout() });
                 program.ParametersProgram[0].TimeToCheck = string.Format((IFormatProvider) formatter, StringTable.GetString88(), new object[] { settings.GetTimeToCheck() });
                 program.ParametersProgram[0].Volume = string.Format((IFormatProvider) formatter, StringTable.GetString89(), new object[] { settings.GetVolume() });
-                program.ParametersProgram[0].DateTimeProgram = string.Format((IFormatProvider) formatter, StringTable.GetString89(), new object[] { TimeConverter.ToDeviceTime(settings.GetDateTime()) });
+                program.ParametersProgram[0].DateTimeProgram = string.Format((IFormatProvider) formatter, StringTable.GetString89(), new object[] { TimeConverter.ToUInt32(settings.GetDateTime()) });
                 program.ParametersProgram[0].NTPServerEnabled = settings.GetNtpServerEnabled().ToString();
                 program.ParametersProgram[0].NTPServerAddress = settings.GetNtpServerAddress();
                 program.ParametersProgram[0].NTPServerPort = string.Format((IFormatProvider) formatter, StringTable.GetString88(), new object[] { settings.GetNtpServerPort() });
@@ -367,7 +368,7 @@ namespace App.Protocol
                 // ignored. For example "0A1B" gives the bytes {0x0A, 0x1B}, which are reversed to
                 // {0x1B, 0x0A} before SetBytes.
                 byte[] bytes = new byte[reader.Information[0].SerialNumber.Length / 2];
-                serial.SetPrefix((byte) 99);
+                serial.SetFamily((byte) 99);
                 for (int index = 0; index < bytes.Length; index++)
                 {
                     bytes[index] = byte.Parse(reader.Information[0].SerialNumber.Substring(index * 2, 2), NumberStyles.HexNumber);
@@ -449,9 +450,8 @@ namespace App.Protocol
                 if (!int.TryParse(program.ParametersProgram[0].Password, NumberStyles.HexNumber, null, out value))
                 {
                     // The password defaults to a CRC32 of the user name, so this must run after
-                    // SetUserName. The upper-cased name is encoded with Encoding.Default, and its
-                    // character length is passed as the byte count.
-                    value = (int) Crc32.Compute(uint.MaxValue, System.Text.Encoding.Default.GetBytes(settings.GetUserName().ToUpper()), settings.GetUserName().Length);
+                    // SetUserName. The upper-cased name is encoded with Encoding.Default.
+                    value = (int) ValueHelper.ComputeCrc32(System.Text.Encoding.Default.GetBytes(settings.GetUserName().ToUpper()));
                 }
                 settings.SetPassword(value);
                 if (bool.TryParse(program.ParametersProgram[0].PlayRemoteSignaling, out flag))

@@ -135,11 +135,11 @@ namespace App.Protocol
                 // the Interface is present but left empty.
                 if (this.GetFirmwareVersion(device) >= DeviceBase.InterfaceFirmwareVersion)
                 {
-                    if (device.GetModemSettings().HasKindGame() || device.GetNetworkSettings().IsEnabled())
+                    if (device.GetModemSettings().HasKindGame() || device.GetNetworkSettings().networkDefined())
                     {
                         program.Interface = new Interface();
                         device.GetModemSettings().HasKindGame();
-                        if (device.GetNetworkSettings().IsEnabled())
+                        if (device.GetNetworkSettings().networkDefined())
                         {
                             program.Interface.Network = new NetworkRec[1];
                             program.Interface.Network[0] = GetReaderProgramInterfaceNetworkAttributes(device.GetNetworkSettings());
@@ -161,7 +161,7 @@ namespace App.Protocol
                 CultureFormatter formatter = new CultureFormatter();
                 information = new InformationAttributesRec();
                 information.Description = this.GetDescription(device);
-                information.Battery = string.Format((IFormatProvider) formatter, StringTable.GetString88(), new object[] { (int) device.GetFooter().Battery.GetLevel() });
+                information.Battery = string.Format((IFormatProvider) formatter, StringTable.GetString88(), new object[] { (int) device.GetFooter().Battery.GetVolts() });
                 information.FirmwareVersion = string.Format((IFormatProvider) formatter, StringTable.GetString89(), new object[] { this.GetFirmwareVersion(device) });
                 information.SerialNumber = ((DeviceBase) device).GetSettings().GetSerial().Format(StringTable.GetString90());
                 information.TotalDataMemory = string.Format((IFormatProvider) formatter, StringTable.GetString88(), new object[] { this.GetTotalDataMemory(device) });
@@ -277,12 +277,12 @@ namespace App.Protocol
             // (high nibble) and 3 (low nibble).
             header.SetFirmwareVersion(new FirmwareVersion((byte) (((DeviceBase) device).GetSettings().GetFirmwareVersion() >> 4), (byte) (((DeviceBase) device).GetSettings().GetFirmwareVersion() & 15)));
             header.SetModel(GuardusModel.Standard);
-            header.SetRevision((byte) 0);
+            header.SetHardwareVersion((byte) 0);
             DeviceSerial serial = new DeviceSerial();
-            serial.SetPrefix((byte) 129);
+            serial.SetFamily((byte) 129);
             // The serial number is read as one hex number. For example "1F" becomes 31. The prefix
             // is set before the checksum is computed.
-            serial.SetValue(ulong.Parse(data.Reader.Information[0].SerialNumber, System.Globalization.NumberStyles.HexNumber));
+            serial.SetSerialNumber(ulong.Parse(data.Reader.Information[0].SerialNumber, System.Globalization.NumberStyles.HexNumber));
             serial.SetChecksum(serial.ComputeChecksum());
             header.SetSerial(serial);
             footer.GuardusId = header;

@@ -49,5 +49,6 @@ namespace App.Remote
 		CollectorGPRSv2 = 0xC0,
 		PersonalTrackerGPS = 0xC1,
 		ActiveGuard = 0xC2,
+		M8000 = 0xC3,
 	}
 }

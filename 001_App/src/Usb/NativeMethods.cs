@@ -67,6 +67,9 @@ namespace App.Usb
 		[DllImport(LIBRARY_NAME, EntryPoint = "FT_Purge", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, SetLastError = true)]
 		public static extern FtReturnCode FT_Purge(int handle, uint mask);
 
+		[DllImport(LIBRARY_NAME, EntryPoint = "FT_SetUSBParameters", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, SetLastError = true)]
+		public static extern FtReturnCode FT_SetUSBParameters(int handle, uint inTransferSize, uint outTransferSize);
+
 	}
     #endregion
 
