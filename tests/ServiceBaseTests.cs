@@ -3,16 +3,148 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Xunit;
+using App.Commands;
+using App.Devices;
+using App.Hardware;
 using App.Messages;
 using App.Protocol;
+using App.Remote;
+using App.Settings;
 using App.Usb;
+using Status = App.Remote.DownloadSession.DownloadStatus;
 using DataTransferProtocol;
 
 // Comm.dll service base (W10): the control protocol's frames as Connection speaks them, against
-// 003's CDataTransferProtocol (the client side of Guardian) and raw frames.
-public class ServiceBaseTests
+// 003's CDataTransferProtocol (the client side of Guardian) and raw frames; a MonitorServiceBase
+// driven as DownloadManager drives it, its control server on 127.0.0.1, and the clients of each
+// protocol type: 003's CClientCommand (control), Session (event stream), DownloadSession
+// (comm-center commands). The service exists once per process (its mutex), so the tests run in
+// name order and the last one stops it.
+[TestCaseOrderer("ServiceBaseTests+ByName", "Tests")]
+public class ServiceBaseTests : IClassFixture<ServiceBaseTests.Service>
 {
+    public class ByName : Xunit.Sdk.ITestCaseOrderer
+    {
+        public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> cases) where T : Xunit.Abstractions.ITestCase
+        {
+            return cases.OrderBy(c => c.TestMethod.Method.Name);
+        }
+    }
+
+    // As DownloadManager: its port, a live (comm-center) client becomes a DownloadSession on Host.
+    public class Service : MonitorServiceBase, IDisposable
+    {
+        public readonly int Port;
+        public readonly Host Host = new Host();
+        public readonly List<Connection> Registered = new List<Connection>();
+
+        public Service() : base("Comm", ConnectionMode.Direct)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Assert.True(Start2());
+            // The monitor thread's first tick (5 s) starts the server.
+            Assert.True(SpinWait.SpinUntil(() => { try { new TcpClient("127.0.0.1", Port).Close(); return true; } catch { return false; } }, 15000));
+        }
+
+        public override int CurrentId { get { return Port; } }
+
+        public override bool TryRegisterTask(ref Connection conn)
+        {
+            if (conn.JobType == Sequence.Live)
+            {
+                CommandPacket link = conn.GetConnection();
+                conn = new DownloadSession(Host);
+                conn.SetConnection(link);
+                conn.Start();
+            }
+            lock (Registered) Registered.Add(conn);
+            return true;
+        }
+
+        protected override string LocalizeText(string text) { return text; }
+
+        public void Push(IPacketComparable item, ushort tag) { RaisePayloadEvent(item, tag); }
+
+        public int Sessions() { lock (ActiveTasks) return ActiveTasks.Count(t => t is Session); }
+
+        public void Dispose()
+        {
+            Stop();
+            lock (Registered) foreach (var session in Registered.OfType<Session>()) try { session.Stop(); } catch { }
+        }
+    }
+
+    public class Host : DownloadSession.IDownloadSessionHost
+    {
+        public DeviceKind Kind;
+        public Status Connect(DeviceKind kind) { Kind = kind; return Status.CM_NOT_FOUND; }
+        public Status IsPresent(out bool value) { value = true; return Status.CM_SUCCESS; }
+        public Status CurrentId() { return Status.CM_INVALID; }
+        public Status Start2() { return Status.CM_INVALID; }
+        public Status Standby(uint value) { return Status.CM_INVALID; }
+        public Status Stop() { return Status.CM_INVALID; }
+        public Status Authenticate(RequestHeader header) { return Status.CM_INVALID; }
+        public Status GetActiveTasks() { return Status.CM_INVALID; }
+        public Status Database() { return Status.CM_INVALID; }
+        public Status IsRunning() { return Status.CM_INVALID; }
+        public Status Transmit(Reserved value) { return Status.CM_INVALID; }
+        public Status ListFiles(ref List<DownloadSession.SessionItem> items) { return Status.CM_INVALID; }
+        public Status StopEvent() { return Status.CM_INVALID; }
+        public Status BuildMutexSecurity() { return Status.CM_INVALID; }
+        public Status Identify() { return Status.CM_INVALID; }
+        public Status ReadCard(ref DataHeader header) { return Status.CM_INVALID; }
+        public Status Send(FileRecord record) { return Status.CM_INVALID; }
+        public Status SendRaw(FileRecord record) { return Status.CM_INVALID; }
+        public Status IsReady(out bool value) { value = false; return Status.CM_INVALID; }
+        public Status TryCheckPin(string pin, out bool value) { value = false; return Status.CM_INVALID; }
+        public Status LocalizeText(string text) { return Status.CM_INVALID; }
+        public Status Unlock() { return Status.CM_INVALID; }
+        public Status ReadCounter(out ushort value) { value = 0; return Status.CM_INVALID; }
+        public Status ReadStatusWord(out ushort value) { value = 0; return Status.CM_INVALID; }
+        public Status ReadFlags() { return Status.CM_INVALID; }
+        public void HandleSessionChanged(object terminal) { }
+        public void HandleSessionClosed(object terminal) { }
+    }
+
+    // The records a Session client is handed, in arrival order.
+    class Events : Session.IRequestHandler
+    {
+        public readonly List<object> Items = new List<object>();
+        ErrorCode Add(object item) { lock (Items) Items.Add(item); return ErrorCode.None; }
+        public ErrorCode Dispatch(object s, Message<ItemRecord> m) { return Add(m.Items[0]); }
+        public ErrorCode Dispatch(object s, Message<ProgressTracker> m) { return Add(m.Items[0]); }
+        public ErrorCode Dispatch(object s, Message<LogEntry> m) { return Add(m.Items[0]); }
+        public ErrorCode Dispatch(object s, Message<PayloadAx> m) { return Add(m.Items[0]); }
+        public ErrorCode Dispatch(object s, Message<StateRecord> m) { return Add(m.Items[0]); }
+        public ErrorCode Dispatch(object s, Message<CollectorDevice> m) { return Add(m.Items[0]); }
+        public ErrorCode Dispatch(object s, Message<CommandRecord> m) { return Add(m.Items[0]); }
+        public ErrorCode Dispatch(object s, Message<SettingsRecord> m) { return Add(m.Items[0]); }
+        public ErrorCode Dispatch(object s, Message<BatteryLevel> m) { return Add(m.Items[0]); }
+        public ErrorCode Dispatch(object s, Message<DataHeader> m) { return Add(m.Items[0]); }
+        public ErrorCode Dispatch(object s, Message<SettingsBlock> m) { return Add(m.Items[0]); }
+        public void HandleSessionChanged(object terminal) { }
+        public void HandleSessionClosed(object terminal) { }
+    }
+
+    readonly Service service;
+
+    public ServiceBaseTests(Service service) { this.service = service; }
+
+    T Client<T>(T connection) where T : Connection
+    {
+        var link = new RemoteEndpoint(IPAddress.Loopback, service.Port);
+        link.Delay(5000);
+        Assert.True(link.HasKey());
+        connection.SetConnection(link);
+        Assert.True(connection.Login(1, 1, 0));
+        return connection;
+    }
+
     // A frame as CDataTransferProtocol builds it: header, data, CRC16 of both (big-endian).
     static byte[] Frame(byte version, byte control, byte type, ushort command, int length, int crcError)
     {
@@ -102,5 +234,64 @@ public class ServiceBaseTests
         Assert.Equal((byte)ProtocolError.InvalidDataSize, Exchange(Frame(1, 2, 3, 3, 1025, 0), out error)[9]);
         Assert.Equal((byte)ProtocolError.InvalidVersion, Exchange(Frame(2, 2, 3, 3, 10, 0), out error)[9]);
         Assert.Equal((byte)ProtocolError.InvalidCommand, Exchange(Frame(1, 2, 3, 77, 10, 0), out error)[9]);
+    }
+
+    [Fact]
+    public void DownloadSessionRequestGetsItsHostsAnswer()
+    {
+        var client = Client(new DownloadSession());
+        bool present;
+        Assert.True(client.RequestIsPresent(out present));
+        Assert.True(present);
+        Assert.False(client.RequestConnect(DeviceKind.CollectorUSB));
+        Assert.Equal(DeviceKind.CollectorUSB, service.Host.Kind);
+        client.GetConnection().Closed();
+    }
+
+    [Fact]
+    public void SecondServiceInTheProcessIsRefused_TheMutexIsTheOneGuardianChecks()
+    {
+        Assert.Throws<Exception>(() => new Service());
+        System.Threading.Mutex.OpenExisting(ProcessControl.CProcessID.CommCenter).Close();
+    }
+
+    [Fact]
+    public void SessionClientReceivesThePushedRecordsEqual()
+    {
+        int sessions = service.Sessions();
+        var events = new Events();
+        var client = Client(new Session(events));
+        Assert.True(SpinWait.SpinUntil(() => service.Sessions() > sessions, 5000));
+        Assert.True(client.Synchronize());
+        Assert.True(((Connection)client).Start());
+
+        var item = new ItemRecord { Kind = DeviceKind.CollectorUSB, Name = "USB3", Status = IRemoteDevice.StateConnected, Enabled = true, Description = "collector" };
+        var tracker = new ProgressTracker(DeviceKind.DownloadIUSB) { Name = "COM4", Status = IRemoteDevice.StateReceiving, Code = 9 };
+        tracker.Percent = 40;
+        var serial = (DeviceSerial)new byte[] { 0x02, 0x1C, 0xB8, 0x01, 0x00, 0x00, 0x00, 0xA2 };
+        var entry = new LogEntry { Kind = DeviceKind.RemoteI, Name = "COM1", Timestamp = new DateTime(2024, 5, 6, 7, 8, 9), Category = Signal.Success, Payload = serial, Duration = TimeSpan.FromMilliseconds(1500), Note = "done" };
+        service.Push(item, 1);
+        service.Push(tracker, 2);
+        service.Push(entry, 3);
+
+        Assert.True(SpinWait.SpinUntil(() => { lock (events.Items) return events.Items.Count == 3; }, 15000));
+        Assert.Equal(item, events.Items.OfType<ItemRecord>().Single());
+        var trackerBack = events.Items.OfType<ProgressTracker>().Single();
+        Assert.Equal(new object[] { tracker.Kind, tracker.Name, tracker.Status, tracker.Percent }, new object[] { trackerBack.Kind, trackerBack.Name, trackerBack.Status, trackerBack.Percent });
+        Assert.Equal(entry, events.Items.OfType<LogEntry>().Single());
+        client.GetConnection().Closed();
+    }
+
+    // Last: it stops the service.
+    [Fact]
+    public void TheControlClientOf003AuthenticatesPings_AndItsStopSetsTheStopEvent()
+    {
+        var client = new ClientCommand.CClientCommand("127.0.0.1", service.Port);
+        Assert.True(client.Open());
+        Assert.True(client.SendPing());
+        Assert.False(service.StopEvent.WaitOne(0));
+        client.SendStop();
+        Assert.True(service.StopEvent.WaitOne(5000));
+        client.Close();
     }
 }

@@ -4,6 +4,7 @@
 set -e
 cd "$(dirname "$0")/.."
 dotnet build GuardTour.slnx -nologo -v q
+stubs/DLiUSB/build.sh tests/bin/Debug/net48 && export LD_LIBRARY_PATH="$PWD/tests/bin/Debug/net48"
 runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$PWD/tests/bin/registry" HOME="$PWD/tests/bin/home"
 stubs/install.sh tests/bin/install

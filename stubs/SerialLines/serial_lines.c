@@ -2,7 +2,7 @@
  * (the stand-in for the port itself, e.g. a socat pty pair) does not have: preloaded into the process
  * (LD_PRELOAD), it lets the TIOCM* ioctls that a pty refuses succeed, with every line low. Mono's
  * SerialPort sets DTR and RTS when it opens a port and fails on a pty without this.
- * Build: gcc -shared -fPIC -o serial_lines.so serial_lines.c -ldl */
+ * Built by build.sh beside it. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <errno.h>

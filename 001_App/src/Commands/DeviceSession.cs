@@ -155,13 +155,13 @@ namespace App.Commands
                 deadline = now.AddSeconds((double)120);
                 // Every valid frame resets the 120-second idle deadline. Timeout raises timedOut
                 // once and ends the loop.
-                while (!this.amh && this.GetConnection().B())
+                while (!this.stopRequested && this.GetConnection().IsReady())
                 {
-                    if (this.ReceiveFrame() > 0 && this.receiveBuffer.j())
+                    if (this.ReceiveFrame() > 0 && this.receiveBuffer.Validate())
                     {
                         deadline = DateTime.Now.AddSeconds((double)120);
-                        this.SetLastCommand(this.receiveBuffer.a());
-                        this.SetSequence(this.receiveBuffer.a());
+                        this.SetLastCommand(this.receiveBuffer.ReadByte());
+                        this.SetSequence(this.receiveBuffer.ReadByte());
                         this.HandleCommand();
                     }
                     else
@@ -172,7 +172,7 @@ namespace App.Commands
                             {
                                 this.timedOut(this, null);
                             }
-                            this.amh = true;
+                            this.stopRequested = true;
                         }
                         System.Threading.Thread.Sleep(100);
                     }
@@ -194,7 +194,7 @@ namespace App.Commands
 			System.DateTime deadline = DateTime.MinValue;
 			try
 			{
-				while (this.GetConnection().A(ref value))
+				while (this.GetConnection().TryReadByte(ref value))
 				{
 					if (this.receivedBytes.Length <= this.receivedLength)
 					{
@@ -203,8 +203,8 @@ namespace App.Commands
 					this.receivedBytes[this.receivedLength++] = value;
 					if (value == 193)
 					{
-						this.GetReceiveBuffer().A(this.receivedBytes);
-						this.GetReceiveBuffer().a(this.receivedLength);
+						this.GetReceiveBuffer().ReplaceContent(this.receivedBytes);
+						this.GetReceiveBuffer().SetByteCount(this.receivedLength);
 						result = this.receivedLength;
 						this.receivedLength = 0;
 						break;
@@ -213,7 +213,7 @@ namespace App.Commands
 					{
 						// The per-frame deadline starts at the first non-terminator byte, and its
 						// length comes from the connection settings.
-						deadline = DateTime.Now.AddMilliseconds((double)this.GetConnection().A().A());
+						deadline = DateTime.Now.AddMilliseconds((double)this.GetConnection().ReceiveFrame().GetReadTimeout());
 					}
 					else
 					{
@@ -227,7 +227,7 @@ namespace App.Commands
 			}
 			catch (Exception)
 			{
-				this.GetReceiveBuffer().H();
+				this.GetReceiveBuffer().BeginFrame();
 			}
 			return result;
 		}
@@ -251,35 +251,35 @@ namespace App.Commands
 		{
 			try
 			{
-				this.GetConnection().a(timeout);
-				if (this.GetConnection().A(this.GetSendBuffer().I(), 0, this.GetSendBuffer().i()))
+				this.GetConnection().Delay(timeout);
+				if (this.GetConnection().WriteBytes(this.GetSendBuffer().ReadAll(), 0, this.GetSendBuffer().GetByteCount()))
 				{
 					if (expectReply)
 					{
-						if (this.ReceiveFrame() > 0 && this.GetReceiveBuffer().j())
+						if (this.ReceiveFrame() > 0 && this.GetReceiveBuffer().Validate())
 						{
 							// The reply must echo the command byte, then the low four bits of the
 							// sequence. Only after both checks is the next byte taken as the
 							// device's status.
-							if (this.GetSendBuffer().I()[1] != this.GetReceiveBuffer().a())
+							if (this.GetSendBuffer().ReadAll()[1] != this.GetReceiveBuffer().ReadByte())
 							{
 								this.SetState(DeviceSession.SessionStatus.BadChecksum);
 							}
 							else
 							{
-								if (this.GetSendBuffer().I()[2] != (this.GetReceiveBuffer().a() & 15))
+								if (this.GetSendBuffer().ReadAll()[2] != (this.GetReceiveBuffer().ReadByte() & 15))
 								{
 									this.SetState(DeviceSession.SessionStatus.BadSequence);
 								}
 								else
 								{
-									this.SetState((DeviceSession.SessionStatus)this.GetReceiveBuffer().a());
+									this.SetState((DeviceSession.SessionStatus)this.GetReceiveBuffer().ReadByte());
 								}
 							}
 						}
 						else
 						{
-							this.GetReceiveBuffer().j();
+							this.GetReceiveBuffer().Validate();
 							this.SetState(DeviceSession.SessionStatus.NotSynced);
 						}
 					}
@@ -299,7 +299,7 @@ namespace App.Commands
 			}
 			// A successful reply whose payload, meaning length minus the three header bytes, is
 			// shorter than expected is reported as Timeout.
-			if (expectedLength > 0 && this.GetState() == DeviceSession.SessionStatus.Ok && this.GetReceiveBuffer().i() - 3 < expectedLength)
+			if (expectedLength > 0 && this.GetState() == DeviceSession.SessionStatus.Ok && this.GetReceiveBuffer().GetByteCount() - 3 < expectedLength)
 			{
 				this.SetState(DeviceSession.SessionStatus.Timeout);
 			}
@@ -319,16 +319,16 @@ namespace App.Commands
 		{
 			try
 			{
-				this.GetSendBuffer().H();
-				((global::App.Usb.FrameWriter)this.GetSendBuffer()).A(this.GetLastCommand());
-				((global::App.Usb.FrameWriter)this.GetSendBuffer()).A(this.GetSequenceFlag());
-				((global::App.Usb.FrameWriter)this.GetSendBuffer()).A(command);
+				this.GetSendBuffer().BeginFrame();
+				((global::App.Usb.FrameWriter)this.GetSendBuffer()).Write(this.GetLastCommand());
+				((global::App.Usb.FrameWriter)this.GetSendBuffer()).Write(this.GetSequenceFlag());
+				((global::App.Usb.FrameWriter)this.GetSendBuffer()).Write(command);
 				if (length > 0)
 				{
-					this.GetSendBuffer().A(this.receivedBytes, 0, length);
+					this.GetSendBuffer().Write(this.receivedBytes, 0, length);
 				}
-				this.GetSendBuffer().g();
-				this.GetConnection().A(this.GetSendBuffer().I(), 0, this.GetSendBuffer().i());
+				this.GetSendBuffer().EndFrame();
+				this.GetConnection().WriteBytes(this.GetSendBuffer().ReadAll(), 0, this.GetSendBuffer().GetByteCount());
 			}
 			catch (Exception)
 			{
@@ -339,13 +339,13 @@ namespace App.Commands
 		{
 			try
 			{
-				this.GetSendBuffer().H();
-				((global::App.Usb.FrameWriter)this.GetSendBuffer()).A(this.GetLastCommand());
-				((global::App.Usb.FrameWriter)this.GetSendBuffer()).A(this.GetSequenceFlag());
-				((global::App.Usb.FrameWriter)this.GetSendBuffer()).A(command);
-				this.GetSendBuffer().A(args);
-				this.GetSendBuffer().g();
-				this.GetConnection().A(this.GetSendBuffer().I(), 0, this.GetSendBuffer().i());
+				this.GetSendBuffer().BeginFrame();
+				((global::App.Usb.FrameWriter)this.GetSendBuffer()).Write(this.GetLastCommand());
+				((global::App.Usb.FrameWriter)this.GetSendBuffer()).Write(this.GetSequenceFlag());
+				((global::App.Usb.FrameWriter)this.GetSendBuffer()).Write(command);
+				this.GetSendBuffer().WriteObjects(args);
+				this.GetSendBuffer().EndFrame();
+				this.GetConnection().WriteBytes(this.GetSendBuffer().ReadAll(), 0, this.GetSendBuffer().GetByteCount());
 			}
 			catch (Exception)
 			{

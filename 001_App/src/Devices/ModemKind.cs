@@ -5,6 +5,6 @@ namespace App.Devices
     /// </summary>
     public enum ModemKind : byte
     {
-        Internal = 1, External = 2, Unknown = 255
+        Internal = 1, External = 2, Unknown = 255, Gprs = 3
     }
 }

@@ -6,6 +6,7 @@ namespace App.Devices
     public enum ReaderStatus : byte
     {
         Idle = 0x00, Connecting = 0x01, Connected = 0x02, Reading = 0x03,
-        Finished = 0x04, Failed = 0x05, Unknown = 0xFF
+        Finished = 0x04, Failed = 0x05, Unknown = 0xFF,
+        Downloading = Reading, Saved = Finished
     }
 }

@@ -26,7 +26,7 @@ namespace App.Files
 
         protected DeviceCommand ActiveCommand
         {
-            get { return (DeviceCommand)base.e(); }
+            get { return (DeviceCommand)base.GetLastCommand(); }
         }
 
         public enum DeviceCommand : byte
@@ -95,7 +95,7 @@ namespace App.Files
         /// </summary>
         public GuardusDeviceSession(CommandPacket packet) : base(packet)
         {
-            ((IChannelControl)this).A(0);
+            ((IChannelControl)this).SetSequence(0);
         }
 
         public static class MessageLabels
@@ -142,15 +142,15 @@ namespace App.Files
             try
             {
                 //pega o buffer
-                base.GetSendBuffer().H();
+                base.GetSendBuffer().BeginFrame();
                 //coloca o status
-                ((FrameWriter)base.GetSendBuffer()).A((byte)command);
+                ((FrameWriter)base.GetSendBuffer()).Write((byte)command);
                 //coloca a orelha
-                ((FrameWriter)base.GetSendBuffer()).A(base.NextSequence());
+                ((FrameWriter)base.GetSendBuffer()).Write(base.NextSequence());
                 //diz o comando
                 payload.WriteTo(base.GetSendBuffer());
                 //manda os bts ate o final
-                base.GetSendBuffer().g();
+                base.GetSendBuffer().EndFrame();
                 //checa
                 if (!base.TryExchange(timeout))
                     throw new Exception(StringTable.mU());
@@ -173,13 +173,13 @@ namespace App.Files
             try
             {
                 //pega o buffer
-                base.GetSendBuffer().H();
+                base.GetSendBuffer().BeginFrame();
                 //coloca o status
-                ((FrameWriter)base.GetSendBuffer()).A((byte)command);
+                ((FrameWriter)base.GetSendBuffer()).Write((byte)command);
                 //coloca a orelha
-                ((FrameWriter)base.GetSendBuffer()).A(base.NextSequence());
+                ((FrameWriter)base.GetSendBuffer()).Write(base.NextSequence());
                 //manda os bts ate o final
-                base.GetSendBuffer().g();
+                base.GetSendBuffer().EndFrame();
                 //checa
                 if (!base.TryExchange(timeout))
                     throw new Exception(string.Format(StringTable.mu(), (object)payload.GetType().ToString()));
@@ -207,10 +207,10 @@ namespace App.Files
                 {
                     // Progress is advanced only on success and only when the tracker is valid; the
                     // overloads without a tracker pass a default one.
-                    if (!progress.IsInvalid)
+                    if (!progress.IsInvalid())
                     {
                         progress.Increment();
-                        ((IChannelControl)this).A(progress, progress.Code);
+                        ((IChannelControl)this).ReportProgress(progress, progress.Code);
                     }
                     return true;
                 }
@@ -241,10 +241,10 @@ namespace App.Files
                     throw new Exception(StringTable.mv());
                 else
                 {
-                    if (!progress.IsInvalid)
+                    if (!progress.IsInvalid())
                     {
                         progress.Increment();
-                        ((IChannelControl)this).A(progress, progress.Code);
+                        ((IChannelControl)this).ReportProgress(progress, progress.Code);
                     }
                     return true;
                 }                  
@@ -275,20 +275,20 @@ namespace App.Files
             try
             {
                 //pega o buffer
-                base.GetSendBuffer().H();
+                base.GetSendBuffer().BeginFrame();
                 //coloca o status
-                ((FrameWriter)base.GetSendBuffer()).A((byte)DeviceCommand.GetTableSizeCommand);
+                ((FrameWriter)base.GetSendBuffer()).Write((byte)DeviceCommand.GetTableSizeCommand);
                 //coloca a orelha
-                ((FrameWriter)base.GetSendBuffer()).A(base.NextSequence());
+                ((FrameWriter)base.GetSendBuffer()).Write(base.NextSequence());
                 //a string
-                base.GetSendBuffer().A(tableName);
+                base.GetSendBuffer().Write(tableName);
                 //manda os bts ate o final
-                base.GetSendBuffer().g();
+                base.GetSendBuffer().EndFrame();
                 //checa
                 if (!base.TryExchange(timeout))
                     throw new Exception(StringTable.mW());
                 //pega o resultado
-                size = base.GetReceiveBuffer().B();
+                size = base.GetReceiveBuffer().ReadUInt16();
                 return true;
             }
             catch (Exception)
@@ -309,28 +309,28 @@ namespace App.Files
             {
 
                 //pega o buffer
-                base.GetSendBuffer().H();
+                base.GetSendBuffer().BeginFrame();
                 //coloca o status
-                ((FrameWriter)base.GetSendBuffer()).A((byte) DeviceCommand.ReadEvents);
+                ((FrameWriter)base.GetSendBuffer()).Write((byte) DeviceCommand.ReadEvents);
                 //coloca a orelha
-                ((FrameWriter)base.GetSendBuffer()).A(base.NextSequence());
+                ((FrameWriter)base.GetSendBuffer()).Write(base.NextSequence());
 
                 // The table name comes before the start and count paging values.
-                base.GetSendBuffer().A(tableName);
+                base.GetSendBuffer().Write(tableName);
 
                 //faz a paginação
-                ((FrameWriter)base.GetSendBuffer()).A(start);
-                ((FrameWriter)base.GetSendBuffer()).A(count);
+                ((FrameWriter)base.GetSendBuffer()).Write(start);
+                ((FrameWriter)base.GetSendBuffer()).Write(count);
 
                 //manda os bts ate o final
-                base.GetSendBuffer().g();
+                base.GetSendBuffer().EndFrame();
                 //checa
                 if (!base.TryExchange(timeout))
                     throw new Exception(StringTable.mU());
                 else
                 {
                     // The total count is read before the table rows, matching the reply order.
-                    total = base.GetReceiveBuffer().B();
+                    total = base.GetReceiveBuffer().ReadUInt16();
                     table.ReadFrom(base.GetReceiveBuffer());
                     return true;
                 }
@@ -356,18 +356,18 @@ namespace App.Files
                     this.ClearTable(tableName, timeout);
 
                 //pega o buffer
-                base.GetSendBuffer().H();
+                base.GetSendBuffer().BeginFrame();
                 //coloca o status
-                ((FrameWriter)base.GetSendBuffer()).A((byte)DeviceCommand.WriteEvents);
+                ((FrameWriter)base.GetSendBuffer()).Write((byte)DeviceCommand.WriteEvents);
                 //coloca a orelha
-                ((FrameWriter)base.GetSendBuffer()).A(base.NextSequence());
+                ((FrameWriter)base.GetSendBuffer()).Write(base.NextSequence());
 
-                base.GetSendBuffer().A(tableName);
+                base.GetSendBuffer().Write(tableName);
 
                 table.WriteTo(base.GetSendBuffer());
               
                 //manda os bts ate o final
-                base.GetSendBuffer().g();
+                base.GetSendBuffer().EndFrame();
                 //checa
                 if (!base.TryExchange(timeout))
                     throw new Exception(StringTable.mw());
@@ -387,15 +387,15 @@ namespace App.Files
             try
             {
                 //pega o buffer
-                base.GetSendBuffer().H();
+                base.GetSendBuffer().BeginFrame();
                 //coloca o status
-                ((FrameWriter)base.GetSendBuffer()).A((byte)DeviceCommand.ClearTableCommand);
+                ((FrameWriter)base.GetSendBuffer()).Write((byte)DeviceCommand.ClearTableCommand);
                 //coloca a orelha
-                ((FrameWriter)base.GetSendBuffer()).A(base.NextSequence());
+                ((FrameWriter)base.GetSendBuffer()).Write(base.NextSequence());
                 //a string
-                base.GetSendBuffer().A(tableName);
+                base.GetSendBuffer().Write(tableName);
                 //manda os bts ate o final
-                base.GetSendBuffer().g();
+                base.GetSendBuffer().EndFrame();
                 //checa
                 if (!base.TryExchange(timeout))
                     throw new Exception(StringTable.mw());
@@ -418,15 +418,15 @@ namespace App.Files
             try
             {
                 //pega o buffer
-                base.GetSendBuffer().H();
+                base.GetSendBuffer().BeginFrame();
                 //coloca o status
-                ((FrameWriter)base.GetSendBuffer()).A((byte)DeviceCommand.DeleteRecordsCommand);
+                ((FrameWriter)base.GetSendBuffer()).Write((byte)DeviceCommand.DeleteRecordsCommand);
                 //coloca a orelha
-                ((FrameWriter)base.GetSendBuffer()).A(base.NextSequence());
+                ((FrameWriter)base.GetSendBuffer()).Write(base.NextSequence());
                 //envia a data
-                ((FrameWriter)base.GetSendBuffer()).A(limit);
+                ((FrameWriter)base.GetSendBuffer()).Write(limit);
                 //manda os bts ate o final
-                base.GetSendBuffer().g();
+                base.GetSendBuffer().EndFrame();
                 //checa
                 if (!base.TryExchange(timeout))
                     throw new Exception(StringTable.mw());

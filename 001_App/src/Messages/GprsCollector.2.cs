@@ -421,7 +421,7 @@ namespace App.Messages
                         // The reply holds 3 bytes that are not data; the rest is data. A reply
                         // shorter than 3 bytes wraps the ushort to a huge count, and the copy then
                         // throws.
-                        chunkSize = (ushort)(GetReceiveBuffer().GetLength() - 0x03);
+                        chunkSize = (ushort)(GetReceiveBuffer().GetByteCount() - 0x03);
                         byte[] chunk = ((FrameWriter)GetReceiveBuffer()).ReadBytes(chunkSize);
                         Array.Copy(chunk, 0x00, buffer, offset + read, chunkSize);
                         // If the device sends more than was asked for, remaining wraps, and the
@@ -433,7 +433,7 @@ namespace App.Messages
                         retries = 0x00;
                         read += chunkSize;
                       
-                        if (!progress.IsInvalid)
+                        if (!progress.IsInvalid())
                         {
                             progress.Increment();
 
@@ -510,10 +510,10 @@ namespace App.Messages
 
                 // A zero byte is added after the reply so that ReadString, which reads up to a
                 // zero byte, stops at the end. The read position is restored afterwards.
-                long position = GetReceiveBuffer().GetStream().Position;
-                GetReceiveBuffer().GetStream().Position = GetReceiveBuffer().GetLength();
+                long position = GetReceiveBuffer().Stream().Position;
+                GetReceiveBuffer().Stream().Position = GetReceiveBuffer().GetByteCount();
                 ((FrameWriter)GetReceiveBuffer()).Write((byte)0x00);
-                GetReceiveBuffer().GetStream().Position = position;
+                GetReceiveBuffer().Stream().Position = position;
 
                 response = GetReceiveBuffer().ReadString();
                 return (true);
@@ -535,7 +535,7 @@ namespace App.Messages
         /// Device-side dispatch of a received command. Codes not listed go to the base class, and
         /// any handler exception answers NotSupported.
         /// </summary>
-        protected override void E()
+        protected override void DispatchCommand()
         {
             try
             {
@@ -569,7 +569,7 @@ namespace App.Messages
                         break;
 
                     default:
-                        base.E();
+                        base.DispatchCommand();
                         break;
                 }
             }
@@ -590,16 +590,16 @@ namespace App.Messages
                 GetSendBuffer().BeginFrame();
                 ((FrameWriter)GetSendBuffer()).Write((byte)CommandCode.WriteHeader);
                 ((FrameWriter)GetSendBuffer()).Write(NextSequence());
-                ((FrameWriter)GetSendBuffer()).Write(header.HeaderVersion);
-                ((FrameWriter)GetSendBuffer()).Write((byte)(ushort)header.Model);
-                ((FrameWriter)GetSendBuffer()).Write((ushort)header.Firmware);
-                ((FrameWriter)GetSendBuffer()).Write((ushort)header.Bootloader);
-                ((FrameWriter)GetSendBuffer()).Write(header.RecordCount);
+                ((FrameWriter)GetSendBuffer()).Write(header.GetHeaderVersion());
+                ((FrameWriter)GetSendBuffer()).Write((byte)(ushort)header.GetModel());
+                ((FrameWriter)GetSendBuffer()).Write((ushort)header.GetFirmwareVersion());
+                ((FrameWriter)GetSendBuffer()).Write((ushort)header.GetBootloader());
+                ((FrameWriter)GetSendBuffer()).Write(header.GetRecordCount());
                 // For the GPRS collector the serial is sent raw, with bytes 1..6 reversed; other
                 // models write it in their own format. RaiseDataBlock applies the same reversal.
-                if (header.Model == GuardusModel.CollectorGPRS)
+                if (header.GetModel() == GuardusModel.CollectorGPRS)
                 {
-                    byte[] serial = (byte[])header.Serial;
+                    byte[] serial = (byte[])header.GetSerial();
                     // The reversal is done in place on the array obtained from the header's
                     // serial.
                     Array.Reverse(serial, 1, 6);
@@ -607,7 +607,7 @@ namespace App.Messages
                 }
                 else
                 {
-                    header.Serial.WriteTo((IRemoteSink)GetSendBuffer());
+                    header.GetSerial().WriteTo((IRemoteSink)GetSendBuffer());
                 }
                 GetSendBuffer().EndFrame();
                 if (!TryExchangeChecked(0x00, 0x00, false))
@@ -763,26 +763,26 @@ namespace App.Messages
             if (OnDataBlock != null)
             {
                 DataHeader header = default(DataHeader);
-                header.HeaderVersion = GetReceiveBuffer().ReadByte();
+                header.SetHeaderVersion(GetReceiveBuffer().ReadByte());
                 // Only one byte of the model goes over the wire, matching the byte cast in
                 // WriteDataHeader.
-                header.Model = (GuardusModel)(ushort)GetReceiveBuffer().ReadByte();
-                header.Firmware = (FirmwareVersion)GetReceiveBuffer().ReadUInt16();
-                header.Bootloader = (FirmwareVersion)GetReceiveBuffer().ReadUInt16();
-                header.RecordCount = GetReceiveBuffer().ReadUInt16();
-                if (header.Model == GuardusModel.CollectorGPRS)
+                header.SetModel((GuardusModel)(ushort)GetReceiveBuffer().ReadByte());
+                header.SetFirmwareVersion((FirmwareVersion)GetReceiveBuffer().ReadUInt16());
+                header.SetBootloader((FirmwareVersion)GetReceiveBuffer().ReadUInt16());
+                header.SetRecordCount(GetReceiveBuffer().ReadUInt16());
+                if (header.GetModel() == GuardusModel.CollectorGPRS)
                 {
                     byte[] serial = ((FrameWriter)GetReceiveBuffer()).ReadBytes(8);
                     // The last byte is inverted on receipt but not on send, so a round trip
                     // between two of these gives back a changed serial.
                     serial[7] = (byte)~serial[7];
                     Array.Reverse(serial, 1, 6);
-                    header.Serial = (DeviceSerial)serial;
+                    header.SetSerial((DeviceSerial)serial);
                 }
                 else
                 {
                     byte[] serial = GetReceiveBuffer().ReadRemaining();
-                    header.Serial = (DeviceSerial)serial;
+                    header.SetSerial((DeviceSerial)serial);
                 }
 
                 currentHeader = header;
@@ -800,7 +800,7 @@ namespace App.Messages
             {
                 DataBlock block = default(DataBlock);
                
-                if (currentHeader.Model == GuardusModel.CollectorGPRS)
+                if (currentHeader.GetModel() == GuardusModel.CollectorGPRS)
                 {
                     block.Address = (uint)GetReceiveBuffer().ReadUInt16();
                     ushort length = GetReceiveBuffer().ReadUInt16();
@@ -1044,7 +1044,7 @@ namespace App.Messages
         /// </summary>
         protected CommandCode CurrentCommand
         {
-            get { return (CommandCode)base.GetReceivedCommand(); }
+            get { return (CommandCode)base.GetLastCommand(); }
         }
 
         #endregion Propriedades

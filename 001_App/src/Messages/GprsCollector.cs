@@ -3,6 +3,7 @@ using System.Net;
 using System.Collections.Specialized;
 using App.Settings;
 using App.Commands;
+using App.Files;
 using App.Resources2;
 
 namespace App.Messages

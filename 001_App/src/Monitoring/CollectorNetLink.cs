@@ -16,15 +16,15 @@ namespace App.Monitoring{
 		public CollectorNetLink(){
 			sessions=new List<SessionHost>();
 			MessageHeader header=GetOptions();
-			header.SetProtocolVersion(FirmwareVersion.Unknown);
-			header.SetDeviceKind(DeviceKind.NetLink);
+			header.SetFirmware(FirmwareVersion.Unknown);
+			header.SetKind(DeviceKind.CollectorGPRSv2);
 			header.SetName(StringTable.CachedString754());
-			header.SetCommand((ushort)CommandId);
-			header.SetFirmwareVersion(FirmwareVersion.Unknown);
-			header.SetDataLength(0u);
+			header.SetSize((ushort)CommandId);
+			header.SetFirmware(FirmwareVersion.Unknown);
+			header.SetFlags(0u);
 			SetOptions(header);
 			ItemRecord record=GetContext();
-			record.Kind=Options.GetDeviceKind();
+			record.Kind=GetOptions().GetKind();
 			record.Description=header.GetName();
 			record.Enabled=false;
 			record.Name=StringTable.GetString148();
@@ -96,7 +96,7 @@ namespace App.Monitoring{
 		/// 返回程序配置。
 		/// </summary>
 		protected new ApplicationConfig.CConfigCommCenter GetServer(){
-			return AppContext.GetConfig().CommCenter;
+			return AppContext.Get().CommCenter;
 		}
 	}
 }

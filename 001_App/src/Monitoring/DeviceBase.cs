@@ -15,7 +15,7 @@ namespace App.Monitoring
     /// Base for serial data-logger devices: owns the channel handlers, the outgoing frame buffer
     /// and the cached status header, and leaves mode, channel and status handling to subclasses.
     /// </summary>
-    public abstract class DeviceBase : O, IMonitor, IUsbPort
+    public abstract class DeviceBase : NativeChannel, IMonitor, IUsbPort
     {
         protected	const int			BufferCapacity				= 512;
 		protected	bool				connected;
@@ -55,19 +55,15 @@ namespace App.Monitoring
             return this.connected;
         }
 
-        public EventRelay GetNotifier()
+        public EventRelay Connection
         {
-            return this.notifier;
+            get { return this.notifier; }
         }
 
-        EventHandler IMonitor.Receive()
+        EventHandler IMonitor.Receive
         {
-            return this.notifier.c();
-        }
-
-        void IMonitor.Receive(EventHandler j)
-        {
-            this.notifier.c(j);
+            get { return this.notifier.GetReceive(); }
+            set { this.notifier.SetReceive(value); }
         }
 
         /// <summary>
@@ -81,23 +77,23 @@ namespace App.Monitoring
             this.fallbackChannel = new FallbackChannelType(this);
             this.gprsChannel = new GprsCollector(this);
             ((IChannelControl)this.fallbackChannel).A(true);
-            this.primaryChannel.A(new UsbCallback(this.TryConnect));
-            this.secondaryChannel.A(new UsbCallback(this.TryConnect));
-            this.fallbackChannel.A(new UsbCallback(this.TryConnect));
+            this.primaryChannel.WritePendingValue(new UsbCallback(this.TryConnect));
+            this.secondaryChannel.WritePendingValue(new UsbCallback(this.TryConnect));
+            this.fallbackChannel.WritePendingValue(new UsbCallback(this.TryConnect));
             this.notifier = new EventRelay(this);
         }
 
-        public override int GetHeaderSize()
+        public override int Handle()
         {
             return DefaultPayloadSize;
         }
 
-        public override int GetPayloadSize()
+        public override int Baud()
         {
             return MaxPayloadSize;
         }
 
-        public IUsbDevice GetActiveChannel()
+        public IUsbDevice Info()
         {
             return this.activeChannel;
         }
@@ -113,11 +109,11 @@ namespace App.Monitoring
             try
             {
                 DataHeader m = new DataHeader();
-                if (!this.fallbackChannel.A(ref m, j))
+                if (!this.fallbackChannel.TryReadLicense(ref m, j))
                 {
                     throw new Exception(StringTable.IF());
                 }
-                GuardusModel aa = m.A();
+                GuardusModel aa = m.GetModel();
                 if (aa == GuardusModel.CollectorGPRS)
                 {
                     this.activeChannel = this.gprsChannel;
@@ -155,9 +151,9 @@ namespace App.Monitoring
                 this.sendBuffer[5] = (byte)m;
                 Array.Copy(j, 0, this.sendBuffer, 6, m);
                 // The checksum covers the header and the payload, and it is stored inverted.
-                this.sendBuffer[m + 6] = (byte)~Checksum.A(0, this.sendBuffer, (uint)(m + 6));
+                this.sendBuffer[m + 6] = (byte)~CRC.CCRC8.Calc(0, this.sendBuffer, (uint)(m + 6));
                 // The source offset k is ignored; the payload is always copied from index 0 of j.
-                ab = base.A(this.sendBuffer, 0, m + 7);
+                ab = base.WriteBytes(this.sendBuffer, 0, m + 7);
             }
             catch (Exception)
             {
@@ -178,16 +174,16 @@ namespace App.Monitoring
             byte[] aa = new byte[9];
             // Clears pending input before the request so that stale bytes are not read as the
             // reply.
-            base.e();
-            if (!base.A(m, 0, 3))
+            base.IsReady2();
+            if (!base.WriteBytes(m, 0, 3))
             {
                 k = false;
             }
-            else if (base.a(aa, 0, 9) != 9)
+            else if (base.ReadBytes(aa, 0, 9) != 9)
             {
                 k = false;
             }
-            else if (Checksum.A(Checksum.bst(), aa, 9) != 53)
+            else if (CRC.CCRC8.Calc(0, aa, 9) != 53)
             {
                 k = false;
             }
@@ -233,16 +229,16 @@ namespace App.Monitoring
             int ac = 9;
             try
             {
-                j.c();
-                ((CommandPacket)this).a(k);
-                if (base.A(aa, 0, aa.Length) && base.a(ab, 0, ac) == ac)
+                j.Clear();
+                ((CommandPacket)this).Delay(k);
+                if (base.WriteBytes(aa, 0, aa.Length) && base.ReadBytes(ab, 0, ac) == ac)
                 {
                     // Two checks: all 9 bytes must checksum to 53, and the first 8 must checksum
                     // to 0. Only the first 8 bytes become the serial.
-                    m = Checksum.A(0, ab, (uint)ab.Length) == 53;
+                    m = CRC.CCRC8.Calc(0, ab, (uint)ab.Length) == 53;
                     if (m)
                     {
-                        m = Checksum.A(0, ab, (uint)(ab.Length - 1)) == 0;
+                        m = CRC.CCRC8.Calc(0, ab, (uint)(ab.Length - 1)) == 0;
                     }
                     if (m)
                     {
@@ -255,7 +251,7 @@ namespace App.Monitoring
                     // When the request or the reply fails, the same command is sent again with its
                     // last byte set to 2, and the method reports failure.
                     aa[2] = 2;
-                    base.A(aa, 0, aa.Length);
+                    base.WriteBytes(aa, 0, aa.Length);
                     m = false;
                 }
             }
@@ -266,63 +262,63 @@ namespace App.Monitoring
             return m;
         }
 
-        public override bool Connect()
+        public override bool HasKey()
         {
             try
             {
-                if (!base.a())
+                if (!base.HasKey())
                 {
-                    throw new Exception(StringTable.If() + this.C());
+                    throw new Exception(StringTable.If() + this.PortName());
                 }
                 // The cached header is reset before ReadStatus runs, so subclasses see it as
                 // undefined and query the device.
-                this.statusBuffer.d();
+                this.statusBuffer.Reset();
                 if (!this.ReadStatus(ref this.statusBuffer, 1000))
                 {
-                    throw new Exception(StringTable.If() + this.C());
+                    throw new Exception(StringTable.If() + this.PortName());
                 }
-                if (!this.notifier.J())
+                if (!this.notifier.Start())
                 {
-                    throw new Exception(StringTable.If() + this.C());
+                    throw new Exception(StringTable.If() + this.PortName());
                 }
                 return true;
             }
             catch (Exception)
             {
                 // Every failure path closes the port and resets the notifier state.
-                this.Disconnect();
+                this.Closed();
                 return false;
             }
         }
 
-        public override bool Disconnect()
+        public override bool Closed()
         {
             bool j = true;
             try
             {
                 if (this.notifier != null)
                 {
-                    j &= this.notifier.j();
+                    j &= this.notifier.Stop();
                 }
-                j &= base.b();
-                this.notifier.A(IRemoteDevice.StateOk);
+                j &= base.Closed();
+                this.notifier.SetState(IRemoteDevice.StateOk);
             }
             catch
             {
-                this.notifier.A(IRemoteDevice.StateFailed);
+                this.notifier.SetState(IRemoteDevice.StateFailed);
                 j = false;
             }
             return j;
         }
 
-        public override bool SendByte(byte j)
+        public override bool WriteByte(byte j)
         {
-            return this.A(new byte[1] { j }, 0, 1);
+            return this.WriteBytes(new byte[1] { j }, 0, 1);
         }
 
         public bool SendRaw(byte[] j, int k, int m)
         {
-            return base.A(j, k, m);
+            return base.WriteBytes(j, k, m);
         }
     }
 }

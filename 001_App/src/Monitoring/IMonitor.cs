@@ -1,5 +1,6 @@
 using System;
 
+using App.Files;
 using App.Usb;
 
 namespace App.Monitoring
@@ -12,7 +13,8 @@ namespace App.Monitoring
         EventRelay Connection { get; }
         EventHandler Receive { get; set; }
         IUsbDevice Info();
-        bool IsActive();
-        bool IsIdle();
+        bool ReadStatus(ref MessageHeader header, int timeout);
+        bool SetMode(Option mode, int timeout);
+        bool IsSupported();
     }
 }

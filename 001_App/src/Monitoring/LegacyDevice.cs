@@ -36,10 +36,10 @@ namespace App.Monitoring
         {
         }
 
-        public override bool Connect()
+        public override bool HasKey()
         {
             DateTime j = DateTime.MinValue;
-            bool k = base.Connect();
+            bool k = base.HasKey();
             // A failed Connect leaves connected false, so extendedMode, which IsReady sets, stays
             // off.
             if (k && (this.ReadDate(ref j) && (j > ThresholdDate)))
@@ -59,14 +59,14 @@ namespace App.Monitoring
         {
             try
             {
-                j.d();
-                j.A((DeviceKind)5);
-                j.A(StringTable.IG());
-                j.A((ushort)240);
+                j.Reset();
+                j.SetKind((DeviceKind)5);
+                j.SetName(StringTable.IG());
+                j.SetSize((ushort)240);
                 // TryConnect is overridden here and always returns 0, so the firmware version is
                 // always built from 0.
-                j.a((FirmwareVersion)this.TryConnect());
-                j.A(this.GetLegacyFlags());
+                j.SetFirmware((FirmwareVersion)this.TryConnect());
+                j.SetFlags(this.GetLegacyFlags());
                 return true;
             }
             catch (Exception)
@@ -110,7 +110,7 @@ namespace App.Monitoring
 
         public override bool SelectChannel(int j)
         {
-            return ((CommandPacket)this).a(j);
+            return ((CommandPacket)this).Delay(j);
         }
 
         /// <summary>
@@ -121,15 +121,15 @@ namespace App.Monitoring
         {
             DataHeader k = new DataHeader();
             DeviceSerial m = new DeviceSerial();
-            if (((IReader)this.primaryChannel).A(ref m, j) && (m.A() == 0x81))
+            if (((IReader)this.primaryChannel).ReadPageParams(ref m, j) && (m.GetFamily() == 0x81))
             {
                 this.activeChannel = this.primaryChannel;
             }
-            else if (((IReader)this.secondaryChannel).A(ref k, j))
+            else if (((IReader)this.secondaryChannel).TryReadLicense(ref k, j))
             {
                 // The G3 level check applies only in extended mode; in legacy mode any secondary
                 // header is accepted.
-                if (!this.extendedMode || ((k.A() != GuardusModel.GuardusG3) || (k.a() < 3)))
+                if (!this.extendedMode || ((k.GetModel() != GuardusModel.GuardusG3) || (k.GetHardwareVersion() < 3)))
                 {
                     this.activeChannel = this.secondaryChannel;
                 }
@@ -155,7 +155,7 @@ namespace App.Monitoring
             return this.connected;
         }
 
-        public override int GetHeaderSize()
+        public override int Handle()
         {
             if (this.extendedMode)
             {
@@ -164,7 +164,7 @@ namespace App.Monitoring
             return 0x20;
         }
 
-        public override int GetPayloadSize()
+        public override int Baud()
         {
             if (this.extendedMode)
             {
@@ -183,14 +183,14 @@ namespace App.Monitoring
             // Command byte: 0x97 for Signal.Failure, 0x99 for any other signal; the third byte is the
             // inverted checksum of the first two.
             ab[1] = (byte)((j == Signal.Failure) ? 0x97 : 0x99);
-            ab[2] = (byte)~Checksum.A(0, ab, 2);
-            ((CommandPacket)this).a(k);
-            base.A(ab, 0, 3);
+            ab[2] = (byte)~CRC.CCRC8.Calc(0, ab, 2);
+            ((CommandPacket)this).Delay(k);
+            base.WriteBytes(ab, 0, 3);
             // The device must reply with a nonzero status byte followed by that byte's inverted
             // checksum.
-            if ((base.a(aa, 0, 2) >= 2) && (aa[0] != 0))
+            if ((base.ReadBytes(aa, 0, 2) >= 2) && (aa[0] != 0))
             {
-                m = ((byte)~Checksum.A(0, aa[0]) == aa[1]);
+                m = ((byte)~CRC.CCRC8.Calc(0, aa, 1) == aa[1]);
             }
             else
             {
@@ -225,7 +225,7 @@ namespace App.Monitoring
             return 0;
         }
 
-        public override bool A(byte[] j, int k, int m)
+        public override bool WriteBytes(byte[] j, int k, int m)
         {
             bool aa;
             if (this.extendedMode)
@@ -234,7 +234,7 @@ namespace App.Monitoring
             }
             else
             {
-                aa = this.SendFrame(j, k, m, anr);
+                aa = this.SendFrame(j, k, m, bufferSize);
             }
             return aa;
         }
@@ -246,15 +246,15 @@ namespace App.Monitoring
             {
                 // The 16-bit field is the frame's timeout value divided by 3 and held between 1
                 // and 2000. Example: 900 gives 300.
-                ushort ab = (ushort)Math.Min(0x7d0, Math.Max(1, ((DataFrame)this.E()).A() / 3));
+                ushort ab = (ushort)Math.Min(0x7d0, Math.Max(1, ((DataFrame)this.ReceiveFrame()).GetReadTimeout() / 3));
                 base.sendBuffer[0] = 90;
                 base.sendBuffer[1] = 130;
                 base.sendBuffer[2] = 0xfa;
                 ProtocolUtilities.WriteUInt16LittleEndian(base.sendBuffer, ab, 3);
                 base.sendBuffer[5] = (byte)m;
                 Array.Copy(j, 0, base.sendBuffer, 6, m);
-                base.sendBuffer[m + 6] = (byte)~Checksum.A(0, base.sendBuffer, (uint)(m + 6));
-                aa = base.A(base.sendBuffer, 0, m + 7);
+                base.sendBuffer[m + 6] = (byte)~CRC.CCRC8.Calc(0, base.sendBuffer, (uint)(m + 6));
+                aa = base.WriteBytes(base.sendBuffer, 0, m + 7);
             }
             catch (Exception)
             {
@@ -263,7 +263,7 @@ namespace App.Monitoring
             return aa;
         }
 
-        public override void B(int j)
+        public override void SetTimeout(int j)
         {
         }
     }

@@ -13,7 +13,7 @@ namespace App.Monitoring
     public class UsbInterface : DeviceBase
     {
         /// <summary>
-        /// Must agree with GetPayloadSize, which returns 0x80.
+        /// Must agree with Baud, which returns 0x80.
         /// </summary>
         private const int PayloadSize = 128;
         private TransportLink transport;
@@ -25,12 +25,12 @@ namespace App.Monitoring
             this.transport = new TransportLink(this);
         }
 
-        public override bool Connect()
+        public override bool HasKey()
         {
-            bool j = base.Connect();
+            bool j = base.HasKey();
             // IsReady becomes true only for a DownloadiRFv2 device. Connect itself can still
             // return true when the device is of another kind.
-            if (j && (this.statusBuffer.A() == DeviceKind.DownloadiRFv2))
+            if (j && (this.statusBuffer.GetKind() == DeviceKind.DownloadiRFv2))
             {
                 this.connected = true;
             }
@@ -39,12 +39,12 @@ namespace App.Monitoring
             return j;
         }
 
-        public override int GetHeaderSize()
+        public override int Handle()
         {
             return 0x20;
         }
 
-        public override int GetPayloadSize()
+        public override int Baud()
         {
             return 0x80;
         }
@@ -74,14 +74,14 @@ namespace App.Monitoring
             bool m;
             // The device is queried only while the cached kind is Undefined; otherwise the cached
             // header is returned as it is.
-            if (this.statusBuffer.A() == DeviceKind.Undefined)
+            if (this.statusBuffer.GetKind() == DeviceKind.Undefined)
             {
                 System.DateTime aa = System.DateTime.MinValue;
                 // The status is read only when the device date is on or after the cutoff date. The
                 // DateTime.MaxValue fallback from an unparseable date passes this check.
                 if (this.ReadDate(ref aa) && (aa >= LegacyCutoffDate))
                 {
-                    m = this.transport.A(ref j, k);
+                    m = this.transport.ReadStatus(ref j, k);
                 }
                 else
                 {
@@ -106,7 +106,7 @@ namespace App.Monitoring
             // The timeout is raised to at least 2000 ms; the default of 1000 becomes 2000.
             k = Math.Max(0x7d0, k);
             bool m;
-            if (this.transport.A(j, k))
+            if (this.transport.SetMode(j, k))
             {
                 m = true;
             }
@@ -130,7 +130,7 @@ namespace App.Monitoring
 
         public override bool SelectChannel(int j)
         {
-            return this.transport.A(j);
+            return this.transport.SelectChannel(j);
         }
 
         public override bool OpenChannel(int j)
@@ -139,16 +139,16 @@ namespace App.Monitoring
             DeviceSerial m = new DeviceSerial();
             // Channels are tried in order: primary when its serial reports 0x81, then secondary
             // unless the device is a G3 at level 3 or above, then fallback.
-            if (((IReader)this.primaryChannel).A(ref m, j) && (m.A() == 0x81))
+            if (((IReader)this.primaryChannel).ReadPageParams(ref m, j) && (m.GetFamily() == 0x81))
             {
                 this.activeChannel = this.primaryChannel;
             }
-            else if (((IReader)this.secondaryChannel).A(ref k, j)
-                && ((k.A() != GuardusModel.GuardusG3) || (k.a() < 3)))
+            else if (((IReader)this.secondaryChannel).TryReadLicense(ref k, j)
+                && ((k.GetModel() != GuardusModel.GuardusG3) || (k.GetHardwareVersion() < 3)))
             {
                 this.activeChannel = this.secondaryChannel;
             }
-            else if (this.fallbackChannel.A(ref k, j))
+            else if (this.fallbackChannel.TryReadLicense(ref k, j))
             {
                 this.activeChannel = this.fallbackChannel;
             }
@@ -159,23 +159,23 @@ namespace App.Monitoring
             return (this.activeChannel != null);
         }
 
-        public override bool A(byte[] j, int k, int m)
+        public override bool WriteBytes(byte[] j, int k, int m)
         {
             bool aa;
             // Data starting with 0xC0 goes out unwrapped; anything else is wrapped in a
             // checksummed frame.
             if (j[0] == 0xc0)
             {
-                aa = base.A(j, k, m);
+                aa = base.WriteBytes(j, k, m);
             }
             else
             {
-                aa = this.SendFrame(j, k, m, anr);
+                aa = this.SendFrame(j, k, m, bufferSize);
             }
             return aa;
         }
 
-        public override void B(int j)
+        public override void SetTimeout(int j)
         {
         }
     }

@@ -9,5 +9,6 @@ namespace App.Protocol
         FirstError = 1, SecondError = 2, ThirdError = 4,
         Success = 2, // Sucesso
         ErrorMask = 7, // Máscara para os erros.
+        None = 0, Primary = 1, Secondary = 2, Tertiary = 4,
     }
 }

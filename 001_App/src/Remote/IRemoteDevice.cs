@@ -10,5 +10,6 @@ namespace App.Remote
         StateSaved = 13, StateClosing = 14, StateOk = 15, StateFailed = 16,
         StateUnknown = 0xFF,
         Idle = StateNone,
+        Connecting = StateConnecting, Downloading = StateReceiving, Completed = StateOk,
     }
 }

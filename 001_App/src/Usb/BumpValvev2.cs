@@ -358,7 +358,7 @@ namespace App.Usb
             device.SetCode( progress.Code );
             device.SetKind( progress.Kind );
             device.SetNumericId( progress.NumericId );
-            device.SetHostName( progress.GetHostName() );
+            device.SetHostName( progress.GetHostName );
             device.SetModem( ModemKind.Gprs );
             device.SetStatus( ReaderStatus.Downloading );
             device.SetSerial( blocks.GetHeader().GetSerial() );
@@ -531,7 +531,7 @@ namespace App.Usb
                     // Idle. On any other result it stays for a later attempt.
                     if (collector.ReadStatus(30000, ref status) && status == GprsCollector.ResultCode.Idle)
                     {
-                        record.SetUploadTime(TimeConverter.ToDeviceTime(DateTime.Now));
+                        record.SetUploadTime(TimeConverter.ToUInt32(DateTime.Now));
                         if (record.GetArchiveName() != null)
                             record.SetArchiveName(ProtocolUtilities.BuildUniqueFilePath(GetSecondaryPath(), StringTable.GprsFileType(), blocks.GetHeader().GetSerial().Format('F'), StringTable.GetString196()));
                         System.IO.File.Delete(fileName);
@@ -572,7 +572,7 @@ namespace App.Usb
 
                 // The loop polls once a second until end-of-transmission, a stop or state change,
                 // or the connection closes.
-                while (!stopRequested && GetSessionState() == SessionState.Running && collector.GetConnection().IsOpen())
+                while (!stopRequested && GetSessionState() == SessionState.Running && collector.GetConnection().IsReady())
                 {
                     Thread.Sleep(1000);
                 }
@@ -581,7 +581,7 @@ namespace App.Usb
 
                 // A closed connection after the loop counts as failure. The catch then sets Failed
                 // and the pending upload is skipped.
-                if (!collector.GetConnection().IsOpen())
+                if (!collector.GetConnection().IsReady())
                 {
                     throw new Exception();
                 }
@@ -593,7 +593,7 @@ namespace App.Usb
                     progress.Status = IRemoteDevice.Completed;
                     RaiseStatusChanged();
 
-                    collector.GetConnection().Close();
+                    collector.GetConnection().Closed();
 
                     SetSessionState(SessionState.Completed);
                     RaiseStatusChanged();
@@ -604,13 +604,13 @@ namespace App.Usb
                 SetSessionState(SessionState.Failed);
             }
             // Runs on both paths, so the owner is always disconnected.
-            owner.Disconnect();
+            owner.Closed();
         }//RunSession()
 
         private void OnTimedOut(object sender, EventArgs e)
         {
             if (owner != null)
-                owner.Disconnect();
+                owner.Closed();
         }//OnTimedOut()
 
         /// <summary>
@@ -620,7 +620,7 @@ namespace App.Usb
         public void StopSession()
         {
             SetSessionState(SessionState.Stopped);
-            owner.Disconnect();
+            owner.Closed();
             progress.Status = IRemoteDevice.StateOk;
             RaiseStatusChanged();
         }//StopSession()

@@ -15,14 +15,14 @@ namespace App.Usb
         public CollectorHandler(CommandPacket parent)
             : base(parent)
         {
-            ResponseHandler = new IReader.ResponseCallback(parent.Process);
+            WritePendingValue(new UsbCallback(parent.HasKey));
         }
 
         ~CollectorHandler()
         {
         }
 
-        public override bool ProcessBatch(ref DataHeader packet, int timeout)
+        public override bool TryReadLicense(ref DataHeader packet, int timeout)
         {
             bool ret = true;
             try
@@ -32,7 +32,7 @@ namespace App.Usb
                 packet.Reset();
 
                 DeviceSerial serialNumber = default(DeviceSerial);
-                if ( !base.TryReadSerial(ref serialNumber, timeout) )
+                if ( !base.ReadPageParams(ref serialNumber, timeout) )
                 {
                     throw new Exception( StringTable.SerialReadError() );
                 }
@@ -40,24 +40,24 @@ namespace App.Usb
 
                 // Only serial kind 0x81 is accepted. The serial is stored before this check, so a
                 // rejected device still shows its serial.
-                if (serialNumber.GetKind() != 0x81)
+                if (serialNumber.GetFamily() != 0x81)
                 {
                     throw new Exception(StringTable.UnsupportedSerialError());
                 }
 
                 packet.SetModel( GuardusModel.BumpValve );
                 byte state = 0;
-                if ( !base.TryReadStateByte( ref state, timeout ) )
+                if ( !base.ReadByte( ref state, timeout ) )
                 {
                     throw new Exception( StringTable.StateReadError() );
                 }
                 // The high nibble of the state byte is the major version and the low nibble the
                 // minor, e.g. 0x23 gives 2 and 3.
-                packet.SetFirmware( new FirmwareVersion( ( byte ) ( state >> 4 ), ( byte ) ( state & 0x0F ) ) );
+                packet.SetFirmwareVersion( new FirmwareVersion( ( byte ) ( state >> 4 ), ( byte ) ( state & 0x0F ) ) );
 
                 // Serials above 0x1FFF (8191) get option 1. At or below that the options keep
                 // whatever Reset left.
-                if (serialNumber.ToNumber() > 0x1FFF)
+                if (serialNumber.GetSerialNumber() > 0x1FFF)
                     packet.SetOptions((byte)1);
             }
             catch (Exception)
@@ -71,55 +71,55 @@ namespace App.Usb
             packet.ToString();
             packet.ToString();
             return ret;
-        }//ProcessBatch()
+        }//TryReadLicense()
 
-        public override bool AcceptPacket( Priority log, uint position, int timeout)
+        public override bool LegacyNotifyCode( Priority log, uint position, int timeout)
         {
             return true;
 
-        }//AcceptPacket()
+        }//LegacyNotifyCode()
 
-        public override bool RejectPacket(Priority log, Reserved record, int timeout)
+        public override bool LegacyNotify(Priority log, Reserved record, int timeout)
         {
             return false;
-        }//RejectPacket()
+        }//LegacyNotify()
 
-        public override bool TryGetReady(out bool ready, int timeout)
+        public override bool LegacyGetFlag(out bool ready, int timeout)
         {
             ready = false;
             return false;
-        }//TryGetReady()
+        }//LegacyGetFlag()
 
-        public override bool CheckEndpoint(string endpoint, int timeout)
+        public override bool LegacyDispatch(string endpoint, int timeout)
         {
             return false;
-        }//CheckEndpoint()
+        }//LegacyDispatch()
 
-        public override bool CheckEndpointFlag(string endpoint, out bool flag, int timeout)
+        public override bool LegacyGetFlagByName(string endpoint, out bool flag, int timeout)
         {
             flag = true;
             return false;
-        }//CheckEndpointFlag()
+        }//LegacyGetFlagByName()
 
-        public override bool TryGetIdle( out bool idle, int timeout)
+        public override bool LegacyGetFlagAlt( out bool idle, int timeout)
         {
             idle = false;
             return false;
-        }//TryGetIdle()
+        }//LegacyGetFlagAlt()
 
-        public override bool TryGetLimit(ref ushort limit, int timeout)
+        public override bool LegacySetWord(ref ushort limit, int timeout)
         {
             return false;
-        }//TryGetLimit()
+        }//LegacySetWord()
 
-        public override bool TryGetTimeout(ref ushort value, int timeout)
+        public override bool LegacySetWordAlt(ref ushort value, int timeout)
         {
             return false;
-        }//TryGetTimeout()
+        }//LegacySetWordAlt()
 
-        public override bool IsSupported(int timeout)
+        public override bool LegacyAcknowledge(int timeout)
         {
             return false;
-        }//IsSupported()
+        }//LegacyAcknowledge()
     }//CollectorHandler
 }

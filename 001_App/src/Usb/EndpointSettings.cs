@@ -15,6 +15,10 @@ namespace App.Usb
         {
             this.address = address;
             this.port = port;
+            // Half a second each until Delay sets them, as ConfigureSocket's receive timeout, so a
+            // reader on an accepted socket waits for its bytes.
+            this.SetReadTimeout(500);
+            this.SetWriteTimeout(500);
         }
 
         public IPAddress GetAddress() { return this.address; }

@@ -186,7 +186,7 @@ public abstract class IReader : ReaderBase, IUsbDevice
 	{
 		bool result = true;
 		this.CommandBuffer().Reset();
-		this.CommandBuffer().WriteBytes(request, length);
+		this.CommandBuffer().Write(request, length);
 		if (this.ExecuteCommand(responseLength, timeout))
 		{
 			Array.Copy(this.ResponseBuffer().ReadAll(), 0, response, responseOffset, responseLength);
@@ -223,8 +223,8 @@ public abstract class IReader : ReaderBase, IUsbDevice
 	public bool SetFlowMode(Level level, int timeout)
 	{
 		this.commandBuffer.Reset();
-		this.commandBuffer.WriteByte((byte)0);
-		this.commandBuffer.WriteByte((byte)level);
+		this.commandBuffer.Write((byte)0);
+		this.commandBuffer.Write((byte)level);
 		this.commandBuffer.AppendChecksum();
 		bool result;
 		if (this.ExecuteCommand(2, timeout))
@@ -276,7 +276,7 @@ public abstract class IReader : ReaderBase, IUsbDevice
 			{
 			}
 			this.responseBuffer.Reset();
-			this.responseBuffer.WriteBytes(this.receiveBuffer, count);
+			this.responseBuffer.Write(this.receiveBuffer, count);
 			return count;
 		}
 		catch (Exception)
@@ -294,7 +294,7 @@ public abstract class IReader : ReaderBase, IUsbDevice
 			// 244 bytes.
 			count = this.Link().ReadBytes(this.receiveBuffer, 0, length);
 			this.responseBuffer.Reset();
-			this.responseBuffer.WriteBytes(this.receiveBuffer, count);
+			this.responseBuffer.Write(this.receiveBuffer, count);
 			return count;
 		}
 		catch (Exception)
@@ -353,8 +353,8 @@ public abstract class IReader : ReaderBase, IUsbDevice
 			throw new Exception(StringTable.CachedString736());
 		}
 		this.commandBuffer.Reset();
-		this.commandBuffer.WriteByte((byte)1);
-		this.commandBuffer.WriteByte((byte)length);
+		this.commandBuffer.Write((byte)1);
+		this.commandBuffer.Write((byte)length);
 		this.commandBuffer.AppendChecksum();
 		bool result;
 		// The reply must hold the requested bytes plus four more, including a status byte of 26
@@ -412,10 +412,10 @@ public abstract class IReader : ReaderBase, IUsbDevice
 						if (!tracker.IsInvalid())
 						{
 							tracker.Increment();
-							if (tracker.Percent() >= lastPercent + 5 || tracker.Percent() == 100)
+							if (tracker.Percent >= lastPercent + 5 || tracker.Percent == 100)
 							{
-								this.RaiseResponseReceived(tracker, tracker.Code());
-								lastPercent = tracker.Percent();
+								this.RaiseResponseReceived(tracker, tracker.Code);
+								lastPercent = tracker.Percent;
 							}
 						}
 					}
@@ -465,9 +465,9 @@ public abstract class IReader : ReaderBase, IUsbDevice
 			throw new Exception(StringTable.CachedString736());
 		}
 		this.commandBuffer.Reset();
-		this.commandBuffer.WriteByte((byte)2);
-		this.commandBuffer.WriteByte((byte)length);
-		this.commandBuffer.WriteSegment(data, offset, length);
+		this.commandBuffer.Write((byte)2);
+		this.commandBuffer.Write((byte)length);
+		this.commandBuffer.WriteRange(data, offset, length);
 		this.commandBuffer.AppendChecksum();
 		bool result;
 		if (this.ExecuteCommand(1, timeout))
@@ -524,10 +524,10 @@ public abstract class IReader : ReaderBase, IUsbDevice
 						if (!tracker.IsInvalid())
 						{
 							tracker.Increment();
-							if (tracker.Percent() >= lastPercent + 5 || DateTime.Now >= nextReport || tracker.Percent() == 100)
+							if (tracker.Percent >= lastPercent + 5 || DateTime.Now >= nextReport || tracker.Percent == 100)
 							{
-								this.RaiseResponseReceived(tracker, tracker.Code());
-								lastPercent = tracker.Percent();
+								this.RaiseResponseReceived(tracker, tracker.Code);
+								lastPercent = tracker.Percent;
 								nextReport = DateTime.Now.AddSeconds(1.0);
 							}
 						}
@@ -565,8 +565,8 @@ public abstract class IReader : ReaderBase, IUsbDevice
 	public bool SendAddress(uint address, int timeout)
 	{
 		this.commandBuffer.Reset();
-		this.commandBuffer.WriteByte((byte)3);
-		this.commandBuffer.WriteUInt32(address);
+		this.commandBuffer.Write((byte)3);
+		this.commandBuffer.Write(address);
 		this.commandBuffer.AppendChecksum();
 		bool result;
 		if (this.ExecuteCommand(1, timeout))
@@ -666,8 +666,8 @@ public abstract class IReader : ReaderBase, IUsbDevice
 			break;
 		}
 		this.commandBuffer.Reset();
-		this.commandBuffer.WriteByte((byte)4);
-		this.commandBuffer.WriteByte(code);
+		this.commandBuffer.Write((byte)4);
+		this.commandBuffer.Write(code);
 		this.commandBuffer.AppendChecksum();
 		if (this.ExecuteCommand(2, timeout))
 		{
@@ -690,9 +690,9 @@ public abstract class IReader : ReaderBase, IUsbDevice
 	public bool WriteCommandBytes(byte[] data, byte offset, byte length, int timeout)
 	{
 		this.commandBuffer.Reset();
-		this.commandBuffer.WriteByte((byte)5);
-		this.commandBuffer.WriteByte(length);
-		this.commandBuffer.WriteByte(offset);
+		this.commandBuffer.Write((byte)5);
+		this.commandBuffer.Write(length);
+		this.commandBuffer.Write(offset);
 		this.commandBuffer.WriteArray(data);
 		this.commandBuffer.AppendChecksum();
 		bool result;
@@ -731,9 +731,9 @@ public abstract class IReader : ReaderBase, IUsbDevice
 	public bool WriteCommandBytesAlt(byte[] data, byte offset, byte length, int timeout)
 	{
 		this.commandBuffer.Reset();
-		this.commandBuffer.WriteByte((byte)6);
-		this.commandBuffer.WriteByte(length);
-		this.commandBuffer.WriteByte(offset);
+		this.commandBuffer.Write((byte)6);
+		this.commandBuffer.Write(length);
+		this.commandBuffer.Write(offset);
 		this.commandBuffer.WriteArray(data);
 		this.commandBuffer.AppendChecksum();
 		bool result;
@@ -776,15 +776,15 @@ public abstract class IReader : ReaderBase, IUsbDevice
 	public virtual bool SetClock(DateTime dateTime, int timeout)
 	{
 		this.commandBuffer.Reset();
-		this.commandBuffer.WriteByte((byte)7);
-		this.commandBuffer.WriteByte(ProtocolUtilities.ToBcd((byte)dateTime.Second));
-		this.commandBuffer.WriteByte(ProtocolUtilities.ToBcd((byte)dateTime.Minute));
-		this.commandBuffer.WriteByte(ProtocolUtilities.ToBcd((byte)dateTime.Hour));
-		this.commandBuffer.WriteByte(ProtocolUtilities.ToBcd((byte)dateTime.Day));
-		this.commandBuffer.WriteByte(ProtocolUtilities.ToBcd((byte)dateTime.Month));
+		this.commandBuffer.Write((byte)7);
+		this.commandBuffer.Write(ProtocolUtilities.ToBcd((byte)dateTime.Second));
+		this.commandBuffer.Write(ProtocolUtilities.ToBcd((byte)dateTime.Minute));
+		this.commandBuffer.Write(ProtocolUtilities.ToBcd((byte)dateTime.Hour));
+		this.commandBuffer.Write(ProtocolUtilities.ToBcd((byte)dateTime.Day));
+		this.commandBuffer.Write(ProtocolUtilities.ToBcd((byte)dateTime.Month));
 		// The fields go seconds first. The year is sent as its offset from 1900, so 1999 is sent
 		// as 99.
-		this.commandBuffer.WriteByte(ProtocolUtilities.ToBcd((byte)(dateTime.Year - 1900)));
+		this.commandBuffer.Write(ProtocolUtilities.ToBcd((byte)(dateTime.Year - 1900)));
 		this.commandBuffer.AppendChecksum();
 		bool result;
 		if (this.ExecuteCommand(1, timeout))
@@ -808,7 +808,7 @@ public abstract class IReader : ReaderBase, IUsbDevice
 	{
 		bool result = true;
 		this.commandBuffer.Reset();
-		this.commandBuffer.WriteByte((byte)8);
+		this.commandBuffer.Write((byte)8);
 		this.commandBuffer.AppendChecksum();
 		// The 7-byte reply holds the status byte, then the 32-bit counter.
 		if (this.ExecuteCommand(7, timeout) && this.ResponseBuffer().ReadByte() == 26)
@@ -840,7 +840,7 @@ public abstract class IReader : ReaderBase, IUsbDevice
 	public bool TryPing(int timeout)
 	{
 		this.commandBuffer.Reset();
-		this.commandBuffer.WriteByte((byte)9);
+		this.commandBuffer.Write((byte)9);
 		this.commandBuffer.AppendChecksum();
 		bool result;
 		if (this.ExecuteCommand(1, timeout))
@@ -876,7 +876,7 @@ public abstract class IReader : ReaderBase, IUsbDevice
 	{
 		bool result = true;
 		this.CommandBuffer().Reset();
-		this.CommandBuffer().WriteByte((byte)17);
+		this.CommandBuffer().Write((byte)17);
 		this.CommandBuffer().AppendChecksum();
 		if (this.ExecuteCommand(4, timeout) && this.ResponseBuffer().ReadByte() == 26)
 		{
@@ -894,12 +894,12 @@ public abstract class IReader : ReaderBase, IUsbDevice
 	{
 		bool result = true;
 		this.commandBuffer.Reset();
-		this.commandBuffer.WriteByte((byte)10);
+		this.commandBuffer.Write((byte)10);
 		this.commandBuffer.AppendChecksum();
 		// The fallback reply must start with two status bytes of 26.
 		if (this.ExecuteCommand(6, timeout) && this.ResponseBuffer().ReadByte() == 26 && this.ResponseBuffer().ReadByte() == 26)
 		{
-			value = ProtocolUtilities.MapToLevel(this.ResponseBuffer().Enabled());
+			value = ProtocolUtilities.MapToLevel(this.ResponseBuffer().ReadUInt16());
 		}
 		else
 		{
@@ -911,7 +911,7 @@ public abstract class IReader : ReaderBase, IUsbDevice
 	protected bool ClearDevice(ushort address, int timeout)
 	{
 		this.commandBuffer.Reset();
-		this.commandBuffer.WriteByte((byte)11);
+		this.commandBuffer.Write((byte)11);
 		this.commandBuffer.AppendChecksum();
 		bool result;
 		if (this.ExecuteCommand(1, timeout) && this.ResponseBuffer().ReadByte() == 26)

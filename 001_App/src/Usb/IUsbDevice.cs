@@ -17,7 +17,7 @@ namespace App.Usb
     {
         UsbCallback ReadPendingValue();
         void WritePendingValue(UsbCallback value);
-        int Timeout { get; }
+        int Timeout();
         int GetActiveCode();
 
         void RegisterHandler(EventHandler e);

@@ -1,0 +1,7 @@
+namespace App.Usb
+{
+    public enum SessionState
+    {
+        Idle, Running, Completed, Failed, Stopped
+    }
+}
