@@ -81,6 +81,10 @@ namespace App.Commands
         public virtual uint LegacyByteCount() { return 0; }
         public uint Timeout2() { return this.LegacyByteCount(); }
         public void SendIdle() { }
+        // This channel has no host mode, limits or channels of its own to set or select.
+        void IChannelControl.SetHost(bool value) { }
+        void IChannelControl.SetLimits(int first, int second) { }
+        bool IChannelControl.SelectChannel(IChannelControl.ChannelNumber number, int timeout) { return false; }
 
         public virtual bool TryPing(int timeout) { return false; }
         public virtual bool TryInitializeDevice(ChannelFlags action, int timeout) { return false; }

@@ -28,5 +28,15 @@ namespace App.Commands
         void SetSequence(int value);
 
         void ReportProgress(ProgressTracker progress, ushort code);
+
+        /// <summary>
+        /// DeviceBase sets its fallback channel as the host side; LegacyDevice sets limits and
+        /// selects a channel before it reads a collector over it.
+        /// </summary>
+        void SetHost(bool value);
+
+        void SetLimits(int first, int second);
+
+        bool SelectChannel(ChannelNumber number, int timeout);
     }
 }

@@ -76,7 +76,7 @@ namespace App.Monitoring
             this.secondaryChannel = new SecondaryChannelType(this);
             this.fallbackChannel = new FallbackChannelType(this);
             this.gprsChannel = new GprsCollector(this);
-            ((IChannelControl)this.fallbackChannel).A(true);
+            ((IChannelControl)this.fallbackChannel).SetHost(true);
             this.primaryChannel.WritePendingValue(new UsbCallback(this.TryConnect));
             this.secondaryChannel.WritePendingValue(new UsbCallback(this.TryConnect));
             this.fallbackChannel.WritePendingValue(new UsbCallback(this.TryConnect));

@@ -204,9 +204,9 @@ namespace App.Monitoring
             bool k;
             if (this.IsReady())
             {
-                ((IChannelControl)this.fallbackChannel).A(850, 0x80);
+                ((IChannelControl)this.fallbackChannel).SetLimits(850, 0x80);
                 Thread.Sleep(50);
-                k = ((IChannelControl)this.fallbackChannel).A((IChannelControl.ChannelNumber)1, j);
+                k = ((IChannelControl)this.fallbackChannel).SelectChannel((IChannelControl.ChannelNumber)1, j);
             }
             else
             {
