@@ -1098,6 +1098,11 @@ namespace App.Remote {
             sm_BUSY = 134,
             [Description("Erro desconhecido.")]
             CM_INVALID = 255,
+            // The names the comm center's host answers with.
+            Ready = CM_SUCCESS,
+            UpToDate = CM_RECUSED,
+            Failed = CM_ERROR_EXECUTE_COMMAND,
+            Unknown = CM_INVALID,
         }
     }
 }

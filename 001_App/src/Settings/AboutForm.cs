@@ -7,7 +7,7 @@ using App.Resources2;
 
 namespace App.Settings
 {
- public class AboutForm : DialogBase
+ public class AboutForm : Form
  {
   protected override void Dispose(bool disposing)
   {

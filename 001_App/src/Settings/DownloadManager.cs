@@ -73,13 +73,13 @@ namespace App.Settings
 		private M8000Link downloadM8000 = new M8000Link();
 
 		// Live
-		private DeviceSession live;
+		private LiveSession live;
 		/// <summary>
 		/// Set only until the first refresh tick, so Sender.CheckDownload runs once at startup and
 		/// again in Stop.
 		/// </summary>
 		private bool bFirstLoopConnect = true;
-		public DownloadManager() : base(StringTable.ServiceTitle(), ConnectionMode.Server)
+		public DownloadManager() : base(StringTable.ServiceTitle(), ConnectionMode.Direct)
 		{
 			base.AddStatusHandler(new EventHandler(this.OnRefreshTick));
 		}
@@ -225,7 +225,7 @@ namespace App.Settings
 				IMonitor @interface = this.FindInterface(_interface);
 				if (@interface != null)
 				{
-					@interface.Disconnect();
+					@interface.Closed();
 					EventRelay relay = @interface.Connection;
 					relay.StateChanged = (EventHandler)Delegate.Remove(relay.StateChanged, new EventHandler(this.HandleInterfaceEvent));
 					relay.PackageReceived = (PackageCallback)Delegate.Remove(relay.PackageReceived, new PackageCallback(this.BroadcastStatus));
@@ -274,9 +274,9 @@ namespace App.Settings
 					if (this.CommCenter.EnableHandshakeGuardusG)
 					{
 						// Handshake steps are added in this order, each with 650 as its parameter.
-						// The 9600 variant is added only when the interface reports First9600.
+						// The 9600 variant is added only when the interface reports IsSupported.
 						@interface.Connection.Handshakes.Add(new HandshakeStep(Option.GuardusG, 650));
-						if (@interface.First9600())
+						if (@interface.IsSupported())
 						{
 							@interface.Connection.Handshakes.Add(new HandshakeStep(Option.GuardusG9600, 650));
 						}
@@ -394,9 +394,9 @@ namespace App.Settings
 				}
 			}
 			// M8000 has no port, so only its enabled flag is compared.
-			if (!this.CommCenter.DownloadM8000Enabled && this.downloadM8000.Started)
+			if (!this.CommCenter.DownloadM8000Enabled && this.downloadM8000.IsConnected())
 			{
-				state &= this.downloadM8000.Stop();
+				state &= this.downloadM8000.Reconnect();
 			}
 			return state & this.StartConfiguredDownloads();
 		}
@@ -436,7 +436,7 @@ namespace App.Settings
 			{
 				state &= this.downloadNet.Start(this.CommCenter.DownloadNetPort, new EventHandler(this.HandlePayload));
 			}
-			if (this.CommCenter.DownloadM8000Enabled && !this.downloadM8000.Started)
+			if (this.CommCenter.DownloadM8000Enabled && !this.downloadM8000.IsConnected())
 			{
 				state &= this.downloadM8000.Start(new EventHandler(this.HandlePayload));
 			}
@@ -465,7 +465,7 @@ namespace App.Settings
 				result &= this.downloadNetCollector.Ready();
 				result &= this.downloadNetGPS.Ready();
 				result &= this.downloadNet.Ready();
-				result &= this.downloadM8000.Stop();
+				result &= this.downloadM8000.Reconnect();
 			}
 			catch
 			{
@@ -524,30 +524,30 @@ namespace App.Settings
 				{
 				case Sequence.Live:
 					conn = new DownloadSession();
-					conn.Initialize(this);
+					conn.Handler = this;
 					conn.SetConnection(packet);
 					conn.Start();
 					if (this.live != null)
 					{
 						break;
 					}
-					this.live = new DeviceSession((DownloadSession)conn, this);
+					this.live = new LiveSession((DownloadSession)conn, this);
 					// The live session can take an interface out of supervision and hand it back
 					// through these callbacks. Without them it could not borrow hardware from the
 					// refresh loop.
 					this.live.SetChangedHandler((EventHandler)Delegate.Combine(this.live.GetChangedHandler(), new EventHandler(this.HandlePayload)));
-					this.live.Factory = new DeviceSession.StateFactory(this.TakeInterface);
-					this.live.Releaser = new DeviceSession.StateCallback(this.ReleaseInterface);
-					conn.Initialize(this.live);
+					this.live.Factory = new LiveSession.StateFactory(this.TakeInterface);
+					this.live.Releaser = new LiveSession.StateCallback(this.ReleaseInterface);
+					conn.Handler = this.live;
 					break;
 				case Sequence.Client:
 					this.OnTaskCreated((Session)(object)conn);
 					break;
-				case Sequence.Unknown:
+				case Sequence.ActionRequest:
 					break;
 				default:
 					conn.Error = ProtocolError.InvalidType;
-					conn.GetConnection().Close();
+					conn.GetConnection().Closed();
 					conn = null;
 					result = false;
 					break;
@@ -587,7 +587,7 @@ namespace App.Settings
 			}
 			if (this.CommCenter.DownloadM8000Enabled)
 			{
-				cli.Enqueue((IPacketComparable)this.downloadM8000.Service, 0);
+				cli.Enqueue((IPacketComparable)this.downloadM8000.Session(), 0);
 			}
 			base.OnTaskCreated(cli);
 		}
@@ -605,7 +605,7 @@ namespace App.Settings
 					{
 						if (this.GetActiveTasks()[i].JobType == Sequence.Live)
 						{
-							((DownloadSession)(object)this.GetActiveTasks()[i]).Log(m);
+							((DownloadSession)(object)this.GetActiveTasks()[i]).SetSerial(m);
 						}
 					}
 					catch
@@ -633,8 +633,8 @@ namespace App.Settings
 					FileRecord upDate = default(FileRecord);
 					foreach (string path in files)
 					{
-						upDate.FromString(path);
-						if (dau.Version == upDate.Version && dau.Terminal == upDate.Terminal && dau.VersionMajor == upDate.VersionMajor && dau.VersionMinor == upDate.VersionMinor && dau.VersionRelease == upDate.VersionRelease)
+						upDate.Load(path);
+						if (dau.GetEnterpriseCode() == upDate.GetEnterpriseCode() && dau.GetReaderCode() == upDate.GetReaderCode() && dau.GetServerCode() == upDate.GetServerCode() && dau.GetDateTimeProgram() == upDate.GetDateTimeProgram() && dau.GetDateTimeToProgram() == upDate.GetDateTimeToProgram())
 						{
 							File.Delete(path);
 							break;
@@ -647,8 +647,8 @@ namespace App.Settings
 					FileRecord depeet = default(FileRecord);
 					foreach (string path2 in files)
 					{
-						depeet.FromString(path2);
-						if (dau.Version == depeet.Version && dau.Terminal == depeet.Terminal && dau.VersionMajor == depeet.VersionMajor && dau.VersionMinor == depeet.VersionMinor && dau.VersionRelease == depeet.VersionRelease)
+						depeet.Load(path2);
+						if (dau.GetEnterpriseCode() == depeet.GetEnterpriseCode() && dau.GetReaderCode() == depeet.GetReaderCode() && dau.GetServerCode() == depeet.GetServerCode() && dau.GetDateTimeProgram() == depeet.GetDateTimeProgram() && dau.GetDateTimeToProgram() == depeet.GetDateTimeToProgram())
 						{
 							result = DownloadSession.DownloadStatus.UpToDate;
 							break;
@@ -727,21 +727,21 @@ namespace App.Settings
 					{
 						// A file name that does not parse as a record is skipped and kept, not
 						// deleted.
-						if (!record.FromString(path))
+						if (!record.Load(path))
 						{
 							throw new Exception();
 						}
-						((Connection)session).SetConnection(new RemoteEndpoint(IPAddress.Parse(record.Host), record.Port));
-						((Connection)session).GetConnection().SetTimeout(60000);
-						if (!((Connection)session).GetConnection().Open())
+						((Connection)session).SetConnection(new RemoteEndpoint(IPAddress.Parse(record.GetHost()), record.GetPort()));
+						((Connection)session).GetConnection().Delay(60000);
+						if (!((Connection)session).GetConnection().HasKey())
 						{
 							throw new Exception();
 						}
-						if (!session.Login(record.Version, this.NotifyStatusChanged.UserCode, this.NotifyStatusChanged.Password))
+						if (!session.Login(record.GetEnterpriseCode(), this.NotifyStatusChanged.UserCode, this.NotifyStatusChanged.Password))
 						{
 							throw new Exception();
 						}
-						if (!session.Upload(record))
+						if (!session.RequestSend(record))
 						{
 							throw new Exception();
 						}
@@ -753,7 +753,7 @@ namespace App.Settings
 					// Logout and close run after every file, on success or failure, so the shared
 					// session object can be reused for the next host.
 					session.Logout();
-					((Connection)session).GetConnection().Close();
+					((Connection)session).GetConnection().Closed();
 				}
 			}
 			catch (Exception)
@@ -816,7 +816,7 @@ namespace App.Settings
 		{
 			return DownloadSession.DownloadStatus.Unknown;
 		}
-		DownloadSession.DownloadStatus DownloadSession.IDownloadSessionHost.Authenticate(App.Usb.I.RequestHeader header)
+		DownloadSession.DownloadStatus DownloadSession.IDownloadSessionHost.Authenticate(RequestHeader header)
 		{
 			return DownloadSession.DownloadStatus.Unknown;
 		}
@@ -875,8 +875,8 @@ namespace App.Settings
 					FileRecord upDate = default(FileRecord);
 					foreach (string path in files)
 					{
-						upDate.FromString(path);
-						if (dau.Version == upDate.Version && dau.Terminal == upDate.Terminal && dau.VersionMajor == upDate.VersionMajor && dau.VersionMinor == upDate.VersionMinor && dau.VersionRelease == upDate.VersionRelease)
+						upDate.Load(path);
+						if (dau.GetEnterpriseCode() == upDate.GetEnterpriseCode() && dau.GetReaderCode() == upDate.GetReaderCode() && dau.GetServerCode() == upDate.GetServerCode() && dau.GetDateTimeProgram() == upDate.GetDateTimeProgram() && dau.GetDateTimeToProgram() == upDate.GetDateTimeToProgram())
 						{
 							File.Delete(path);
 							break;
@@ -889,8 +889,8 @@ namespace App.Settings
 					FileRecord depeet = default(FileRecord);
 					foreach (string path2 in files)
 					{
-						depeet.FromString(path2);
-						if (dau.Version == depeet.Version && dau.Terminal == depeet.Terminal && dau.VersionMajor == depeet.VersionMajor && dau.VersionMinor == depeet.VersionMinor && dau.VersionRelease == depeet.VersionRelease)
+						depeet.Load(path2);
+						if (dau.GetEnterpriseCode() == depeet.GetEnterpriseCode() && dau.GetReaderCode() == depeet.GetReaderCode() && dau.GetServerCode() == depeet.GetServerCode() && dau.GetDateTimeProgram() == depeet.GetDateTimeProgram() && dau.GetDateTimeToProgram() == depeet.GetDateTimeToProgram())
 						{
 							result = DownloadSession.DownloadStatus.UpToDate;
 							break;
