@@ -19,6 +19,7 @@ for part in 002_ProcessControl/bin/Debug/net48:Config 003_ClientCommand/Guardian
     from="$top/${part%%:*}"; to="$install/${part##*:}"
     [ -d "$from" ] && mkdir -p "$to" && cp -r "$from"/. "$to"/
 done
+[ -f "$install/Comm/Comm.exe" ] && ln -sf Comm.exe "$install/Comm/Comm.EXE"   # the name Config.XML gives it
 # HKCU Software\Microsoft\Windows\CurrentVersion\Run, which Windows always has (Config.exe's auto start).
 mkdir -p "$HOME/.mono/registry/CurrentUser/software/microsoft/windows/currentversion/run"
 echo "InstallPath=$install ProgramData=$data"

@@ -1,0 +1,41 @@
+using System;
+using System.Threading;
+using App.Settings;
+
+namespace App
+{
+    /// <summary>
+    /// Start of the comm center without the Windows service host: runs DownloadManager until its
+    /// stop event is set (a client's Stop sets it) or a stop request comes (Ctrl+C, or the end of
+    /// standard input), then stops it. A second copy is refused: DownloadManager holds the comm
+    /// center's mutex, the one Guardian checks.
+    /// </summary>
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            DownloadManager service;
+            try
+            {
+                service = new DownloadManager();
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine(ex.Message);
+                Environment.Exit(1);
+                return;
+            }
+            if (!service.Start2())
+            {
+                Environment.Exit(1);
+            }
+            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; service.StopEvent.Set(); };
+            Thread input = new Thread(() => { while (Console.ReadLine() != null) { } service.StopEvent.Set(); });
+            input.IsBackground = true;
+            input.Start();
+            service.StopEvent.WaitOne();
+            service.Stop();
+            Environment.Exit(0);
+        }
+    }
+}
