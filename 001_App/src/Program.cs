@@ -29,8 +29,14 @@ namespace App
             {
                 Environment.Exit(1);
             }
-            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; service.StopEvent.Set(); };
-            Thread input = new Thread(() => { while (Console.ReadLine() != null) { } service.StopEvent.Set(); });
+            // The console is set up on its own thread: on a terminal that another program reads too
+            // (Guardian's, when it starts Comm), Mono's set-up can wait for the terminal's answer.
+            Thread input = new Thread(() =>
+            {
+                Console.CancelKeyPress += (sender, e) => { e.Cancel = true; service.StopEvent.Set(); };
+                while (Console.ReadLine() != null) { }
+                service.StopEvent.Set();
+            });
             input.IsBackground = true;
             input.Start();
             service.StopEvent.WaitOne();

@@ -35,11 +35,13 @@ namespace GuardianService
         }
 
         /// <summary>
-        /// The thread is suspended by Stop, so the process ends with Environment.Exit.
+        /// The watched services are stopped with the Stop command first. The thread is suspended by
+        /// Stop, so the process ends with Environment.Exit.
         /// </summary>
         static void Finish()
         {
             Write((int)ProcessControl.CInterfaceApplicationCode.Guardian, "Stop", "");
+            ProcessManager.ProcessStopAll();
             ProcessManager.Stop();
             Environment.Exit(0);
         }
