@@ -7,7 +7,7 @@ using App.Usb;
 namespace App.Protocol
 {
     /// <summary>
-    /// Base of the download files (GuardusFile, Device): the content that the subclass transfers,
+    /// Base of the download files (GuardusFile, Device) and the device image (DocumentFile): the content that the subclass transfers,
     /// then the download footer (DownloadFile). The layouts are not in the code and were chosen
     /// here: a marker word, then the parts through BinaryIo and RecordList.
     /// </summary>

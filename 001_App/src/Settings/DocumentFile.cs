@@ -17,7 +17,7 @@ namespace App.Settings
     /// (ArchiveStore) sits at ProgramStart, just below the top of the 32760 bytes. The download
     /// footer (DownloadFile) follows the image in a file.
     /// </summary>
-    public class DocumentFile : IDataSource
+    public class DocumentFile : GuardusData
     {
         public const int ImageSize = 32760;
         public const ushort ImageMarker = 0xAA55;
@@ -39,7 +39,6 @@ namespace App.Settings
         private List<FileItem> items = new List<FileItem>();
         private List<FileExtra> extras = new List<FileExtra>();
         private CProgram trailer = new CProgram();
-        private DownloadFile footer = new DownloadFile();
 
         public void Reset()
         {
@@ -52,7 +51,7 @@ namespace App.Settings
             this.items.Clear();
             this.extras.Clear();
             this.trailer = new CProgram();
-            this.footer = new DownloadFile();
+            this.SetFooter(new DownloadFile());
         }
 
         public BatchHeader GetHeader() { return this.header; }
@@ -63,8 +62,6 @@ namespace App.Settings
         public void SetIndex(FileIndex value) { this.index = value; }
         public CProgram GetTrailer() { return this.trailer; }
         public void SetTrailer(CProgram value) { this.trailer = value; }
-        public DownloadFile GetFooter() { return this.footer; }
-        public void SetFooter(DownloadFile value) { this.footer = value; }
         public List<MacAddress> GetRecords() { return this.records; }
         public List<PackedHeader> GetEntries() { return this.entries; }
         public List<CheckPointLink> GetLinks() { return this.links; }
@@ -136,11 +133,15 @@ namespace App.Settings
                 && entry.GetChecksum() >= this.layout.GetAnchorEnd() && entry.GetChecksum() + entry.GetCategory() <= this.layout.GetHolidayStart();
         }
 
-        public bool Save(Stream stream)
+        /// <summary>
+        /// Reads the image (false when the stream holds none: too short, or without the marker
+        /// word) or writes it; GuardusData adds the footer.
+        /// </summary>
+        protected override bool Transfer(Stream stream, bool reading)
         {
-            try
+            byte[] image = new byte[ImageSize];
+            if (!reading)
             {
-                byte[] image = new byte[ImageSize];
                 BitConverter.GetBytes(this.header.GetPos()).CopyTo(image, 0);
                 ImageBytes.ToBytes(this.layout).CopyTo(image, 2);
                 ImageBytes.ToBytes(this.index).CopyTo(image, 2 + Marshal.SizeOf(typeof(DeviceHeader)));
@@ -166,87 +167,34 @@ namespace App.Settings
                     return false;
                 program.ToArray().CopyTo(image, this.layout.GetProgramStart());
                 stream.Write(image, 0, image.Length);
-                byte[] footerBytes = (byte[])this.footer;
-                stream.Write(footerBytes, 0, footerBytes.Length);
-                stream.Flush();
                 return true;
             }
-            catch (Exception)
-            {
+            this.Reset();
+            if (!BinaryIo.Transfer(ref image, stream, true) || BitConverter.ToUInt16(image, 0) != ImageMarker)
                 return false;
-            }
-        }
-
-        /// <summary>
-        /// False when the stream holds no image (too short, or without the marker word).
-        /// </summary>
-        public bool Load(Stream stream)
-        {
-            try
+            this.header.SetSeconds(ImageSize);
+            this.header.SetPos(ImageMarker);
+            this.layout = ImageBytes.FromBytes<DeviceHeader>(image, 2);
+            this.index = ImageBytes.FromBytes<FileIndex>(image, 2 + Marshal.SizeOf(typeof(DeviceHeader)));
+            for (int i = 0; i < this.layout.GetAnchorCount(); i++)
             {
-                this.Reset();
-                byte[] image = new byte[ImageSize];
-                if (!BinaryIo.Transfer(ref image, stream, true) || BitConverter.ToUInt16(image, 0) != ImageMarker)
-                    return false;
-                this.header.SetSeconds(ImageSize);
-                this.header.SetPos(ImageMarker);
-                this.layout = ImageBytes.FromBytes<DeviceHeader>(image, 2);
-                this.index = ImageBytes.FromBytes<FileIndex>(image, 2 + Marshal.SizeOf(typeof(DeviceHeader)));
-                for (int i = 0; i < this.layout.GetAnchorCount(); i++)
+                PackedHeader entry = ImageBytes.FromBytes<PackedHeader>(image, this.layout.GetAnchorStart() + i * Marshal.SizeOf(typeof(PackedHeader)));
+                this.entries.Add(entry);
+                for (int j = 0; this.HasList(entry) && j < entry.GetCategory(); j++)
                 {
-                    PackedHeader entry = ImageBytes.FromBytes<PackedHeader>(image, this.layout.GetAnchorStart() + i * Marshal.SizeOf(typeof(PackedHeader)));
-                    this.entries.Add(entry);
-                    for (int j = 0; this.HasList(entry) && j < entry.GetCategory(); j++)
-                    {
-                        CheckPointLink link = new CheckPointLink();
-                        link.SetAnchorIndex((byte)i);
-                        link.SetIdentifierIndex(image[entry.GetChecksum() + j]);
-                        this.links.Add(link);
-                    }
+                    CheckPointLink link = new CheckPointLink();
+                    link.SetAnchorIndex((byte)i);
+                    link.SetIdentifierIndex(image[entry.GetChecksum() + j]);
+                    this.links.Add(link);
                 }
-                for (int i = 0; i < this.layout.GetHolidayCount(); i++)
-                    this.items.Add(ImageBytes.FromBytes<FileItem>(image, this.layout.GetHolidayStart() + i * Marshal.SizeOf(typeof(FileItem))));
-                for (int i = 0; i < this.layout.GetIdentifierCount(); i++)
-                    this.records.Add(ImageBytes.FromBytes<MacAddress>(image, this.layout.GetIdentifierStart() + i * Marshal.SizeOf(typeof(MacAddress))));
-                for (uint at = this.layout.GetDataStart(); at + Marshal.SizeOf(typeof(FileExtra)) <= this.index.GetDataStart(); at += (uint)Marshal.SizeOf(typeof(FileExtra)))
-                    this.extras.Add(ImageBytes.FromBytes<FileExtra>(image, at));
-                if (!this.trailer.Serialize(new MemoryStream(image, (int)this.layout.GetProgramStart(), ImageSize - (int)this.layout.GetProgramStart()), true))
-                    return false;
-                // The footer is optional: an image without one keeps an empty footer.
-                if (stream.CanSeek && stream.Position < stream.Length)
-                    this.footer.ReadFrom(stream);
-                return true;
             }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
-
-        public bool LoadFile(string path)
-        {
-            try
-            {
-                using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
-                    return this.Load(stream);
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
-
-        public bool SaveFile(string path)
-        {
-            try
-            {
-                using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write))
-                    return this.Save(stream);
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            for (int i = 0; i < this.layout.GetHolidayCount(); i++)
+                this.items.Add(ImageBytes.FromBytes<FileItem>(image, this.layout.GetHolidayStart() + i * Marshal.SizeOf(typeof(FileItem))));
+            for (int i = 0; i < this.layout.GetIdentifierCount(); i++)
+                this.records.Add(ImageBytes.FromBytes<MacAddress>(image, this.layout.GetIdentifierStart() + i * Marshal.SizeOf(typeof(MacAddress))));
+            for (uint at = this.layout.GetDataStart(); at + Marshal.SizeOf(typeof(FileExtra)) <= this.index.GetDataStart(); at += (uint)Marshal.SizeOf(typeof(FileExtra)))
+                this.extras.Add(ImageBytes.FromBytes<FileExtra>(image, at));
+            return this.trailer.Serialize(new MemoryStream(image, (int)this.layout.GetProgramStart(), ImageSize - (int)this.layout.GetProgramStart()), true);
         }
     }
 }
