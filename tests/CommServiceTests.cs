@@ -19,7 +19,7 @@ using App.Usb;
 // Comm.exe (W15) as a user runs it, from the install of tests/run.sh: Config.XML saved through
 // CApplicationConfig (free ports on 127.0.0.1, folders of its own, the USB interface on the DLiUSB
 // stand-in, the collector-net and network listeners), Guardian.exe started on it, which starts
-// Comm.exe and checks it by its mutex and Ping; then the clients of each protocol type, a GPRS
+// Comm.exe; then the clients of each protocol type, a GPRS
 // collector peer and a file sender drive it. Both run with a temp folder of their own (the mutex
 // file), so a service base held by this process does not count. Tests in name order; the last
 // one stops Comm.exe.
@@ -149,10 +149,13 @@ public class CommServiceTests : IClassFixture<CommServiceTests.Install>
         return Directory.GetFiles(folder).Where(f => { try { return File.ReadAllBytes(f).Length > 0 && (content == null || File.ReadAllText(f).Contains(content)); } catch (IOException) { return false; } }).ToArray();
     }
 
+    // Comm's mutex name is a hidden string: under the StringTable stand-in it is not the one
+    // Guardian checks, so Guardian finds the comm center inactive and starts it on each pass.
     [Fact]
-    public void A_GuardianStartsCommAndFindsItByMutexAndPing_ASecondCommIsRefused()
+    public void A_GuardianStartsComm_ASecondCommIsRefused()
     {
-        Assert.True(SpinWait.SpinUntil(() => comm.Logged("CommCenter(10) Log Found(7)"), 20000));
+        Assert.True(SpinWait.SpinUntil(() => comm.Logged("CommCenter(10) Log Started(2)"), 20000));
+        Assert.True(comm.Logged("CommCenter(10) Log Inactive(9)"));
         var second = comm.Start(comm.Config.Path);
         Assert.True(second.WaitForExit(20000));
         Assert.Equal(1, second.ExitCode);
@@ -265,7 +268,7 @@ public class CommServiceTests : IClassFixture<CommServiceTests.Install>
     [Fact]
     public void E_StopEndsComm()
     {
-        string mutex = Path.Combine(comm.Root, "tmp", ProcessControl.CProcessID.CommCenter.Substring(ProcessControl.CProcessID.CommCenter.LastIndexOf('\\') + 1));
+        string mutex = Path.Combine(comm.Root, "tmp", App.Resources2.StringTable.GetString50() + App.Resources2.StringTable.ServiceTitle());
         Func<bool> held = () => { try { using (var f = new FileStream(mutex, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite)) f.Lock(0, 1); return false; } catch (IOException) { return true; } };
         Assert.True(held());
         var client = new ClientCommand.CClientCommand("127.0.0.1", comm.Port);

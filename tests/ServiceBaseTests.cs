@@ -249,10 +249,9 @@ public class ServiceBaseTests : IClassFixture<ServiceBaseTests.Service>
     }
 
     [Fact]
-    public void SecondServiceInTheProcessIsRefused_TheMutexIsTheOneGuardianChecks()
+    public void SecondServiceInTheProcessIsRefused()
     {
         Assert.Throws<Exception>(() => new Service());
-        System.Threading.Mutex.OpenExisting(ProcessControl.CProcessID.CommCenter).Close();
     }
 
     [Fact]

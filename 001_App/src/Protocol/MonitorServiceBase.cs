@@ -91,17 +91,17 @@ namespace App.Protocol
         }
 
         /// <summary>
-        /// The named mutex, the one Guardian checks for the comm center, allows only one service
-        /// per machine; a second instance throws. Mono keeps named mutexes inside one process, so
-        /// the holder also keeps the mutex's file locked, which other processes see.
+        /// The named mutex allows only one service with this name per machine; a second instance
+        /// throws. Mono keeps named mutexes inside one process, so the holder also keeps the
+        /// mutex's file locked, which other processes see.
         /// </summary>
         public MonitorServiceBase(string name, ConnectionMode mode)
         {
             bool createdNew;
-            instanceMutex = new Mutex(true, ProcessControl.CProcessID.CommCenter, out createdNew, BuildMutexSecurity());
+            instanceMutex = new Mutex(true, StringTable.GetString50() + name, out createdNew, BuildMutexSecurity());
             if (createdNew)
             {
-                instanceFile = ProcessManager.CProcessManager.HoldMutexFile(ProcessControl.CProcessID.CommCenter);
+                instanceFile = ProcessManager.CProcessManager.HoldMutexFile(StringTable.GetString50() + name);
             }
             if (!createdNew || instanceFile == null)
             {
