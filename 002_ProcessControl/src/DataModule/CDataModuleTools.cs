@@ -97,19 +97,17 @@ namespace DataModule
                         // connection error and returns false.
                         if (ApplicationConfig.GDB.Host.CompareTo("127.0.0.1") == 0 || ApplicationConfig.GDB.Host.CompareTo("localhost") == 0)
                         {
-                            string LoopbackHost = ApplicationConfig.GDB.Host;
                             Host = System.Net.Dns.GetHostName();
                             IPHostEntry = System.Net.Dns.GetHostEntry(Host);
 
                             // The first address from the DNS lookup is used. On a machine with
                             // IPv6 enabled this may be an IPv6 address rather than an IPv4 one.
                             Host = IPHostEntry.AddressList[0].ToString();
-                            // The resolved IP is written into the shared config for the retry, so
-                            // the recursive call sees a non-loopback host and cannot loop again.
-                            // The loopback host is put back for the calls that follow.
+                            // The resolved IP is written back into the shared config before the
+                            // retry. The recursive call therefore sees a non-loopback host and
+                            // cannot loop again.
                             ApplicationConfig.GDB.Host = Host;
                             Result = OpenDatabase(DataBase);
-                            ApplicationConfig.GDB.Host = LoopbackHost;
                         }
                         else
                         {
@@ -147,6 +145,17 @@ namespace DataModule
             try
             {
                 Host = ApplicationConfig.GDB.Host;
+
+                // Unlike OpenDatabase, loopback is swapped for the machine's first DNS address
+                // before the first attempt, not only after an error. The config is left unchanged
+                // here.
+                if (ApplicationConfig.GDB.Host.CompareTo("127.0.0.1") == 0 || ApplicationConfig.GDB.Host.CompareTo("localhost") == 0)
+                {
+                    Host = System.Net.Dns.GetHostName();
+                    IPHostEntry = System.Net.Dns.GetHostEntry(Host);
+
+                    Host = IPHostEntry.AddressList[0].ToString();
+                }
 
                 String ConnectionString = "DRIVER=" + ApplicationConfig.GDB.Driver + ";" +
                     "SERVER=" + Host + ";" +
