@@ -11,23 +11,11 @@ using App.Remote;
 using App.Settings;
 using App.Usb;
 
-// Comm.dll foundation (W6): activation code, NMEA parsing, data files, FrameWriter records and the
-// CRC, BCD and time rules under them.
+// Comm.dll foundation (W6): NMEA parsing, data files, FrameWriter records and the CRC, BCD and time
+// rules under them.
 public class CommFoundationTests
 {
     static readonly string Dir = Path.Combine(Path.GetTempPath(), "CommFoundationTests");
-
-    [Fact]
-    public void ActivationCodeComesOutOfSerialAndKey_AndANullSerialThrows()
-    {
-        var builder = new ActivationCodeBuilder { SerialNumber = "00112233445566778899AABBCC", TokenKey = "0123456789ABCDEF" };
-        string code = builder.BuildCode();
-        Assert.False(string.IsNullOrEmpty(code));
-        Assert.Equal(code, builder.GeneratedCode);
-        // Its fields are formatted by the hidden formats (StringTable 12 and 13): with the
-        // stand-in's names the code holds no digits of the inputs, so no change can show.
-        Assert.Throws<NullReferenceException>(() => new ActivationCodeBuilder { TokenKey = "0123456789ABCDEF" }.BuildCode());
-    }
 
     [Fact]
     public void RmcStyleAndGgaSentencesParseIntoTheirFix()

@@ -46,7 +46,7 @@ namespace App.Protocol
             registers.Version = 0;
             registers.LengthHigh = 0;
             registers.LengthLow = 0;
-            // The byte fields are cleared before A is set, so the XORs that follow act on bytes
+            // The byte fields are cleared before Value is set, so the XORs that follow act on bytes
             // that overlap the seed in RegisterUnion.
             registers.Value = seed;
             registers.ObjectId = (byte)(registers.ObjectId ^ mask);

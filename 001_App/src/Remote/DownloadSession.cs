@@ -84,8 +84,8 @@ namespace App.Remote {
             return (this.SendCommand(((ushort)(command))));
         }
         /// <summary>
-        /// Field order Year, Month, Day, Hour, Minute, Second is the request layout that HandleSend
-        /// reads back.
+        /// Field order enterprise, reader and server code, then the program, to-program and schedule
+        /// times, is the request layout that HandleSend reads back.
         /// </summary>
         public bool RequestSend(FileRecord record) {
             base.ResetBuffer();
@@ -104,8 +104,8 @@ namespace App.Remote {
                 return false;
         }
         /// <summary>
-        /// Same layout as RequestSend but without Second. HandleSendRaw reads exactly these five
-        /// fields, so the two must change together.
+        /// Same layout as RequestSend but without the schedule time. HandleSendRaw reads exactly
+        /// these five fields, so the two must change together.
         /// </summary>
         private bool RequestSendRaw(FileRecord record) {
             base.ResetBuffer();
@@ -780,7 +780,8 @@ namespace App.Remote {
             base.SendReply();
         }
         /// <summary>
-        /// Reads exactly the five fields RequestSendRaw writes. Second stays at its cleared value.
+        /// Reads exactly the five fields RequestSendRaw writes. The schedule time stays at its
+        /// cleared value.
         /// </summary>
         protected void HandleSendRaw() {
             if (Host != null) {
