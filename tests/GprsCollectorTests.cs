@@ -105,8 +105,7 @@ public class GprsCollectorTests : IDisposable
         // Models other than CollectorGPRS are saved encrypted; the copy is plain.
         byte[] expected = Bytes(header.WriteTo).Concat(Block(0x0100, 1, 2, 3)).Concat(Block(0x0200, 0xC1, 5)).ToArray();
         // The answer to the status query can come before the files are written.
-        for (int i = 0; i < 100 && (!Files(config.PathDownload).Any() || !Files(config.PathDownloadCopy).Any()); i++)
-            Thread.Sleep(50);
+        SpinWait.SpinUntil(() => Files(config.PathDownload).Any() && Files(config.PathDownloadCopy).Any(), 20000);
         string saved = Files(config.PathDownload).Single();
         Assert.True(ProtocolUtilities.DecryptFileInPlace(saved));
         Assert.Equal(expected, File.ReadAllBytes(saved));

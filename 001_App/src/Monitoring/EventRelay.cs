@@ -22,6 +22,7 @@ namespace App.Monitoring
         private Thread thread;
         private bool running;
         private bool suspended;
+        private readonly object pass = new object();
         public EventHandler StateChanged;
         public PackageCallback PackageReceived;
         public List<HandshakeStep> Handshakes = new List<HandshakeStep>();
@@ -37,7 +38,7 @@ namespace App.Monitoring
         public EventHandler GetReceive() { return this.receive; }
         public void SetReceive(EventHandler handler) { this.receive = handler; }
         public bool IsRunning() { return this.running; }
-        public void Suspend() { this.suspended = true; }
+        public void Suspend() { lock (this.pass) { this.suspended = true; } }
         public void Resume() { this.suspended = false; }
 
         /// <summary>
@@ -99,19 +100,25 @@ namespace App.Monitoring
 
         /// <summary>
         /// StateChanged runs on this thread, so the steps are not tried again while a handler
-        /// downloads; a reader that stays found raises nothing more.
+        /// downloads; a reader that stays found raises nothing more. Suspend waits for the steps
+        /// under way, so whoever suspends the watch does not share the interface with it.
         /// </summary>
         private void Watch()
         {
             while (this.running)
             {
-                if (!this.suspended)
+                bool found = false;
+                bool suspended;
+                lock (this.pass)
                 {
-                    bool found = false;
+                    suspended = this.suspended;
                     foreach (HandshakeStep step in this.Handshakes.ToArray())
                     {
-                        found = found || this.source.SetMode(step.Mode, step.Timeout);
+                        found = found || (!suspended && this.source.SetMode(step.Mode, step.Timeout));
                     }
+                }
+                if (!suspended)
+                {
                     this.SetState(found ? IRemoteDevice.StateConnected : IRemoteDevice.StateStarting);
                 }
                 Thread.Sleep(500);

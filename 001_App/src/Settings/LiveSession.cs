@@ -12,8 +12,9 @@ namespace App.Settings
 	/// The live session: the host of the first comm-center client. GetInterface (Connect) borrows
 	/// the interface of a kind from the manager through Factory, FreeInterface (CurrentId) and the
 	/// end of the session give it back through Releaser; ReaderIdentifier (ReadCard) reads the
-	/// header of the reader the borrowed interface has found. Every other command goes to the
-	/// manager. Taking and giving back are announced with the interface's item.
+	/// header of the borrowed interface's reader, after trying its handshake steps when it has
+	/// found none yet. Every other command goes to the manager. Taking and giving back are
+	/// announced with the interface's item.
 	/// </summary>
 	public class LiveSession : DownloadSession.IDownloadSessionHost
 	{
@@ -81,6 +82,15 @@ namespace App.Settings
 			if (this.device == null)
 			{
 				return DownloadSession.DownloadStatus.CM_INTERFACE_NOT_FOUND;
+			}
+			// An interface lent before its watch's first pass has no reader yet: its steps are
+			// tried here, in order, as the watch tries them.
+			foreach (HandshakeStep step in this.device.Connection.Handshakes.ToArray())
+			{
+				if (this.device.Info() != null || this.device.SetMode(step.Mode, step.Timeout))
+				{
+					break;
+				}
 			}
 			return this.device.Info() != null && this.device.Info().TryReadLicense(ref header, 1000) ? DownloadSession.DownloadStatus.CM_SUCCESS : DownloadSession.DownloadStatus.CM_NOT_FOUND;
 		}
