@@ -40,8 +40,7 @@ public class CommServiceTests : IClassFixture<CommServiceTests.Install>
             var config = new ApplicationConfig.CApplicationConfig().Load();
             config.ProgramSchedule.Active = config.CreateReport.Active = config.FileServer.Active = config.ImportDownload.Active = config.Deployer.Active = config.RealTimePatrol.Active = config.ConvertDownloadUpload.Active = config.FileClient.Active = false;
             config.Guardian.StopAndStartProcessWhenConfigChanged = false;
-            // One pass while the tests run: a later one would start Comm again after E's Stop.
-            config.Guardian.TimeVerifyProcess = 600;
+            config.Guardian.TimeVerifyProcess = 3;
             Config = config.CommCenter;
             Config.Active = Config.AutoStart = Config.DownloadCollectorNetEnabled = Config.DownloadNetEnabled = Config.DownloadUSBEnabled = Config.EnableHandshakeGuardusG = true;
             Config.DownloadSerialEnabled = Config.DownloadUSBCableEnabled = Config.DownloadCollectorEnabled = Config.DownloadGPSEnabled = Config.DownloadActiveGuardEnabled = Config.DownloadM8000Enabled = Config.MakeDownloadCopy = false;

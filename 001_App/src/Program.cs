@@ -17,7 +17,7 @@ namespace App
             DownloadManager service;
             try
             {
-                service = new DownloadManager();
+                service = new Service();
             }
             catch (Exception ex)
             {
@@ -42,6 +42,24 @@ namespace App
             service.StopEvent.WaitOne();
             service.Stop();
             Environment.Exit(0);
+        }
+
+        /// <summary>
+        /// A client's Stop runs on its connection's thread and sets the stop event first: Main's
+        /// Stop waits for it, so Main never exits while the first Stop still closes the listeners
+        /// (Mono then hangs in Exit).
+        /// </summary>
+        class Service : DownloadManager
+        {
+            private readonly object stopping = new object();
+
+            public override bool Stop()
+            {
+                lock (this.stopping)
+                {
+                    return base.Stop();
+                }
+            }
         }
     }
 }
