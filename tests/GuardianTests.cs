@@ -98,5 +98,8 @@ public class GuardianTests
 
         Assert.Contains(Log(Code.ProgramSchedule, CProcessLogCode.Finalizing), Events);
         Assert.Contains(Log(Code.FileServer, CProcessLogCode.StartingCheck), Events);
+        // The manager has no way to end its watcher, which would reload the shared config each
+        // time a later test saves Config.XML.
+        ((FileSystemWatcher)typeof(CProcessManager).GetField("WatcherProcessConfig", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(manager)).Dispose();
     }
 }
