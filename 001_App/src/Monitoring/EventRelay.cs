@@ -99,6 +99,19 @@ namespace App.Monitoring
         }
 
         /// <summary>
+        /// Tries the handshake steps in order and stops at the first that finds a reader.
+        /// </summary>
+        public bool TryHandshakes()
+        {
+            bool found = false;
+            foreach (HandshakeStep step in this.Handshakes.ToArray())
+            {
+                found = found || this.source.SetMode(step.Mode, step.Timeout);
+            }
+            return found;
+        }
+
+        /// <summary>
         /// StateChanged runs on this thread, so the steps are not tried again while a handler
         /// downloads; a reader that stays found raises nothing more. Suspend waits for the steps
         /// under way, so whoever suspends the watch does not share the interface with it.
@@ -107,15 +120,12 @@ namespace App.Monitoring
         {
             while (this.running)
             {
-                bool found = false;
+                bool found;
                 bool suspended;
                 lock (this.pass)
                 {
                     suspended = this.suspended;
-                    foreach (HandshakeStep step in this.Handshakes.ToArray())
-                    {
-                        found = found || (!suspended && this.source.SetMode(step.Mode, step.Timeout));
-                    }
+                    found = !suspended && this.TryHandshakes();
                 }
                 if (!suspended)
                 {

@@ -84,13 +84,10 @@ namespace App.Settings
 				return DownloadSession.DownloadStatus.CM_INTERFACE_NOT_FOUND;
 			}
 			// An interface lent before its watch's first pass has no reader yet: its steps are
-			// tried here, in order, as the watch tries them.
-			foreach (HandshakeStep step in this.device.Connection.Handshakes.ToArray())
+			// tried here, as the watch tries them.
+			if (this.device.Info() == null)
 			{
-				if (this.device.Info() != null || this.device.SetMode(step.Mode, step.Timeout))
-				{
-					break;
-				}
+				this.device.Connection.TryHandshakes();
 			}
 			return this.device.Info() != null && this.device.Info().TryReadLicense(ref header, 1000) ? DownloadSession.DownloadStatus.CM_SUCCESS : DownloadSession.DownloadStatus.CM_NOT_FOUND;
 		}
