@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Threading;
 using App.Commands;
 using App.Files;
@@ -25,7 +25,8 @@ namespace App.Monitoring
         private readonly object pass = new object();
         public EventHandler StateChanged;
         public PackageCallback PackageReceived;
-        public List<HandshakeStep> Handshakes = new List<HandshakeStep>();
+        // Added to on the service's thread while the watch already copies it: kept in order of adding.
+        public BlockingCollection<HandshakeStep> Handshakes = new BlockingCollection<HandshakeStep>();
 
         public EventRelay(IMonitor source)
         {
