@@ -374,9 +374,8 @@ namespace App.Commands
                     ProductID.ToString(StringTable.GetString152()), SerialNumber.ToString(StringTable.GetString230()));
             // A missing key makes OpenSubKey return null, and the GetValue below then throws.
             RegistryKey VidPidSerNum = Registry.LocalMachine.OpenSubKey(keyString, false);
-            // The subkey returned here is discarded, so the value below is read from the parent
-            // key.
-            VidPidSerNum.OpenSubKey(keyStringToFind, false);
+            // The value below is read from the device subkey under the port key.
+            VidPidSerNum = VidPidSerNum.OpenSubKey(keyStringToFind, false);
             string regExpression = (string)VidPidSerNum.GetValue(StringTable.PORT_NAME());
             return regExpression;
         }
