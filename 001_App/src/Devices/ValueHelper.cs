@@ -248,16 +248,21 @@ namespace App.Devices {
           }
       }
       /// <summary>
-      /// Walks the selected cells from the last to the first while rows are removed from the source
-      /// table.
+      /// Collects the rows behind the selected cells first, once each, then walks them from the last
+      /// to the first while they are removed from the source table.
       /// </summary>
       public static void MoveSelectedCellRows(DataGridView source, ListBox target) {
           DataRow row = null;
           try {
-              int index = source.SelectedCells.Count;
+              System.Collections.Generic.List<DataRow> rows = new System.Collections.Generic.List<DataRow>();
+              foreach (DataGridViewCell cell in source.SelectedCells) {
+                  row = ((DataTable)source.DataSource).Rows[cell.RowIndex];
+                  if (!rows.Contains(row)) rows.Add(row);
+              }
+              int index = rows.Count;
               while (index > 0) {
                   index--;
-                  row = ((DataTable)source.DataSource).Rows[source.SelectedCells[index].RowIndex];
+                  row = rows[index];
                   if (row != null) {
                       DataTable targetTable = (DataTable)target.DataSource;
                       DataTable sourceTable = (DataTable)source.DataSource;
@@ -1084,9 +1089,9 @@ namespace App.Devices {
               result += StringTable.fn();
               fraction *= 10000;
               digits = ((long)fraction).ToString();
-              // Fraction digits are padded on the right instead, since they follow the separator.
-              if (digits.Length == 1 || digits.Length == 3) {
-                  digits = digits + StringTable.GetString148();
+              // Fraction digits are padded on the left to four digits, so leading zeros are kept.
+              if (digits.Length < 4) {
+                  digits = PadLeftTo(digits, StringTable.GetString148(), 4);
               }
               if (digits.Length >= 2) {
                   result += string.Format(StringTable.fN(), int.Parse(digits.Substring(0, 2)));
@@ -1117,8 +1122,13 @@ namespace App.Devices {
                       result += StringTable.fi();
                   else if (text.Substring(index, 2) == StringTable.fo())
                       result += StringTable.fP();
-                  else
-                      result += HexToInt(text.Substring(index, 2));
+                  else {
+                      int pair = HexToInt(text.Substring(index, 2));
+                      if (result.Length > 0 && (char.IsDigit(result[result.Length - 1]) || result.EndsWith(StringTable.fi())))
+                          result += pair.ToString("00");
+                      else
+                          result += pair;
+                  }
               }
           }
           return result;
