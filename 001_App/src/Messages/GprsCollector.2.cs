@@ -673,8 +673,8 @@ namespace App.Messages
 
                 // Delega o processamento do comando ao proprietario do handle do serviço.
                 IChannelControl.ResponseCode code = OnConnectionRequest(ref connection);
-                // Enabled is not in the reply, although ReadConnection reads it after the port.
-                base.SendResponse(code, new object[] { connection.Apn, connection.UserName, connection.Password, connection.Domain, connection.LocalAddress, connection.RemoteAddress, connection.HostName, connection.Port });
+                // Reply fields in the order ReadConnection reads them, with enabled as a byte after the port.
+                base.SendResponse(code, new object[] { connection.Apn, connection.UserName, connection.Password, connection.Domain, connection.LocalAddress, connection.RemoteAddress, connection.HostName, connection.Port, (byte)(connection.Enabled ? 1 : 0) });
             }
             else
             {
