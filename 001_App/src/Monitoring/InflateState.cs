@@ -195,7 +195,7 @@ namespace App.Monitoring
                     status = flush;
                     stream.J--;
                     stream.bnv += 1L;
-                    stream.boa.checksum = (stream.bnu[stream.i++] & 255) << 24 & -16777216;
+                    stream.boa.checksum = (stream.bnu[stream.i++] & 255L) << 24 & 4278190080L;
                     stream.boa.mode = StateDict3;
                     break;
                 case StateDict3:
