@@ -217,6 +217,7 @@ namespace App.Protocol
         public void SetPassword(int value) { this.password = (uint)value; }
         public bool GetPlayRemoteSignaling() { return this.playRemoteSignaling != 0; }
         public void SetPlayRemoteSignaling(bool value) { this.playRemoteSignaling = (byte)(value ? 1 : 0); }
+        public string GetLanguage() { return this.language; }
         public void SetLanguage(string value) { this.language = value; }
         public void SetChecksum(ushort value) { this.checksum = value; }
 

@@ -232,6 +232,7 @@ namespace App.Protocol
                 // upper-cased user name when this field does not parse.
                 program.ParametersProgram[0].Password = string.Format((IFormatProvider) formatter, StringTable.GetString88(), new object[] { settings.GetPassword() });
                 program.ParametersProgram[0].PlayRemoteSignaling = settings.GetPlayRemoteSignaling().ToString();
+                program.ParametersProgram[0].Language = settings.GetLanguage();
                 program.Interface = this.BuildInterfaceAttributes(settings);
             }
             catch (Exception ex)
