@@ -118,14 +118,14 @@ namespace App.Settings
 		}
 		/// <summary>
 		/// True only while a live session holds a device whose connection kind equals the argument.
-		/// The kinds are compared as they are, without normalizing.
+		/// The kinds are compared after normalizing.
 		/// </summary>
 		protected bool IsConnected(DeviceKind _interface)
 		{
 			bool result = false;
 			if (live != null && live.Device != null && live.Device.Connection != null)
 			{
-				if (live.Device.Connection.Item.Kind == _interface)
+				if (ProtocolUtilities.NormalizeConnectionType(live.Device.Connection.Item.Kind) == ProtocolUtilities.NormalizeConnectionType(_interface))
 				{
 					result = true;
 				}
