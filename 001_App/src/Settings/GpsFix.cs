@@ -21,6 +21,7 @@ namespace App.Settings {
         
         public GpsFix(string sentence) {
             int nextIndex;
+            position = new GeoPoint();
             this.Parse(sentence, out nextIndex);
         }
         
