@@ -482,22 +482,22 @@ namespace App.Settings
     else
     {
      titleOffset = headerSize;
-     // Lengths are char counts cut to a byte, so text over 255 chars wraps. Offsets also wrap once
-     // the total passes 255. Example: title 10 and author 5 put authorOffset at 38 and noteOffset
-     // at 43.
-     titleLength = title != null ? (byte)title.Length : (byte)0;
+     // Lengths are encoded byte counts, with text cut at a character boundary to fit 255 bytes.
+     // Offsets wrap once the total passes 255. Example: title 10 and author 5 put authorOffset at
+     // 38 and noteOffset at 43.
+     titleLength = title != null ? (byte)EncodeField(title).Length : (byte)0;
 
      authorOffset = (byte)(titleOffset + titleLength);
-     authorLength = author != null ? (byte)author.Length : (byte)0;
+     authorLength = author != null ? (byte)EncodeField(author).Length : (byte)0;
 
      noteOffset = (byte)(authorOffset + authorLength);
-     noteLength = note != null ? (byte)note.Length : (byte)0;
+     noteLength = note != null ? (byte)EncodeField(note).Length : (byte)0;
 
      footerOffset = (byte)(noteOffset + noteLength);
-     footerLength = footer != null ? (byte)footer.Length : (byte)0;
+     footerLength = footer != null ? (byte)EncodeField(footer).Length : (byte)0;
 
      summaryOffset = (byte)(footerOffset + footerLength);
-     summaryLength = summary != null ? (byte)summary.Length : (byte)0;
+     summaryLength = summary != null ? (byte)EncodeField(summary).Length : (byte)0;
     }
     if (!BinaryIo.Transfer(ref level, stream, reading))
      throw new Exception(StringTable.GetString1059());
@@ -622,22 +622,21 @@ namespace App.Settings
     }
     else
     {
-     // Only the first char-count bytes of the encoded text are written. If Encoding.Default uses
-     // more bytes than chars, the text is cut and no longer matches its length.
+     // The encoded text is written with the byte count stored as its length.
      if (title != null)
-      stream.Write(Encoding.Default.GetBytes(title), 0, (int)titleLength);
+      stream.Write(EncodeField(title), 0, (int)titleLength);
 
      if (author != null)
-      stream.Write(Encoding.Default.GetBytes(author), 0, (int)authorLength);
+      stream.Write(EncodeField(author), 0, (int)authorLength);
 
      if (note != null)
-      stream.Write(Encoding.Default.GetBytes(note), 0, (int)noteLength);
+      stream.Write(EncodeField(note), 0, (int)noteLength);
 
      if (footer != null)
-      stream.Write(Encoding.Default.GetBytes(footer), 0, (int)footerLength);
+      stream.Write(EncodeField(footer), 0, (int)footerLength);
 
      if (summary != null)
-      stream.Write(Encoding.Default.GetBytes(summary), 0, (int)summaryLength);
+      stream.Write(EncodeField(summary), 0, (int)summaryLength);
 
      result = true;
     }
@@ -647,6 +646,22 @@ namespace App.Settings
     result = kind != 5885;
    }
    return result;
+  }
+
+  private static byte[] EncodeField(string value)
+  {
+   if (value == null)
+    return new byte[0];
+   int count = value.Length;
+   byte[] bytes = Encoding.Default.GetBytes(value);
+   while (bytes.Length > byte.MaxValue)
+   {
+    count--;
+    if (count > 0 && char.IsHighSurrogate(value[count - 1]))
+     count--;
+    bytes = Encoding.Default.GetBytes(value.Substring(0, count));
+   }
+   return bytes;
   }
 
   /// <summary>
