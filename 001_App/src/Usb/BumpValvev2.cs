@@ -404,11 +404,12 @@ namespace App.Usb
             try
             {
                 // The block list is empty after a save, so a first block with fileCount > 0 marks
-                // the second or later file. That file gets a new event code and record. The first
-                // file uses the code set in RunSession.
-                if (blocks.GetBlocks().Count == 0 && fileCount > 0)
+                // the second or later file. That file gets a new event code. The first file uses
+                // the code set in RunSession. Every file gets a new record.
+                if (blocks.GetBlocks().Count == 0)
                 {
-                    progress.Code = EventRelay.NextCode();
+                    if (fileCount > 0)
+                        progress.Code = EventRelay.NextCode();
                     RecordEvent();
                 }
 
