@@ -272,8 +272,9 @@ public abstract class IReader : ReaderBase, IUsbDevice
 		int count = 0;
 		try
 		{
-			while (this.Link().TryReadByte(ref this.receiveBuffer[count++]))
+			while (this.Link().TryReadByte(ref this.receiveBuffer[count]))
 			{
+				count++;
 			}
 			this.responseBuffer.Reset();
 			this.responseBuffer.Write(this.receiveBuffer, count);
@@ -391,7 +392,7 @@ public abstract class IReader : ReaderBase, IUsbDevice
 		int lastPercent = -5;
 		try
 		{
-			// Retries count consecutive failed address attempts. Three in a row end the loop, and
+			// Retries count consecutive failed attempts. Three in a row end the loop, and
 			// the call then succeeds only if every byte arrived.
 			while (done < length && retries < 3)
 			{
@@ -424,6 +425,7 @@ public abstract class IReader : ReaderBase, IUsbDevice
 						// A failed chunk clears the address, so the next pass re-addresses before
 						// reading again.
 						addressed = false;
+						retries++;
 					}
 				}
 				if (!addressed)
@@ -488,8 +490,13 @@ public abstract class IReader : ReaderBase, IUsbDevice
 		try
 		{
 			byte[] array = new byte[(int)length];
-			stream.Read(array, 0, length);
-			result = this.LegacySendBlock((uint)address, array, 0, length, timeout);
+			int read = 0;
+			int count;
+			while (read < length && (count = stream.Read(array, read, length - read)) > 0)
+			{
+				read += count;
+			}
+			result = read == length && this.LegacySendBlock((uint)address, array, 0, length, timeout);
 		}
 		catch (Exception)
 		{
@@ -521,6 +528,7 @@ public abstract class IReader : ReaderBase, IUsbDevice
 					if (this.WriteChunk(data, (ushort)(offset + done), chunk, timeout))
 					{
 						done += (ushort)chunk;
+						retries = 0;
 						if (!tracker.IsInvalid())
 						{
 							tracker.Increment();
@@ -535,6 +543,7 @@ public abstract class IReader : ReaderBase, IUsbDevice
 					else
 					{
 						addressed = false;
+						retries++;
 					}
 				}
 				if (!addressed)
@@ -543,12 +552,7 @@ public abstract class IReader : ReaderBase, IUsbDevice
 					// written, so a retry resumes at the first unacknowledged byte.
 					addressed = this.SendAddress((uint)(address + done), timeout);
 					Thread.Sleep(50);
-					if (addressed)
-					{
-						// Unlike the read loop, a successful address resets the retry count here.
-						retries = 0;
-					}
-					else
+					if (!addressed)
 					{
 						retries++;
 					}
@@ -719,6 +723,7 @@ public abstract class IReader : ReaderBase, IUsbDevice
 				byte chunk = (byte)Math.Min(255, length);
 				length -= chunk;
 				result = this.WriteCommandBytes(data, offset, chunk, timeout);
+				offset += chunk;
 			}
 		}
 		else
@@ -759,6 +764,7 @@ public abstract class IReader : ReaderBase, IUsbDevice
 				byte chunk = (byte)Math.Min(255, length);
 				length -= chunk;
 				result = this.WriteCommandBytesAlt(data, offset, chunk, timeout);
+				offset += chunk;
 			}
 		}
 		else
