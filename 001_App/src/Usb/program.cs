@@ -56,7 +56,8 @@ namespace App.Usb
             ret = new DownloadFile();
             try
             {
-                ret.ReadFrom(stream);
+                if (!ret.ReadFrom(stream))
+                    ret = null;
             }
             catch { ret = null; }
             return ret;
