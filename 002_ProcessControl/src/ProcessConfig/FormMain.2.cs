@@ -202,14 +202,13 @@ namespace ProcessConfig
 
         private void ObjectToInterfaceConfig()
         {
-            // NumericUpDown.Value throws when a stored number is outside the control's Minimum and
-            // Maximum, and ComboBox.SelectedIndex throws for an index outside its items. The empty
-            // catch then stops the fill at that point, so every later control keeps its designer
-            // value.
+            // A stored number outside a NumericUpDown's Minimum and Maximum is clamped into that
+            // range, and a map type outside the combo's items keeps the designer selection. Any
+            // other exception still stops the fill at that point through the empty catch.
             try
             {
                 maskedTextBoxGDBHost.Text = ApplicationConfig.GDB.Host;
-                numericUpDownPortGDB.Value = ApplicationConfig.GDB.Port;
+                SetNumericValue(numericUpDownPortGDB, ApplicationConfig.GDB.Port);
                 textBoxAliasGDB.Text = ApplicationConfig.GDB.Alias;
                 textBoxGDBUser.Text = ApplicationConfig.GDB.User;
                 textBoxGDBDriver.Text = ApplicationConfig.GDB.Driver;
@@ -217,7 +216,7 @@ namespace ProcessConfig
                 checkBoxGDBActive.Checked = ApplicationConfig.GDB.Active;
 
                 maskedTextBoxFileServerHost.Text = ApplicationConfig.FileServer.Host;
-                numericUpDownFileServerServerProcessPort.Value = ApplicationConfig.FileServer.ServerProcessPort;
+                SetNumericValue(numericUpDownFileServerServerProcessPort, ApplicationConfig.FileServer.ServerProcessPort);
                 maskedTextBoxFileServerPath.Text = ApplicationConfig.FileServer.Path;
                 // The AutoStart and Active flags of a service whose tab was removed are always
                 // shown unchecked, whatever is stored.
@@ -238,10 +237,10 @@ namespace ProcessConfig
                 maskedTextBoxFileServerTargetPathXML.Text = ApplicationConfig.FileServer.TargetPathXML;
 
                 maskedTextBoxFileClientHost.Text = ApplicationConfig.FileClient.Host;
-                numericUpDownFileClientServerProcessPort.Value = ApplicationConfig.FileClient.ServerProcessPort;
+                SetNumericValue(numericUpDownFileClientServerProcessPort, ApplicationConfig.FileClient.ServerProcessPort);
                 maskedTextBoxFileClientPath.Text = ApplicationConfig.FileClient.Path;
                 maskedTextBoxFileClientFileServerHost.Text = ApplicationConfig.FileClient.FileServerHost;
-                numericUpDownFileClientFileServerPort.Value = ApplicationConfig.FileClient.FileServerPort;
+                SetNumericValue(numericUpDownFileClientFileServerPort, ApplicationConfig.FileClient.FileServerPort);
                 if ((VisibleOptions & 0x10) > 0)
                 {
                     checkBoxFileClientAutoStart.Checked = ApplicationConfig.FileClient.AutoStart;
@@ -261,8 +260,8 @@ namespace ProcessConfig
 
                 checkBoxRecursiveInsert.Checked = ApplicationConfig.GuardTour.RecursiveInsert;
                 checkBoxShowMessageConfirmationEdit.Checked = ApplicationConfig.GuardTour.ShowMessageConfirmationEdit;
-                numericUpDownMaxRecordsToShowInGrid.Value = ApplicationConfig.GuardTour.MaxRecordsToShowInGrid;
-                numericUpDownMaxRecordsToShowInMenu.Value = ApplicationConfig.GuardTour.MaxRecordsToShowInMenu;
+                SetNumericValue(numericUpDownMaxRecordsToShowInGrid, ApplicationConfig.GuardTour.MaxRecordsToShowInGrid);
+                SetNumericValue(numericUpDownMaxRecordsToShowInMenu, ApplicationConfig.GuardTour.MaxRecordsToShowInMenu);
                 checkBoxOpenReportViewAutomatic.Checked = ApplicationConfig.GuardTour.OpenReportViewAutomatic;
                 checkBoxCloseWaitReportWindowAfterView.Checked = ApplicationConfig.GuardTour.CloseWaitReportWindowAfterView;
                 maskedTextBoxPathReportTargetFile.Text = ApplicationConfig.GuardTour.PathReportTargetFile;
@@ -274,16 +273,16 @@ namespace ProcessConfig
                 radioButtonGuardTourMenuDeskTop.Checked = ApplicationConfig.GuardTour.MenuType == 3;
                 radioButtonGuardTourMenuDataTreeCaption.Checked = ApplicationConfig.GuardTour.MenuType == 4;
 
-                numericUpDownReportSendMaxTrySendEmail.Value = ApplicationConfig.Deployer.MaxTrySendEmail;
-                numericUpDownReportSendMinTimeBetweenTrySendEmail.Value = ApplicationConfig.Deployer.MinTimeBetweenTrySendEmail;
-                numericUpDownReportSendSMTPPort.Value = ApplicationConfig.Deployer.SmtpPort;
+                SetNumericValue(numericUpDownReportSendMaxTrySendEmail, ApplicationConfig.Deployer.MaxTrySendEmail);
+                SetNumericValue(numericUpDownReportSendMinTimeBetweenTrySendEmail, ApplicationConfig.Deployer.MinTimeBetweenTrySendEmail);
+                SetNumericValue(numericUpDownReportSendSMTPPort, ApplicationConfig.Deployer.SmtpPort);
                 maskedTextBoxReportSendPathReportTargetFile.Text = ApplicationConfig.Deployer.PathReportTargetFile;
                 maskedTextBoxReportSendSMTPHost.Text = ApplicationConfig.Deployer.SmtpHost;
                 maskedTextBoxReportSendSMTPUser.Text = ApplicationConfig.Deployer.SmtpUser;
                 maskedTextBoxReportSendSMTPPassword.Text = ApplicationConfig.Deployer.SmtpPassword;
 
                 maskedTextBoxCreateReportHost.Text = ApplicationConfig.CreateReport.Host;
-                numericUpDownCreateReportServerProcessPort.Value = ApplicationConfig.CreateReport.ServerProcessPort;
+                SetNumericValue(numericUpDownCreateReportServerProcessPort, ApplicationConfig.CreateReport.ServerProcessPort);
                 maskedTextBoxCreateReportPath.Text = ApplicationConfig.CreateReport.Path;
                 if ((VisibleOptions & 0x40) > 0)
                 {
@@ -298,7 +297,7 @@ namespace ProcessConfig
                 maskedTextBoxCreateReportPathTargetFile.Text = ApplicationConfig.CreateReport.PathReportTargetFile;
 
                 maskedTextBoxReportSendHost.Text = ApplicationConfig.Deployer.Host;
-                numericUpDownReportSendServerProcessPort.Value = ApplicationConfig.Deployer.ServerProcessPort;
+                SetNumericValue(numericUpDownReportSendServerProcessPort, ApplicationConfig.Deployer.ServerProcessPort);
                 maskedTextBoxReportSendPath.Text = ApplicationConfig.Deployer.Path;
                 if ((VisibleOptions & 0x80) > 0)
                 {
@@ -312,7 +311,7 @@ namespace ProcessConfig
                 }
 
                 maskedTextBoxExportProgramHost.Text = ApplicationConfig.ProgramSchedule.Host;
-                numericUpDownExportProgramServerProcessPort.Value = ApplicationConfig.ProgramSchedule.ServerProcessPort;
+                SetNumericValue(numericUpDownExportProgramServerProcessPort, ApplicationConfig.ProgramSchedule.ServerProcessPort);
                 maskedTextBoxExportProgramPath.Text = ApplicationConfig.ProgramSchedule.Path;
                 if ((VisibleOptions & 0x100) > 0)
                 {
@@ -326,7 +325,7 @@ namespace ProcessConfig
                 }
 
                 maskedTextBoxImportDownloadHost.Text = ApplicationConfig.ImportDownload.Host;
-                numericUpDownImportDownloadServerProcessPort.Value = ApplicationConfig.ImportDownload.ServerProcessPort;
+                SetNumericValue(numericUpDownImportDownloadServerProcessPort, ApplicationConfig.ImportDownload.ServerProcessPort);
                 maskedTextBoxImportDownloadPath.Text = ApplicationConfig.ImportDownload.Path;
                 if ((VisibleOptions & 0x20) > 0)
                 {
@@ -356,7 +355,7 @@ namespace ProcessConfig
                 }
 
                 maskedTextBoxCommCenterHost.Text = ApplicationConfig.CommCenter.Host;
-                numericUpDownCommCenterServerProcessPort.Value = ApplicationConfig.CommCenter.ServerProcessPort;
+                SetNumericValue(numericUpDownCommCenterServerProcessPort, ApplicationConfig.CommCenter.ServerProcessPort);
                 maskedTextBoxCommCenterPath.Text = ApplicationConfig.CommCenter.Path;
                 if ((VisibleOptions & 0x2) > 0)
                 {
@@ -380,14 +379,14 @@ namespace ProcessConfig
                 checkBoxCommCenterDownloadGPSEnabled.Checked = ApplicationConfig.CommCenter.DownloadGPSEnabled;
                 checkBoxCommCenterDownloadActiveGuardEnabled.Checked = ApplicationConfig.CommCenter.DownloadActiveGuardEnabled;
 
-                numericUpDownCommCenterDownloadSerialPort.Value = ApplicationConfig.CommCenter.DownloadSerialPort;
-                numericUpDownCommCenterDownloadNetPort.Value = ApplicationConfig.CommCenter.DownloadNetPort;
-                numericUpDownCommCenterDownloadUSBCablePort.Value = ApplicationConfig.CommCenter.DownloadUSBCablePort;
+                SetNumericValue(numericUpDownCommCenterDownloadSerialPort, ApplicationConfig.CommCenter.DownloadSerialPort);
+                SetNumericValue(numericUpDownCommCenterDownloadNetPort, ApplicationConfig.CommCenter.DownloadNetPort);
+                SetNumericValue(numericUpDownCommCenterDownloadUSBCablePort, ApplicationConfig.CommCenter.DownloadUSBCablePort);
 
                 checkBoxCommCenterDownloadUSBCableAutomaticPort.Checked = ApplicationConfig.CommCenter.DownloadUSBCableAutomaticPort;
-                numericUpDownCommCenterDownloadCollectorNetPort.Value = ApplicationConfig.CommCenter.DownloadCollectorNetPort;
-                numericUpDownCommCenterDownloadGPSPort.Value = ApplicationConfig.CommCenter.DownloadGPSPort;
-                numericUpDownCommCenterDownloadActiveGuardPort.Value = ApplicationConfig.CommCenter.DownloadActiveGuardPort;
+                SetNumericValue(numericUpDownCommCenterDownloadCollectorNetPort, ApplicationConfig.CommCenter.DownloadCollectorNetPort);
+                SetNumericValue(numericUpDownCommCenterDownloadGPSPort, ApplicationConfig.CommCenter.DownloadGPSPort);
+                SetNumericValue(numericUpDownCommCenterDownloadActiveGuardPort, ApplicationConfig.CommCenter.DownloadActiveGuardPort);
                 maskedTextBoxCommCenterPathBackup.Text = ApplicationConfig.CommCenter.PathBackup;
                 maskedTextBoxCommCenterPathDownload.Text = ApplicationConfig.CommCenter.PathDownload;
                 maskedTextBoxCommCenterPathInvalid.Text = ApplicationConfig.CommCenter.PathInvalid;
@@ -402,7 +401,7 @@ namespace ProcessConfig
                 checkBoxCommCenterThePipe.Checked = ApplicationConfig.CommCenter.EnableHandshakeThePipe;
 
                 maskedTextBoxConvertDownloadUploadHost.Text = ApplicationConfig.ConvertDownloadUpload.Host;
-                numericUpDownConvertDownloadUploadServerProcessPort.Value = ApplicationConfig.ConvertDownloadUpload.ServerProcessPort;
+                SetNumericValue(numericUpDownConvertDownloadUploadServerProcessPort, ApplicationConfig.ConvertDownloadUpload.ServerProcessPort);
                 maskedTextBoxConvertDownloadUploadPath.Text = ApplicationConfig.ConvertDownloadUpload.Path;
                 if ((VisibleOptions & 0x4) > 0)
                 {
@@ -422,21 +421,24 @@ namespace ProcessConfig
 
                 // The Guardian flags are loaded without checking bit 0x400, unlike the other
                 // services' start flags.
-                numericUpDownGuardianTimeVerifyProcess.Value = ApplicationConfig.Guardian.TimeVerifyProcess;
+                SetNumericValue(numericUpDownGuardianTimeVerifyProcess, ApplicationConfig.Guardian.TimeVerifyProcess);
                 checkBoxGuardianAutoStart.Checked = ApplicationConfig.Guardian.AutoStart;
                 checkBoxGuardianAutoStartOnSystemStart.Checked = ApplicationConfig.Guardian.AutoStartOnSystemStart;
                 checkBoxGuardianStopAndStartProcessWhenConfigChanged.Checked = ApplicationConfig.Guardian.StopAndStartProcessWhenConfigChanged;
 
-                numericUpDownRealTimePatrolServerProcessPort.Value = ApplicationConfig.RealTimePatrol.ServerProcessPort;
-                numericUpDownRealTimePatrolTimeToCheckNewEvent.Value = ApplicationConfig.RealTimePatrol.TimeToCheckNewEvent;
-                numericUpDownRealTimePatrolTimeToReloadPatrol.Value = ApplicationConfig.RealTimePatrol.TimeToReloadPatrol;
-                numericUpDownRealTimePatrolTolerance.Value = ApplicationConfig.RealTimePatrol.Tolerance;
+                SetNumericValue(numericUpDownRealTimePatrolServerProcessPort, ApplicationConfig.RealTimePatrol.ServerProcessPort);
+                SetNumericValue(numericUpDownRealTimePatrolTimeToCheckNewEvent, ApplicationConfig.RealTimePatrol.TimeToCheckNewEvent);
+                SetNumericValue(numericUpDownRealTimePatrolTimeToReloadPatrol, ApplicationConfig.RealTimePatrol.TimeToReloadPatrol);
+                SetNumericValue(numericUpDownRealTimePatrolTolerance, ApplicationConfig.RealTimePatrol.Tolerance);
 
                 textBoxMapKey.Text = ApplicationConfig.Map.Key;
-                numericUpDownMapZoom.Value = ApplicationConfig.Map.Zoom;
+                SetNumericValue(numericUpDownMapZoom, ApplicationConfig.Map.Zoom);
                 // The map type is used directly as a list position, so the stored numbering must
                 // match the order of the combo items.
-                comboBoxMapType.SelectedIndex = ApplicationConfig.Map.Type;
+                if (ApplicationConfig.Map.Type >= 0 && ApplicationConfig.Map.Type < comboBoxMapType.Items.Count)
+                {
+                    comboBoxMapType.SelectedIndex = ApplicationConfig.Map.Type;
+                }
                 checkBoxMapEnableZoom.Checked = ApplicationConfig.Map.EnableZoom;
                 checkBoxMapEnableFind.Checked = ApplicationConfig.Map.EnableFind;
                 checkBoxMapEnableOverView.Checked = ApplicationConfig.Map.EnableOverView;
@@ -461,6 +463,11 @@ namespace ProcessConfig
             catch
             {
             }
+        }
+
+        private static void SetNumericValue(NumericUpDown control, decimal value)
+        {
+            control.Value = Math.Max(control.Minimum, Math.Min(control.Maximum, value));
         }
     }
 }
