@@ -122,6 +122,8 @@ namespace ProcessConfig
                 MessageBox.Show(Resources.GetString("CannotCheckFileConfig"), Resources.GetString("Attention"));
             }
             ObjectToInterfaceConfig();
+            // A fresh load shows the stored values; nothing in the two controls counts as an edit.
+            shownTimeVerifyProcess = shownHistoricRecordLimit = null;
             EnableOrDisableControls();
         }
 

@@ -15,6 +15,9 @@ namespace ProcessConfig
 {
     public partial class FormMain : FormDefault
     {
+        // Values last written into the two numeric controls by EnableOrDisableControls.
+        private decimal? shownTimeVerifyProcess;
+        private decimal? shownHistoricRecordLimit;
         /// <summary>
         /// Copies every control value into ApplicationConfig. It only fills the object; writing it
         /// out happens elsewhere. It can throw on the numeric conversions, leaving the object
@@ -255,19 +258,29 @@ namespace ProcessConfig
             // The stored value is raised to Minimum first, so a low value in the loaded config
             // cannot break the form. For example, with Minimum 5 a stored 0 becomes 5, both in the
             // config and in the control.
+            if (this.shownTimeVerifyProcess.HasValue && this.numericUpDownGuardianTimeVerifyProcess.Value != this.shownTimeVerifyProcess.Value)
+            {
+                this.ApplicationConfig.GuardTourManager.TimeVerifyProcess = (int)this.numericUpDownGuardianTimeVerifyProcess.Value;
+            }
             if (this.ApplicationConfig.GuardTourManager.TimeVerifyProcess < numericUpDownGuardianTimeVerifyProcess.Minimum)
             {
                 this.ApplicationConfig.GuardTourManager.TimeVerifyProcess = (int)numericUpDownGuardianTimeVerifyProcess.Minimum;
             }
 
             this.numericUpDownGuardianTimeVerifyProcess.Value = this.ApplicationConfig.GuardTourManager.TimeVerifyProcess;
+            this.shownTimeVerifyProcess = this.numericUpDownGuardianTimeVerifyProcess.Value;
 
             // Same clamp as above, for the same reason, applied to the historic record limit.
+            if (this.shownHistoricRecordLimit.HasValue && this.numericUpDownGuardTourManagerHistoricRecordLimit.Value != this.shownHistoricRecordLimit.Value)
+            {
+                this.ApplicationConfig.GuardTourManager.HistoricRecordLimit = (int)this.numericUpDownGuardTourManagerHistoricRecordLimit.Value;
+            }
             if (this.ApplicationConfig.GuardTourManager.HistoricRecordLimit < numericUpDownGuardTourManagerHistoricRecordLimit.Minimum)
             {
                 this.ApplicationConfig.GuardTourManager.HistoricRecordLimit = (int)numericUpDownGuardTourManagerHistoricRecordLimit.Minimum;
             }
             this.numericUpDownGuardTourManagerHistoricRecordLimit.Value = this.ApplicationConfig.GuardTourManager.HistoricRecordLimit;
+            this.shownHistoricRecordLimit = this.numericUpDownGuardTourManagerHistoricRecordLimit.Value;
             this.panelCommCenterDownloadSerialCOM.Enabled = this.checkBoxCommCenterDownloadSerialEnabled.Checked;
             this.checkBoxCommCenterDownloadUSBCableAutomaticPort.Enabled = this.checkBoxCommCenterDownloadUSBCableEnabled.Checked;
             // The manual COM panel is usable only when the USB cable download is on and automatic
