@@ -630,6 +630,7 @@ namespace ApplicationConfig
                 }
                 catch (Exception err)
                 {
+                    if (xw != null) xw.Close();
                     ErrorLog.Write(err, false);
                     ApplicationConfig = LoadDefault();
                 }

@@ -447,6 +447,7 @@ namespace ApplicationConfig
                 }
                 catch (System.Exception vError)
                 {
+                    if (vStream != null) vStream.Close();
                     CApplicationLog.Write(vError, false);
                     // A read failure falls back to defaults on this same instance instead of
                     // propagating the error.
