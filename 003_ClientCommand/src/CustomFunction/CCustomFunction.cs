@@ -514,18 +514,26 @@ namespace CustomFunction
             {
                 DataTable listBoxSourceDataTable, listBoxTargetDataTable;
 
-                // Walks the selected cells from last to first, so removing rows does not shift the
-                // indexes still to visit. A row with several selected cells is visited more than
-                // once.
-                int i = DataGridSource.SelectedCells.Count;
+                // Collects the rows behind the selected cells first, once each, then walks them
+                // from last to first, so removing rows does not disturb the rows still to visit.
+                List<DataRow> selRows = new List<DataRow>();
+                foreach (DataGridViewCell selCell in DataGridSource.SelectedCells)
+                {
+                    // The grid row index is used directly as a table row index. This assumes the
+                    // grid view is neither sorted nor filtered.
+                    DataRow selRow = ((DataTable)DataGridSource.DataSource).Rows[selCell.RowIndex];
+                    if (!selRows.Contains(selRow))
+                    {
+                        selRows.Add(selRow);
+                    }
+                }
+                int i = selRows.Count;
 
                 while (i > 0)
                 {
                     i--;
 
-                    // The grid row index is used directly as a table row index. This assumes the
-                    // grid view is neither sorted nor filtered.
-                    curDataRow = ((DataTable)DataGridSource.DataSource).Rows[DataGridSource.SelectedCells[i].RowIndex];
+                    curDataRow = selRows[i];
 
                     if (curDataRow != null)
                     {
@@ -1906,7 +1914,7 @@ namespace CustomFunction
                     // above 255, and the catch then returns only the text built up to that point.
                     if (Character < 32 || Character > 126)
                     {
-                        strRetorno = strRetorno + "&#x" + Convert.ToByte(Character) + ";";
+                        strRetorno = strRetorno + "&#x" + Convert.ToByte(Character).ToString("X") + ";";
                     }
                     else
                     {
@@ -2019,7 +2027,7 @@ namespace CustomFunction
 
                 decimalDecimalPosition = deximalIntPosition - decimalPosition;
 
-                if (decimalDecimalPosition < 0)
+                if (deximalIntPosition < 0)
                 {
                     strRetorno = strRetorno + "70";
                     decimalDecimalPosition = decimalDecimalPosition * -1;
@@ -2070,11 +2078,11 @@ namespace CustomFunction
                 ///Decimal
                 decimalPosition = decimalPosition * 10000;
                 strValue = ((Int64)(decimalPosition)).ToString();
-                if (strValue.Length == 1 || strValue.Length == 3)
+                if (strValue.Length < 4)
                 {
-                    // The fraction is padded on the right, not the left, because it is digits
-                    // after the point. Example: 5 becomes "50".
-                    strValue = strValue + "0";
+                    // The fraction counts ten-thousandths, so it is padded on the left to four
+                    // digits. Example: 5 becomes "0005".
+                    strValue = strValue.PadLeft(4, '0');
                 }
                 ///graus
 
@@ -2106,7 +2114,7 @@ namespace CustomFunction
             // Reverses ConvertCoordinateToIdentifier(Latitude, Longitude). The input must start
             // with "F2". Each following two-character pair is read as one token: "70" becomes "-",
             // "71" (positive) adds nothing, "72" becomes ".", "73" becomes ",", and any other pair
-            // is written as the decimal value of its hex byte. A null, short or other-prefixed
+            // is written as the two-digit decimal value of its hex byte. A null, short or other-prefixed
             // input returns "".
             string strRetorno = "";
             int i = 0;
@@ -2135,7 +2143,7 @@ namespace CustomFunction
                     }
                     else
                     {
-                        strRetorno = strRetorno + CCustomFunction.HexaStringToInt(Value.Substring(i, 2)).ToString();
+                        strRetorno = strRetorno + CCustomFunction.HexaStringToInt(Value.Substring(i, 2)).ToString("00");
                     }
                     i = i + 2;
                 }
