@@ -371,7 +371,7 @@ namespace DataModule
 
         /// <summary>
         /// Runs any statement, including UPDATE, and returns CError.NoError or CError.SqlInsert.
-        /// ExecuteReader is used and the reader it returns is never closed. Errors go into
+        /// ExecuteReader is used and the reader it returns is closed at once. Errors go into
         /// CErrorList, and every row of a multi-row ODBC error is recorded.
         /// </summary>
         public static int QueryInsert(string Sql)
@@ -382,7 +382,7 @@ namespace DataModule
             try
             {
                 Comand = new OdbcCommand(Sql, Connection);
-                Comand.ExecuteReader();
+                Comand.ExecuteReader().Close();
             }
             catch (OdbcException Exception)
             {

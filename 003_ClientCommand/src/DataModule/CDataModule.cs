@@ -260,7 +260,7 @@ namespace DataModule
             OdbcCommand cmd = new OdbcCommand(Sql, Connection);
             try
             {
-                OdbcDataReader rs = cmd.ExecuteReader();
+                using (OdbcDataReader rs = cmd.ExecuteReader())
                 if (rs.Read())
                 {
                     // The first column of the first row is taken as the count. With no row the
@@ -322,7 +322,7 @@ namespace DataModule
             try 
             {
                 OdbcCommand cmd = new OdbcCommand(Sql, Connection);
-                OdbcDataReader rs = cmd.ExecuteReader();
+                using (OdbcDataReader rs = cmd.ExecuteReader())
                 if (rs.Read())
                 {
                     // A "0" is put in front so that a null or empty maximum, as on an empty table,
@@ -385,7 +385,7 @@ namespace DataModule
                 cmd = new OdbcCommand(Sql, Connection);
                 // The command is run through ExecuteReader even for an insert. The reader is not
                 // kept, and success is judged only by the absence of an exception.
-                cmd.ExecuteReader();
+                cmd.ExecuteReader().Close();
             }
             catch (OdbcException exc)
             {
@@ -417,6 +417,7 @@ namespace DataModule
             }
             catch
             {
+                Ret = CError.SqlInsert;
                 CheckConnectionError();
                 // Reconecta e Re-executa Query
                 // Se Reconexão falhar, não executa
@@ -439,7 +440,7 @@ namespace DataModule
             try
             {
                 cmd = new OdbcCommand(Sql, Connection);
-                cmd.ExecuteReader();
+                cmd.ExecuteReader().Close();
             }
             catch (OdbcException exc)
             {
@@ -469,6 +470,7 @@ namespace DataModule
             }
             catch
             {
+                Ret = CError.SqlDelete ;
                 CheckConnectionError();
                 // Reconecta e Re-executa Query
                 // Se Reconexão falhar, não executa
@@ -516,6 +518,7 @@ namespace DataModule
             {
                 cmd = new OdbcCommand(Sql, Connection);
                 rs = cmd.ExecuteReader();
+                rs.Close();
                 // RecordsAffected comes from the reader. The short overload throws this value
                 // away.
                 RecordsAffected = rs.RecordsAffected ;
@@ -553,6 +556,7 @@ namespace DataModule
             }
             catch
             {
+                Ret = CError.SqlUpdate  ;
                 CheckConnectionError();
                 // Reconecta e Re-executa Query
                 // Se Reconexão falhar, não executa
