@@ -104,10 +104,18 @@ namespace DataModule
                             // IPv6 enabled this may be an IPv6 address rather than an IPv4 one.
                             Host = IPHostEntry.AddressList[0].ToString();
                             // The resolved IP is written back into the shared config before the
-                            // retry. The recursive call therefore sees a non-loopback host and
+                            // retry. The retry runs only for a non-loopback address, so it
                             // cannot loop again.
                             ApplicationConfig.GDB.Host = Host;
-                            Result = OpenDatabase(DataBase);
+                            if (Host.CompareTo("127.0.0.1") == 0)
+                            {
+                                CErrorList.Add(CError.DataBaseConnection, GetErrorMessage(CError.DataBaseConnection), OdbcException.ErrorCode, OdbcException.Message);
+                                Result = false;
+                            }
+                            else
+                            {
+                                Result = OpenDatabase(DataBase);
+                            }
                         }
                         else
                         {

@@ -54,7 +54,8 @@ namespace DataModule
 			{
 				// Only this error code on a loopback host triggers a retry. Host is overwritten
 				// with the first address the machine name resolves to, and the method calls itself
-				// with that value. The change to Host persists after the call returns.
+				// with that value unless it is the loopback address again. The change to Host
+				// persists after the call returns.
 				if ( vError.ErrorCode == -2146232009 )
 				{
 					if (Host.CompareTo("127.0.0.1") == 0 || Host.CompareTo("localhost") == 0 )
@@ -63,7 +64,15 @@ namespace DataModule
 						vHostIP = Dns.GetHostEntry( Host );
 
 						Host = vHostIP.AddressList[0].ToString();
-						vReturn=OpenDatabase();
+						if (Host.CompareTo("127.0.0.1") == 0)
+						{
+							CErrorList.Add( CError.CannotConnectToDataBase , vError.Message , vError.ErrorCode , vError.Message);
+							vReturn = false;
+						}
+						else
+						{
+							vReturn=OpenDatabase();
+						}
 					}					
 					else
 					{
