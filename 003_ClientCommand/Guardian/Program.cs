@@ -35,8 +35,8 @@ namespace GuardianService
         }
 
         /// <summary>
-        /// The watched services are stopped with the Stop command first. The thread is suspended by
-        /// Stop, so the process ends with Environment.Exit.
+        /// The watched services are stopped with the Stop command first. The thread ends only after
+        /// its pass, so the process ends with Environment.Exit.
         /// </summary>
         static void Finish()
         {

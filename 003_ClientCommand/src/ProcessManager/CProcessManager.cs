@@ -79,10 +79,8 @@ namespace ProcessManager
 
         public void Stop()
         {
-            // DoTerminate is set before the thread is suspended. Once suspended, the loop cannot
-            // reach the end that clears IsRunning.
+            // DoTerminate is set so the loop ends after its current pass and clears IsRunning.
             DoTerminate = true;
-            ThreadProcess.Suspend();
         }
 
         /// <summary>
@@ -681,7 +679,12 @@ namespace ProcessManager
                     {
                         System.Threading.Thread.Sleep(1000);
                         DataModule.CDataModuleControl.LoadConfig();
-                        ApplicationConfig = DataModule.CDataModuleControl.GetApplicationConfig();
+                        // As a service, the loop stops the programs with the old configuration
+                        // and then takes the new one itself.
+                        if (!AsService)
+                        {
+                            ApplicationConfig = DataModule.CDataModuleControl.GetApplicationConfig();
+                        }
                         SetStatus((int)ProcessControl.CInterfaceApplicationCode.Guardian, GSProcessStatus.Reload);
                     }
                     finally
