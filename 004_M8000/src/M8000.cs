@@ -550,7 +550,7 @@ namespace M8000
 					}
 
 				}
-				else if (ObjectType.ObjTst(f1, "D0", false) == 0 | ObjectType.ObjTst(f1, "D5", false) == 0)
+				else if (ObjectType.ObjTst(Conversion.Hex(i_Paso), "D0", false) == 0 | ObjectType.ObjTst(Conversion.Hex(i_Paso), "D5", false) == 0)
 				{
 					Battery = "Change Battery";
 				}
