@@ -54,6 +54,7 @@ public class ConfigWindowTests
             Get<MaskedTextBox>(form, "maskedTextBoxReportSendSMTPHost").Text = "smtp.localhost";
             Get<NumericUpDown>(form, "numericUpDownReportSendSMTPPort").Value = 587;
             Get<CheckBox>(form, "checkBoxCommCenterSetGuardusClock").Checked = false;
+            Get<NumericUpDown>(form, "numericUpDownGuardTourManagerHistoricRecordLimit").Value = 1234;
             Get<CheckBox>(form, "checkBoxCommCenterActive").Checked = false;
             Assert.False(Get<CheckBox>(form, "checkBoxCommCenterAutoStart").Enabled);
             Click(form, "buttonSaveConfig_Click");
@@ -63,8 +64,23 @@ public class ConfigWindowTests
         Assert.Equal(587, config.Deployer.SmtpPort);
         Assert.False(config.CommCenter.SetGuardusClock);
         Assert.False(config.CommCenter.Active);
+        Assert.Equal(1234, config.GuardTourManager.HistoricRecordLimit);
         using (var form = new FormMain(AllTabsButDataBase))
             Assert.Equal("smtp.localhost", Get<MaskedTextBox>(form, "maskedTextBoxReportSendSMTPHost").Text);
+    }
+
+    [Fact]
+    public void AStoredNumberOutsideItsFieldIsShownAtTheLimit_AndTheFieldsAfterItAreStillFilled()
+    {
+        var config = new CApplicationConfig().Load();
+        config.GuardTour.MaxRecordsToShowInGrid = 20000;
+        config.Deployer.SmtpHost = "mail.localhost";
+        config.Save();
+        using (var form = Open(AllTabsButDataBase))
+        {
+            Assert.Equal(10000, Get<NumericUpDown>(form, "numericUpDownMaxRecordsToShowInGrid").Value);
+            Assert.Equal("mail.localhost", Get<MaskedTextBox>(form, "maskedTextBoxReportSendSMTPHost").Text);
+        }
     }
 
     [Fact]

@@ -32,7 +32,7 @@ public class ConvertersTests
         ProgramSettings p = f.GetProgramSettings();
         return f.GetEventTable().Select(e => (object)(e.GetCode() + e.GetDescription() + e.GetUnit())).Concat(new object[] { p.GetSerial(), p.GetHost(),
             p.GetPort(), p.GetReceiveTimeout(), p.GetSendTimeout(), p.GetRecordsToSend(), p.GetTimeToCheck(), p.GetVolume(), p.GetNtpServerEnabled(),
-            p.GetNtpServerAddress(), p.GetNtpServerPort(), p.GetTimeZoneOffset(), p.GetUserName(), p.GetPassword(), p.GetPlayRemoteSignaling() }).ToArray();
+            p.GetNtpServerAddress(), p.GetNtpServerPort(), p.GetTimeZoneOffset(), p.GetUserName(), p.GetPassword(), p.GetPlayRemoteSignaling(), p.GetLanguage() }).ToArray();
     }
 
     [Fact]
@@ -53,6 +53,7 @@ public class ConvertersTests
         s.SetSerial(Serial(99, 0xABCD)); s.SetHost("localhost"); s.SetPort(5120); s.SetReceiveTimeout(15000); s.SetSendTimeout(15000);
         s.SetRecordsToSend(1); s.SetTimeToCheck(5); s.SetVolume(50); s.SetNtpServerEnabled(true); s.SetNtpServerAddress("ntp.local");
         s.SetNtpServerPort(123); s.SetUserName("guard"); s.SetPassword((int)ValueHelper.ComputeCrc32(Encoding.Default.GetBytes("GUARD"))); s.SetPlayRemoteSignaling(true);
+        s.SetLanguage("pt");
         DownloadFile footer = file.GetFooter();
         footer.InterfaceCode = 3;
         DataHeader header = footer.GuardusId;

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 using App.Commands;
+using App.Devices;
 using App.Hardware;
 using App.Messages;
 using App.Monitoring;
@@ -94,6 +95,8 @@ public class GprsCollectorTests : IDisposable
         string programFile = Path.Combine(config.PathProgram, StringTable.JF());
         File.WriteAllBytes(programFile, Bytes(w => { record.WriteTo(w); w.Write(program, program.Length); }));
 
+        var events = new List<CollectorDevice>();
+        link.StateChanged = (s, e) => { object item = ((ValueEventArgs)e).Values[0]; if (item is CollectorDevice) lock (events) events.Add((CollectorDevice)item); };
         var peer = Peer();
         Assert.True(peer.WriteDataHeader(header));
         Assert.True(peer.WriteData(0x0100, new byte[] { 1, 2, 3 }, 0, 3));
@@ -110,6 +113,11 @@ public class GprsCollectorTests : IDisposable
         Assert.True(ProtocolUtilities.DecryptFileInPlace(saved));
         Assert.Equal(expected, File.ReadAllBytes(saved));
         Assert.Equal(expected, File.ReadAllBytes(Files(config.PathDownloadCopy).Single()));
+        // The first file's saved event carries the session's event code and the reader's serial.
+        Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(d => d.GetStatus() == ReaderStatus.Saved); }, 5000));
+        CollectorDevice done = events.First(d => d.GetStatus() == ReaderStatus.Saved);
+        Assert.NotEqual(0, done.GetCode());
+        Assert.Equal(header.GetSerial().ToString(), done.GetSerial().ToString());
 
         // After the end of transmission the server sends the program: header, data, status query.
         var received = new List<byte>();
