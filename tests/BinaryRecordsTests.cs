@@ -12,7 +12,7 @@ using App.Remote;
 using App.Settings;
 using App.Usb;
 
-// Comm.dll binary records (W7): the data blocks and their checks, the modem profile record, the
+// Comm.dll binary records: the data blocks and their checks, the modem profile record, the
 // M8000 archive entry, the ThePipe batch file and the download-file footer.
 public class BinaryRecordsTests
 {

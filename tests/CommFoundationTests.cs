@@ -11,7 +11,7 @@ using App.Remote;
 using App.Settings;
 using App.Usb;
 
-// Comm.dll foundation (W6): NMEA parsing, data files, FrameWriter records and the CRC, BCD and time
+// Comm.dll foundation: NMEA parsing, data files, FrameWriter records and the CRC, BCD and time
 // rules under them.
 public class CommFoundationTests
 {

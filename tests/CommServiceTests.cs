@@ -16,7 +16,7 @@ using App.Remote;
 using App.Settings;
 using App.Usb;
 
-// Comm.exe (W15) as a user runs it, from the install of tests/run.sh: Config.XML saved through
+// Comm.exe as a user runs it, from the install of tests/run.sh: Config.XML saved through
 // CApplicationConfig (free ports on 127.0.0.1, folders of its own, the USB interface on the DLiUSB
 // stand-in, the collector-net and network listeners), Guardian.exe started on it, which starts
 // Comm.exe; then the clients of each protocol type, a GPRS

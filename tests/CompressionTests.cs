@@ -7,7 +7,7 @@ using App.Files;
 using App.Monitoring;
 using App.Usb;
 
-// Compression (W14): StreamCompressor's zlib files and the inflate port under them (InflateReader).
+// Compression: StreamCompressor's zlib files and the inflate port under them (InflateReader).
 public class CompressionTests
 {
     static readonly string Dir = Path.Combine(Path.GetTempPath(), "CompressionTests");

@@ -1,6 +1,6 @@
 using Xunit;
 
-// CF1: Config.exe -i -t<mask> sets each service's Active flag in Config.XML by the mask bits.
+// Config.exe -i -t<mask> sets each service's Active flag in Config.XML by the mask bits.
 public class ConfigProgramTests
 {
     static ApplicationConfig.CApplicationConfig Run(string mask)

@@ -7,7 +7,7 @@ using Xunit;
 using ApplicationConfig;
 using ProcessConfig;
 
-// Config.exe's window (CF2-CF4), driven through FormMain's own controls and handlers.
+// Config.exe's window, driven through FormMain's own controls and handlers.
 public class ConfigWindowTests
 {
     const uint AllTabsButDataBase = 0xFFF;

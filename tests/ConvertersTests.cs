@@ -11,7 +11,7 @@ using App.Settings;
 using App.Usb;
 using Priteren.Data.Xml;
 
-// The other converters (W9): the download file (GuardusFile) and the reader (Device) to and from
+// The other converters: the download file (GuardusFile) and the reader (Device) to and from
 // XML, and ActiveGuard packets to XML. With the StringTable stand-in the hidden formats write
 // their accessor names into the number fields, and a saved footer is not found again.
 public class ConvertersTests

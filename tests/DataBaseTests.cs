@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using Xunit;
 using DataModule;
 
-// Config.exe's database check (CF5), run as CheckDataBase runs it, against the MariaDB server that
+// Config.exe's database check, run as CheckDataBase runs it, against the MariaDB server that
 // .ci/mariadb starts on 127.0.0.1 (root, password "guardtour"), on a test-only database.
 public class DataBaseTests
 {

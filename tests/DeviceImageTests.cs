@@ -8,7 +8,7 @@ using App.Remote;
 using App.Settings;
 using Priteren.Data.Xml;
 
-// The "Data" XML and the device image (W8): GuardusDataConverter both ways, the image layout and
+// The "Data" XML and the device image: GuardusDataConverter both ways, the image layout and
 // the patrol times it marks.
 public class DeviceImageTests
 {

@@ -1,4 +1,4 @@
-// Comm.dll download interfaces (W13): the serial reader on a pty pair (socat) with a simulated reader on
+// Comm.dll download interfaces: the serial reader on a pty pair (socat) with a simulated reader on
 // the other end, the collector drive (a folder the drive scan is pointed at), the M8000 link on the
 // Connector stand-in.
 using System;

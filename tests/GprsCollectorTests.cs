@@ -16,7 +16,7 @@ using App.Resources2;
 using App.Settings;
 using App.Usb;
 
-// GPRS collector download over TCP (W11): CollectorNetLink started on 127.0.0.1 with the config's
+// GPRS collector download over TCP: CollectorNetLink started on 127.0.0.1 with the config's
 // paths, the project's own GprsCollector as the device-side peer, and the frame rules of
 // MessageBuffer. Each test has its own folders: a third same-name file in one folder would hang
 // BuildUniqueFilePath under the StringTable stand-in.

@@ -16,7 +16,7 @@ using App.Usb;
 using Status = App.Remote.DownloadSession.DownloadStatus;
 using DataTransferProtocol;
 
-// Comm.dll service base (W10): the control protocol's frames as Connection speaks them, against
+// Comm.dll service base: the control protocol's frames as Connection speaks them, against
 // 003's CDataTransferProtocol (the client side of Guardian) and raw frames; a MonitorServiceBase
 // driven as DownloadManager drives it, its control server on 127.0.0.1, and the clients of each
 // protocol type: 003's CClientCommand (control), Session (event stream), DownloadSession

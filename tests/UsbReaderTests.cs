@@ -11,7 +11,7 @@ using App.Protocol;
 using App.Settings;
 using App.Usb;
 
-// The USB reader download (W12) on the DLiUSB.dll stand-in (stubs/DLiUSB: an interface whose date
+// The USB reader download on the DLiUSB.dll stand-in (stubs/DLiUSB: an interface whose date
 // is DLIUSB_DEVICE, holding the reader DLIUSB_READER), and IReader's command protocol on a
 // scripted link.
 public class UsbReaderTests
