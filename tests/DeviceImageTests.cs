@@ -109,8 +109,8 @@ public class DeviceImageTests
         var entry = new PackedHeader();
         entry.SetLevel(level);
         entry.SetIdentifier(minute);
-        entry.SetVisible(list);
-        entry.SetLocked(last);
+        entry.SetLocked(list);
+        entry.SetLinked(last);
         entry.SetCategory(count);
         entry.SetChecksum(list ? (ushort)0 : (ushort)0xFFFF);
         return entry;

@@ -104,7 +104,7 @@ namespace App.Remote
             return (Convert.ToBoolean(this.bits[linkSection]));
         }
 
-        public void SetLocked(bool value)
+        public void SetLinked(bool value)
         {
             this.bits[linkSection] = (value ? 1 : 0);
         }
@@ -115,7 +115,7 @@ namespace App.Remote
             return (Convert.ToBoolean(this.bits[lockedSection]));
         }
 
-        public void SetVisible(bool value)
+        public void SetLocked(bool value)
         {
             this.bits[lockedSection] = (value ? 1 : 0);
         }
@@ -144,7 +144,7 @@ namespace App.Remote
         }
 
         /// <summary>
-        /// The link bit (SetLocked) marks the last entry of a patrol circuit.
+        /// The link bit (SetLinked) marks the last entry of a patrol circuit.
         /// </summary>
         public bool IsActive()
         {

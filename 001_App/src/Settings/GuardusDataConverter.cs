@@ -438,14 +438,14 @@ namespace App.Settings
                     iDiaSemanaHoraIntervalo = (ushort)((endTime - beginTime) / patrolNumbers);
 
                 // With no maximum duration, the circuit is stored as exactly two entries: an
-                // unlocked start entry and a locked end entry. The end entry carries the patrol
+                // unlinked start entry and a linked end entry. The end entry carries the patrol
                 // count in Category, and BuildPatrolCircuit reads it back from there.
                 if (maxDuration == 0)
                 {
                     PackedHeader structAncora = new PackedHeader();
                     structAncora.SetMode(Channel.Normal);
+                    structAncora.SetLinked(false);
                     structAncora.SetLocked(false);
-                    structAncora.SetVisible(false);
                     structAncora.SetLevel(circuitType);
                     structAncora.SetRelay(false);
                     structAncora.SetIdentifier((ushort)(beginTime % tempo));
@@ -460,8 +460,8 @@ namespace App.Settings
 
                     PackedHeader structAncora2 = new PackedHeader();
                     structAncora2.SetMode(Channel.Normal);
-                    structAncora2.SetLocked(true);
-                    structAncora2.SetVisible(false);
+                    structAncora2.SetLinked(true);
+                    structAncora2.SetLocked(false);
                     structAncora2.SetLevel(circuitType);
                     structAncora2.SetRelay(false);
                     structAncora2.SetIdentifier((ushort)(endTime % tempo));
@@ -518,8 +518,8 @@ namespace App.Settings
                         // Locked marks the last entry of the circuit, the one after which the next
                         // step would reach end. RefreshProgramDataStructHeader and
                         // BuildPatrolCircuit both look for this flag.
-                        structAncora.SetLocked(iDateNext + iDiaSemanaHoraIntervalo >= endTime);
-                        structAncora.SetVisible(true);
+                        structAncora.SetLinked(iDateNext + iDiaSemanaHoraIntervalo >= endTime);
+                        structAncora.SetLocked(true);
                         structAncora.SetLevel(circuitType);
                         structAncora.SetRelay(false);
                         structAncora.SetIdentifier((ushort)(iDateNext % tempo));
