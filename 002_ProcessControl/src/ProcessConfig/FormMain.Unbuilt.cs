@@ -1,6 +1,6 @@
 // Left out of the build (see README): these methods of FormMain, moved here unchanged from
 // FormMain.cs, are written against a config framework that exists nowhere in the four parts.
-// FormMain.2.cs and FormMain.3.cs do the same work against the real config model.
+// FormMain.Config.cs and FormMain.Handlers.cs do the same work against the real config model.
 using System;
 using System.Windows.Forms;
 
