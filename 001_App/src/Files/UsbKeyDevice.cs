@@ -399,7 +399,7 @@ namespace App.Files
                 gs.Write(byte1, 0, byte1.Length);
                 // The compressed data is finished before the output is measured. Before that,
                 // msOut may not hold all of it.
-                gs.C();
+                gs.Finish();
 
                 byte2 = new byte[msOut.Length];
                 msOut.Seek(0, System.IO.SeekOrigin.Begin);
@@ -435,7 +435,7 @@ namespace App.Files
                 msOut = new System.IO.MemoryStream();
                 gs = new global::App.Hardware.ZOutputStream(msOut);
                 gs.Write(byte1, 0, byte1.Length);
-                gs.C();
+                gs.Finish();
                 byte2 = new byte[msOut.Length];
                 msOut.Seek(0, System.IO.SeekOrigin.Begin);
                 msOut.Read(byte2, 0, byte2.Length);

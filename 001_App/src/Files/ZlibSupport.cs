@@ -10,13 +10,13 @@ namespace App.Files
         /// <summary>
         /// Reads up to count bytes into target at start; gives -1 at the end of the stream.
         /// </summary>
-        public static int A(Stream sourceStream, byte[] target, int start, int count)
+        public static int ReadInput(Stream sourceStream, byte[] target, int start, int count)
         {
             int read = sourceStream.Read(target, start, count);
             return read == 0 ? -1 : read;
         }
 
-        public static long A(long literal)
+        public static long Identity(long literal)
         {
             return literal;
         }

@@ -7,7 +7,7 @@ namespace App.Hardware
 {
     /// <summary>
     /// Output stream of the zlib port: what is written goes out deflated (constructed with a level)
-    /// or inflated (without one). C() ends the data; Close ends it too and closes the stream below.
+    /// or inflated (without one). Finish() ends the data; Close ends it too and closes the stream below.
     /// </summary>
     public class ZOutputStream : Stream
     {
@@ -22,22 +22,22 @@ namespace App.Hardware
         public ZOutputStream(Stream output)
         {
             this.output = output;
-            this.zStream.A();
+            this.zStream.InflateInit();
         }
 
         public ZOutputStream(Stream output, int level)
         {
             this.output = output;
-            this.zStream.B(level);
+            this.zStream.DeflateInit(level);
             this.compress = true;
         }
 
         public override void Write(byte[] data, int offset, int count)
         {
-            this.zStream.bnu = data;
-            this.zStream.i = offset;
-            this.zStream.J = count;
-            while (this.Run(0) != -5 && (this.zStream.J > 0 || this.zStream.K == 0))
+            this.zStream.nextIn = data;
+            this.zStream.nextInIndex = offset;
+            this.zStream.availIn = count;
+            while (this.Run(0) != -5 && (this.zStream.availIn > 0 || this.zStream.availOut == 0))
             {
             }
         }
@@ -45,9 +45,9 @@ namespace App.Hardware
         /// <summary>
         /// Finish: hands out the rest and the end of the data.
         /// </summary>
-        public void C()
+        public void Finish()
         {
-            while (this.Run(4) != 1 && (this.zStream.J > 0 || this.zStream.K == 0))
+            while (this.Run(4) != 1 && (this.zStream.availIn > 0 || this.zStream.availOut == 0))
             {
             }
             this.output.Flush();
@@ -59,15 +59,15 @@ namespace App.Hardware
         /// </summary>
         private int Run(int flush)
         {
-            this.zStream.bnw = this.buffer;
-            this.zStream.j = 0;
-            this.zStream.K = this.buffer.Length;
-            int status = this.compress ? this.zStream.b(flush) : this.zStream.a(flush);
+            this.zStream.nextOut = this.buffer;
+            this.zStream.nextOutIndex = 0;
+            this.zStream.availOut = this.buffer.Length;
+            int status = this.compress ? this.zStream.Deflate(flush) : this.zStream.Inflate(flush);
             if (status != 0 && status != 1 && (status != -5 || flush == 4))
             {
-                throw new InflateException((this.compress ? "de" : "in") + "flating: " + this.zStream.bny);
+                throw new InflateException((this.compress ? "de" : "in") + "flating: " + this.zStream.message);
             }
-            this.output.Write(this.buffer, 0, this.buffer.Length - this.zStream.K);
+            this.output.Write(this.buffer, 0, this.buffer.Length - this.zStream.availOut);
             return status;
         }
 
@@ -79,7 +79,7 @@ namespace App.Hardware
             }
             try
             {
-                this.C();
+                this.Finish();
             }
             catch (Exception)
             {

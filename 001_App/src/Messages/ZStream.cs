@@ -13,20 +13,20 @@ namespace App.Messages
     public class ZStream
     {
         // next_in, next_in_index, avail_in, total_in
-        public byte[] bnu;
-        public int i;
-        public int J;
-        public long bnv;
+        public byte[] nextIn;
+        public int nextInIndex;
+        public int availIn;
+        public long totalIn;
         // next_out, next_out_index, avail_out, total_out
-        public byte[] bnw;
-        public int j;
-        public int K;
-        public long bnx;
+        public byte[] nextOut;
+        public int nextOutIndex;
+        public int availOut;
+        public long totalOut;
         // msg, istate, adler, the Adler-32 function
-        public string bny;
-        internal InflateState boa;
-        public long bob;
-        internal Adler32 boc = new Adler32();
+        public string message;
+        internal InflateState state;
+        public long adler;
+        internal Adler32 adler32 = new Adler32();
 
         private MemoryStream deflated;
         private DeflateStream deflater;
@@ -35,30 +35,30 @@ namespace App.Messages
         /// <summary>
         /// inflateInit with a 32K window.
         /// </summary>
-        public int A()
+        public int InflateInit()
         {
-            this.boa = new InflateState();
-            return this.boa.InitializeWindow(this, 15);
+            this.state = new InflateState();
+            return this.state.InitializeWindow(this, 15);
         }
 
         /// <summary>
         /// inflate(flush).
         /// </summary>
-        public int a(int flush)
+        public int Inflate(int flush)
         {
-            return this.boa == null ? -2 : this.boa.Decode(this, flush);
+            return this.state == null ? -2 : this.state.Decode(this, flush);
         }
 
         /// <summary>
         /// deflateInit(level): 0 stores, 1 to 5 compress fast, the rest (-1 = default) compress best.
         /// </summary>
-        public int B(int level)
+        public int DeflateInit(int level)
         {
             this.deflated = new MemoryStream();
             this.deflated.WriteByte(0x78);
             this.deflated.WriteByte(0x9C);
             this.deflater = new DeflateStream(this.deflated, level == 0 ? CompressionLevel.NoCompression : (level > 0 && level < 6) ? CompressionLevel.Fastest : CompressionLevel.Optimal, true);
-            this.bob = this.boc.A(0L, null, 0, 0);
+            this.adler = this.adler32.Compute(0L, null, 0, 0);
             return 0;
         }
 
@@ -66,40 +66,40 @@ namespace App.Messages
         /// deflate(flush): takes all of next_in; flush 4 (Z_FINISH) ends the stream. Gives 1 when the
         /// end has been handed out, -5 when nothing moved.
         /// </summary>
-        public int b(int flush)
+        public int Deflate(int flush)
         {
-            if (this.deflated == null || (this.deflater == null && this.J > 0))
+            if (this.deflated == null || (this.deflater == null && this.availIn > 0))
             {
                 return -2;
             }
-            bool moved = this.J > 0;
+            bool moved = this.availIn > 0;
             if (moved)
             {
-                this.deflater.Write(this.bnu, this.i, this.J);
-                this.bob = this.boc.A(this.bob, this.bnu, this.i, this.J);
-                this.bnv += this.J;
-                this.i += this.J;
-                this.J = 0;
+                this.deflater.Write(this.nextIn, this.nextInIndex, this.availIn);
+                this.adler = this.adler32.Compute(this.adler, this.nextIn, this.nextInIndex, this.availIn);
+                this.totalIn += this.availIn;
+                this.nextInIndex += this.availIn;
+                this.availIn = 0;
             }
             if (flush == 4 && this.deflater != null)
             {
                 this.deflater.Close();
                 this.deflater = null;
-                if (this.bnv == 0L)
+                if (this.totalIn == 0L)
                 {
                     // DeflateStream writes nothing for no input: an empty last block stands for it.
                     this.deflated.Write(new byte[] { 3, 0 }, 0, 2);
                 }
                 for (int shift = 24; shift >= 0; shift -= 8)
                 {
-                    this.deflated.WriteByte((byte)(this.bob >> shift));
+                    this.deflated.WriteByte((byte)(this.adler >> shift));
                 }
             }
-            int n = (int)Math.Min(this.K, this.deflated.Length - this.deflatedRead);
-            Array.Copy(this.deflated.GetBuffer(), this.deflatedRead, this.bnw, this.j, n);
-            this.j += n;
-            this.K -= n;
-            this.bnx += n;
+            int n = (int)Math.Min(this.availOut, this.deflated.Length - this.deflatedRead);
+            Array.Copy(this.deflated.GetBuffer(), this.deflatedRead, this.nextOut, this.nextOutIndex, n);
+            this.nextOutIndex += n;
+            this.availOut -= n;
+            this.totalOut += n;
             this.deflatedRead += n;
             if (this.deflatedRead == this.deflated.Length)
             {
@@ -119,7 +119,7 @@ namespace App.Messages
     /// </summary>
     internal sealed class Adler32
     {
-        internal long A(long adler, byte[] buf, int index, int len)
+        internal long Compute(long adler, byte[] buf, int index, int len)
         {
             if (buf == null)
             {

@@ -40,34 +40,34 @@ namespace App.Monitoring
 
         public virtual long GetTotalIn()
         {
-            return this.zStream.bnv;
+            return this.zStream.totalIn;
         }
 
         public virtual long GetTotalOut()
         {
-            return this.zStream.bnx;
+            return this.zStream.totalOut;
         }
 
         public InflateReader(Stream input) : base(input)
         {
             this.ResetBuffer();
             this.sourceStream = input;
-            this.zStream.A();
+            this.zStream.InflateInit();
             this.isZlibWrapped = false;
-            this.zStream.bnu = this.inputBuffer;
-            this.zStream.i = 0;
-            this.zStream.J = 0;
+            this.zStream.nextIn = this.inputBuffer;
+            this.zStream.nextInIndex = 0;
+            this.zStream.availIn = 0;
         }
 
         public InflateReader(Stream input, int level) : base(input)
         {
             this.ResetBuffer();
             this.sourceStream = input;
-            this.zStream.B(level);
+            this.zStream.DeflateInit(level);
             this.isZlibWrapped = true;
-            this.zStream.bnu = this.inputBuffer;
-            this.zStream.i = 0;
-            this.zStream.J = 0;
+            this.zStream.nextIn = this.inputBuffer;
+            this.zStream.nextInIndex = 0;
+            this.zStream.availIn = 0;
         }
 
         public override int Read()
@@ -85,29 +85,29 @@ namespace App.Monitoring
             {
                 return 0;
             }
-            this.zStream.bnw = buffer;
-            this.zStream.j = offset;
-            this.zStream.K = count;
+            this.zStream.nextOut = buffer;
+            this.zStream.nextOutIndex = offset;
+            this.zStream.availOut = count;
             int status;
             do
             {
-                if (this.zStream.J == 0 && !this.endOfInput)
+                if (this.zStream.availIn == 0 && !this.endOfInput)
                 {
-                    this.zStream.i = 0;
-                    this.zStream.J = global::App.Files.ZlibSupport.A(this.sourceStream, this.inputBuffer, 0, this.bufferSize);
-                    if (this.zStream.J == -1)
+                    this.zStream.nextInIndex = 0;
+                    this.zStream.availIn = global::App.Files.ZlibSupport.ReadInput(this.sourceStream, this.inputBuffer, 0, this.bufferSize);
+                    if (this.zStream.availIn == -1)
                     {
-                        this.zStream.J = 0;
+                        this.zStream.availIn = 0;
                         this.endOfInput = true;
                     }
                 }
                 if (this.isZlibWrapped)
                 {
-                    status = this.zStream.b(this.bufferPosition);
+                    status = this.zStream.Deflate(this.bufferPosition);
                 }
                 else
                 {
-                    status = this.zStream.a(this.bufferPosition);
+                    status = this.zStream.Inflate(this.bufferPosition);
                 }
                 if (this.endOfInput && status == -5)
                 {
@@ -115,15 +115,15 @@ namespace App.Monitoring
                 }
                 if (status != 0 && status != 1)
                 {
-                    throw new InflateException((this.isZlibWrapped ? StringTable.HI() : StringTable.Hh()) + StringTable.Hi() + this.zStream.bny);
+                    throw new InflateException((this.isZlibWrapped ? StringTable.HI() : StringTable.Hh()) + StringTable.Hi() + this.zStream.message);
                 }
-                if (this.endOfInput && this.zStream.K == count)
+                if (this.endOfInput && this.zStream.availOut == count)
                 {
                     return -1;
                 }
             }
-            while (this.zStream.K == count && status == 0);
-            return count - this.zStream.K;
+            while (this.zStream.availOut == count && status == 0);
+            return count - this.zStream.availOut;
         }
 
         public long SkipBytes(long count)
@@ -134,7 +134,7 @@ namespace App.Monitoring
                 chunk = (int)count;
             }
             byte[] discard = new byte[chunk];
-            return (long)global::App.Files.ZlibSupport.A(this.BaseStream, discard, 0, discard.Length);
+            return (long)global::App.Files.ZlibSupport.ReadInput(this.BaseStream, discard, 0, discard.Length);
         }
 
         public override void Close()

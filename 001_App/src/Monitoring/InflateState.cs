@@ -80,20 +80,20 @@ namespace App.Monitoring
         {
             0,
             0,
-            (byte)global::App.Files.ZlibSupport.A(255L),
-            (byte)global::App.Files.ZlibSupport.A(255L)
+            (byte)global::App.Files.ZlibSupport.Identity(255L),
+            (byte)global::App.Files.ZlibSupport.Identity(255L)
         };
 
         internal int ResetState(global::App.Messages.ZStream stream)
         {
-            if (stream == null || stream.boa == null)
+            if (stream == null || stream.state == null)
             {
                 return StreamError;
             }
-            stream.bnx = (stream.bnv = 0L);
-            stream.bny = null;
-            stream.boa.mode = ((stream.boa.nowrap != 0) ? StateBlocks : StateMethod);
-            stream.boa.blockDecoder.A(stream, null);
+            stream.totalOut = (stream.totalIn = 0L);
+            stream.message = null;
+            stream.state.mode = ((stream.state.nowrap != 0) ? StateBlocks : StateMethod);
+            stream.state.blockDecoder.Reset(stream, null);
             return Ok;
         }
 
@@ -101,7 +101,7 @@ namespace App.Monitoring
         {
             if (this.blockDecoder != null)
             {
-                this.blockDecoder.A(stream);
+                this.blockDecoder.Free(stream);
             }
             this.blockDecoder = null;
             return Ok;
@@ -109,7 +109,7 @@ namespace App.Monitoring
 
         internal int InitializeWindow(global::App.Messages.ZStream stream, int bits)
         {
-            stream.bny = null;
+            stream.message = null;
             this.blockDecoder = null;
             this.nowrap = 0;
             if (bits < 0)
@@ -123,14 +123,14 @@ namespace App.Monitoring
                 return StreamError;
             }
             this.windowBits = bits;
-            stream.boa.blockDecoder = new global::App.Settings.InflateBlocks(stream, (stream.boa.nowrap != 0) ? null : this, 1 << bits);
+            stream.state.blockDecoder = new global::App.Settings.InflateBlocks(stream, (stream.state.nowrap != 0) ? null : this, 1 << bits);
             this.ResetState(stream);
             return Ok;
         }
 
         internal int Decode(global::App.Messages.ZStream stream, int flush)
         {
-            if (stream == null || stream.boa == null || stream.bnu == null)
+            if (stream == null || stream.state == null || stream.nextIn == null)
             {
                 return StreamError;
             }
@@ -138,111 +138,111 @@ namespace App.Monitoring
             int status = BufferError;
             for (;;)
             {
-                switch (stream.boa.mode)
+                switch (stream.state.mode)
                 {
                 case StateMethod:
-                    if (stream.J == 0)
+                    if (stream.availIn == 0)
                     {
                         return status;
                     }
                     status = flush;
-                    stream.J--;
-                    stream.bnv += 1L;
-                    if (((stream.boa.cmf = stream.bnu[stream.i++]) & 15) != Deflated)
+                    stream.availIn--;
+                    stream.totalIn += 1L;
+                    if (((stream.state.cmf = stream.nextIn[stream.nextInIndex++]) & 15) != Deflated)
                     {
-                        stream.boa.mode = StateBad;
-                        stream.bny = StringTable.HJ();
-                        stream.boa.exitCode = 5;
+                        stream.state.mode = StateBad;
+                        stream.message = StringTable.HJ();
+                        stream.state.exitCode = 5;
                         break;
                     }
-                    if ((stream.boa.cmf >> 4) + 8 > stream.boa.windowBits)
+                    if ((stream.state.cmf >> 4) + 8 > stream.state.windowBits)
                     {
-                        stream.boa.mode = StateBad;
-                        stream.bny = StringTable.Hj();
-                        stream.boa.exitCode = 5;
+                        stream.state.mode = StateBad;
+                        stream.message = StringTable.Hj();
+                        stream.state.exitCode = 5;
                         break;
                     }
-                    stream.boa.mode = StateFlag;
+                    stream.state.mode = StateFlag;
                     break;
                 case StateFlag:
-                    if (stream.J == 0)
+                    if (stream.availIn == 0)
                     {
                         return status;
                     }
                     status = flush;
-                    stream.J--;
-                    stream.bnv += 1L;
-                    int flag = stream.bnu[stream.i++] & 255;
-                    if (((stream.boa.cmf << 8) + flag) % 31 != 0)
+                    stream.availIn--;
+                    stream.totalIn += 1L;
+                    int flag = stream.nextIn[stream.nextInIndex++] & 255;
+                    if (((stream.state.cmf << 8) + flag) % 31 != 0)
                     {
-                        stream.boa.mode = StateBad;
-                        stream.bny = StringTable.HK();
-                        stream.boa.exitCode = 5;
+                        stream.state.mode = StateBad;
+                        stream.message = StringTable.HK();
+                        stream.state.exitCode = 5;
                         break;
                     }
                     if ((flag & PresetDictionary) == 0)
                     {
-                        stream.boa.mode = StateBlocks;
+                        stream.state.mode = StateBlocks;
                         break;
                     }
-                    stream.boa.mode = StateDict4;
+                    stream.state.mode = StateDict4;
                     break;
                 case StateDict4:
-                    if (stream.J == 0)
+                    if (stream.availIn == 0)
                     {
                         return status;
                     }
                     status = flush;
-                    stream.J--;
-                    stream.bnv += 1L;
-                    stream.boa.checksum = (stream.bnu[stream.i++] & 255L) << 24 & 4278190080L;
-                    stream.boa.mode = StateDict3;
+                    stream.availIn--;
+                    stream.totalIn += 1L;
+                    stream.state.checksum = (stream.nextIn[stream.nextInIndex++] & 255L) << 24 & 4278190080L;
+                    stream.state.mode = StateDict3;
                     break;
                 case StateDict3:
-                    if (stream.J == 0)
+                    if (stream.availIn == 0)
                     {
                         return status;
                     }
                     status = flush;
-                    stream.J--;
-                    stream.bnv += 1L;
-                    stream.boa.checksum += (stream.bnu[stream.i++] & 255) << 16 & 16711680L;
-                    stream.boa.mode = StateDict2;
+                    stream.availIn--;
+                    stream.totalIn += 1L;
+                    stream.state.checksum += (stream.nextIn[stream.nextInIndex++] & 255) << 16 & 16711680L;
+                    stream.state.mode = StateDict2;
                     break;
                 case StateDict2:
-                    if (stream.J == 0)
+                    if (stream.availIn == 0)
                     {
                         return status;
                     }
                     status = flush;
-                    stream.J--;
-                    stream.bnv += 1L;
-                    stream.boa.checksum += (stream.bnu[stream.i++] & 255) << 8 & 65280L;
-                    stream.boa.mode = StateDict1;
+                    stream.availIn--;
+                    stream.totalIn += 1L;
+                    stream.state.checksum += (stream.nextIn[stream.nextInIndex++] & 255) << 8 & 65280L;
+                    stream.state.mode = StateDict1;
                     break;
                 case StateDict1:
-                    if (stream.J == 0)
+                    if (stream.availIn == 0)
                     {
                         return status;
                     }
                     status = flush;
-                    stream.J--;
-                    stream.bnv += 1L;
-                    stream.boa.checksum += stream.bnu[stream.i++] & 255L;
-                    stream.bob = stream.boa.checksum;
-                    stream.boa.mode = StateDict0;
+                    stream.availIn--;
+                    stream.totalIn += 1L;
+                    stream.state.checksum += stream.nextIn[stream.nextInIndex++] & 255L;
+                    stream.adler = stream.state.checksum;
+                    stream.state.mode = StateDict0;
                     return NeedDictionary;
                 case StateDict0:
-                    stream.boa.mode = StateBad;
-                    stream.bny = StringTable.Hk();
-                    stream.boa.exitCode = 0;
+                    stream.state.mode = StateBad;
+                    stream.message = StringTable.Hk();
+                    stream.state.exitCode = 0;
                     return StreamError;
                 case StateBlocks:
-                    status = stream.boa.blockDecoder.A(stream, status);
+                    status = stream.state.blockDecoder.Process(stream, status);
                     if (status == DataError)
                     {
-                        stream.boa.mode = StateBad;
-                        stream.boa.exitCode = 0;
+                        stream.state.mode = StateBad;
+                        stream.state.exitCode = 0;
                         break;
                     }
                     if (status == Ok)
@@ -254,64 +254,64 @@ namespace App.Monitoring
                         return status;
                     }
                     status = flush;
-                    stream.boa.blockDecoder.A(stream, stream.boa.expectedChecksum);
-                    if (stream.boa.nowrap != 0)
+                    stream.state.blockDecoder.Reset(stream, stream.state.expectedChecksum);
+                    if (stream.state.nowrap != 0)
                     {
-                        stream.boa.mode = StateDone;
+                        stream.state.mode = StateDone;
                         break;
                     }
-                    stream.boa.mode = StateCheck4;
+                    stream.state.mode = StateCheck4;
                     break;
                 case StateCheck4:
-                    if (stream.J == 0)
+                    if (stream.availIn == 0)
                     {
                         return status;
                     }
                     status = flush;
-                    stream.J--;
-                    stream.bnv += 1L;
-                    stream.boa.checksum = (stream.bnu[stream.i++] & 255) << 24 & -16777216;
-                    stream.boa.mode = StateCheck3;
+                    stream.availIn--;
+                    stream.totalIn += 1L;
+                    stream.state.checksum = (stream.nextIn[stream.nextInIndex++] & 255) << 24 & -16777216;
+                    stream.state.mode = StateCheck3;
                     break;
                 case StateCheck3:
-                    if (stream.J == 0)
+                    if (stream.availIn == 0)
                     {
                         return status;
                     }
                     status = flush;
-                    stream.J--;
-                    stream.bnv += 1L;
-                    stream.boa.checksum += (stream.bnu[stream.i++] & 255) << 16 & 16711680L;
-                    stream.boa.mode = StateCheck2;
+                    stream.availIn--;
+                    stream.totalIn += 1L;
+                    stream.state.checksum += (stream.nextIn[stream.nextInIndex++] & 255) << 16 & 16711680L;
+                    stream.state.mode = StateCheck2;
                     break;
                 case StateCheck2:
-                    if (stream.J == 0)
+                    if (stream.availIn == 0)
                     {
                         return status;
                     }
                     status = flush;
-                    stream.J--;
-                    stream.bnv += 1L;
-                    stream.boa.checksum += (stream.bnu[stream.i++] & 255) << 8 & 65280L;
-                    stream.boa.mode = StateCheck1;
+                    stream.availIn--;
+                    stream.totalIn += 1L;
+                    stream.state.checksum += (stream.nextIn[stream.nextInIndex++] & 255) << 8 & 65280L;
+                    stream.state.mode = StateCheck1;
                     break;
                 case StateCheck1:
-                    if (stream.J == 0)
+                    if (stream.availIn == 0)
                     {
                         return status;
                     }
                     status = flush;
-                    stream.J--;
-                    stream.bnv += 1L;
-                    stream.boa.checksum += stream.bnu[stream.i++] & 255L;
-                    if ((int)stream.boa.expectedChecksum[0] != (int)stream.boa.checksum)
+                    stream.availIn--;
+                    stream.totalIn += 1L;
+                    stream.state.checksum += stream.nextIn[stream.nextInIndex++] & 255L;
+                    if ((int)stream.state.expectedChecksum[0] != (int)stream.state.checksum)
                     {
-                        stream.boa.mode = StateBad;
-                        stream.bny = StringTable.HL();
-                        stream.boa.exitCode = 5;
+                        stream.state.mode = StateBad;
+                        stream.message = StringTable.HL();
+                        stream.state.exitCode = 5;
                         break;
                     }
-                    stream.boa.mode = StateDone;
+                    stream.state.mode = StateDone;
                     break;
                 case StateDone:
                     return StreamEnd;
@@ -327,52 +327,52 @@ namespace App.Monitoring
         {
             int index = 0;
             int size = length;
-            if (stream == null || stream.boa == null || stream.boa.mode != StateDict0)
+            if (stream == null || stream.state == null || stream.state.mode != StateDict0)
             {
                 return StreamError;
             }
-            if (stream.boc.A(1L, dictionary, 0, length) != stream.bob)
+            if (stream.adler32.Compute(1L, dictionary, 0, length) != stream.adler)
             {
                 return DataError;
             }
-            stream.bob = stream.boc.A(0L, null, 0, 0);
-            if (size >= 1 << stream.boa.windowBits)
+            stream.adler = stream.adler32.Compute(0L, null, 0, 0);
+            if (size >= 1 << stream.state.windowBits)
             {
-                size = (1 << stream.boa.windowBits) - 1;
+                size = (1 << stream.state.windowBits) - 1;
                 index = length - size;
             }
-            stream.boa.blockDecoder.A(dictionary, index, size);
-            stream.boa.mode = StateBlocks;
+            stream.state.blockDecoder.SetDictionary(dictionary, index, size);
+            stream.state.mode = StateBlocks;
             return Ok;
         }
 
         internal int SeekSyncMarker(global::App.Messages.ZStream stream)
         {
-            if (stream == null || stream.boa == null)
+            if (stream == null || stream.state == null)
             {
                 return StreamError;
             }
-            if (stream.boa.mode != StateBad)
+            if (stream.state.mode != StateBad)
             {
-                stream.boa.mode = StateBad;
-                stream.boa.exitCode = 0;
+                stream.state.mode = StateBad;
+                stream.state.exitCode = 0;
             }
             int remaining;
-            if ((remaining = stream.J) == 0)
+            if ((remaining = stream.availIn) == 0)
             {
                 return BufferError;
             }
-            int position = stream.i;
-            int matched = stream.boa.exitCode;
+            int position = stream.nextInIndex;
+            int matched = stream.state.exitCode;
             while (remaining != 0 && matched < 4)
             {
-                if (stream.bnu[position] == InflateState.syncMarker[matched])
+                if (stream.nextIn[position] == InflateState.syncMarker[matched])
                 {
                     matched++;
                 }
                 else
                 {
-                    if (stream.bnu[position] != 0)
+                    if (stream.nextIn[position] != 0)
                     {
                         matched = 0;
                     }
@@ -384,30 +384,30 @@ namespace App.Monitoring
                 position++;
                 remaining--;
             }
-            stream.bnv += (long)(position - stream.i);
-            stream.i = position;
-            stream.J = remaining;
-            stream.boa.exitCode = matched;
+            stream.totalIn += (long)(position - stream.nextInIndex);
+            stream.nextInIndex = position;
+            stream.availIn = remaining;
+            stream.state.exitCode = matched;
             if (matched != 4)
             {
                 return DataError;
             }
-            long totalIn = stream.bnv;
-            long totalOut = stream.bnx;
+            long totalIn = stream.totalIn;
+            long totalOut = stream.totalOut;
             this.ResetState(stream);
-            stream.bnv = totalIn;
-            stream.bnx = totalOut;
-            stream.boa.mode = StateBlocks;
+            stream.totalIn = totalIn;
+            stream.totalOut = totalOut;
+            stream.state.mode = StateBlocks;
             return Ok;
         }
 
         internal int CheckSyncPoint(global::App.Messages.ZStream stream)
         {
-            if (stream == null || stream.boa == null || stream.boa.blockDecoder == null)
+            if (stream == null || stream.state == null || stream.state.blockDecoder == null)
             {
                 return StreamError;
             }
-            return stream.boa.blockDecoder.A();
+            return stream.state.blockDecoder.SyncPoint();
         }
     }
 }

@@ -59,13 +59,13 @@ namespace App.Settings
         {
             this.window = new byte[w];
             this.checkfn = checkfn;
-            this.A(z, null);
+            this.Reset(z, null);
         }
 
         /// <summary>
         /// Reset: gives the check value of the output so far in c[0].
         /// </summary>
-        internal void A(ZStream z, long[] c)
+        internal void Reset(ZStream z, long[] c)
         {
             if (c != null)
             {
@@ -76,22 +76,22 @@ namespace App.Settings
             this.bitCount = this.have = this.pending = this.write = this.copyLength = 0;
             if (this.checkfn != null)
             {
-                z.bob = this.check = z.boc.A(0L, null, 0, 0);
+                z.adler = this.check = z.adler32.Compute(0L, null, 0, 0);
             }
         }
 
         /// <summary>
         /// Free.
         /// </summary>
-        internal void A(ZStream z)
+        internal void Free(ZStream z)
         {
-            this.A(z, null);
+            this.Reset(z, null);
         }
 
         /// <summary>
         /// Preset dictionary: n bytes from start become the window's history.
         /// </summary>
-        internal void A(byte[] d, int start, int n)
+        internal void SetDictionary(byte[] d, int start, int n)
         {
             Array.Copy(d, start, this.window, 0, n);
             this.write = this.have = n;
@@ -100,7 +100,7 @@ namespace App.Settings
         /// <summary>
         /// Sync point: 1 when waiting for the lengths of a stored block.
         /// </summary>
-        internal int A()
+        internal int SyncPoint()
         {
             return this.mode == Lens ? 1 : 0;
         }
@@ -108,7 +108,7 @@ namespace App.Settings
         /// <summary>
         /// Decodes as far as input and output go. r is the result so far (-5 while nothing moved).
         /// </summary>
-        internal int A(ZStream z, int r)
+        internal int Process(ZStream z, int r)
         {
             int mask = this.window.Length - 1;
             for (;;)
@@ -165,15 +165,15 @@ namespace App.Settings
                     this.mode = this.left != 0 ? Stored : this.End();
                     break;
                 case Stored:
-                    if (z.J == 0)
+                    if (z.availIn == 0)
                     {
                         return this.Flush(z, r);
                     }
-                    int n = Math.Min(Math.Min(this.left, z.J), Math.Min(this.window.Length - this.pending, this.window.Length - this.write));
-                    Array.Copy(z.bnu, z.i, this.window, this.write, n);
-                    z.i += n;
-                    z.J -= n;
-                    z.bnv += n;
+                    int n = Math.Min(Math.Min(this.left, z.availIn), Math.Min(this.window.Length - this.pending, this.window.Length - this.write));
+                    Array.Copy(z.nextIn, z.nextInIndex, this.window, this.write, n);
+                    z.nextInIndex += n;
+                    z.availIn -= n;
+                    z.totalIn += n;
                     r = Ok;
                     this.Wrote(n);
                     if ((this.left -= n) == 0)
@@ -321,7 +321,7 @@ namespace App.Settings
         private int Fail(ZStream z, int r, string message)
         {
             this.mode = Bad;
-            z.bny = message;
+            z.message = message;
             return this.Flush(z, DataError);
         }
 
@@ -339,14 +339,14 @@ namespace App.Settings
         {
             for (; this.bitCount < n; this.bitCount += 8)
             {
-                if (z.J == 0)
+                if (z.availIn == 0)
                 {
                     return false;
                 }
                 r = Ok;
-                z.J--;
-                z.bnv += 1L;
-                this.bits |= (long)(z.bnu[z.i++] & 255) << this.bitCount;
+                z.availIn--;
+                z.totalIn += 1L;
+                this.bits |= (long)(z.nextIn[z.nextInIndex++] & 255) << this.bitCount;
             }
             return true;
         }
@@ -441,19 +441,19 @@ namespace App.Settings
         /// </summary>
         private int Flush(ZStream z, int r)
         {
-            int n = Math.Min(this.pending, z.K);
+            int n = Math.Min(this.pending, z.availOut);
             while (n > 0)
             {
                 int from = (this.write - this.pending) & (this.window.Length - 1);
                 int part = Math.Min(n, this.window.Length - from);
-                Array.Copy(this.window, from, z.bnw, z.j, part);
+                Array.Copy(this.window, from, z.nextOut, z.nextOutIndex, part);
                 if (this.checkfn != null)
                 {
-                    z.bob = this.check = z.boc.A(this.check, this.window, from, part);
+                    z.adler = this.check = z.adler32.Compute(this.check, this.window, from, part);
                 }
-                z.j += part;
-                z.K -= part;
-                z.bnx += part;
+                z.nextOutIndex += part;
+                z.availOut -= part;
+                z.totalOut += part;
                 this.pending -= part;
                 n -= part;
                 r = r == BufferError ? Ok : r;
