@@ -251,9 +251,9 @@ namespace App.Usb
         ConnectionMode address = ConnectionMode.None;
         MessageComparer comparer = null;
         [Obsolete]
-        public delegate ErrorCode XHandler(Message<ItemRecord> message);
+        public delegate ErrorCode ItemRecordHandler(Message<ItemRecord> message);
         [Obsolete]
-        public XHandler OnX
+        public ItemRecordHandler OnItemRecord
         {
             set
             {
@@ -264,13 +264,13 @@ namespace App.Usb
                 {
                     this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.handler).OnX = value;
+                ((HandlerAdapter)this.handler).OnItemRecord = value;
             }
         }
         [Obsolete]
-        public delegate ErrorCode UpperXHandler(Message<ProgressTracker> message);
+        public delegate ErrorCode ProgressTrackerHandler(Message<ProgressTracker> message);
         [Obsolete]
-        public UpperXHandler OnUpperX
+        public ProgressTrackerHandler OnProgressTracker
         {
             set
             {
@@ -278,13 +278,13 @@ namespace App.Usb
                 {
                     this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.handler).OnUpperX = value;
+                ((HandlerAdapter)this.handler).OnProgressTracker = value;
             }
         }
         [Obsolete]
-        public delegate ErrorCode YHandler(Message<LogEntry> message);
+        public delegate ErrorCode LogEntryHandler(Message<LogEntry> message);
         [Obsolete]
-        public YHandler OnY
+        public LogEntryHandler OnLogEntry
         {
             set
             {
@@ -292,13 +292,13 @@ namespace App.Usb
                 {
                     this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.handler).OnY = value;
+                ((HandlerAdapter)this.handler).OnLogEntry = value;
             }
         }
         [Obsolete]
-        public delegate ErrorCode AxHandler(Message<PayloadAx> message);
+        public delegate ErrorCode PayloadHandler(Message<PayloadAx> message);
         [Obsolete]
-        public AxHandler OnAx
+        public PayloadHandler OnPayload
         {
             set
             {
@@ -306,13 +306,13 @@ namespace App.Usb
                 {
                     this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.handler).OnAx = value;
+                ((HandlerAdapter)this.handler).OnPayload = value;
             }
         }
         [Obsolete]
-        public delegate ErrorCode LowerYHandler(Message<StateRecord> message);
+        public delegate ErrorCode StateRecordHandler(Message<StateRecord> message);
         [Obsolete]
-        public LowerYHandler OnLowerY
+        public StateRecordHandler OnStateRecord
         {
             set
             {
@@ -320,13 +320,13 @@ namespace App.Usb
                 {
                     this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.handler).OnLowerY = value;
+                ((HandlerAdapter)this.handler).OnStateRecord = value;
             }
         }
         [Obsolete]
-        public delegate ErrorCode ZHandler(Message<CollectorDevice> message);
+        public delegate ErrorCode CollectorDeviceHandler(Message<CollectorDevice> message);
         [Obsolete]
-        public ZHandler OnZ
+        public CollectorDeviceHandler OnCollectorDevice
         {
             set
             {
@@ -334,13 +334,13 @@ namespace App.Usb
                 {
                     this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.handler).OnZ = value;
+                ((HandlerAdapter)this.handler).OnCollectorDevice = value;
             }
         }
         [Obsolete]
-        public delegate ErrorCode LowerZHandler(Message<CommandRecord> message);
+        public delegate ErrorCode CommandRecordHandler(Message<CommandRecord> message);
         [Obsolete]
-        public LowerZHandler OnLowerZ
+        public CommandRecordHandler OnCommandRecord
         {
             set
             {
@@ -348,13 +348,13 @@ namespace App.Usb
                 {
                     this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.handler).OnLowerZ = value;
+                ((HandlerAdapter)this.handler).OnCommandRecord = value;
             }
         }
         [Obsolete]
-        public delegate ErrorCode OhHandler(Message<SettingsRecord> message);
+        public delegate ErrorCode SettingsRecordHandler(Message<SettingsRecord> message);
         [Obsolete]
-        public OhHandler OnOh
+        public SettingsRecordHandler OnSettingsRecord
         {
             set
             {
@@ -362,13 +362,13 @@ namespace App.Usb
                 {
                     this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.handler).OnOh = value;
+                ((HandlerAdapter)this.handler).OnSettingsRecord = value;
             }
         }
         [Obsolete]
-        public delegate ErrorCode CHandler(Message<BatteryLevel> message);
+        public delegate ErrorCode BatteryLevelHandler(Message<BatteryLevel> message);
         [Obsolete]
-        public CHandler OnC
+        public BatteryLevelHandler OnBatteryLevel
         {
             set
             {
@@ -376,13 +376,13 @@ namespace App.Usb
                 {
                     this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.handler).OnC = value;
+                ((HandlerAdapter)this.handler).OnBatteryLevel = value;
             }
         }
         [Obsolete]
-        public delegate ErrorCode OiHandler(Message<DataHeader> message);
+        public delegate ErrorCode DataHeaderHandler(Message<DataHeader> message);
         [Obsolete]
-        public OiHandler OnOi
+        public DataHeaderHandler OnDataHeader
         {
             set
             {
@@ -390,13 +390,13 @@ namespace App.Usb
                 {
                     this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.handler).OnOi = value;
+                ((HandlerAdapter)this.handler).OnDataHeader = value;
             }
         }
         [Obsolete]
-        public delegate ErrorCode BHandler(Message<SettingsBlock> message);
+        public delegate ErrorCode SettingsBlockHandler(Message<SettingsBlock> message);
         [Obsolete]
-        public BHandler OnB
+        public SettingsBlockHandler OnSettingsBlock
         {
             set
             {
@@ -404,7 +404,7 @@ namespace App.Usb
                 {
                     this.handler = new HandlerAdapter(this.handler);
                 }
-                ((HandlerAdapter)this.handler).OnB = value;
+                ((HandlerAdapter)this.handler).OnSettingsBlock = value;
             }
         }
         public ConnectionMode Address
@@ -1150,74 +1150,74 @@ namespace App.Usb
         {
             IConnectionHandler inner;
             [Obsolete]
-            public XHandler OnX;
+            public ItemRecordHandler OnItemRecord;
             [Obsolete]
-            public UpperXHandler OnUpperX;
+            public ProgressTrackerHandler OnProgressTracker;
             [Obsolete]
-            public YHandler OnY;
+            public LogEntryHandler OnLogEntry;
             [Obsolete]
-            public AxHandler OnAx;
+            public PayloadHandler OnPayload;
             [Obsolete]
-            public LowerYHandler OnLowerY;
+            public StateRecordHandler OnStateRecord;
             [Obsolete]
-            public ZHandler OnZ;
+            public CollectorDeviceHandler OnCollectorDevice;
             [Obsolete]
-            public LowerZHandler OnLowerZ;
+            public CommandRecordHandler OnCommandRecord;
             [Obsolete]
-            public OhHandler OnOh;
+            public SettingsRecordHandler OnSettingsRecord;
             [Obsolete]
-            public CHandler OnC;
+            public BatteryLevelHandler OnBatteryLevel;
             [Obsolete]
-            public OiHandler OnOi;
+            public DataHeaderHandler OnDataHeader;
             [Obsolete]
-            public BHandler OnB;
+            public SettingsBlockHandler OnSettingsBlock;
             public HandlerAdapter(IConnectionHandler handler)
             {
                 inner = handler;
             }
             ErrorCode IRequestHandler.Dispatch(Object sender, Message<ItemRecord> message)
             {
-                return OnX(message);
+                return OnItemRecord(message);
             }
             ErrorCode IRequestHandler.Dispatch(Object sender, Message<ProgressTracker> message)
             {
-                return OnUpperX(message);
+                return OnProgressTracker(message);
             }
             ErrorCode IRequestHandler.Dispatch(Object sender, Message<LogEntry> message)
             {
-                return OnY(message);
+                return OnLogEntry(message);
             }
             ErrorCode IRequestHandler.Dispatch(Object sender, Message<PayloadAx> message)
             {
-                return OnAx(message);
+                return OnPayload(message);
             }
             ErrorCode IRequestHandler.Dispatch(Object sender, Message<StateRecord> message)
             {
-                return OnLowerY(message);
+                return OnStateRecord(message);
             }
             ErrorCode IRequestHandler.Dispatch(Object sender, Message<CollectorDevice> message)
             {
-                return OnZ(message);
+                return OnCollectorDevice(message);
             }
             ErrorCode IRequestHandler.Dispatch(Object sender, Message<CommandRecord> message)
             {
-                return OnLowerZ(message);
+                return OnCommandRecord(message);
             }
             ErrorCode IRequestHandler.Dispatch(Object sender, Message<SettingsRecord> message)
             {
-                return OnOh(message);
+                return OnSettingsRecord(message);
             }
             ErrorCode IRequestHandler.Dispatch(Object sender, Message<BatteryLevel> message)
             {
-                return OnC(message);
+                return OnBatteryLevel(message);
             }
             ErrorCode IRequestHandler.Dispatch(Object sender, Message<DataHeader> message)
             {
-                return OnOi(message);
+                return OnDataHeader(message);
             }
             ErrorCode IRequestHandler.Dispatch(Object sender, Message<SettingsBlock> message)
             {
-                return OnB(message);
+                return OnSettingsBlock(message);
             }
             /// <summary>
             /// A null inner handler means the callback is ignored.
