@@ -190,13 +190,13 @@ public class BinaryRecordsTests
         Assert.Equal(2, Bytes(s => other.Serialize(s, false)).Length);
     }
 
-    class Download : M
+    class Download : M8000Download
     {
-        public override string A() { return "81000012345678F0"; }
-        public override string c() { return null; }
-        public override string C() { return null; }
-        public override DateTime B() { return new DateTime(2024, 5, 6, 7, 8, 9); }
-        public override IEnumerable<string> e() { return new string[0]; }
+        public override string GetSerial() { return "81000012345678F0"; }
+        public override string GetTitle() { return null; }
+        public override string GetDescription() { return null; }
+        public override DateTime GetTimestamp() { return new DateTime(2024, 5, 6, 7, 8, 9); }
+        public override IEnumerable<string> GetEntries() { return new string[0]; }
     }
 
     [Fact]

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Threading;
 using App.Protocol;
 
-public class Connector : M
+public class Connector : M8000Download
 {
 	public interface IConnectorListener
 	{
@@ -82,11 +82,11 @@ public class Connector : M
 	public void TellEvmevelPracticeFinished() { if (Device != null) Device.Records.Clear(); }
 	public int GetPacketSendQueueCount() { return 0; }
 
-	public override string A() { return serial; }
-	public override string c() { return null; }
-	public override string C() { return null; }
-	public override DateTime B() { return time; }
-	public override IEnumerable<string> e() { return entries; }
+	public override string GetSerial() { return serial; }
+	public override string GetTitle() { return null; }
+	public override string GetDescription() { return null; }
+	public override DateTime GetTimestamp() { return time; }
+	public override IEnumerable<string> GetEntries() { return entries; }
 
 	void Run()
 	{

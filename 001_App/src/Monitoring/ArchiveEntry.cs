@@ -93,7 +93,7 @@ namespace App.Monitoring
             return result;
         }
 
-        public static implicit operator ArchiveEntry(global::App.Protocol.M source)
+        public static implicit operator ArchiveEntry(global::App.Protocol.M8000Download source)
         {
             ArchiveEntry result = null;
             try
@@ -101,12 +101,12 @@ namespace App.Monitoring
                 result = new ArchiveEntry();
                 DataHeader header = result.header;
                 header.SetModel((GuardusModel)260);
-                header.SetSerial((DeviceSerial)source.A());
+                header.SetSerial((DeviceSerial)source.GetSerial());
                 result.header = header;
-                result.title = source.c();
-                result.description = source.C();
-                result.timestamp = source.B();
-                result.entries.AddRange(source.e());
+                result.title = source.GetTitle();
+                result.description = source.GetDescription();
+                result.timestamp = source.GetTimestamp();
+                result.entries.AddRange(source.GetEntries());
             }
             catch (Exception)
             {

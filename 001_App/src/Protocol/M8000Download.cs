@@ -7,12 +7,12 @@ namespace App.Protocol
     /// What an M8000 download gives to its archive record (ArchiveEntry converts from it): the
     /// reader serial as text, title, description, time and the downloaded entries.
     /// </summary>
-    public abstract class M
+    public abstract class M8000Download
     {
-        public abstract string A();
-        public abstract string c();
-        public abstract string C();
-        public abstract DateTime B();
-        public abstract IEnumerable<string> e();
+        public abstract string GetSerial();
+        public abstract string GetTitle();
+        public abstract string GetDescription();
+        public abstract DateTime GetTimestamp();
+        public abstract IEnumerable<string> GetEntries();
     }
 }
