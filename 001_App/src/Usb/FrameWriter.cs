@@ -208,9 +208,9 @@ namespace App.Usb
             this.Write(tb, 0, tb.Length);
         }
 
-        public void Write(byte[] tb, int ab)
+        public void Write(byte[] tb, int len)
         {
-            this.WriteRange(tb, 0, ab);
+            this.WriteRange(tb, 0, len);
         }
 
         public void WriteRange(byte[] tb, int si, int len)
