@@ -40,15 +40,15 @@ namespace App.Monitoring
 
         public abstract bool IsReady();
 
-        public abstract bool OpenChannel(int j);
+        public abstract bool OpenChannel(int timeout);
 
-        public abstract bool ReadStatus(ref MessageHeader j, int k);
+        public abstract bool ReadStatus(ref MessageHeader header, int timeout);
 
-        public abstract bool SendCommand(DeviceSession.SessionStatus j, int k);
+        public abstract bool SendCommand(DeviceSession.SessionStatus status, int timeout);
 
-        public abstract bool SetMode(Option j, int k);
+        public abstract bool SetMode(Option mode, int timeout);
 
-        public abstract bool SelectChannel(int j);
+        public abstract bool SelectChannel(int timeout);
 
         public bool GetConnected()
         {
@@ -70,7 +70,7 @@ namespace App.Monitoring
         /// All three channel handlers get TryConnect as their reconnect callback, so a channel that
         /// reconnects re-enters SetMode with the default mode and a 1000 ms timeout.
         /// </summary>
-        public DeviceBase(int j) : base(j)
+        public DeviceBase(int commType) : base(commType)
         {
             this.primaryChannel = new CollectorHandler(this);
             this.secondaryChannel = new SecondaryChannelType(this);
@@ -103,18 +103,18 @@ namespace App.Monitoring
         /// handler, anything else stays on the fallback. On any failure activeChannel is cleared,
         /// so callers must check it for null.
         /// </summary>
-        protected bool SelectPrimaryChannel(int j)
+        protected bool SelectPrimaryChannel(int timeout)
         {
-            bool k = true;
+            bool result = true;
             try
             {
-                DataHeader m = new DataHeader();
-                if (!this.fallbackChannel.TryReadLicense(ref m, j))
+                DataHeader header = new DataHeader();
+                if (!this.fallbackChannel.TryReadLicense(ref header, timeout))
                 {
                     throw new Exception(StringTable.IF());
                 }
-                GuardusModel aa = m.GetModel();
-                if (aa == GuardusModel.CollectorGPRS)
+                GuardusModel model = header.GetModel();
+                if (model == GuardusModel.CollectorGPRS)
                 {
                     this.activeChannel = this.gprsChannel;
                 }
@@ -126,40 +126,40 @@ namespace App.Monitoring
             catch (Exception)
             {
                 this.activeChannel = null;
-                k = false;
+                result = false;
             }
-            return k;
+            return result;
         }
 
         /// <summary>
-        /// Frame layout: start byte, two fixed bytes, the aa byte, a fixed 16-bit little-endian
+        /// Frame layout: start byte, two fixed bytes, the blockSize byte, a fixed 16-bit little-endian
         /// field at offsets 3 and 4, the length at offset 5, the payload from offset 6, then the
-        /// inverted checksum. Example: m = 10 gives a 17-byte frame with the checksum at index 16.
+        /// inverted checksum. Example: length = 10 gives a 17-byte frame with the checksum at index 16.
         /// </summary>
-        public bool SendFrame(byte[] j, int k, int m, int aa)
+        public bool SendFrame(byte[] payload, int offset, int length, int blockSize)
         {
-            bool ab = false;
+            bool result = false;
             try
             {
                 this.sendBuffer[0] = 90;
                 this.sendBuffer[1] = 2;
-                this.sendBuffer[2] = (byte)aa;
+                this.sendBuffer[2] = (byte)blockSize;
                 ProtocolUtilities.WriteUInt16LittleEndian(this.sendBuffer, 1666, 3);
-                // The length is stored in one byte and the buffer holds 512 bytes, so m must stay
-                // at or below 505; a larger m makes Array.Copy throw, and the method then returns
+                // The length is stored in one byte and the buffer holds 512 bytes, so length must stay
+                // at or below 505; a larger length makes Array.Copy throw, and the method then returns
                 // false.
-                this.sendBuffer[5] = (byte)m;
-                Array.Copy(j, 0, this.sendBuffer, 6, m);
+                this.sendBuffer[5] = (byte)length;
+                Array.Copy(payload, 0, this.sendBuffer, 6, length);
                 // The checksum covers the header and the payload, and it is stored inverted.
-                this.sendBuffer[m + 6] = (byte)~CRC.CCRC8.Calc(0, this.sendBuffer, (uint)(m + 6));
-                // The source offset k is ignored; the payload is always copied from index 0 of j.
-                ab = base.WriteBytes(this.sendBuffer, 0, m + 7);
+                this.sendBuffer[length + 6] = (byte)~CRC.CCRC8.Calc(0, this.sendBuffer, (uint)(length + 6));
+                // The offset is ignored; the payload is always copied from its index 0.
+                result = base.WriteBytes(this.sendBuffer, 0, length + 7);
             }
             catch (Exception)
             {
-                ab = false;
+                result = false;
             }
-            return ab;
+            return result;
         }
 
         /// <summary>
@@ -167,53 +167,53 @@ namespace App.Monitoring
         /// plus one check byte. The method returns false only on a send, length or checksum
         /// failure.
         /// </summary>
-        public bool ReadDate(ref DateTime j)
+        public bool ReadDate(ref DateTime date)
         {
-            bool k = true;
-            byte[] m = new byte[3] { 90, 170, 190 };
-            byte[] aa = new byte[9];
+            bool result = true;
+            byte[] request = new byte[3] { 90, 170, 190 };
+            byte[] reply = new byte[9];
             // Clears pending input before the request so that stale bytes are not read as the
             // reply.
             base.IsReady2();
-            if (!base.WriteBytes(m, 0, 3))
+            if (!base.WriteBytes(request, 0, 3))
             {
-                k = false;
+                result = false;
             }
-            else if (base.ReadBytes(aa, 0, 9) != 9)
+            else if (base.ReadBytes(reply, 0, 9) != 9)
             {
-                k = false;
+                result = false;
             }
-            else if (CRC.CCRC8.Calc(0, aa, 9) != 53)
+            else if (CRC.CCRC8.Calc(0, reply, 9) != 53)
             {
-                k = false;
+                result = false;
             }
             else
             {
-                string ab = null;
-                int ac = 0;
-                int ad = 0;
-                int ae = 0;
-                ab = Encoding.Default.GetString(new byte[4] { aa[0], aa[1], aa[2], aa[3] });
+                string text = null;
+                int year = 0;
+                int month = 0;
+                int day = 0;
+                text = Encoding.Default.GetString(new byte[4] { reply[0], reply[1], reply[2], reply[3] });
                 // A field that does not parse is left as 0, which makes the DateTime constructor
                 // throw.
-                int.TryParse(ab, out ac);
-                ab = Encoding.Default.GetString(new byte[2] { aa[4], aa[5] });
-                int.TryParse(ab, out ad);
-                ab = Encoding.Default.GetString(new byte[2] { aa[6], aa[7] });
-                int.TryParse(ab, out ae);
+                int.TryParse(text, out year);
+                text = Encoding.Default.GetString(new byte[2] { reply[4], reply[5] });
+                int.TryParse(text, out month);
+                text = Encoding.Default.GetString(new byte[2] { reply[6], reply[7] });
+                int.TryParse(text, out day);
                 try
                 {
-                    j = new DateTime(ac, ad, ae);
+                    date = new DateTime(year, month, day);
                 }
                 catch
                 {
                     // An invalid date still returns true, with the value set to DateTime.MaxValue,
                     // so callers comparing against a cutoff date treat it as later than the
                     // cutoff.
-                    j = DateTime.MaxValue;
+                    date = DateTime.MaxValue;
                 }
             }
-            return k;
+            return result;
         }
 
         public bool TryConnect()
@@ -221,45 +221,45 @@ namespace App.Monitoring
             return this.SetMode(this.defaultMode, this.defaultTimeout);
         }
 
-        public virtual bool ReadIdentity(ref DeviceSerial j, int k)
+        public virtual bool ReadIdentity(ref DeviceSerial serial, int timeout)
         {
-            bool m;
-            byte[] aa = new byte[3] { 90, 144, 126 };
-            byte[] ab = new byte[9];
-            int ac = 9;
+            bool result;
+            byte[] request = new byte[3] { 90, 144, 126 };
+            byte[] reply = new byte[9];
+            int replyLength = 9;
             try
             {
-                j.Clear();
-                ((CommandPacket)this).Delay(k);
-                if (base.WriteBytes(aa, 0, aa.Length) && base.ReadBytes(ab, 0, ac) == ac)
+                serial.Clear();
+                ((CommandPacket)this).Delay(timeout);
+                if (base.WriteBytes(request, 0, request.Length) && base.ReadBytes(reply, 0, replyLength) == replyLength)
                 {
                     // Two checks: all 9 bytes must checksum to 53, and the first 8 must checksum
                     // to 0. Only the first 8 bytes become the serial.
-                    m = CRC.CCRC8.Calc(0, ab, (uint)ab.Length) == 53;
-                    if (m)
+                    result = CRC.CCRC8.Calc(0, reply, (uint)reply.Length) == 53;
+                    if (result)
                     {
-                        m = CRC.CCRC8.Calc(0, ab, (uint)(ab.Length - 1)) == 0;
+                        result = CRC.CCRC8.Calc(0, reply, (uint)(reply.Length - 1)) == 0;
                     }
-                    if (m)
+                    if (result)
                     {
-                        System.Array.Resize(ref ab, 8);
-                        j = (DeviceSerial)ab;
+                        System.Array.Resize(ref reply, 8);
+                        serial = (DeviceSerial)reply;
                     }
                 }
                 else
                 {
                     // When the request or the reply fails, the same command is sent again with its
                     // last byte set to 2, and the method reports failure.
-                    aa[2] = 2;
-                    base.WriteBytes(aa, 0, aa.Length);
-                    m = false;
+                    request[2] = 2;
+                    base.WriteBytes(request, 0, request.Length);
+                    result = false;
                 }
             }
             catch (Exception)
             {
-                m = false;
+                result = false;
             }
-            return m;
+            return result;
         }
 
         public override bool HasKey()
@@ -293,32 +293,32 @@ namespace App.Monitoring
 
         public override bool Closed()
         {
-            bool j = true;
+            bool result = true;
             try
             {
                 if (this.notifier != null)
                 {
-                    j &= this.notifier.Stop();
+                    result &= this.notifier.Stop();
                 }
-                j &= base.Closed();
+                result &= base.Closed();
                 this.notifier.SetState(IRemoteDevice.StateOk);
             }
             catch
             {
                 this.notifier.SetState(IRemoteDevice.StateFailed);
-                j = false;
+                result = false;
             }
-            return j;
+            return result;
         }
 
-        public override bool WriteByte(byte j)
+        public override bool WriteByte(byte value)
         {
-            return this.WriteBytes(new byte[1] { j }, 0, 1);
+            return this.WriteBytes(new byte[1] { value }, 0, 1);
         }
 
-        public bool SendRaw(byte[] j, int k, int m)
+        public bool SendRaw(byte[] data, int offset, int count)
         {
-            return base.WriteBytes(j, k, m);
+            return base.WriteBytes(data, offset, count);
         }
     }
 }

@@ -26,8 +26,8 @@ namespace App.Monitoring
         /// </summary>
         protected static DateTime ThresholdDate = new DateTime(0x7d7, 8, 0x13);
 
-        public LegacyDevice(int j)
-            : base(j)
+        public LegacyDevice(int commType)
+            : base(commType)
         {
             this.extendedMode = false;
         }
@@ -38,35 +38,35 @@ namespace App.Monitoring
 
         public override bool HasKey()
         {
-            DateTime j = DateTime.MinValue;
-            bool k = base.HasKey();
+            DateTime date = DateTime.MinValue;
+            bool result = base.HasKey();
             // A failed Connect leaves connected false, so extendedMode, which IsReady sets, stays
             // off.
-            if (k && (this.ReadDate(ref j) && (j > ThresholdDate)))
+            if (result && (this.ReadDate(ref date) && (date > ThresholdDate)))
             {
                 this.connected = true;
             }
-            return k;
+            return result;
         }
 
-        public override bool SendCommand(DeviceSession.SessionStatus j, int k)
+        public override bool SendCommand(DeviceSession.SessionStatus status, int timeout)
         {
             Thread.Sleep(0xbb8);
             return true;
         }
 
-        public override bool ReadStatus(ref MessageHeader j, int k)
+        public override bool ReadStatus(ref MessageHeader header, int timeout)
         {
             try
             {
-                j.Reset();
-                j.SetKind((DeviceKind)5);
-                j.SetName(StringTable.IG());
-                j.SetSize((ushort)240);
+                header.Reset();
+                header.SetKind((DeviceKind)5);
+                header.SetName(StringTable.IG());
+                header.SetSize((ushort)240);
                 // TryConnect is overridden here and always returns 0, so the firmware version is
                 // always built from 0.
-                j.SetFirmware((FirmwareVersion)this.TryConnect());
-                j.SetFlags(this.GetLegacyFlags());
+                header.SetFirmware((FirmwareVersion)this.TryConnect());
+                header.SetFlags(this.GetLegacyFlags());
                 return true;
             }
             catch (Exception)
@@ -75,61 +75,61 @@ namespace App.Monitoring
             }
         }
 
-        public override bool SetMode(Option j, int k)
+        public override bool SetMode(Option mode, int timeout)
         {
-            bool m = false;
-            if (j == Option.ModeC)
+            bool result = false;
+            if (mode == Option.ModeC)
             {
                 // Calls this class's SelectPrimaryChannel first, which needs IsReady, and then the
                 // base routing through the fallback header.
-                if (this.SelectPrimaryChannel(k))
+                if (this.SelectPrimaryChannel(timeout))
                 {
-                    m = base.SelectPrimaryChannel(k);
+                    result = base.SelectPrimaryChannel(timeout);
                 }
             }
-            else if (j == Option.ModeB)
+            else if (mode == Option.ModeB)
             {
-                if (this.SendLegacyCommand((Signal)0x72, k))
+                if (this.SendLegacyCommand((Signal)0x72, timeout))
                 {
-                    m = this.OpenChannel(k);
+                    result = this.OpenChannel(timeout);
                 }
             }
-            else if (j == Option.ModeA)
+            else if (mode == Option.ModeA)
             {
-                if (this.SendLegacyCommand((Signal)0x81, k))
+                if (this.SendLegacyCommand((Signal)0x81, timeout))
                 {
-                    m = this.OpenChannel(k);
+                    result = this.OpenChannel(timeout);
                 }
             }
             else
             {
-                m = false;
+                result = false;
             }
-            return m;
+            return result;
         }
 
-        public override bool SelectChannel(int j)
+        public override bool SelectChannel(int timeout)
         {
-            return ((CommandPacket)this).Delay(j);
+            return ((CommandPacket)this).Delay(timeout);
         }
 
         /// <summary>
         /// Unlike UsbInterface there is no fallback step, and activeChannel is not cleared on
         /// failure, so a channel chosen by an earlier call can make this return true.
         /// </summary>
-        public override bool OpenChannel(int j)
+        public override bool OpenChannel(int timeout)
         {
-            DataHeader k = new DataHeader();
-            DeviceSerial m = new DeviceSerial();
-            if (((IReader)this.primaryChannel).ReadPageParams(ref m, j) && (m.GetFamily() == 0x81))
+            DataHeader header = new DataHeader();
+            DeviceSerial serial = new DeviceSerial();
+            if (((IReader)this.primaryChannel).ReadPageParams(ref serial, timeout) && (serial.GetFamily() == 0x81))
             {
                 this.activeChannel = this.primaryChannel;
             }
-            else if (((IReader)this.secondaryChannel).TryReadLicense(ref k, j))
+            else if (((IReader)this.secondaryChannel).TryReadLicense(ref header, timeout))
             {
                 // The G3 level check applies only in extended mode; in legacy mode any secondary
                 // header is accepted.
-                if (!this.extendedMode || ((k.GetModel() != GuardusModel.GuardusG3) || (k.GetHardwareVersion() < 3)))
+                if (!this.extendedMode || ((header.GetModel() != GuardusModel.GuardusG3) || (header.GetHardwareVersion() < 3)))
                 {
                     this.activeChannel = this.secondaryChannel;
                 }
@@ -173,46 +173,46 @@ namespace App.Monitoring
             return 0x20;
         }
 
-        protected bool SendLegacyCommand(Signal j, int k)
+        protected bool SendLegacyCommand(Signal signal, int timeout)
         {
             this.IsSupported();
-            bool m;
-            byte[] aa = new byte[2];
-            byte[] ab = new byte[3];
-            ab[0] = 90;
+            bool result;
+            byte[] reply = new byte[2];
+            byte[] request = new byte[3];
+            request[0] = 90;
             // Command byte: 0x97 for Signal.Failure, 0x99 for any other signal; the third byte is the
             // inverted checksum of the first two.
-            ab[1] = (byte)((j == Signal.Failure) ? 0x97 : 0x99);
-            ab[2] = (byte)~CRC.CCRC8.Calc(0, ab, 2);
-            ((CommandPacket)this).Delay(k);
-            base.WriteBytes(ab, 0, 3);
+            request[1] = (byte)((signal == Signal.Failure) ? 0x97 : 0x99);
+            request[2] = (byte)~CRC.CCRC8.Calc(0, request, 2);
+            ((CommandPacket)this).Delay(timeout);
+            base.WriteBytes(request, 0, 3);
             // The device must reply with a nonzero status byte followed by that byte's inverted
             // checksum.
-            if ((base.ReadBytes(aa, 0, 2) >= 2) && (aa[0] != 0))
+            if ((base.ReadBytes(reply, 0, 2) >= 2) && (reply[0] != 0))
             {
-                m = ((byte)~CRC.CCRC8.Calc(0, aa, 1) == aa[1]);
+                result = ((byte)~CRC.CCRC8.Calc(0, reply, 1) == reply[1]);
             }
             else
             {
-                m = false;
+                result = false;
             }
-            return m;
+            return result;
         }
 
-        protected bool SelectPrimaryChannel(int j)
+        protected bool SelectPrimaryChannel(int timeout)
         {
-            bool k;
+            bool result;
             if (this.IsReady())
             {
                 ((IChannelControl)this.fallbackChannel).SetLimits(850, 0x80);
                 Thread.Sleep(50);
-                k = ((IChannelControl)this.fallbackChannel).SelectChannel((IChannelControl.ChannelNumber)1, j);
+                result = ((IChannelControl)this.fallbackChannel).SelectChannel((IChannelControl.ChannelNumber)1, timeout);
             }
             else
             {
-                k = false;
+                result = false;
             }
-            return k;
+            return result;
         }
 
         public uint GetLegacyFlags()
@@ -225,45 +225,45 @@ namespace App.Monitoring
             return 0;
         }
 
-        public override bool WriteBytes(byte[] j, int k, int m)
+        public override bool WriteBytes(byte[] data, int offset, int count)
         {
-            bool aa;
+            bool result;
             if (this.extendedMode)
             {
-                aa = this.SendRaw(j, k, m);
+                result = this.SendRaw(data, offset, count);
             }
             else
             {
-                aa = this.SendFrame(j, k, m, bufferSize);
+                result = this.SendFrame(data, offset, count, bufferSize);
             }
-            return aa;
+            return result;
         }
 
-        public bool SendRaw(byte[] j, int k, int m)
+        public bool SendRaw(byte[] data, int offset, int count)
         {
-            bool aa = false;
+            bool result = false;
             try
             {
                 // The 16-bit field is the frame's timeout value divided by 3 and held between 1
                 // and 2000. Example: 900 gives 300.
-                ushort ab = (ushort)Math.Min(0x7d0, Math.Max(1, ((DataFrame)this.ReceiveFrame()).GetReadTimeout() / 3));
+                ushort timeout = (ushort)Math.Min(0x7d0, Math.Max(1, ((DataFrame)this.ReceiveFrame()).GetReadTimeout() / 3));
                 base.sendBuffer[0] = 90;
                 base.sendBuffer[1] = 130;
                 base.sendBuffer[2] = 0xfa;
-                ProtocolUtilities.WriteUInt16LittleEndian(base.sendBuffer, ab, 3);
-                base.sendBuffer[5] = (byte)m;
-                Array.Copy(j, 0, base.sendBuffer, 6, m);
-                base.sendBuffer[m + 6] = (byte)~CRC.CCRC8.Calc(0, base.sendBuffer, (uint)(m + 6));
-                aa = base.WriteBytes(base.sendBuffer, 0, m + 7);
+                ProtocolUtilities.WriteUInt16LittleEndian(base.sendBuffer, timeout, 3);
+                base.sendBuffer[5] = (byte)count;
+                Array.Copy(data, 0, base.sendBuffer, 6, count);
+                base.sendBuffer[count + 6] = (byte)~CRC.CCRC8.Calc(0, base.sendBuffer, (uint)(count + 6));
+                result = base.WriteBytes(base.sendBuffer, 0, count + 7);
             }
             catch (Exception)
             {
-                aa = false;
+                result = false;
             }
-            return aa;
+            return result;
         }
 
-        public override void SetTimeout(int j)
+        public override void SetTimeout(int timeout)
         {
         }
     }

@@ -14,11 +14,11 @@ namespace App.Monitoring
         /// <summary>
         /// Accepts only a SerialSettings; any other frame makes the cast throw and returns false.
         /// </summary>
-        public override bool SendFrame(DataFrame j)
+        public override bool SendFrame(DataFrame frame)
         {
             try
             {
-                this.portSettings = (SerialSettings)((object)j);
+                this.portSettings = (SerialSettings)((object)frame);
                 return this.ApplyPortSettings();
             }
             catch (Exception)
@@ -40,14 +40,14 @@ namespace App.Monitoring
         }
 
         /// <summary>
-        /// Sets both the read and the write timeout to j, then reapplies them to the port.
+        /// Sets both the read and the write timeout to the given timeout, then reapplies them to the port.
         /// </summary>
-        public override bool Delay(int j)
+        public override bool Delay(int timeout)
         {
             try
             {
-                ((DataFrame)this.portSettings).SetReadTimeout(j);
-                ((DataFrame)this.portSettings).SetWriteTimeout(j);
+                ((DataFrame)this.portSettings).SetReadTimeout(timeout);
+                ((DataFrame)this.portSettings).SetWriteTimeout(timeout);
                 return this.ApplyPortSettings();
             }
             catch (Exception)
@@ -61,7 +61,7 @@ namespace App.Monitoring
         /// </summary>
         public override bool HasKey()
         {
-            bool j = false;
+            bool result = false;
             try
             {
                 if (!this.port.IsOpen)
@@ -69,73 +69,73 @@ namespace App.Monitoring
                     this.port.Open();
                     // A short port timeout lets ReadSingleByte poll against its own deadline.
                     this.port.ReadTimeout = 100;
-                    j = this.IsReady();
+                    result = this.IsReady();
                 }
                 else
                 {
-                    j = true;
+                    result = true;
                 }
             }
             catch (Exception)
             {
-                j = false;
+                result = false;
             }
-            return j;
+            return result;
         }
 
         public override bool IsReady()
         {
-            bool j = false;
+            bool result = false;
             try
             {
-                j = this.port.IsOpen;
+                result = this.port.IsOpen;
             }
             catch (Exception)
             {
-                j = false;
+                result = false;
             }
-            return j;
+            return result;
         }
 
         public override bool Closed()
         {
-            bool j = false;
+            bool result = false;
             try
             {
                 this.port.Close();
-                j = true;
+                result = true;
             }
             catch (Exception)
             {
-                j = false;
+                result = false;
             }
-            return j;
+            return result;
         }
 
-        public override bool WriteByte(byte j)
+        public override bool WriteByte(byte value)
         {
-            bool k;
+            bool result;
             try
             {
-                this.port.Write(new byte[1] { j }, 0, 1);
+                this.port.Write(new byte[1] { value }, 0, 1);
                 if (this.IsOpenFlag())
                 {
                     // When openFlag is set, the line echoes what is sent, so the echoed bytes are
                     // read back and dropped.
                     this.DrainEcho(1);
                 }
-                k = true;
+                result = true;
             }
             catch (Exception)
             {
-                k = false;
+                result = false;
             }
-            return k;
+            return result;
         }
 
-        public override bool WriteBytes(byte[] j, int k, int m)
+        public override bool WriteBytes(byte[] data, int offset, int count)
         {
-            int aa = 0;
+            int written = 0;
             try
             {
                 // Unread replies are discarded before every write, so a reply must be read before
@@ -146,69 +146,69 @@ namespace App.Monitoring
                 // the whole block is written at once.
                 if ((int)this.portSettings.GetBlockWrite() == 0)
                 {
-                    for (int ab = 0; ab < m; ab++)
+                    for (int i = 0; i < count; i++)
                     {
-                        if (!this.WriteByte(j[k + ab]))
+                        if (!this.WriteByte(data[offset + i]))
                         {
                             throw new Exception(StringTable.Ig());
                         }
                     }
-                    aa = m;
+                    written = count;
                 }
                 else
                 {
-                    this.port.Write(j, k, m);
+                    this.port.Write(data, offset, count);
                     if (this.IsOpenFlag())
                     {
-                        this.DrainEcho(m);
+                        this.DrainEcho(count);
                     }
                 }
-                aa = m;
+                written = count;
             }
             catch (Exception)
             {
-                aa = 0;
+                written = 0;
             }
-            return aa == m;
+            return written == count;
         }
 
-        public override int ReadBytes(byte[] j, int k, int m)
+        public override int ReadBytes(byte[] buffer, int offset, int count)
         {
-            int aa;
-            for (aa = 0; aa < m; aa++)
+            int bytesRead;
+            for (bytesRead = 0; bytesRead < count; bytesRead++)
             {
-                if (!this.TryReadByte(ref j[k + aa]))
+                if (!this.TryReadByte(ref buffer[offset + bytesRead]))
                 {
                     break;
                 }
             }
-            return aa;
+            return bytesRead;
         }
 
-        public override bool TryReadByte(ref byte j)
+        public override bool TryReadByte(ref byte value)
         {
-            bool k = false;
+            bool result = false;
             try
             {
-                int aa;
+                int received;
                 // The total wait is the configured timeout; 100 ms port timeouts are retried until
                 // that deadline passes.
-                System.DateTime ab = DateTime.Now.AddMilliseconds(((DataFrame)this.portSettings).GetReadTimeout());
-                while (!k)
+                System.DateTime deadline = DateTime.Now.AddMilliseconds(((DataFrame)this.portSettings).GetReadTimeout());
+                while (!result)
                 {
                     try
                     {
-                        aa = this.port.ReadByte();
-                        if (aa == -1)
+                        received = this.port.ReadByte();
+                        if (received == -1)
                         {
                             throw new TimeoutException();
                         }
-                        j = (byte)aa;
-                        k = true;
+                        value = (byte)received;
+                        result = true;
                     }
                     catch (TimeoutException)
                     {
-                        if (System.DateTime.Now > ab)
+                        if (System.DateTime.Now > deadline)
                         {
                             break;
                         }
@@ -217,20 +217,20 @@ namespace App.Monitoring
             }
             catch (Exception)
             {
-                k = false;
+                result = false;
             }
-            return k;
+            return result;
         }
 
-        private void DrainEcho(int j)
+        private void DrainEcho(int count)
         {
             try
             {
-                while (j > 0)
+                while (count > 0)
                 {
                     // A read timeout ends draining and clears both buffers, which can drop reply
                     // bytes that arrived early.
-                    j -= this.GetPort().Read(this.echoBuffer, 0, Math.Min(this.echoBuffer.Length, j));
+                    count -= this.GetPort().Read(this.echoBuffer, 0, Math.Min(this.echoBuffer.Length, count));
                 }
             }
             catch (TimeoutException)
@@ -247,9 +247,9 @@ namespace App.Monitoring
         /// <summary>
         /// The value is applied as the baud rate, not as a timeout.
         /// </summary>
-        public override void SetTimeout(int j)
+        public override void SetTimeout(int timeout)
         {
-            this.SetBaudRate(j);
+            this.SetBaudRate(timeout);
         }
 
         public void ClearBuffers()
@@ -269,9 +269,9 @@ namespace App.Monitoring
             return this.openFlag;
         }
 
-        public void SetOpenFlag(bool j)
+        public void SetOpenFlag(bool value)
         {
-            this.openFlag = j;
+            this.openFlag = value;
         }
 
         public SerialPort GetPort()
@@ -279,9 +279,9 @@ namespace App.Monitoring
             return this.port;
         }
 
-        public void SetPort(SerialPort j)
+        public void SetPort(SerialPort value)
         {
-            this.port = j;
+            this.port = value;
         }
 
         public int GetBytesToRead()
@@ -294,9 +294,9 @@ namespace App.Monitoring
             return this.portSettings.GetBlockWrite();
         }
 
-        public void SetSettingsZ(Toggle j)
+        public void SetSettingsZ(Toggle value)
         {
-            this.portSettings.SetBlockWrite(j);
+            this.portSettings.SetBlockWrite(value);
         }
 
         public Toggle GetSettingsE()
@@ -304,34 +304,34 @@ namespace App.Monitoring
             return this.portSettings.GetFlag();
         }
 
-        public void ApplySettings(Toggle j)
+        public void ApplySettings(Toggle value)
         {
-            this.portSettings.SetFlag(j);
+            this.portSettings.SetFlag(value);
         }
 
-        public bool SetBaudRate(int j)
+        public bool SetBaudRate(int baudRate)
         {
-            bool k = false;
+            bool result = false;
             try
             {
-                this.portSettings.SetBaudRate(j);
-                this.port.BaudRate = j;
-                k = true;
+                this.portSettings.SetBaudRate(baudRate);
+                this.port.BaudRate = baudRate;
+                result = true;
             }
             catch (Exception)
             {
-                k = false;
+                result = false;
             }
-            return k;
+            return result;
         }
 
-        public SerialPortLink(string j)
+        public SerialPortLink(string portName)
         {
             this.port = new SerialPort();
             this.portSettings = new SerialSettings();
-            if (j != null)
+            if (portName != null)
             {
-                this.portSettings.SetName(j);
+                this.portSettings.SetName(portName);
                 this.ApplyPortSettings();
             }
         }
@@ -342,7 +342,7 @@ namespace App.Monitoring
 
         protected bool ApplyPortSettings()
         {
-            bool j;
+            bool result;
             try
             {
                 // The port name cannot change while the port is open, so the port is closed first;
@@ -365,18 +365,18 @@ namespace App.Monitoring
                 this.port.WriteTimeout = ((DataFrame)this.portSettings).GetWriteTimeout();
                 this.port.RtsEnable = this.portSettings.GetRts();
                 this.port.DtrEnable = this.portSettings.GetDtr();
-                j = true;
+                result = true;
             }
             catch (UnauthorizedAccessException)
             {
-                j = false;
+                result = false;
                 this.port.Close();
             }
             catch (Exception)
             {
-                j = false;
+                result = false;
             }
-            return j;
+            return result;
         }
 
 		protected SerialPort		port;

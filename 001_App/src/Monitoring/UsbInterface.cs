@@ -19,24 +19,24 @@ namespace App.Monitoring
         private TransportLink transport;
         protected static DateTime LegacyCutoffDate = new DateTime(2008, 4, 28);
 
-        public UsbInterface(int j)
-            : base(j)
+        public UsbInterface(int port)
+            : base(port)
         {
             this.transport = new TransportLink(this);
         }
 
         public override bool HasKey()
         {
-            bool j = base.HasKey();
+            bool result = base.HasKey();
             // IsReady becomes true only for a DownloadiRFv2 device. Connect itself can still
             // return true when the device is of another kind.
-            if (j && (this.statusBuffer.GetKind() == DeviceKind.DownloadiRFv2))
+            if (result && (this.statusBuffer.GetKind() == DeviceKind.DownloadiRFv2))
             {
                 this.connected = true;
             }
             // Runs even when the connection failed, and its result is not checked.
             this.SelectChannel(0xbb8);
-            return j;
+            return result;
         }
 
         public override int Handle()
@@ -59,9 +59,9 @@ namespace App.Monitoring
             return this.transport;
         }
 
-        public void SetTransport(TransportLink j)
+        public void SetTransport(TransportLink link)
         {
-            this.transport = j;
+            this.transport = link;
         }
 
         public override bool IsReady()
@@ -69,86 +69,86 @@ namespace App.Monitoring
             return this.connected;
         }
 
-        public override bool ReadStatus(ref MessageHeader j, int k)
+        public override bool ReadStatus(ref MessageHeader header, int timeout)
         {
-            bool m;
+            bool result;
             // The device is queried only while the cached kind is Undefined; otherwise the cached
             // header is returned as it is.
             if (this.statusBuffer.GetKind() == DeviceKind.Undefined)
             {
-                System.DateTime aa = System.DateTime.MinValue;
+                System.DateTime deviceDate = System.DateTime.MinValue;
                 // The status is read only when the device date is on or after the cutoff date. The
                 // DateTime.MaxValue fallback from an unparseable date passes this check.
-                if (this.ReadDate(ref aa) && (aa >= LegacyCutoffDate))
+                if (this.ReadDate(ref deviceDate) && (deviceDate >= LegacyCutoffDate))
                 {
-                    m = this.transport.ReadStatus(ref j, k);
+                    result = this.transport.ReadStatus(ref header, timeout);
                 }
                 else
                 {
-                    m = false;
+                    result = false;
                 }
             }
             else
             {
-                j = this.statusBuffer;
-                m = true;
+                header = this.statusBuffer;
+                result = true;
             }
-            return m;
+            return result;
         }
 
-        public override bool SendCommand(DeviceSession.SessionStatus j, int k)
+        public override bool SendCommand(DeviceSession.SessionStatus status, int timeout)
         {
             return true;
         }
 
-        public override bool SetMode(Option j, int k)
+        public override bool SetMode(Option mode, int timeout)
         {
             // The timeout is raised to at least 2000 ms; the default of 1000 becomes 2000.
-            k = Math.Max(0x7d0, k);
-            bool m;
-            if (this.transport.SetMode(j, k))
+            timeout = Math.Max(0x7d0, timeout);
+            bool result;
+            if (this.transport.SetMode(mode, timeout))
             {
-                m = true;
+                result = true;
             }
             else
             {
-                m = false;
+                result = false;
             }
-            if (m)
+            if (result)
             {
-                if (j == Option.ModeC)
+                if (mode == Option.ModeC)
                 {
-                    m = this.SelectPrimaryChannel(k);
+                    result = this.SelectPrimaryChannel(timeout);
                 }
                 else
                 {
-                    m = this.OpenChannel(k);
+                    result = this.OpenChannel(timeout);
                 }
             }
-            return m;
+            return result;
         }
 
-        public override bool SelectChannel(int j)
+        public override bool SelectChannel(int timeout)
         {
-            return this.transport.SelectChannel(j);
+            return this.transport.SelectChannel(timeout);
         }
 
-        public override bool OpenChannel(int j)
+        public override bool OpenChannel(int timeout)
         {
-            DataHeader k = new DataHeader();
-            DeviceSerial m = new DeviceSerial();
+            DataHeader header = new DataHeader();
+            DeviceSerial serial = new DeviceSerial();
             // Channels are tried in order: primary when its serial reports 0x81, then secondary
             // unless the device is a G3 at level 3 or above, then fallback.
-            if (((IReader)this.primaryChannel).ReadPageParams(ref m, j) && (m.GetFamily() == 0x81))
+            if (((IReader)this.primaryChannel).ReadPageParams(ref serial, timeout) && (serial.GetFamily() == 0x81))
             {
                 this.activeChannel = this.primaryChannel;
             }
-            else if (((IReader)this.secondaryChannel).TryReadLicense(ref k, j)
-                && ((k.GetModel() != GuardusModel.GuardusG3) || (k.GetHardwareVersion() < 3)))
+            else if (((IReader)this.secondaryChannel).TryReadLicense(ref header, timeout)
+                && ((header.GetModel() != GuardusModel.GuardusG3) || (header.GetHardwareVersion() < 3)))
             {
                 this.activeChannel = this.secondaryChannel;
             }
-            else if (this.fallbackChannel.TryReadLicense(ref k, j))
+            else if (this.fallbackChannel.TryReadLicense(ref header, timeout))
             {
                 this.activeChannel = this.fallbackChannel;
             }
@@ -159,23 +159,23 @@ namespace App.Monitoring
             return (this.activeChannel != null);
         }
 
-        public override bool WriteBytes(byte[] j, int k, int m)
+        public override bool WriteBytes(byte[] data, int offset, int count)
         {
-            bool aa;
+            bool result;
             // Data starting with 0xC0 goes out unwrapped; anything else is wrapped in a
             // checksummed frame.
-            if (j[0] == 0xc0)
+            if (data[0] == 0xc0)
             {
-                aa = base.WriteBytes(j, k, m);
+                result = base.WriteBytes(data, offset, count);
             }
             else
             {
-                aa = this.SendFrame(j, k, m, bufferSize);
+                result = this.SendFrame(data, offset, count, bufferSize);
             }
-            return aa;
+            return result;
         }
 
-        public override void SetTimeout(int j)
+        public override void SetTimeout(int timeout)
         {
         }
     }
