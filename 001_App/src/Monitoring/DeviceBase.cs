@@ -174,7 +174,7 @@ namespace App.Monitoring
             byte[] reply = new byte[9];
             // Clears pending input before the request so that stale bytes are not read as the
             // reply.
-            base.IsReady2();
+            base.Purge();
             if (!base.WriteBytes(request, 0, 3))
             {
                 result = false;

@@ -50,7 +50,7 @@ namespace App.Monitoring
         /// The purge call doubles as the readiness probe, so every readiness check also issues it.
         /// A non-Ok code or an exception means not ready.
         /// </summary>
-        public bool IsReady2()
+        public bool Purge()
         {
             NativeMethods.FtReturnCode nStatus;
             try
@@ -109,7 +109,7 @@ namespace App.Monitoring
         {
             try
             {
-                if (IsReady2())
+                if (Purge())
                 {
                     return true;
                 }
@@ -185,7 +185,7 @@ namespace App.Monitoring
                 fixed (byte* fData = &data[offset])
                 {
                     uint* fCount = &nProcessCountOfByte;
-                    this.IsReady2();
+                    this.Purge();
                     enResult = NativeMethods.FT_Close(this.cHandle, fData, (uint)count, fCount);
                     if (enResult != NativeMethods.FtReturnCode.Ok)
                     {
@@ -196,7 +196,7 @@ namespace App.Monitoring
             catch (System.Exception)
             {
                 nProcessCountOfByte = 0;
-                this.IsReady2();
+                this.Purge();
             }
             return (nProcessCountOfByte == count);
         }
