@@ -14,7 +14,7 @@ namespace App.Monitoring
         private int cHandle;
         private PortSettings cInfo;
 
-        public int Handle2()
+        public int GetHandle()
         {
             return cHandle;
         }

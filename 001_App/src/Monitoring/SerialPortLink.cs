@@ -289,17 +289,17 @@ namespace App.Monitoring
             return this.port.BytesToRead;
         }
 
-        public Toggle GetSettingsZ()
+        public Toggle GetBlockWrite()
         {
             return this.portSettings.GetBlockWrite();
         }
 
-        public void SetSettingsZ(Toggle value)
+        public void SetBlockWrite(Toggle value)
         {
             this.portSettings.SetBlockWrite(value);
         }
 
-        public Toggle GetSettingsE()
+        public Toggle GetFlag()
         {
             return this.portSettings.GetFlag();
         }
