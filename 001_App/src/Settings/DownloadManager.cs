@@ -595,7 +595,7 @@ namespace App.Settings
 		/// Relays a device package to every live session. It walks backwards and swallows errors
 		/// per session, so one failed or closing session does not stop the others.
 		/// </summary>
-		public void BroadcastStatus(DeviceSerial m)
+		public void BroadcastStatus(DeviceSerial serial)
 		{
 			try
 			{
@@ -605,7 +605,7 @@ namespace App.Settings
 					{
 						if (this.GetActiveTasks()[i].JobType == Sequence.Live)
 						{
-							((DownloadSession)(object)this.GetActiveTasks()[i]).SetSerial(m);
+							((DownloadSession)(object)this.GetActiveTasks()[i]).SetSerial(serial);
 						}
 					}
 					catch

@@ -63,13 +63,13 @@ namespace App.Settings
 		/// Degree values are floors of the absolute value, and the sign is returned separately. For
 		/// -12.5 the result is 12 degrees, 30 minutes and a false flag, so zero counts as positive.
 		/// </summary>
-		internal void ToDegreesMinutes(out int lat_d, out double lat_m, out bool c3, out int lon_d, out double lon_m, out bool c4)
+		internal void ToDegreesMinutes(out int lat_d, out double lat_m, out bool north, out int lon_d, out double lon_m, out bool east)
 		{
-			c3 = (this.Latitude >= 0.0);
+			north = (this.Latitude >= 0.0);
 			double num = Math.Abs(this.Latitude);
 			lat_d = (int)Math.Floor(num);
 			lat_m = (num - (double)lat_d) * 60.0;
-			c4 = (this.Longitude >= 0.0);
+			east = (this.Longitude >= 0.0);
 			double num2 = Math.Abs(this.Longitude);
 			lon_d = (int)Math.Floor(num2);
 			lon_m = (num2 - (double)lon_d) * 60.0;
@@ -78,15 +78,15 @@ namespace App.Settings
 		/// Minutes are floored and seconds carry the remainder. For 12.5125 this gives 12 degrees,
 		/// 30 minutes and about 45 seconds, subject to floating-point rounding.
 		/// </summary>
-		internal void ToDegreesMinutesSeconds(out int lat_d, out int lat_m, out double lat_s, out bool c3, out int lon_d, out int lon_m, out double lon_s, out bool c4)
+		internal void ToDegreesMinutesSeconds(out int lat_d, out int lat_m, out double lat_s, out bool north, out int lon_d, out int lon_m, out double lon_s, out bool east)
 		{
-			c3 = (this.Latitude >= 0.0);
+			north = (this.Latitude >= 0.0);
 			double num = Math.Abs(this.Latitude);
 			lat_d = (int)Math.Floor(num);
 			num -= (double)lat_d;
 			lat_m = (int)Math.Floor(num * 60.0);
 			lat_s = (num * 60.0 - (double)lat_m) * 60.0;
-			c4 = (this.Longitude >= 0.0);
+			east = (this.Longitude >= 0.0);
 			double num2 = Math.Abs(this.Longitude);
 			lon_d = (int)Math.Floor(num2);
 			num2 -= (double)lon_d;

@@ -35,9 +35,9 @@ namespace App.Usb
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetPosition(uint ah)
+        public void SetPosition(uint position)
         {
-            this.BaseStream.Position = (long)ah;
+            this.BaseStream.Position = (long)position;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -47,9 +47,9 @@ namespace App.Usb
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetStream(Stream ah)
+        public void SetStream(Stream stream)
         {
-            this.BaseStream = ah;
+            this.BaseStream = stream;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -62,12 +62,12 @@ namespace App.Usb
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public  void ReplaceContent(byte[] ah)
+        public  void ReplaceContent(byte[] content)
         {
             this.BaseStream.Seek(0L, SeekOrigin.Begin);
-            this.BaseStream.Write(ah, 0, ah.Length);
+            this.BaseStream.Write(content, 0, content.Length);
             this.BaseStream.Seek(0L, SeekOrigin.Begin);
-            this.ByteCount = ah.Length;
+            this.ByteCount = content.Length;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -77,17 +77,17 @@ namespace App.Usb
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetByteCount(int ah)
+        public void SetByteCount(int count)
         {
-            this.ByteCount = ah;
+            this.ByteCount = count;
         }
 
-        public FrameWriter(Stream ah)
+        public FrameWriter(Stream stream)
         {
-            this.BaseStream = ah;
+            this.BaseStream = stream;
             // An existing stream counts as already holding its whole length. Its position is not
             // moved.
-            this.ByteCount = (int)ah.Length;
+            this.ByteCount = (int)stream.Length;
             this.Crc = Checksum.Seed;
         }
 
@@ -251,12 +251,12 @@ namespace App.Usb
             this.Write((ulong)ts.TotalMilliseconds);
         }
 
-        public void Write(FirmwareVersion cm)
+        public void Write(FirmwareVersion version)
         {
-            this.Write(cm.GetMajor());
-            this.Write(cm.GetMinor());
-            this.Write(cm.GetBuild());
-            this.Write(cm.GetRevision());
+            this.Write(version.GetMajor());
+            this.Write(version.GetMinor());
+            this.Write(version.GetBuild());
+            this.Write(version.GetRevision());
         }       
 
         public void WriteIPAddress(System.Net.IPAddress ip)
@@ -430,7 +430,7 @@ namespace App.Usb
             Crc = Checksum.Seed;
         }
 
-        public virtual int CheckBlock(ref byte[] fe, int i)
+        public virtual int CheckBlock(ref byte[] block, int i)
         {
             bool flag;
             // Blocks shorter than three bytes are not checked and pass as they are.
@@ -438,7 +438,7 @@ namespace App.Usb
             {
                 // A frame passes only when the checksum run over the whole block, its two trailing
                 // checksum bytes included, comes out equal to this fixed constant.
-                flag = Checksum.Compute(Checksum.Seed, fe, i) == 45057;
+                flag = Checksum.Compute(Checksum.Seed, block, i) == 45057;
             }
             else
             {
