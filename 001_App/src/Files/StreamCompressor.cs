@@ -1,7 +1,7 @@
 namespace App.Files
 {
     /// <summary>
-    /// CopyStream, the part of StreamCompressor (Files/ze.cs) that builds without the zlib port.
+    /// CopyStream, the part of StreamCompressor (Files/UsbKeyDevice.cs) that builds without the zlib port.
     /// </summary>
     public partial class StreamCompressor
     {
