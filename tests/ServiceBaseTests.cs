@@ -111,11 +111,13 @@ public class ServiceBaseTests : IClassFixture<ServiceBaseTests.Service>
         public void HandleSessionClosed(object terminal) { }
     }
 
-    // The records a Session client is handed, in arrival order.
+    // The records a Session client is handed, in arrival order; the first Refuse of them are
+    // answered with an error instead.
     class Events : Session.IRequestHandler
     {
         public readonly List<object> Items = new List<object>();
-        ErrorCode Add(object item) { lock (Items) Items.Add(item); return ErrorCode.None; }
+        public int Refuse;
+        ErrorCode Add(object item) { lock (Items) { if (Refuse > 0) { Refuse--; return ErrorCode.Unknown; } Items.Add(item); } return ErrorCode.None; }
         public ErrorCode Dispatch(object s, Message<ItemRecord> m) { return Add(m.Items[0]); }
         public ErrorCode Dispatch(object s, Message<ProgressTracker> m) { return Add(m.Items[0]); }
         public ErrorCode Dispatch(object s, Message<LogEntry> m) { return Add(m.Items[0]); }
@@ -278,6 +280,27 @@ public class ServiceBaseTests : IClassFixture<ServiceBaseTests.Service>
         var trackerBack = events.Items.OfType<ProgressTracker>().Single();
         Assert.Equal(new object[] { tracker.Kind, tracker.Name, tracker.Status, tracker.Percent }, new object[] { trackerBack.Kind, trackerBack.Name, trackerBack.Status, trackerBack.Percent });
         Assert.Equal(entry, events.Items.OfType<LogEntry>().Single());
+        client.GetConnection().Closed();
+    }
+
+    // The service drops a record after five refused sends, and tries the next one again after
+    // its first refusal.
+    [Fact]
+    public void SessionRecordRefusedFiveTimesIsDropped_TheNextIsSentAgain()
+    {
+        int sessions = service.Sessions();
+        var events = new Events { Refuse = 6 };
+        var client = Client(new Session(events));
+        Assert.True(SpinWait.SpinUntil(() => service.Sessions() > sessions, 5000));
+        Assert.True(client.Synchronize());
+        Assert.True(((Connection)client).Start());
+
+        service.Push(new ItemRecord { Kind = DeviceKind.CollectorUSB, Name = "USB1", Description = "dropped" }, 1);
+        Assert.True(SpinWait.SpinUntil(() => { lock (events.Items) return events.Refuse == 1; }, 15000));
+        var next = new ItemRecord { Kind = DeviceKind.CollectorUSB, Name = "USB2", Description = "sent again" };
+        service.Push(next, 2);
+        Assert.True(SpinWait.SpinUntil(() => { lock (events.Items) return events.Items.Count == 1; }, 15000));
+        Assert.Equal(next, events.Items.Single());
         client.GetConnection().Closed();
     }
 

@@ -833,8 +833,8 @@ namespace App.Usb
             return ErrorCode.InvalidEventCode;
         }
         /// <summary>
-        /// Marks the link, reports a zero result, waits 1 second, and then starts a fresh worker
-        /// thread. The previous worker is not joined here.
+        /// Marks the link, reports a zero result, waits 1 second, stops the previous worker and
+        /// then starts a fresh worker thread.
         /// </summary>
         void Reconnect()
         {
@@ -842,6 +842,10 @@ namespace App.Usb
             this.ApplyResult((ErrorCode)0);
             this.SendReply();
             Thread.Sleep(1000);
+            if(this.worker != null)
+            {
+                this.Stop();
+            }
             this.Start();
         }
         /// <summary>
@@ -1048,10 +1052,11 @@ namespace App.Usb
                             // loop after this pass.
                             this.running = Connectivity.IsAvailable();
                             // This is a post-increment, so the comparison sees the count from
-                            // before this failure. retries is reset only after a success.
+                            // before this failure. retries starts again for the next message.
                             if(retries++ > 3)
                             {
                                 pending = null;
+                                retries = 0;
                             }
                         }
                         // This short pause after every send attempt keeps retries from hammering
