@@ -60,6 +60,10 @@ public class CompressionTests
     {
         byte[] data = Sample();
         Assert.Equal(data, Inflate(ZlibOf(data)));
+        // Skipping passes over inflated bytes, not over the compressed ones under them.
+        var skipping = new InflateReader(new MemoryStream(ZlibOf(data)));
+        Assert.Equal(100, skipping.SkipBytes(100));
+        Assert.Equal(data[100], skipping.Read());
         // Noise does not compress: it comes in stored blocks, the other path of the block decoder.
         new Random(7).NextBytes(data);
         Assert.Equal(data, Inflate(ZlibOf(data)));

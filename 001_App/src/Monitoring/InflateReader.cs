@@ -134,7 +134,7 @@ namespace App.Monitoring
                 chunk = (int)count;
             }
             byte[] discard = new byte[chunk];
-            return (long)global::App.Files.ZlibSupport.ReadInput(this.BaseStream, discard, 0, discard.Length);
+            return (long)this.ReadInflated(discard, 0, discard.Length);
         }
 
         public override void Close()
