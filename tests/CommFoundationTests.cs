@@ -136,6 +136,18 @@ public class CommFoundationTests
         Assert.NotEqual(time, ProtocolUtilities.DecodeTimestamp(ProtocolUtilities.EncodeTimestamp(time, version), new FirmwareVersion(3, 13)));
     }
 
+    // A session drops a queued record that a later one compares at or above: progress orders by
+    // percent first, and the elapsed time only breaks a tie.
+    [Fact]
+    public void ProgressTrackersOrderByPercentBeforeElapsedTime()
+    {
+        var slow = new ProgressTracker { Maximum = 100, Current = 10, Elapsed = TimeSpan.FromMinutes(1) };
+        var fast = new ProgressTracker { Maximum = 100, Current = 50, Elapsed = TimeSpan.FromSeconds(1) };
+        Assert.True(slow < fast);
+        Assert.False(slow > fast);
+        Assert.Equal(1, fast.CompareTo(slow));
+    }
+
     [Fact]
     public void Cp210xLookupWithoutTheDriverFindsNoAdapter()
     {

@@ -195,9 +195,8 @@ namespace App.Commands
             internal int current;
 
             /// <summary>
-            /// This is not a strict ordering. Percent is compared first and elapsed time only when
-            /// x's percent is not higher, so x &gt; y and x &lt; y can both be true for the same
-            /// pair.
+            /// Percent is compared first, then elapsed time (the earlier creation is the longer
+            /// one) only when the percents are equal, then the hash.
             /// </summary>
             public static bool operator >(ProgressTracker x, ProgressTracker y)
             {
@@ -206,7 +205,7 @@ namespace App.Commands
                     {
                         returnValue = true;
                     }
-                    else if (x.Elapsed > y.Elapsed)
+                    else if (x.Percent == y.Percent && x.Created < y.Created)
                     {
                         returnValue = true;
                     }
@@ -214,7 +213,7 @@ namespace App.Commands
                     {
                         // Trackers tied on percent and time are ordered by hash, which depends on
                         // every field, including the creation time.
-                        returnValue = (x.GetHashCode() > y.GetHashCode());
+                        returnValue = (x.Percent == y.Percent && x.Created == y.Created && x.GetHashCode() > y.GetHashCode());
                     }
                     return returnValue;
             }
@@ -227,13 +226,13 @@ namespace App.Commands
                     {
                         returnValue = true;
                     }
-                    else if (x.Elapsed < y.Elapsed)
+                    else if (x.Percent == y.Percent && x.Created > y.Created)
                     {
                         returnValue = true;
                     }
                     else
                     {
-                        returnValue = (x.GetHashCode() < y.GetHashCode());
+                        returnValue = (x.Percent == y.Percent && x.Created == y.Created && x.GetHashCode() < y.GetHashCode());
                     }
                     return returnValue;
             }
