@@ -171,10 +171,10 @@ namespace Priteren.Data.Xml
                     UInt16 value;
                     if (!UInt16.TryParse(modemRec.CountryCode, System.Globalization.NumberStyles.HexNumber, null, out value))
                         value = 0;
-                    modemProgramming.SetMinSize((uint)value);
+                    modemProgramming.SetMaxSize((uint)value);
                     if (!UInt16.TryParse(modemRec.CountryId, System.Globalization.NumberStyles.HexNumber, null, out value))
                         value = 0;
-                    modemProgramming.SetMaxSize((uint)value);
+                    modemProgramming.SetMinSize((uint)value);
                     UInt32 value32;
                     int valueInt;
                     // The prefix is parsed as decimal, not hex like the other fields. When it is
@@ -221,6 +221,9 @@ namespace Priteren.Data.Xml
                     if (!Byte.TryParse(modemRec.UseErrorControlCompactData, System.Globalization.NumberStyles.HexNumber, null, out interfaceCode))
                         interfaceCode = 0;
                     modemProgramming.SetAllowEdit(interfaceCode != 0);
+                    if (!Byte.TryParse(modemRec.UseErrorControlCellularProtocol, System.Globalization.NumberStyles.HexNumber, null, out interfaceCode))
+                        interfaceCode = 0;
+                    modemProgramming.SetAutoSave(interfaceCode != 0);
                     // When the modulation type is missing or invalid, it falls back to 2, not 0.
                     if (!Byte.TryParse(modemRec.ModulationType, System.Globalization.NumberStyles.HexNumber, null, out interfaceCode))
                         interfaceCode = 2;
@@ -455,9 +458,9 @@ namespace Priteren.Data.Xml
             Boolean result = true;
             try
             {
-                FileStream srcFileStream = new FileStream(srcPathFileName, FileMode.Open, FileAccess.Read);
-                FileStream dstFileStream = new FileStream(dstPathFileName, FileMode.Create, FileAccess.ReadWrite);
-                ConvertToXml(srcFileStream, dstFileStream);
+                using (FileStream srcFileStream = new FileStream(srcPathFileName, FileMode.Open, FileAccess.Read))
+                using (FileStream dstFileStream = new FileStream(dstPathFileName, FileMode.Create, FileAccess.ReadWrite))
+                    ConvertToXml(srcFileStream, dstFileStream);
             }
             catch (Exception)
             {
