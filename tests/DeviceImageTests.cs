@@ -4,6 +4,8 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using Xunit;
+using App.Hardware;
+using App.Monitoring;
 using App.Remote;
 using App.Settings;
 using Priteren.Data.Xml;
@@ -135,14 +137,57 @@ public class DeviceImageTests
 
         var entries = image.GetEntries();
         Assert.Equal(afterMidnight, entries[0].GetRelay());
-        // A started two-entry circuit turns its end entry on too, unchecked; a list circuit's
-        // entries point at its list, and the next list follows the last entry's count.
+        // A started two-entry circuit turns its end entry on too, unchecked, and that entry's
+        // offset is still written; a list circuit's entries point at its list, and the next list
+        // follows the last entry's count.
         Assert.Equal(afterMidnight, entries[1].GetRelay());
-        Assert.Equal(afterMidnight ? 0xFFFF : 0, entries[1].GetChecksum());
+        Assert.Equal(0, entries[1].GetChecksum());
         Assert.Equal(0, entries[0].GetChecksum());
         Assert.Equal(afterMidnight && weekday, entries[2].GetRelay());
         Assert.Equal(afterMidnight && !weekday, entries[4].GetRelay());
         Assert.False(entries[5].GetRelay());
         Assert.Equal(new[] { 100, 100, 103, 105 }, entries.Skip(2).Select(e => (int)e.GetChecksum()).ToArray());
+    }
+
+    // Event readings rewritten as digits: button 1, then the commit key (their places in the
+    // identifier table give the digit).
+    static FileExtra Reading(byte index)
+    {
+        GCHandle handle = GCHandle.Alloc(new byte[] { 0x12, index, 0, 0, 0, 0, 0 }, GCHandleType.Pinned);
+        try { return (FileExtra)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(FileExtra)); }
+        finally { handle.Free(); }
+    }
+
+    [Fact]
+    public void EventReadingsThatEndTheLogMakeOneReportWithTheirCode()
+    {
+        var image = new DocumentFile();
+        for (int k = 0; k < 11; k++)
+        {
+            var record = new MacAddress();
+            record.SetKind(Setting.Event);
+            image.GetRecords().Add(record);
+        }
+        image.GetExtras().Add(Reading(1));
+        image.GetExtras().Add(Reading(10));
+        FullReportRec[] reports = new GuardusDataConverter().BuildFullReport(image);
+        Assert.NotNull(reports[0].EventCode);
+    }
+
+    // A modem record of the program reads back into the fields it was written from.
+    [Fact]
+    public void ModemRecordReadsBackIntoTheSettingsItWasWrittenFrom()
+    {
+        var converter = new GuardusDataConverter();
+        var modem = new UserSettings();
+        modem.SetKind(MonitorCommand.ProgramModem);
+        modem.SetFlag(true);
+        modem.SetMaxSize(0x55);
+        modem.SetMinSize(1);
+        modem.SetShowHeader(true);
+        modem.SetAutoSave(true);
+        UserSettings back = null;
+        converter.SetModemProgramming(converter.GetReaderProgramInterfaceModemAttributes(modem), ref back);
+        Assert.Equal(new object[] { 0x55u, 1u, true }, new object[] { back.GetMaxSize(), back.GetMinSize(), back.GetAutoSave() });
     }
 }

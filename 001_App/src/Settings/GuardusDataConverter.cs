@@ -979,7 +979,7 @@ namespace App.Settings
                     }
                     // Once an unlocked entry has already started, the entry after it is forced on
                     // as well. The index then moves past that next entry, so its own level is not
-                    // tested in this pass.
+                    // tested in this pass; its offset is set here the same way.
                     if (structAncora.GetRelay() && !structAncora.GetLocked())
                     {
                         PDAStructDados.GetEntries()[i++] = structAncora;
@@ -987,6 +987,16 @@ namespace App.Settings
                             break;
                         structAncora = PDAStructDados.GetEntries()[i];
                         structAncora.SetRelay(true);
+                        if (structAncora.GetChecksum() != 0xFFFF)
+                        {
+                            structAncora.SetChecksum(usPosition);
+                            if (structAncora.IsActive())
+                                usPosition += structAncora.GetCategory();
+                        }
+                        else
+                        {
+                            structAncora.SetChecksum((ushort)0);
+                        }
                         PDAStructDados.GetEntries()[i] = structAncora;
                     }
                     PDAStructDados.GetEntries()[i] = structAncora;
@@ -1586,7 +1596,8 @@ namespace App.Settings
                                         if (structSourceData.GetRecords()[(int)structSourceData.GetExtras()[i].GetIndex()].GetKind() == Setting.Event)
                                         {
                                             iNext = i;
-                                            while (structSourceData.GetExtras()[iNext].GetStatus() == Status.Reading
+                                            while (iNext < structSourceData.GetExtras().Count
+                                                   && structSourceData.GetExtras()[iNext].GetStatus() == Status.Reading
                                                    && structSourceData.GetRecords()[(int)structSourceData.GetExtras()[iNext].GetIndex()].GetKind() == Setting.Event)
                                             {
                                                 report = structSourceData.GetExtras()[iNext];
