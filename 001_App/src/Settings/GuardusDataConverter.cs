@@ -936,6 +936,7 @@ namespace App.Settings
                 // been recomputed.
                 ushort usPosition = (ushort)PDAStructDados.GetLayout().GetAnchorEnd();
                 int i = 0;
+                bool bForceNext = false;
                 PackedHeader structAncora;
                 while (i < PDAStructDados.GetLayout().GetAnchorCount())
                 {
@@ -962,6 +963,8 @@ namespace App.Settings
                             structAncora.SetRelay(ucDayOfWeek >= 5 && structAncora.GetIdentifier() < (ushort)(iHour * 60 + iMinute));
                             break;
                     }
+                    if (bForceNext)
+                        structAncora.SetRelay(true);
                     // Entries built without a checkpoint list carry 0xFFFF and are written as 0.
                     // Every other entry gets the running offset usPosition, which starts at
                     // AnchorEnd and grows by Category only for active entries. For example, with
@@ -978,27 +981,9 @@ namespace App.Settings
                         structAncora.SetChecksum((ushort)0);
                     }
                     // Once an unlocked entry has already started, the entry after it is forced on
-                    // as well. The index then moves past that next entry, so its own level is not
-                    // tested in this pass; its offset is set here the same way.
-                    if (structAncora.GetRelay() && !structAncora.GetLocked())
-                    {
-                        PDAStructDados.GetEntries()[i++] = structAncora;
-                        if (i >= PDAStructDados.GetLayout().GetAnchorCount())
-                            break;
-                        structAncora = PDAStructDados.GetEntries()[i];
-                        structAncora.SetRelay(true);
-                        if (structAncora.GetChecksum() != 0xFFFF)
-                        {
-                            structAncora.SetChecksum(usPosition);
-                            if (structAncora.IsActive())
-                                usPosition += structAncora.GetCategory();
-                        }
-                        else
-                        {
-                            structAncora.SetChecksum((ushort)0);
-                        }
-                        PDAStructDados.GetEntries()[i] = structAncora;
-                    }
+                    // as well (above, whatever its own level gave). A forced entry forces no
+                    // further one.
+                    bForceNext = !bForceNext && structAncora.GetRelay() && !structAncora.GetLocked();
                     PDAStructDados.GetEntries()[i] = structAncora;
                     i++;
                 }
